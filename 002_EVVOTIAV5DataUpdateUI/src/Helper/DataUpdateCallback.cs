@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using EVVOTIA.V5.DataUpdate.Shared;
+using EVVOTIA.V5.DataUpdate.UI.Interface;
+using EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
+
+namespace EVVOTIA.V5.DataUpdate.UI.Helper
+{    
+    /// <summary>
+    /// Callbacks run on WCF threads rather than the UI context, and reentrancy lets a handler call
+    /// back into the service while a callback is still in progress.
+    /// </summary>
+    [CallbackBehavior(UseSynchronizationContext = false,
+                ConcurrencyMode = ConcurrencyMode.Reentrant)]
+    public class DataUpdateCallback : IDataUpdateServiceCallback
+    {
+        #region variables
+        private IDataUpdateController _controller;
+        private List<Database> _dbList;
+        private DatabaseStatus _dbStatus;
+        #endregion
+        #region constructor;
+        public DataUpdateCallback(IDataUpdateController controller)
+        {
+            _controller = controller;
+        }
+        /// <summary>
+        /// Parameterless form used when the callback is built without a controller; Resolve returns
+        /// null when IDataUpdateController is not registered in the Unity container.
+        /// </summary>
+        public DataUpdateCallback()
+        {
+            _controller = DependencyFactory.Resolve<IDataUpdateController>();
+        }
+        #endregion
+        public List<Database> DBList { get { return _dbList; } }
+        /// <summary>
+        /// Receives the service's list of databases; the error-message notice is sent first, even
+        /// for a null or empty list, so the grid can show why nothing is listed.
+        /// </summary>
+        public void AvailableDatabasesUpdate(List<Database> availableDatabases)
+        {
+            App.Logger.Info("AvailableDatabasesUpdate() entering...");
+            DisplayMainGridErrorMessage(availableDatabases);
+            // An empty or null list leaves the previously stored DBList unchanged and sends no
+            // MSG_DBCHANGE.
+            if (availableDatabases == null || availableDatabases.Count == 0)
+            {
+                App.Logger.Info("AvailableDatabasesUpdate() - no record received, exiting...");
+                return;
+            }
+            _dbList = availableDatabases;
+            App.Logger.Info("No of databases available is " + _dbList.Count.ToString());
+            // Stays NotRequested if NotifyColleagues throws, so a failed send is also logged as
+            // not registered.
+            NotificationResult notificationResult = NotificationResult.NotRequested;
+            try
+            {
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBCHANGE, _dbList);
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Warn("AvailableDatabasesUpdate can not notify", ex);
+            }
+            if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
+            {
+                App.Logger.Warn("MessageTypes.MSG_DBCHANGE not registered");
+            }
+            App.Logger.Info("AvailableDatabasesUpdate() exiting...");
+        }
+
+        public DatabaseStatus DBStatus { get { return _dbStatus; } }
+        /// <summary>
+        /// Stores the latest status before notifying, so DBStatus reflects it even when no screen
+        /// is listening.
+        /// </summary>
+        public void DatabaseStatusUpdate(DatabaseStatus databaseStatus)
+        {
+            _dbStatus = databaseStatus;
+            // A throwing NotifyColleagues leaves Default here, which is not treated as an
+            // unregistered message.
+            NotificationResult notificationResult = NotificationResult.Default;
+            try
+            {
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBSTATUS, _dbStatus);
+
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Warn("DatabaseStatusUpdate can not notify", ex);
+            }
+            if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
+            {
+                App.Logger.Warn("MessageTypes.MSG_DBSTATUS not registered");
+            }
+        }
+
+
+        public void ServiceStatusUpdate(ServiceStatus serverStatus)
+        {
+            App.Logger.Debug("ServiceStatusUpdate() entering...");
+            NotificationResult notificationResult = NotificationResult.Default;
+            try
+            {
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_SYSTEMSTATUSCHANGE, serverStatus);
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Warn("ServiceStatusUpdate can not notify", ex);
+            }
+            if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
+            {
+                App.Logger.Warn("MessageTypes.MSG_SYSTEMSTATUSCHANGE not registered");
+            }
+            App.Logger.Debug("ServiceStatusUpdate() exiting...");
+        }
+        /// <summary>
+        /// Carries no data; the empty string only fills the message payload for MSG_DBCONFIGRELOAD.
+        /// </summary>
+        public void ConfigurationUpdated()
+        {
+            App.Logger.Info("ConfigurationUpdated() entering...");
+            NotificationResult notificationResult = NotificationResult.Default;
+            try
+            {
+
+                string message = string.Empty;
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBCONFIGRELOAD, message);
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Warn("ConfigurationUpdated() can not notify", ex);
+            }
+            if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
+            {
+                App.Logger.Warn("MessageTypes.MSG_DBCONFIGRELOAD not registered");
+            }
+            App.Logger.Info("ConfigurationUpdated() exiting...");
+        }
+
+        /// <summary>
+        /// Failures are logged and swallowed so the database list update still proceeds.
+        /// </summary>
+        private void DisplayMainGridErrorMessage(List<Database> availableDatabases)
+        {
+            NotificationResult notificationResult = NotificationResult.NotRequested;
+            try
+            {
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_SETMAINGRIDERRMSG, availableDatabases);
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Warn("DisplayMainGridErrorMessage can not notify its subscribers", ex);
+            }
+            if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
+            {
+                App.Logger.Warn("DisplayMainGridErrorMessage - MessageTypes.MSG_SETMAINGRIDERRMSG not registered");
+            }
+        }
+    }
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Configuration;
+using System.IO;
+
+namespace EVVOTIA.V5.Shared.Configuration
+{
+    using Configuration = global::System.Configuration.Configuration;
+
+    /// <summary>
+    /// Holds the system and user configurations opened from files named in the main config's
+    /// appSettings; the static constructor loads from the executable's config.
+    /// </summary>
+    public static class ConfigurationSystem
+    {
+        #region Variables
+
+        private static Configuration _systemConfigInstance;
+
+        private static Configuration _userConfigInstance;
+
+        #endregion
+
+        #region Constructors
+
+        static ConfigurationSystem()
+        {
+            LoadDefault();
+        }
+
+        #endregion
+
+        #region Methods
+
+        public static Configuration GetSystemConfiguration()
+        {
+            return _systemConfigInstance;
+        }
+
+        public static Configuration GetUserConfiguration()
+        {
+            return _userConfigInstance;
+        }
+
+        public static void LoadDefault()
+        {
+            Load(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None));
+        }
+
+        public static void Load(string configFilename)
+        {
+            Load(OpenConfig(configFilename));
+        }
+
+        /// <summary>
+        /// A configuration with no file leaves both instances as they were, which is null on first
+        /// load.
+        /// </summary>
+        internal static void Load(Configuration configuration)
+        {
+            if (configuration.HasFile)
+            {
+                string configDirectory = Path.GetDirectoryName(configuration.FilePath);
+
+                // Each child falls back to the main configuration when its key or file is missing,
+                // so both getters can return the same object.
+                _systemConfigInstance = OpenChildConfig(configuration, "EVVOTIA.System.Config", true, configDirectory);
+                _userConfigInstance = OpenChildConfig(configuration, "EVVOTIA.User.Config", false, configDirectory);
+            }
+        }
+
+        /// <summary>
+        /// Reopens from disk so later reads and saves see changes made by other processes; the
+        /// system file is skipped when only the user one is asked for.
+        /// </summary>
+        public static void Refresh(bool onlyUserConfiguration)
+        {
+            if (!onlyUserConfiguration && _systemConfigInstance != null && _systemConfigInstance.HasFile)
+            {
+                _systemConfigInstance = OpenConfig(_systemConfigInstance.FilePath);
+            }
+
+            if (_userConfigInstance != null && _userConfigInstance.HasFile)
+            {
+                _userConfigInstance = OpenConfig(_userConfigInstance.FilePath);
+            }
+        }
+
+        /// <summary>
+        /// Access to the given configuration section, after calling RefreshSection on the configuration manager.  
+        /// If we do not find the section, we create a new instance and add it to the configuration prior to returning.
+        /// </summary>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="configuration"></param>
+        /// <param name="sectionName"></param>
+        /// <returns></returns>
+        public static T GetSection<T>(this Configuration configuration, string sectionName)
+            where T : ConfigurationSection, new()
+        {
+            T section = null;
+            try
+            {
+                // Drops the cached copy so a value changed on disk is read again.
+                ConfigurationManager.RefreshSection(sectionName);
+                section = (T)configuration.GetSection(sectionName);
+            }
+            catch (ConfigurationErrorsException)
+            {
+                Refresh(true);
+                // After the reload, any path other than the user file is treated as the system
+                // file.
+                var activeConfiguration = configuration.FilePath == _userConfigInstance.FilePath ? _userConfigInstance : _systemConfigInstance;
+                section = (T)activeConfiguration.GetSection(sectionName);
+            }
+
+            if (section == null)
+            {
+                section = new T();
+                configuration.Sections.Add(sectionName, section);
+            }
+
+            return section;
+        }
+
+        /// <summary>
+        /// If the section has a CurrentConfiguration, then save it.
+        /// <exception cref="ConfigurationErrorsException">
+        /// If the save fails because the section has already been modified on disk, we refresh, clone the section and then resave.
+        /// </exception>
+        /// </summary>
+        /// <param name="configurationSection"></param>
+        public static void Save(this ConfigurationSection configurationSection)
+        {
+            if (configurationSection == null || configurationSection.CurrentConfiguration == null)
+            {
+                return;
+            }
+
+            try
+            {
+                configurationSection.CurrentConfiguration.Save();
+            }
+            catch (ConfigurationErrorsException)
+            {
+                Refresh(true);
+                var activeConfiguration = configurationSection.CurrentConfiguration.FilePath == _userConfigInstance.FilePath ? _userConfigInstance : _systemConfigInstance;
+                var clonedSection = ConfigurationCloner.CloneSection(configurationSection);
+                if (clonedSection != null)
+                {
+                    activeConfiguration.Sections.Remove(configurationSection.SectionInformation.Name);
+                    activeConfiguration.Sections.Add(configurationSection.SectionInformation.Name, clonedSection);
+                    activeConfiguration.Save();
+
+                    // Points the final refresh at the copy that was actually written.
+                    configurationSection = clonedSection;
+                }
+            }
+
+            ConfigurationManager.RefreshSection(configurationSection.SectionInformation.Name);
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        private static Configuration OpenConfig(string configFilename)
+        {
+            return ConfigurationManager.OpenMappedExeConfiguration(
+                new ExeConfigurationFileMap { ExeConfigFilename = Environment.ExpandEnvironmentVariables(configFilename) }, ConfigurationUserLevel.None);
+        }
+
+        /// <summary>
+        /// When the file may be absent (user settings), the opened configuration is returned even
+        /// without a file so it can be created on save; otherwise the file name alone is retried
+        /// next to the main config.
+        /// </summary>
+        private static Configuration OpenChildConfig(Configuration parentConfig, string appSettingsKey, bool fileShouldExist,
+            string parentConfigDirectory = "")
+        {
+            Configuration childConfig = null;
+            KeyValueConfigurationElement childConfigKeyValue = parentConfig.AppSettings.Settings[appSettingsKey];
+
+            if (childConfigKeyValue != null)
+            {
+                string childConfigPath = childConfigKeyValue.Value;
+                childConfig = OpenConfig(childConfigPath);
+
+                if (!fileShouldExist)
+                {
+                    return childConfig;
+                }
+
+                if (!childConfig.HasFile && !string.IsNullOrEmpty(parentConfigDirectory))
+                {
+                    childConfigPath = Path.Combine(parentConfigDirectory, Path.GetFileName(childConfigPath));
+                    childConfig = OpenConfig(childConfigPath);
+                }
+            }
+
+            if (childConfig == null || !childConfig.HasFile)
+            {
+                return parentConfig;
+            }
+
+            return childConfig;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,34 @@
+namespace EVVOTIA.V5.V5Monitor.Shared.Service
+{
+    using System;
+    using System.ServiceModel;
+    using System.Reflection;
+    using log4net;
+    using EVVOTIA.V5.Shared.Model;
+
+    public class DataUpdateProxy
+    {
+        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        public UserLicence GetLicence()
+        {
+            try
+            {
+                var proxy = new ChannelFactory<IDataUpdateGetLicence>("DataUpdateServer");
+                proxy.Open();
+                var service = proxy.CreateChannel();
+
+                UserLicence result = service.GetLicence();
+                proxy.Close();
+
+                return result;
+            }
+            catch (Exception e)
+            {
+                Log.Error("Failed to get Data Update licence", e);
+            }
+
+            return null;
+        }
+    }
+}

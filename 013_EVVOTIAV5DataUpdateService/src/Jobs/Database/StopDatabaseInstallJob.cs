@@ -1,0 +1,39 @@
+using EVVOTIA.V5.DataUpdate.Service.Controller;
+using EVVOTIA.V5.DataUpdate.Service.Helpers;
+using Quartz;
+
+namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
+{
+    /// <summary>
+    /// Asks the controller to stop the named database install; the job itself keeps no state and
+    /// may run concurrently.
+    /// </summary>
+    public class StopDatabaseInstallJob : IJob
+    {
+        public const string DatabaseName = "Database.Name";
+
+        #region Properties
+        private readonly IDatabaseJobController _databaseJobController;
+        #endregion
+
+        #region Constructors
+        public StopDatabaseInstallJob( IDatabaseJobController databaseJobController )
+        {
+            Throw.IfNull(databaseJobController, "databaseJobController");
+
+            _databaseJobController = databaseJobController;
+        }
+        #endregion
+
+        #region IJob Members
+        public void Execute( IJobExecutionContext context )
+        {
+            // The name is read from the merged map, so trigger data overrides job data with the
+            // same key.
+            var databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
+
+            _databaseJobController.StopInstall(databaseName);
+        }
+        #endregion
+    }
+}

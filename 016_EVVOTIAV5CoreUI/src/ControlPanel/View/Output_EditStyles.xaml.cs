@@ -1,0 +1,29 @@
+using EVVOTIA.V5.ChannelMaintenance.Model;
+using EVVOTIA.V5.Configuration;
+using EVVOTIA.V5.Core.UI.ControlPanel.Model;
+using EVVOTIA.V5.Core.UI.ControlPanel.Viewmodel;
+using EVVOTIA.V5.Shared.UI.Common;
+using System.Windows; 
+
+namespace EVVOTIA.V5.Core.UI.ControlPanel.View
+{
+    /// <summary>
+    /// Interaction logic for Output_EditStyles.xaml
+    /// </summary>
+    public partial class Output_EditStyles : Window
+    {          
+
+        #region Constructor
+
+        /// <summary>
+        /// Loads the style editor markup. The four sample borders and four sample text boxes share
+        /// one grid cell and overlap.
+        /// </summary>
+        public Output_EditStyles()
+        {
+            InitializeComponent();
+        }
+
+         #endregion Constructor         
+    }
+}

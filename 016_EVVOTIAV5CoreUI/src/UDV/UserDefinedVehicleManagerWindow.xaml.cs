@@ -1,0 +1,25 @@
+using EVVOTIA.V5.Core.Api.Interface.Model.UserDefinedVehicle;
+using EVVOTIA.V5.Core.UI.UserDefinedVehicle.ViewModel;
+using EVVOTIA.V5.Shared.Model.VehicleSetting;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EVVOTIA.V5.Core.UI.UDV
+{
+    /// <summary>
+    /// Interaction logic for UserDefinedVehicleManagerWindow.xaml
+    /// </summary>
+    public partial class ManagerMainWindow : Window
+    {
+        /// <summary>
+        /// Builds the controls declared in the XAML; no data context or command is set here, so
+        /// whatever supplies the vehicle, availability choices and schemas must do so after
+        /// construction.
+        /// </summary>
+        public ManagerMainWindow()
+        {
+            // Named controls are null until this call returns.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using IXVIVANValueAnalysisFullSummarisedAdditive.ViewModel;
+using EVVOTIA.V5.Shared.Settings;
+using System.IO.Packaging;
+using System.Windows;
+using System.Windows.Controls;
+using EVVOTIA.V5.Custom.UI.ViewModel;
+using Syncfusion.UI.Xaml.Controls.DataPager;
+using System.Windows.Media.Animation;
+
+using Syncfusion.UI.Xaml.Grid;
+using EVVOTIA.V5.Shared.UI.LanguageCollection;
+using EVVOTIA.V5.Shared.UI.BaseStyling;
+using EVVOTIA.V5.Shared.UI.BaseViewModel;
+using EVVOTIA;
+using System.Xml.Serialization;
+using EVVOTIA.V5.Shared.Configuration;
+using System.Reflection.Emit;
+
+namespace EVVOTIA.V5.Custom.UI
+{
+    /// <summary>
+    /// Interaction logic for UC_BMWFSVAA_VehicleHeader.xaml
+    /// </summary>
+    public partial class UC_BMWFSVAA_VehicleHeader : UserControl
+    {
+        /// <summary>
+        /// Only builds the visual tree from the XAML. This code-behind wires no button handlers,
+        /// tree selection or text updates, so whatever panel behaviour exists comes from elsewhere.
+        /// </summary>
+        public UC_BMWFSVAA_VehicleHeader()
+        {
+            // Must run first: the named elements from the XAML are null until this call returns.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System.Windows;
+using System.Windows.Controls;
+
+
+using System.Windows.Media.Animation;
+
+
+using EVVOTIA.V5.Shared.UI.MethodsAndFunctions;
+using EVVOTIA.V5.Shared.UI.Styles;
+using EVVOTIA.V5.Shared.UI.BaseVM;
+using EVVOTIA.V5.Shared.UI.Settings;
+using EVVOTIA.V5.Shared.UI.Controls;
+using EVVOTIA.V5.Shared.UI.Commands;
+using EVVOTIA.V5.Core.UI.Enums;
+
+
+
+
+
+
+using Syncfusion.UI.Xaml.Grid;
+using System.Windows.Forms;
+using Syncfusion.UI.Xaml.ScrollAxis;
+using Syncfusion.Windows;
+using log4net;
+using System.Windows.Threading;
+using EVVOTIA.V5.Shared.Settings;
+using EVVOTIA.V5.Shared.UI.Languages;
+
+
+namespace EVVOTIA.V5.Custom.UI
+{
+    /// <summary>
+    /// Interaction logic for ZalvirioProductIndexReport.xaml
+    /// </summary>
+    public partial class ZalvirioProductIndexReport : Window
+    {
+        #region Construction and Initialization
+
+        /// <summary>
+        /// InitializeComponent builds the elements declared in the XAML; named fields such as
+        /// ValueSetsGrid and button_OK stay null until it has run.
+        /// </summary>
+        public ZalvirioProductIndexReport()
+        {
+            InitializeComponent();
+
+        }
+     
+
+        #endregion
+
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace EVVOTIA.V5.UI.DefOfSpecs.Model
+{
+    public enum Type
+    {
+        /// <summary>
+        /// Zero is None, so a default value means no type; later members count on from 1.
+        /// </summary>
+        None = 0,
+        Cars,
+        Commercials,
+        Volumes,
+        Agricultural,
+        Incentives
+    }
+}
