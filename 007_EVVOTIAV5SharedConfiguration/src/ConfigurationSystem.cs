@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 
 namespace EVVOTIA.V5.Shared.Configuration
 {
@@ -130,19 +131,20 @@ namespace EVVOTIA.V5.Shared.Configuration
         /// <param name="configurationSection"></param>
         public static void Save(this ConfigurationSection configurationSection)
         {
-            if (configurationSection == null || configurationSection.CurrentConfiguration == null)
+            var currentConfiguration = configurationSection.CurrentConfigurationOf();
+            if (currentConfiguration == null)
             {
                 return;
             }
 
             try
             {
-                configurationSection.CurrentConfiguration.Save();
+                currentConfiguration.Save();
             }
             catch (ConfigurationErrorsException)
             {
                 Refresh(true);
-                var activeConfiguration = configurationSection.CurrentConfiguration.FilePath == _userConfigInstance.FilePath ? _userConfigInstance : _systemConfigInstance;
+                var activeConfiguration = currentConfiguration.FilePath == _userConfigInstance.FilePath ? _userConfigInstance : _systemConfigInstance;
                 var clonedSection = ConfigurationCloner.CloneSection(configurationSection);
                 if (clonedSection != null)
                 {
@@ -156,6 +158,26 @@ namespace EVVOTIA.V5.Shared.Configuration
             }
 
             ConfigurationManager.RefreshSection(configurationSection.SectionInformation.Name);
+        }
+
+        /// <summary>
+        /// The loaded configuration that holds the section (ConfigurationElement.CurrentConfiguration,
+        /// which Mono lacks); null for a section that none of them holds.
+        /// </summary>
+        internal static Configuration CurrentConfigurationOf(this ConfigurationSection configurationSection)
+        {
+            foreach (var configuration in new[] { _userConfigInstance, _systemConfigInstance }.Where(c => c != null))
+            {
+                foreach (string name in configuration.Sections.Keys)
+                {
+                    if (configuration.Sections[name] == configurationSection)
+                    {
+                        return configuration;
+                    }
+                }
+            }
+
+            return null;
         }
 
         #endregion

@@ -15,7 +15,21 @@ namespace EVVOTIA.V5.Shared.Configuration
         public enum DataProtectionScope
         {
             User,
-            Machine
+            Machine,
+            LocalMachine = Machine
+        }
+
+        /// <summary>
+        /// Machine scope, as the services store their settings.
+        /// </summary>
+        public static string Encrypt(this string input)
+        {
+            return input.Encrypt(DataProtectionScope.Machine);
+        }
+
+        public static string Decrypt(this string encryptedData)
+        {
+            return encryptedData.Decrypt(DataProtectionScope.Machine);
         }
 
         public static string Encrypt(this SecureString input, DataProtectionScope dataScope, byte[] entropy = null)

@@ -137,7 +137,7 @@ namespace EVVOTIA.V5.Shared.Configuration.User.DatabaseList
             // Changes stay in memory until this runs.
             try
             {
-                _configSection.CurrentConfiguration.Save();
+                _configSection.CurrentConfigurationOf().Save();
                 // Without the refresh, later reads through ConfigurationManager would still see
                 // the section as it was before the save.
                 ConfigurationManager.RefreshSection(_configSection.SectionInformation.Name);

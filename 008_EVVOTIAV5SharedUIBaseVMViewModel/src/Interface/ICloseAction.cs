@@ -1,0 +1,12 @@
+using System;
+
+namespace EVVOTIA.V5.Shared.UI.BaseVM.Interface
+{
+    /// <summary>
+    /// A view model that can ask its view to close.
+    /// </summary>
+    public interface ICloseAction
+    {
+        Action CloseAction { get; set; }
+    }
+}

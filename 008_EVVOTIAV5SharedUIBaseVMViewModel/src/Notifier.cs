@@ -1,0 +1,40 @@
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+
+namespace EVVOTIA.V5.Shared.UI.BaseVM.ViewModel
+{
+    /// <summary>
+    /// Raises PropertyChanged by name, by the calling member, or by a property expression.
+    /// </summary>
+    public class Notifier : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+    }
+
+    /// <summary>
+    /// The Data Update view models' base, which raise by name.
+    /// </summary>
+    public class ObservableObject : Notifier
+    {
+        public void RaisePropertyChanged(string propertyName)
+        {
+            OnPropertyChanged(propertyName);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Builds every part of the suite and runs all tests under Mono; ends with "N passed, N failed".
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+
+dotnet build EVVOTIA.V5.sln -nologo -v q -clp:ErrorsOnly
+
+runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+tests=$(ls tests/*/bin/Debug/net48/*.Tests.dll)
+result=$(mktemp)
+status=0
+mono "$runner" $tests -noappdomain -xml "$result" || status=$?
+python3 - "$result" <<'PY'
+import sys, xml.etree.ElementTree as ET
+runs = ET.parse(sys.argv[1]).getroot().findall('assembly')
+passed = sum(int(a.get('passed')) for a in runs)
+failed = sum(int(a.get('failed')) + int(a.get('errors', 0)) for a in runs)
+print(f'{passed} passed, {failed} failed')
+PY
+exit $status

@@ -1,0 +1,41 @@
+using EVVOTIA.V5.Shared.Configuration.System.Country;
+using EVVOTIA.V5.Shared.Configuration.System.Procedure;
+using Xunit;
+
+namespace EVVOTIA.V5.Shared.Configuration.Tests
+{
+    public class SystemConfigurationTests
+    {
+        public SystemConfigurationTests()
+        {
+            new ConfigurationFiles();
+        }
+
+        [Fact]
+        public void CountryIsReadFromTheCountriesSectionIgnoringCase()
+        {
+            var manager = new CountryManager();
+
+            var country = manager.GetCountry("r0");
+
+            Assert.Equal(2, country.Id);
+            Assert.Equal("Europe", country.Name);
+            Assert.True(country.MultiCountry);
+            Assert.Equal("GB", manager.GetCountry("UK").IsoCode);
+            Assert.Null(manager.GetCountry("XX"));
+        }
+
+        [Fact]
+        public void ProcedureTranslationFallsBackToEnglish()
+        {
+            var manager = new ProcedureManager();
+            string name = null, description = null;
+
+            Assert.True(manager.GetProcedureTranslation("Reports.xla", "PriceList", "de-DE", ref name, ref description));
+            Assert.Equal("Preisliste", name);
+            Assert.True(manager.GetProcedureTranslation("Reports.xla", "PriceList", "fr-FR", ref name, ref description));
+            Assert.Equal("Prices of the vehicles", description);
+            Assert.False(manager.GetProcedureTranslation("Reports.xla", "Other", "en-IN", ref name, ref description));
+        }
+    }
+}
