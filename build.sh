@@ -4,6 +4,13 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 
+# Native stand-ins (stubs/native/NAME.c -> stubs/native/bin/libNAME.so), mapped for Mono by <dllmap>.
+mkdir -p stubs/native/bin
+for src in stubs/native/*.c; do
+    [ -e "$src" ] || continue
+    gcc -shared -fPIC -O2 -o "stubs/native/bin/lib$(basename "$src" .c).so" "$src"
+done
+
 dotnet build EVVOTIA.V5.sln -nologo -v q -clp:ErrorsOnly
 
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

@@ -60,14 +60,11 @@ namespace EVVOTIA.V5.DiagnosticTool
             {
                 string v5DbFilesLocation = string.Empty;
 
-                // SQLBASEdir is joined with a backslash here, but sqltalk.ini below is appended
-                // without one, so that fallback only resolves when the install path ends in a
-                // separator.
                 string sqlConfigFile = SQLBASEdir + "\\sql.ini";
                 string talkTalkConfigFile;
                 if (!System.IO.File.Exists(sqlConfigFile))
                 {
-                    talkTalkConfigFile = SQLBASEdir + "sqltalk.ini";
+                    talkTalkConfigFile = SQLBASEdir + "\\sqltalk.ini";
                     // When sql.ini is absent, its location is read from sqltalk.ini; an empty
                     // result fails the Exists check below and nothing is copied.
                     sqlConfigFile = Utility.GetIniValue("Session Settings", "ConfigFileName", string.Empty, talkTalkConfigFile);

@@ -420,9 +420,8 @@ namespace EVVOTIA.V5.DiagnosticTool
                 // from DUdir itself.
                 duVersion = Utility.GetFileVersionFromPath(DUdir + fileName);
                 DateTime duBuildDate = Utility.GetFileLastWriteTimeFromPath(DUdir + fileName);
-                // Keeps the first 10 characters of the culture-formatted date, e.g. "25/12/2023
-                // 10:00:00" becomes "25/12/2023"; a shorter format string throws.
-                string buildDate = duBuildDate.ToString().Remove(10);
+                // The short date of the current culture, e.g. "25/12/2023" or "12/25/2023".
+                string buildDate = duBuildDate.ToShortDateString();
                 buildDateWithFile = "V5 DU (" + duVersion + ") Build Date " + buildDate;
             }
             diagnosticInfo.Add("DUInstType", installationType);

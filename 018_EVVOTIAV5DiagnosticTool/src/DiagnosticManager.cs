@@ -141,10 +141,10 @@ namespace EVVOTIA.V5.DiagnosticTool
                 Log.Info("V5 Diagnostics zip folder creation started.");
                 string zipFolderName = Utility.GenerateZipFilename(_diagnosticInfoList);
 
-                string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\EVVOTIA\\";
-                // The move target is always under Documents, even when a custom support folder was
-                // passed to the constructor.
-                string finalpathofFoldername = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\EVVOTIA\\V5Support\\";
+                string desktopPath = _v5SupportDir + "\\..\\";
+                // The move target is the support folder in use, the default one or the one passed
+                // to the constructor.
+                string finalpathofFoldername = _v5SupportDir + "\\";
                 // The zip is built one level above the support folder so the folder is not
                 // archiving its own output, then moved inside it.
                 Utility.ArchiveFolder(_v5SupportDir, desktopPath + zipFolderName);

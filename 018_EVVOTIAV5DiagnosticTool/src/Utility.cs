@@ -50,7 +50,7 @@ namespace EVVOTIA.V5.DiagnosticTool
             uint dwContext, uint dwFilter, uint dwIndex,
             StringBuilder szPatchCode,
             StringBuilder szTargetProductCode,
-            out object pdwTargetProductContext,
+            out uint pdwTargetProductContext,
             StringBuilder szTargetUserSid,
             ref uint pcchTargetUserSid);
 
@@ -103,7 +103,7 @@ namespace EVVOTIA.V5.DiagnosticTool
             var targetProductCode = new StringBuilder(40);
             var targetUserSid = new StringBuilder(300);
             uint targetUserSidLen = 300;
-            object targetProductContext = null;
+            uint targetProductContext;
 
             for (uint i = 0; true; i++)
             {
@@ -375,7 +375,7 @@ namespace EVVOTIA.V5.DiagnosticTool
         {
             DirectoryInfo dir = new DirectoryInfo(directoryToDelete);
 
-            foreach (FileInfo file in dir.GetFiles())
+            foreach (System.IO.FileInfo file in dir.GetFiles())
             {
                 try
                 {

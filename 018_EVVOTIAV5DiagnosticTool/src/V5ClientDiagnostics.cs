@@ -74,8 +74,8 @@ namespace EVVOTIA.V5.DiagnosticTool
             // The order matters. GetDataFromIniFile sets _dbUpdateDir, which
             // GetDbUpdateLicenceDetails reads next. It also adds SUPPORTFILESPATH, which
             // GetFilesForDiagnostics indexes last. Every key is added with Add, so passing a
-            // dictionary that already holds these keys throws. GetRegistryValues,
-            // GetInstalledV5Patches and CheckForOlderDB have no try/catch, so their exceptions
+            // dictionary that already holds these keys throws. GetRegistryValues and
+            // GetInstalledV5Patches have no try/catch, so their exceptions
             // propagate out of this method.
             GetRegistryValues(diagnosticInfo);
             GetInstalledV5Patches(diagnosticInfo);
@@ -110,9 +110,8 @@ namespace EVVOTIA.V5.DiagnosticTool
                 Utility.CopyFile(_userSettingsDir, _v5ClientSupportDir, "xljatfmt.ini");
                 Utility.CopyFile(_userSettingsDir, _v5ClientSupportDir, "evvotia.v5.user.config");
                 Utility.CopyFilesWithSpecificFormat(_v5dir, _v5ClientSupportDir, "*.config");
-                // The indexer throws KeyNotFoundException if GetDataFromIniFile failed before
-                // adding this key. The catch then skips the ipconfig and notification steps.
-                if (diagInfo["SUPPORTFILESPATH"] != null)
+                // The key is absent if GetDataFromIniFile failed before adding it.
+                if (diagInfo.ContainsKey("SUPPORTFILESPATH"))
                 {
                     Utility.CopyFilesWithSpecificFormat(diagInfo["SUPPORTFILESPATH"].ToString() + "Valsum\\", _v5ClientSupportDir, "*.*");
                 }
@@ -601,22 +600,29 @@ namespace EVVOTIA.V5.DiagnosticTool
                 foreach (var sdbDetails in sdb)
                 {
                     // Each entry is expected as "name=YYYYMM..." in the [Databases] section. An
-                    // entry without '=' or with fewer than six characters after it throws, and
-                    // nothing here catches the exception.
-                    var sdbName = sdbDetails.Substring(0, sdbDetails.IndexOf("="));
-                    var sdbYear = sdbDetails.Substring(sdbDetails.IndexOf("=") + 1, 4);
-                    var sdbMonth = sdbDetails.Substring(sdbDetails.IndexOf("=") + 5, 2);
-                    var dtSdb = new DateTime(int.Parse(sdbYear), int.Parse(sdbMonth), 1);
-                    // The age is counted in whole calendar months. For example, an entry
-                    // "DB1=202301" checked in June 2023 gives (0*12)+6-1 = 5, which is over 3, so
-                    // that entry is warned about.
-                    int monthDif = ((DateTime.Now.Year - dtSdb.Year) * 12) + DateTime.Now.Month - dtSdb.Month;
-
-                    if (sdbs.Contains(sdbName) && monthDif > 3)
+                    // entry without '=', with fewer than six characters after it or with no valid
+                    // year and month is logged and skipped.
+                    try
                     {
-                        // Each outdated entry goes on its own tab-indented line. An empty string
-                        // means no warnings.
-                        olderSdbPath = olderSdbPath + "\t" + sdbDetails + "\r\n";
+                        var sdbName = sdbDetails.Substring(0, sdbDetails.IndexOf("="));
+                        var sdbYear = sdbDetails.Substring(sdbDetails.IndexOf("=") + 1, 4);
+                        var sdbMonth = sdbDetails.Substring(sdbDetails.IndexOf("=") + 5, 2);
+                        var dtSdb = new DateTime(int.Parse(sdbYear), int.Parse(sdbMonth), 1);
+                        // The age is counted in whole calendar months. For example, an entry
+                        // "DB1=202301" checked in June 2023 gives (0*12)+6-1 = 5, which is over 3,
+                        // so that entry is warned about.
+                        int monthDif = ((DateTime.Now.Year - dtSdb.Year) * 12) + DateTime.Now.Month - dtSdb.Month;
+
+                        if (sdbs.Contains(sdbName) && monthDif > 3)
+                        {
+                            // Each outdated entry goes on its own tab-indented line. An empty
+                            // string means no warnings.
+                            olderSdbPath = olderSdbPath + "\t" + sdbDetails + "\r\n";
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(string.Format("Failed to check database entry {0} - V5 Client", sdbDetails), ex);
                     }
                 }
             }
@@ -636,13 +642,6 @@ namespace EVVOTIA.V5.DiagnosticTool
                     string DataLang = Utility.GetIniValue("User", "Language", string.Empty, _userSettingsDir + "\\user.ini");
                     string InstType = Utility.GetIniValue("Configuration", "InstallationType", string.Empty, V5dir + "\\evvotia.ini");
                     string v5ClientBuild = Utility.GetIniValue("Configuration", "Build", string.Empty, V5dir + "\\evvotia.ini");
-                    // The build string must end in a 10-character date, parsed with the current
-                    // culture. A shorter value makes Remove throw, and the catch then skips every
-                    // key added below.
-                    string compare = v5ClientBuild.Remove(0, v5ClientBuild.Length - 10);
-                    var day = DateTime.Parse(compare).Day;
-                    var month = DateTime.Parse(compare).Month;
-                    var year = DateTime.Parse(compare).Year;
                     _dbUpdateDir = Utility.GetIniValue("Configuration", "CDROM", string.Empty, V5dir + "\\evvotia.ini");
                     string keysFile = Utility.GetIniValue("Configuration", "keyfiles", string.Empty, V5dir + "\\evvotia.ini");
 

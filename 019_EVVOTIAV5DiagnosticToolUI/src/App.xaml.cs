@@ -26,6 +26,9 @@ namespace EVVOTIA.V5.DiagnosticTool.UI
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // Reads the log4net section of the exe's .config, which writes V5DiagnosticTool.log.
+            log4net.Config.XmlConfigurator.Configure();
+
             // The lowercase culture name, such as "de-de" or "pt-br", selects the text. The
             // invariant culture has an empty name, and the Substring(0, 2) in every text lookup
             // below would throw on it.
@@ -53,6 +56,14 @@ namespace EVVOTIA.V5.DiagnosticTool.UI
                     // The progress window must be closed before the result message box is shown,
                     // or it would stay open behind the message box.
                     progrssViewHandler.Close();
+
+                    // An empty name means the collection failed; the reason is in the log.
+                    if (string.IsNullOrEmpty(logDirectory))
+                    {
+                        MessageBox.Show(this.GetFailedText(cultureName), this.GetCaption(cultureName),
+                            MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
 
                     MessageBox.Show(string.Format(this.GetFinishedText(cultureName), logDirectory), this.GetCaption(cultureName),
                         MessageBoxButton.OK, MessageBoxImage.Information);
