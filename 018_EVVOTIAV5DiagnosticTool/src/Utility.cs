@@ -13,6 +13,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
+using EVVOTIA.V5.Shared.Settings.Model;
 
 namespace EVVOTIA.V5.DiagnosticTool
 {
@@ -624,14 +625,5 @@ namespace EVVOTIA.V5.DiagnosticTool
             // The stored value is seconds since the Unix epoch, so the result is in UTC.
             return epoch.AddSeconds(LinkerTimestamp);
         }
-    }
-    public class PatchInfo
-    {
-        public string Code { get; set; }
-
-        public string Name { get; set; }
-        public string Url { get; set; }
-
-        public DateTime InstallDate { get; set; }
     }
 }
