@@ -17,7 +17,11 @@ runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 tests=$(ls tests/*/bin/Debug/net48/*.Tests.dll)
 result=$(mktemp)
 status=0
-mono "$runner" $tests -noappdomain -xml "$result" || status=$?
+# Mono keeps the registry in files: HKEY_CURRENT_USER under $HOME/.mono/registry (HOME read at
+# start), HKEY_LOCAL_MACHINE under $MONO_REGISTRY_PATH. The tests get a new folder for both.
+home=$(mktemp -d)
+HOME="$home" MONO_REGISTRY_PATH="$home/registry" mono "$runner" $tests -noappdomain -xml "$result" || status=$?
+rm -rf "$home"
 python3 - "$result" <<'PY'
 import sys, xml.etree.ElementTree as ET
 runs = ET.parse(sys.argv[1]).getroot().findall('assembly')

@@ -37,6 +37,12 @@ namespace EVVOTIA.V5.Shared.Settings
 
         string WLTPPath { get; }
 
+        string V5ClientVersion { get; }
+
+        string DUVersion { get; }
+
+        string GetLicencePath();
+
         string GetDUUserPath();
 
         string GetConfigSetting(string configFile, string xpath, string attribute);
