@@ -1,0 +1,157 @@
+// Stands in for the EVVOTIA remote servers, which cannot be reached from here. Now: the licence
+// server, whose validation always refuses, and the usage statistics service; later issues add the
+// doc, statistics and alert services. It listens on http://127.0.0.1:{port}/ only.
+//
+//   mono EVVOTIA.RemoteServers.exe [port (18085)] [seconds to run at most (3600)]
+//
+// It stops when its standard input closes, on a request to /Stop, or when the time is up.
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+
+namespace EVVOTIA.RemoteServers
+{
+    /// <summary>
+    /// The HTTP stand-in:
+    /// POST /Licence/Validate answers 401 with "MessageCode=61036" and "MessageInformation={licence number}";
+    /// POST /Statistics counts what it gets and answers 200; GET /Statistics answers the count;
+    /// /Stop stops it.
+    /// </summary>
+    public class RemoteServers : IDisposable
+    {
+        public const int DefaultPort = 18085;
+        public const int LicenceRefusedCode = 61036;
+
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly ManualResetEvent _stopped = new ManualResetEvent(false);
+        private int _statistics;
+
+        public RemoteServers(int port)
+        {
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        }
+
+        public static int Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : DefaultPort;
+            int seconds = args.Length > 1 ? int.Parse(args[1]) : 3600;
+            using (var servers = new RemoteServers(port))
+            {
+                servers.Start();
+                Console.WriteLine("EVVOTIA remote servers stand-in on http://127.0.0.1:{0}/ for at most {1} s", port, seconds);
+                new Thread(() =>
+                {
+                    while (Console.In.ReadLine() != null)
+                    {
+                    }
+                    servers.Stop();
+                }) { IsBackground = true }.Start();
+                servers._stopped.WaitOne(TimeSpan.FromSeconds(seconds));
+            }
+            Console.WriteLine("EVVOTIA remote servers stand-in stopped");
+            return 0;
+        }
+
+        public void Start()
+        {
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            _stopped.Set();
+            _listener.Close();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        private void Serve()
+        {
+            while (!_stopped.WaitOne(0))
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                try
+                {
+                    Handle(context);
+                }
+                catch (Exception ex)
+                {
+                    // Mono's listener answers some requests itself (a POST without a length gets
+                    // 411) and hands them on closed; the next request is served all the same.
+                    Console.WriteLine("{0} {1}: {2}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, ex.Message);
+                }
+            }
+        }
+
+        private void Handle(HttpListenerContext context)
+        {
+            string path = context.Request.Url.AbsolutePath.TrimEnd('/');
+            string body;
+            using (var reader = new StreamReader(context.Request.InputStream))
+            {
+                body = reader.ReadToEnd();
+            }
+            Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, path, body);
+            if (path.Equals("/Licence/Validate", StringComparison.OrdinalIgnoreCase))
+            {
+                Answer(context, 401, "MessageCode=" + LicenceRefusedCode + "\nMessageInformation=" + LicenceNumber(context.Request) + "\n");
+            }
+            else if (path.Equals("/Statistics", StringComparison.OrdinalIgnoreCase))
+            {
+                _statistics += context.Request.HttpMethod == "POST" ? 1 : 0;
+                Answer(context, 200, context.Request.HttpMethod == "POST" ? "OK" : _statistics.ToString());
+            }
+            else if (path.Equals("/Stop", StringComparison.OrdinalIgnoreCase))
+            {
+                Answer(context, 200, "Stopping");
+                Stop();
+            }
+            else
+            {
+                Answer(context, 404, "Not found");
+            }
+        }
+
+        /// <summary>The licence number of the request's Basic authentication "{LicenceNo}:{LicenceCode}".</summary>
+        private static string LicenceNumber(HttpListenerRequest request)
+        {
+            string authorization = request.Headers["Authorization"] ?? string.Empty;
+            if (!authorization.StartsWith("Basic "))
+            {
+                return string.Empty;
+            }
+            try
+            {
+                return Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(':')[0];
+            }
+            catch (FormatException)
+            {
+                return string.Empty;
+            }
+        }
+
+        private static void Answer(HttpListenerContext context, int status, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "text/plain; charset=utf-8";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+    }
+}
