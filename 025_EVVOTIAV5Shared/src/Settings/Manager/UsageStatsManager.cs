@@ -18,7 +18,7 @@ namespace EVVOTIA.V5.Shared.Settings.Manager
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private const string DefaultAddress = "https://statistics.vendor.example/Statistics";
+        private const string DefaultAddress = "http://127.0.0.1:18085/Statistics";
 
         /// <summary>
         /// The statistic of an operation, with the licence number and versions the settings give

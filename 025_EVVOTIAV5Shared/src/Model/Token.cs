@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 
-namespace EVVOTIA.V5.V5Monitor.Service.Models
+namespace EVVOTIA.V5.Shared.Model
 {
     /// <summary>
     /// The JSON names follow the OAuth token response fields access_token, token_type and

@@ -1,4 +1,4 @@
-namespace EVVOTIA.V5.V5Monitor.Service.Models
+namespace EVVOTIA.V5.Shared.Model
 {
     public interface IToken
     {
