@@ -11,48 +11,12 @@ namespace EVVOTIA.V5.DataUpdate.Utility
 {
     class Program
     {
-        /// <summary>
-        /// Verb container for the parser; each verb property receives its own options object when
-        /// that verb is invoked.
-        /// </summary>
-        private sealed class Options
-        {
-            public Options()
-            {
-            }
-
-            [VerbOption("export", HelpText = "Export user data.")]
-            public ExportOptions ExportVerb { get; set; }
-
-            [VerbOption("import", HelpText = "Import user data.")]
-            public ImportOptions ImportVerb { get; set; }
-
-            [VerbOption("install", HelpText = "Install manually database.")]
-            public InstallOptions InstallVerb { get; set; }
-
-            [HelpVerbOption]
-            public string DoHelpForVerb(string verbName)
-            {
-                return HelpText.AutoBuild(this, verbName);
-            }
-
-            [HelpOption]
-            public string GetUsage()
-            {
-                // The usage text also lists parsing errors, so a failed parse shows what was
-                // wrong.
-                return HelpText.AutoBuild(this, (HelpText current) =>
-                {
-                    HelpText.DefaultParsingErrorsHandler(this, current);
-                });
-            }
-        }
-
         public enum UserDataType { Vehicle, SegmentQuery };
 
         /// <summary>
         /// serialize user data to JSON
         /// </summary>
+        [Verb("export", HelpText = "Export user data.")]
         public sealed class ExportOptions
         {
             [Option('t', "type", Required = true, HelpText = "User Data Type. Set Vehicle for UDV, SegmentQuery for Query and Segments.")]
@@ -68,6 +32,7 @@ namespace EVVOTIA.V5.DataUpdate.Utility
         /// <summary>
         /// deserialize user data from JSON
         /// </summary>
+        [Verb("import", HelpText = "Import user data.")]
         public sealed class ImportOptions
         {
             [Option('t', "type", Required = true, HelpText = "UserDataType. Set Vehicle for UDV, SegmentQuery for Query and Segment.")]
@@ -82,13 +47,14 @@ namespace EVVOTIA.V5.DataUpdate.Utility
             /// <summary>
             /// Defaults to true, so existing items are replaced unless the option is set to false.
             /// </summary>
-            [Option('o', "overwrite", DefaultValue = true, HelpText = "Overwrite existing items.")]
+            [Option('o', "overwrite", Default = true, HelpText = "Overwrite existing items.")]
             public bool Overwrite { get; set; }
         }
 
         /// <summary>
         /// Install database.
         /// </summary>
+        [Verb("install", HelpText = "Install manually database.")]
         private sealed class InstallOptions
         {
             [Option('d', "database", Required = true, HelpText = "Database code.")]
@@ -100,7 +66,7 @@ namespace EVVOTIA.V5.DataUpdate.Utility
             /// <summary>
             /// Off unless requested; when set it is passed to the install call.
             /// </summary>
-            [Option('s', "shutdown", DefaultValue = false, HelpText = "Disconnect users.")]
+            [Option('s', "shutdown", Default = false, HelpText = "Disconnect users.")]
             public bool Shutdown { get; set; }
             
             [Option('e', "explanation", HelpText = "Database description.")]
@@ -113,14 +79,13 @@ namespace EVVOTIA.V5.DataUpdate.Utility
             string invokedVerb = "";
             object invokedVerbInstance = null;
 
-            var options = new Options();
-            // Strict parsing prints help and reports invalid on unknown verbs or bad options; the
+            // Parsing prints help and reports invalid on unknown verbs or bad options; the
             // callback captures which verb ran and its bound options object.
-            var isValid = Parser.Default.ParseArgumentsStrict(args, options, (verb, subOptions) =>
+            var isValid = Parser.Default.ParseArguments<ExportOptions, ImportOptions, InstallOptions>(args).WithParsed(subOptions =>
             {
-                invokedVerb = verb;
+                invokedVerb = ((VerbAttribute)Attribute.GetCustomAttribute(subOptions.GetType(), typeof(VerbAttribute))).Name;
                 invokedVerbInstance = subOptions;
-            });
+            }).Tag == ParserResultType.Parsed;
 
             // On a parse failure (including a help request) the process exits with 1 before any
             // verb runs.
@@ -203,7 +168,7 @@ namespace EVVOTIA.V5.DataUpdate.Utility
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Failed to export user data from database {0}. {1}", options.Database, ex.ToString());
+                Console.WriteLine("Failed to import user data into database {0}. {1}", options.Database, ex.ToString());
                 return ex.HResult;
             }
         }
@@ -244,7 +209,7 @@ namespace EVVOTIA.V5.DataUpdate.Utility
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Failed to export user data from database {0}. {1}", options.Database, ex.ToString());
+                Console.WriteLine("Failed to install database {0}. {1}", options.Database, ex.ToString());
                 return ex.HResult;
             }
         }

@@ -33,9 +33,9 @@ namespace EVVOTIA.V5.DataUpdate.QuickUpdate.Installer
                 }
 
                 var databaseName = args[0];
-                // Upper-cased before the existence check and before being passed to the library,
-                // so both see the same name.
-                var fileName = args[1].ToUpper();
+                // Passed on as given: upper-casing it breaks the path on a case-sensitive file
+                // system.
+                var fileName = args[1];
                 // Only "true" or "false" in any case are accepted; other text throws.
                 var autoInstall = Convert.ToBoolean(args[2]);
 

@@ -23,7 +23,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Utilities
             NullValueHandling = NullValueHandling.Ignore
         };
 
-        /// <summary>The database an export file was made from.</summary>
+        /// <summary>The database an export file was made from, named as it is installed.</summary>
         public string Database { get; set; }
 
         public List<UserDataRecord> Vehicles { get; set; }
@@ -112,6 +112,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Utilities
         public string SubjectGroup { get; set; }
 
         /// <summary>A vehicle the user has deleted that is still to be committed.</summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool MarkedForDeletion { get; set; }
 
         public JToken Definition { get; set; }

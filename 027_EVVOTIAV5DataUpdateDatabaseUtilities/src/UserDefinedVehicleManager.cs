@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using EVVOTIA.V5.DataUpdate.Shared;
 
@@ -41,7 +42,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Utilities
         {
             new UserDataSet
             {
-                Database = databaseCode,
+                Database = Path.GetFileName(DatabaseFolder.Installed(databaseCode)),
                 Vehicles = UserDataSet.Select(UserDataSet.Load(databaseCode).Vehicles, UserDataType.Vehicles, items)
             }.Write(filename);
         }

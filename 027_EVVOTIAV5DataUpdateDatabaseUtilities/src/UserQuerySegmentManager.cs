@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using EVVOTIA.V5.DataUpdate.Shared;
 
@@ -38,7 +39,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Utilities
             var set = UserDataSet.Load(databaseCode);
             new UserDataSet
             {
-                Database = databaseCode,
+                Database = Path.GetFileName(DatabaseFolder.Installed(databaseCode)),
                 Queries = UserDataSet.Select(set.Queries, UserDataType.Queries, items),
                 Segments = UserDataSet.Select(set.Segments, UserDataType.Segments, items)
             }.Write(filename);
