@@ -47,7 +47,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Utilities
 
         public void Save(string databaseCode)
         {
-            File.WriteAllText(Path.Combine(DatabaseFolder.Installed(databaseCode), DatabaseFileName), JsonConvert.SerializeObject(this, Settings));
+            File.WriteAllText(Path.Combine(DatabaseFolder.Installed(databaseCode), DatabaseFileName), JsonConvert.SerializeObject(this, Settings) + "\n");
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Utilities
 
         public void Write(string file)
         {
-            File.WriteAllText(file, JsonConvert.SerializeObject(this, Settings));
+            File.WriteAllText(file, JsonConvert.SerializeObject(this, Settings) + "\n");
         }
 
         /// <summary>
