@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using EVVOTIA.V5.Core.Api.Interface;
-using Evvotia.V5.Core.Api.CoreWrapper;
+using Evvotia_V5_Core_Api_CoreWrapper;
 
 namespace EVVOTIA.V5.Core.Api
 {
@@ -147,10 +147,10 @@ namespace EVVOTIA.V5.Core.Api
 			var allowValues = new List<AllowValue>();
 
 			// Prices never get allow values and always return an empty list.
-			if (!_schemaElement.IsPrice)
+			if (!((SchemaElement)_schemaElement).IsPrice)
 			{
 				// Each key becomes CoreId, Id and, converted to the element's DataType, Value.
-				Dictionary<string, string> values = Evvotia.V5.Core.Api.CoreWrapper.ItemCoreWrapper.GetAllowValues(((SchemaElement)_schemaElement).CoreId, _schemaElement.Id, (int)_schemaElement.DataType, allVals);
+				Dictionary<string, string> values = Evvotia_V5_Core_Api_CoreWrapper.ItemCoreWrapper.GetAllowValues(((SchemaElement)_schemaElement).CoreId, _schemaElement.Id, (int)_schemaElement.DataType, allVals);
 
 				foreach (KeyValuePair<string, string> keyValuePair in values)
 				{
@@ -166,7 +166,7 @@ namespace EVVOTIA.V5.Core.Api
 				if (_schemaElement.SchemaType == SchemaType.TransmissionTypes)
 				{
 					// get the licensed countries and exclude transmission types that are  not supported by licensed countries
-					var licCountries = Evvotia.V5.Core.Api.CoreWrapper.SessionCoreWrapper.GetLicensedCountries();
+					var licCountries = Evvotia_V5_Core_Api_CoreWrapper.SessionCoreWrapper.GetLicensedCountries();
 					// Matching compares the converted value's string form with the licensed
 					// country entries.
 					allowValues.RemoveAll(x => !licCountries.Contains(x.Value.ToString()));

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EVVOTIA.V5.Core.Api.Interface;
 using AttributeInterface = EVVOTIA.V5.Core.Api.Interface.IAttribute;
-using CoreWrapper = Evvotia.V5.Core.Api.CoreWrapper;
+using CoreWrapper = Evvotia_V5_Core_Api_CoreWrapper;
 
 namespace EVVOTIA.V5.Core.Api
 {

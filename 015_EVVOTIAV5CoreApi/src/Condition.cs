@@ -28,7 +28,7 @@ namespace EVVOTIA.V5.Core.Api
         }
 
         private List<string> _criteria = new List<string>();
-        public IEnumerable<string> Criteria 
+        public List<string> Criteria 
         {
             get
             {

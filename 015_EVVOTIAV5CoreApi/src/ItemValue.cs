@@ -87,7 +87,7 @@ namespace EVVOTIA.V5.Core.Api
 
             // The same filtered sequence is used for the ids and for the values, so their counts
             // stay in step.
-            IEnumerable<IAttributeValue> filteredAttributes = AttributeValues.Where(x => !x.SchemaElement.IsPrice);//we need to filter this list in order to find out what to save: dups cannot be changed, so pricing is the only type of element that can be changed besides items and we only save here items and their attributes
+            IEnumerable<IAttributeValue> filteredAttributes = AttributeValues.Where(x => !((SchemaElement)x.SchemaElement).IsPrice);//we need to filter this list in order to find out what to save: dups cannot be changed, so pricing is the only type of element that can be changed besides items and we only save here items and their attributes
             foreach (AttributeValue attributeValue in filteredAttributes)
             {
                 int id = ((Attribute)attributeValue.Attribute).CoreId;//attr core id
@@ -220,7 +220,7 @@ namespace EVVOTIA.V5.Core.Api
                             {
                                 vals.Insert(insertPos, val.Value);
                                 flags.Insert(insertPos, val.EditFlag);
-                                insertPos += i + idsList.Count;
+                                insertPos += idsList.Count;
                             }
                         }
                     }

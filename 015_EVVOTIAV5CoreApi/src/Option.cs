@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Evvotia_V5_Core_Api = EVVOTIA.V5.Core.Api.Interface;
-using Evvotia_V5_Core_Api_CoreWrapper = EVVOTIA.V5.Core.Api.CoreWrapper;
 
 namespace EVVOTIA.V5.Core.Api
 {
@@ -195,7 +194,7 @@ namespace EVVOTIA.V5.Core.Api
                     {
                         // Image, Column and Width attributes are left out of the record. Every
                         // other schema type becomes an indented entry under its item.
-                        if(attribute.SchemaElement.SchemaType != Evvotia_V5_Core_Api.Schema.SchemaType.Image && attribute.SchemaElement.SchemaType != Evvotia_V5_Core_Api.Schema.SchemaType.Column && attribute.SchemaElement.SchemaType != Evvotia_V5_Core_Api.Schema.SchemaType.Width)
+                        if(attribute.SchemaElement.SchemaType != Evvotia_V5_Core_Api.SchemaType.Image && attribute.SchemaElement.SchemaType != Evvotia_V5_Core_Api.SchemaType.Column && attribute.SchemaElement.SchemaType != Evvotia_V5_Core_Api.SchemaType.Width)
                         {
                          
                             Evvotia_V5_Core_Api_CoreWrapper.CoreWrapperItem attr = new Evvotia_V5_Core_Api_CoreWrapper.CoreWrapperItem();
@@ -203,10 +202,10 @@ namespace EVVOTIA.V5.Core.Api
                             attr.dataType = (byte)attribute.Attribute.DataType;
                             attr.coreId = ((SchemaElement)((Evvotia_V5_Core_Api.IValue)attribute).SchemaElement).CoreId;
                             attr.isIndent = true;
-                            attr.abbrDesc = ((Evvotia_V5_Core_Api.IItem)attribute.Attribute).AbbreviatedDescription;
-                            attr.fullDesc = ((Evvotia_V5_Core_Api.IItem)attribute.Attribute).Description;
-                            attr.text = ((Evvotia_V5_Core_Api.IItem)attribute.Attribute).Code;
-                            item.type = Evvotia_V5_Core_Api_CoreWrapper.CoreWrapperItem.Type.Attribute;
+                            attr.abbrDesc = ((Evvotia_V5_Core_Api.IAttribute)attribute.Attribute).AbbreviatedDescription;
+                            attr.fullDesc = ((Evvotia_V5_Core_Api.IAttribute)attribute.Attribute).Description;
+                            attr.text = ((Evvotia_V5_Core_Api.IAttribute)attribute.Attribute).Code;
+                            attr.type = Evvotia_V5_Core_Api_CoreWrapper.CoreWrapperItem.Type.Attribute;
 
                             // When the slot holds no value, the entry is still added, with its
                             // value left unset.

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Evvotia_V5_Core_Api = EVVOTIA.V5.Core.Api.Interface;
-using Evvotia_V5_Core_Api_Schema = EVVOTIA.V5.Core.Api.Schema;
-using Evvotia_V5_Core_Api_CoreWrapper = EVVOTIA.V5.Core.Api.CoreWrapper;
 
 namespace EVVOTIA.V5.Core.Api
 {

@@ -1,7 +1,7 @@
 namespace EVVOTIA.V5.Core.Api
 {
     using EVVOTIA.V5.Core.Api.Interface;
-    using Evvotia.V5.Core.Api.CoreWrapper;
+    using Evvotia_V5_Core_Api_CoreWrapper;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -722,7 +722,7 @@ namespace EVVOTIA.V5.Core.Api
                         SchemaElement seUID = (SchemaElement)this.SubjectGroup.Search((int)SchemaType.UID);
                         if (seUID != null)
                         {
-                            var uidValues = Evvotia.V5.Core.Api.CoreWrapper.ItemCoreWrapper.GetItemValues(seUID.CoreId);
+                            var uidValues = Evvotia_V5_Core_Api_CoreWrapper.ItemCoreWrapper.GetItemValues(seUID.CoreId);
                             if (uidValues.Count() > 0 && uidValues[0].Value != null)
                                 uid = (int) uidValues[0].Value;
                         }          
@@ -753,7 +753,7 @@ namespace EVVOTIA.V5.Core.Api
                         SchemaElement seDD = (SchemaElement)this.SubjectGroup.Search((int)SchemaType.DataDate);
                         if (seDD != null)
                         {
-                            var ddValues = Evvotia.V5.Core.Api.CoreWrapper.ItemCoreWrapper.GetItemValues(seDD.CoreId);
+                            var ddValues = Evvotia_V5_Core_Api_CoreWrapper.ItemCoreWrapper.GetItemValues(seDD.CoreId);
                             if (ddValues.Count() > 0 && ddValues[0].Value != null)
                             {
                                 DateTime tempDate = (DateTime) ddValues[0].Value;

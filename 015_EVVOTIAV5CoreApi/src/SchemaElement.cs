@@ -1,6 +1,6 @@
 using System;
 
-using Evvotia.V5.Core.Api.CoreWrapper;
+using Evvotia_V5_Core_Api_CoreWrapper;
 using EVVOTIA.V5.Core.Api.Interface;
 
 namespace EVVOTIA.V5.Core.Api

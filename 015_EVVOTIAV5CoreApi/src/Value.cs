@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-using Evvotia.V5.Core.Api.CoreWrapper;
+using Evvotia_V5_Core_Api_CoreWrapper;
 using EVVOTIA.V5.Core.Api.Interface;
 
-using ItemCoreWrapper = Evvotia.V5.Core.Api.CoreWrapper.ItemCoreWrapper;
+using ItemCoreWrapper = Evvotia_V5_Core_Api_CoreWrapper.ItemCoreWrapper;
 
 namespace EVVOTIA.V5.Core.Api
 {
@@ -481,7 +481,7 @@ namespace EVVOTIA.V5.Core.Api
 				_values.RemoveAt(index);
 
 				// Only do tracking if this is not a price
-				if (this.SchemaElement.IsPrice == false)
+				if (((SchemaElement)this.SchemaElement).IsPrice == false)
 				{
 					// Count has to come after removing the item on purpose! (+1 because the counter is 1 based)
 					_deletedValues.Add(index + 1);

@@ -313,6 +313,7 @@ namespace EVVOTIA.V5.Core.Api
             ItemValue itm = new ItemValue(item as Item, teeItems);
             // The item is marked as Factory, and the option starts as Buildable with no
             // relationships.
+            itm.AddValue(null);
             itm.SetValue(OptionType.Factory);
             Option xOpt = new Option(new List<ItemValue> { itm }, null);
             xOpt.BuildState = OptionBuildState.Buildable;
@@ -324,9 +325,9 @@ namespace EVVOTIA.V5.Core.Api
 
             var lstPrice = new List<IPrice>();
             // Cash, fuel economy, fuel quantity and length attributes do not become values of the
-            // option; each becomes a zero price of its own type. The same list is used for both
+            // option; each becomes a zero price, typed by its position. The same list is used for both
             // AllPrices and Prices.
-            priceTypes.ForEach(x => lstPrice.Add(new Price(0f, x)));
+            priceTypes.ForEach(x => lstPrice.Add(new Price(0f, lstPrice.Count)));
 
             xOpt.AllPrices = lstPrice;
             xOpt.Prices = lstPrice;
