@@ -111,7 +111,7 @@ namespace TalriVo
                             vehicles.RemoveAt(preIndex);
                             vehicles.Insert(0, value);
                             //Update Vehicle Selection
-                            originalVehicleCondition.Value.Criteria = vehicles.AsEnumerable();
+                            originalVehicleCondition.Value.Criteria = vehicles;
                         }
                     }
                 }

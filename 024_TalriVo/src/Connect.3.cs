@@ -756,8 +756,7 @@ namespace TalriVo
                     return;
 
                 // Enable Incentives and Options only for UDV with selected option
-                var uniqueDataView = WorkbookContext.Database.UniqueDataViews.FirstOrDefault(u => u.Option == openMode);
-                if (uniqueDataView != null && uniqueDataView.Option.HasFlag(UniqueDataViews.Option))
+                if (openMode == OpenMode.OptionFitting)
                 {
                     // Unlike the option viewer, the method carries on after offering the rerun.
                     // The vehicle is read from the current context whatever the user answers.

@@ -348,7 +348,7 @@ namespace EVVOTIA.V5.Core.UI.UDV
             if (_itemValue != null)
             {
                 _schemas = new ObservableCollection<SchemaElementViewModel>(
-                    _itemValue.AttributeValues.Where(attributeVal => !attributeVal.Attribute.IsPrice)
+                    _itemValue.AttributeValues.Where(attributeVal => !attributeVal.Attribute.IsPrice())
                         .Select(attributeVal => SchemaElementViewModel.Get(AddMode, attributeVal.Attribute, attributeVal)));
             }
         }
