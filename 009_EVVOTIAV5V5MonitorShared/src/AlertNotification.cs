@@ -23,8 +23,8 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             // Parameters are copied into a new list so later changes to the source collection are
             // not seen here.
             Parameters = notification.Parameters == null ? null : notification.Parameters.ToList();
-            Type = notification.Type.ToString();
-            Source = notification.Sender.ToString();
+            Type = notification.Type.Name();
+            Source = notification.Sender.Name();
             Sent = notification.Sent.ToUniversalTime();
             ProductVersion = string.IsNullOrEmpty(notification.Version)
                 ? new Version("0.0.0.0")

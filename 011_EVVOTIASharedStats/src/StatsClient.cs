@@ -20,6 +20,7 @@ namespace EVVOTIA.Shared.Stats
             // The licence number is read once here and reused for every statistic sent; if the
             // setting is absent it defaults to 0.
             LicenceNumber = settings.Query(SourceSettings.User, "Licence Control", "LicenceNo", 0);
+            Client.SettingProvider = settings;
         }
 
         public bool AddStatsVBA(string key)

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using EVVOTIA.V5.V5Monitor.Service.Models;
+using EVVOTIA.V5.Shared.Model;
 using log4net;
 using Newtonsoft.Json;
 

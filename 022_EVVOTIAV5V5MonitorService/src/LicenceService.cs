@@ -415,7 +415,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         }
                     }
                 }
-                return true;
+                return false;
             }
             catch (Exception ex)
             {

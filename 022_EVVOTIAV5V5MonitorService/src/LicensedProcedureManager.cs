@@ -1,4 +1,3 @@
-using EVVOTIA.V5.Shared.Configuration.License;
 using EVVOTIA.V5.Shared.Configuration.System.Procedure;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.V5Monitor.Shared;

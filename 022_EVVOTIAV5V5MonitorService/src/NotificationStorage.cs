@@ -271,9 +271,9 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         $@"INSERT INTO MESSAGES(ID,TYPE,SENT,SENDER,USER,COMPUTER,MESSAGEID,JATODATABASE,HIDDEN,RELAYED,LICENCE,VERSION,BUILD,PARAMETERS) VALUES(:ID,:TYPE,:SENT,:SENDER,:USER,:COMPUTER,:MESSAGEID,:JATODATABASE,:HIDDEN,:RELAYED,:LICENCE,:VERSION,:BUILD,:PARAMETERS)";
 
                     cmd.Parameters.Add(":ID", DbType.Int32).Value = message.ID;
-                    cmd.Parameters.Add(":TYPE", DbType.String).Value = message.Type.ToString();
+                    cmd.Parameters.Add(":TYPE", DbType.String).Value = message.Type.Name();
                     cmd.Parameters.Add(":SENT", DbType.Int32).Value = ToUnixTime(message.Sent.ToUniversalTime());
-                    cmd.Parameters.Add(":SENDER", DbType.String).Value = message.Sender;
+                    cmd.Parameters.Add(":SENDER", DbType.String).Value = message.Sender.Name();
                     cmd.Parameters.Add(":USER", DbType.String).Value = message.User;
                     cmd.Parameters.Add(":COMPUTER", DbType.String).Value = message.Computer;
                     cmd.Parameters.Add(":MESSAGEID", DbType.Int32).Value = message.MessageId;

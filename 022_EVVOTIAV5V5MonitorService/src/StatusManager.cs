@@ -49,7 +49,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 XDocument xDoc = null;
                 // A plain ImportantNotifications.xml takes precedence over the encrypted .xmlenc
                 // file in the same folder.
-                if (!File.Exists(rootFolder + "\\ImportantNotifications.xml"))
+                if (!File.Exists(Path.Combine(rootFolder, "ImportantNotifications.xml")))
                 {
                     xDoc = XmlDecryptor.DecryptXML(Path.Combine(rootFolder, "ImportantNotifications.xmlenc"));
                 }

@@ -17,12 +17,9 @@ using EVVOTIA.V5.V5Monitor.Shared;
 using EVVOTIA.V5.V5Monitor.Service.Configuration;
 using EVVOTIA.V5.V5Monitor.Shared.Helper;
 using log4net;
-using EVVOTIA.V5.V5Monitor.HttpClientHelper.Client;
 using Newtonsoft.Json.Linq;
-using EVVOTIA.V5.V5Monitor.Shared.Registry;
 using EVVOTIA.V5.V5Monitor.Service.Services;
 using System.Net.Http;
-using EVVOTIA.V5.V5Monitor.Service.Helpers;
 using EVVOTIA.V5.V5Monitor.Shared.Service;
 using EVVOTIA.V5.Shared.Model.Proxy;
 
@@ -114,7 +111,9 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 // When the configured path is invalid, NotificationsPath is empty and Path.Combine
                 // yields the bare file name. The database then opens relative to the process
                 // working directory.
-                return string.Format(@"Data Source={0}", Path.Combine(NotificationsPath, "Notifications.db"));
+                // Enlist=False: under Mono a failed WCF client call leaves an ambient transaction on the
+                // thread, and a connection enlisted in it would keep its lock, locking the database.
+                return string.Format(@"Data Source={0};Enlist=False", Path.Combine(NotificationsPath, "Notifications.db"));
             }
         }
 
@@ -126,7 +125,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
         {
             get
             {
-                return string.Format(@"Data Source={0}", Path.Combine(UsageStatsPath, "Notifications.db"));
+                return string.Format(@"Data Source={0};Enlist=False", Path.Combine(UsageStatsPath, "Notifications.db"));
             }
         }
 
@@ -556,8 +555,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
             WriteEntryToEventLog("Starting V5 Monitor Service");
             Log.Info("Starting V5 Monitor service...");
 
-            // Set the request time for service to start. Default is 30 sec.
-            RequestAdditionalTime(20000);
+            // Set the request time for service to start. Default is 30 sec. (Mono's mono-service has no such time, nor the call.)
+            if (Type.GetType("Mono.Runtime") == null) RequestAdditionalTime(20000);
 
             Log.InfoFormat("Initialising Notifications DB Storage...");
             // Storage is initialised before LoadConfiguration, which reads the consent and
@@ -762,7 +761,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
         {
             // Logs only whether a code was supplied, never the code itself.
             Log.Error($"V5MonitorService:OnLicenceCodeSent:licenceCode provided - {!string.IsNullOrEmpty(licenceCode)}");
-            if (string.IsNullOrEmpty(licenceCode))
+            if (!string.IsNullOrEmpty(licenceCode))
             {
                 _wcfService.SendLicenceCode(licence, licenceCode);
             }
@@ -1060,6 +1059,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 // rule does not trigger immediately.
                 settings.LastValidation = validateTime > DateTime.UtcNow ? validateTime.AddDays(-1).ToLocalTime() : validateTime.ToLocalTime();
             }
+            // Clients never send LastValidation (it is no DataMember), so otherwise the service's own stays.
+            else settings.LastValidation = _settings.LastValidation;
 
             lock (lockerSettings)
             {

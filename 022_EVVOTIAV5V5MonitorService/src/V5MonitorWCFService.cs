@@ -3,25 +3,21 @@ using System.Linq;
 using System.ServiceModel;
 using System.Reflection;
 using log4net;
-using EVVOTIA.V5.V5Monitor.Service.EVVOTIACloudAPIController;
 using EVVOTIA.V5.V5Monitor.Service.Services;
 using System.Threading;
 using System.IO;
 using DocService;
 using EVVOTIA.V5.V5Monitor.Shared.Service;
 using EVVOTIA.V5.V5Monitor.Shared;
-using EVVOTIA.V5.V5Monitor.Service.NotificationAPICalls;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Configuration;
-using EVVOTIA.V5.V5Monitor.Shared.Service.DataModel;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Shared.Configuration.System.Procedure;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Settings.Manager;
 using EVVOTIA.V5.Shared.Settings.Model;
 using System.Text.RegularExpressions;
-using EVVOTIA.V5.V5Monitor.Shared.Settings.Model;
 using EVVOTIA.V5.Shared.Model;
 using System.Net;
 using System.Net.Sockets;
@@ -112,13 +108,16 @@ namespace EVVOTIA.V5.V5Monitor.Service
             {
                 if (ctrlServiceHost != null) { ctrlServiceHost.Close(); }
 
-                var address = String.Format("net.tcp://localhost:{0}/V5MonitorService/", V5Settings.ListenV5MonitorServicePort);
+                // The addresses are the clients' exactly (no trailing "/"), and all endpoints share one
+                // binding and one listen address: under Mono net.tcp answers only an exact address,
+                // and a second listener on the port fails.
+                var address = String.Format("net.tcp://localhost:{0}/V5MonitorService", V5Settings.ListenV5MonitorServicePort);
 
-                var address2 = String.Format("net.tcp://localhost:{0}/V5StatsService/", V5Settings.ListenV5MonitorServicePort);
+                var address2 = String.Format("net.tcp://localhost:{0}/V5StatsService", V5Settings.ListenV5MonitorServicePort);
                 ctrlServiceHost = new ServiceHost(this, new Uri[] { new Uri(address) });
-                ctrlServiceHost.AddServiceEndpoint(typeof(IV5MonitorService), new NetTcpBinding(SecurityMode.None), address);
-                ctrlServiceHost.AddServiceEndpoint(typeof(IV5StatsService), new NetTcpBinding(SecurityMode.None)
-                { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = 2147483647 }, address2);
+                var binding = new NetTcpBinding(SecurityMode.None) { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = 2147483647 };
+                ctrlServiceHost.AddServiceEndpoint(typeof(IV5MonitorService), binding, address);
+                ctrlServiceHost.AddServiceEndpoint(typeof(IV5StatsService), binding, address2, new Uri(address));
 
                 var myTcpTransportBindingElement = new System.ServiceModel.Channels.TcpTransportBindingElement();
 
@@ -136,8 +135,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 }
                 ctrlServiceHost.AddServiceEndpoint(
                     typeof(System.ServiceModel.Description.IMetadataExchange),
-                    customBinding,
-                    "MEX");
+                    binding,
+                    address + "/MEX", new Uri(address));
 
                 ctrlServiceHost.Open();
                 Log.Info("V5 Monitor WCF service successfully started " + address);
@@ -711,7 +710,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
         /// </summary>
         public List<Tuple<string, DateTime?,DateTime?>> GetLicensedProcedures()
         {
-            return ProcedureManager.LicensedProcedures.Where(l => l.Licensed == true && l.procFlags > 0).ToList().Select(l => new { Id = l.Id, startDate =  l.startDate, expiryDate = l.expiryDate}).AsEnumerable().Select(t => new Tuple<string, DateTime?, DateTime?>(t.Id, t.startDate,t.expiryDate)).ToList();
+            return (ProcedureManager.LicensedProcedures ?? Enumerable.Empty<Procedure>()).Where(l => l.Licensed == true && l.procFlags > 0).ToList().Select(l => new { Id = l.Id, startDate =  l.startDate, expiryDate = l.expiryDate}).AsEnumerable().Select(t => new Tuple<string, DateTime?, DateTime?>(t.Id, t.startDate,t.expiryDate)).ToList();
         }
         
         public bool AddStats(int licenceNo, string key)
@@ -725,7 +724,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     Log.Error("Failed to add UsageStatistics. The UsageStatistics storage is not initialised.");
                     return false;
                 }
-                _usageStatisticsStorage.AddUsageStatistics(licenceNo, key);
+                _usageStatisticsStorage.AddUsageStatistics(licenceNo, key, null);
                 return true;
             }
             catch (Exception e)
@@ -966,7 +965,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
             List<string> patchesUpdated = string.IsNullOrEmpty(v5UpdatesInstalled) ? null : new List<string>(patchesNotInstalled);
             if (patchesNotInstalled != null && patchesNotInstalled.Any())
             {
-                string logsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "EVVOTIA\\LOGS");
+                string logsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "EVVOTIA", "LOGS");
                 DirectoryInfo dirInfo = new DirectoryInfo(logsDir);
                 if (dirInfo.Exists)
                 {

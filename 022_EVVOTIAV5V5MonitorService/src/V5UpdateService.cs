@@ -168,7 +168,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                                 {
                                     PatchFileInfo patchInfo = new PatchFileInfo();
                                     patchInfo.patchFileName = entry.FullName;
-                                    patchInfo.patchZipFileName = zipFilePath.Remove(0, zipFilePath.LastIndexOf(@"\") + 1);
+                                    patchInfo.patchZipFileName = Path.GetFileName(zipFilePath);
                                     PatchFileInfoList.Add(patchInfo);
                                 }
                             }
@@ -225,7 +225,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     if (PatchFileInfoList.Any())
                     {
                         //create log file 
-                        var logFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"EVVOTIA\LOGS");
+                        var logFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "EVVOTIA", "LOGS");
                         if (!Directory.Exists(logFolderPath))
                         {
                             Directory.CreateDirectory(logFolderPath);
@@ -495,7 +495,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
             Log.InfoFormat("V5UpdateManager::GetV5UpdatesByInstallationType started.");
             IEnumerable<V5UpdateInfo> v5ApplicableUpdates = IsV5x64.HasValue ?
                 v5Updates.Where(f => f.V5Client == V5ClientExists && f.x64 == IsV5x64.Value) : v5Updates.Where(f => f.V5Client == V5ClientExists).ToList();
-            List<V5UpdateInfo> duApplicableUpdates = v5Updates.Where(f => f.DUClient == DUExists || f.DUService == DUExists).ToList();
+            List<V5UpdateInfo> duApplicableUpdates = v5Updates.Where(f => DUExists && (f.DUClient || f.DUService)).Except(v5ApplicableUpdates).ToList();
             List<V5UpdateInfo> applicableUpdates = new List<V5UpdateInfo>();
             applicableUpdates.AddRange(v5ApplicableUpdates);
             applicableUpdates.AddRange(duApplicableUpdates);

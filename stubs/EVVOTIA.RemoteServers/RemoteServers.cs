@@ -1,12 +1,15 @@
-// Stands in for the EVVOTIA remote servers, which cannot be reached from here. Now: the licence
-// server, whose validation always refuses, and the usage statistics service; later issues add the
-// doc, statistics and alert services. It listens on http://127.0.0.1:{port}/ only.
+// Stands in for the EVVOTIA remote servers, which cannot be reached from here: the licence server,
+// whose validation always refuses, the usage statistics service, and the servers of the V5 Monitor
+// service (doc service, access token, statistics and alerts APIs), which refuse every licence. It
+// listens on http://127.0.0.1:{port}/ only.
 //
 //   mono EVVOTIA.RemoteServers.exe [port (18085)] [seconds to run at most (3600)]
 //
 // It stops when its standard input closes, on a request to /Stop, or when the time is up.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -18,6 +21,13 @@ namespace EVVOTIA.RemoteServers
     /// POST /Licence/Validate answers 401 with "MessageCode=61036" and "MessageInformation={licence number}";
     /// POST /Statistics counts what it gets and answers 200; GET /Statistics answers the count;
     /// /Stop stops it.
+    /// The V5 Monitor's servers check the Basic credentials "{LicenceNo}:{LicenceCode}" and refuse the
+    /// licence, 401 with "MessageCode=61036" and "MessageInformation={licence number}" (without
+    /// credentials: 401 asking for them): the doc service (/DocService/...), the access token of the
+    /// statistics and alerts APIs (GET /Licence/Token) and the licence check (/Licence/LimitedCheck).
+    /// As no token is ever given, the statistics API (POST /UsageStatistics) and the alerts API
+    /// (POST /Alerts/notifications, /Alerts/group/notifications) refuse every request, 401.
+    /// Requests lists what was asked, "{method} {path} {licence number}".
     /// </summary>
     public class RemoteServers : IDisposable
     {
@@ -27,6 +37,7 @@ namespace EVVOTIA.RemoteServers
         private readonly HttpListener _listener = new HttpListener();
         private readonly ManualResetEvent _stopped = new ManualResetEvent(false);
         private int _statistics;
+        private readonly List<string> _requests = new List<string>();
 
         public RemoteServers(int port)
         {
@@ -52,6 +63,18 @@ namespace EVVOTIA.RemoteServers
             }
             Console.WriteLine("EVVOTIA remote servers stand-in stopped");
             return 0;
+        }
+
+        /// <summary>The requests received so far, "{method} {path} {licence number of the Basic credentials}".</summary>
+        public string[] Requests
+        {
+            get
+            {
+                lock (_requests)
+                {
+                    return _requests.ToArray();
+                }
+            }
         }
 
         public void Start()
@@ -106,6 +129,10 @@ namespace EVVOTIA.RemoteServers
                 body = reader.ReadToEnd();
             }
             Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, path, body);
+            lock (_requests)
+            {
+                _requests.Add(context.Request.HttpMethod + " " + path + " " + LicenceNumber(context.Request));
+            }
             if (path.Equals("/Licence/Validate", StringComparison.OrdinalIgnoreCase))
             {
                 Answer(context, 401, "MessageCode=" + LicenceRefusedCode + "\nMessageInformation=" + LicenceNumber(context.Request) + "\n");
@@ -114,6 +141,20 @@ namespace EVVOTIA.RemoteServers
             {
                 _statistics += context.Request.HttpMethod == "POST" ? 1 : 0;
                 Answer(context, 200, context.Request.HttpMethod == "POST" ? "OK" : _statistics.ToString());
+            }
+            else if (path.StartsWith("/DocService/", StringComparison.OrdinalIgnoreCase)
+                || path.Equals("/Licence/Token", StringComparison.OrdinalIgnoreCase)
+                || path.Equals("/Licence/LimitedCheck", StringComparison.OrdinalIgnoreCase))
+            {
+                string licence = LicenceNumber(context.Request);
+                Answer(context, 401, licence.Length > 0 && licence.All(char.IsDigit)
+                    ? "MessageCode=" + LicenceRefusedCode + "\nMessageInformation=" + licence + "\n"
+                    : "Basic credentials {licence number}:{licence code} required");
+            }
+            else if (path.Equals("/UsageStatistics", StringComparison.OrdinalIgnoreCase)
+                || path.StartsWith("/Alerts/", StringComparison.OrdinalIgnoreCase))
+            {
+                Answer(context, 401, "Bearer token required");
             }
             else if (path.Equals("/Stop", StringComparison.OrdinalIgnoreCase))
             {

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using EVVOTIA.V5.Shared.Model;
 
 namespace EVVOTIA.V5.V5Monitor.Service.Models
 {

@@ -20,6 +20,8 @@ namespace EVVOTIA.V5.V5Monitor.Service.Services
         internal static string GetUsername()
         {
             string username = string.Empty;
+            // Mono has no WMI: no explorer.exe is found, so no user is logged in.
+            if (Type.GetType("Mono.Runtime") != null) return username;
             SelectQuery query = new SelectQuery("Select * from Win32_Process");
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
             {
@@ -48,6 +50,7 @@ namespace EVVOTIA.V5.V5Monitor.Service.Services
             bool v5ProcessesAreRunning = false;
             string loggedInProcessId = string.Empty;
             IDictionary<string, string> excelProcesses = new Dictionary<string, string>();
+            if (Type.GetType("Mono.Runtime") != null) return v5ProcessesAreRunning; // no WMI, no explorer.exe
 
             SelectQuery query = new SelectQuery("Select * from Win32_Process");
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
