@@ -45,6 +45,8 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         /// </summary>
         public static IJATOSettingsProvider SettingProvider;
 
+        private static readonly TimeSpan LongestTimeout = TimeSpan.FromMilliseconds(Int32.MaxValue);
+
         /// <summary>
         /// Returns the service's own IsAlive answer; any connection or channel failure yields false
         /// with the reason in Lasterror.
@@ -77,9 +79,10 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         {
             try
             {
-                // Unlimited timeouts and a maximum message size let a large notice list arrive in
-                // full, but a stalled server can block this call indefinitely.
-                var binding = new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue, MaxReceivedMessageSize = Int32.MaxValue };
+                // The longest timeouts a socket takes (about 24 days; Mono refuses TimeSpan.MaxValue)
+                // and a maximum message size let a large notice list arrive in full, but a stalled
+                // server can block this call that long.
+                var binding = new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = LongestTimeout, SendTimeout = LongestTimeout, MaxReceivedMessageSize = Int32.MaxValue };
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port));
                 var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
                 factory.Open();
@@ -103,7 +106,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         {
             try
             {
-                var binding = new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue, MaxReceivedMessageSize = Int32.MaxValue };
+                var binding = new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = LongestTimeout, SendTimeout = LongestTimeout, MaxReceivedMessageSize = Int32.MaxValue };
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port));
                 var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
                 factory.Open();

@@ -399,6 +399,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     {
                         subscribers.Remove(callback);
                     }
+                    // Under Mono each call has a new callback channel, which is no key: drop this session's.
+                    subscribers = subscribers.Where(s => ((IContextChannel)s.Key).SessionId != OperationContext.Current.SessionId).ToDictionary(s => s.Key, s => s.Value);
                     return true;
                 }
             }

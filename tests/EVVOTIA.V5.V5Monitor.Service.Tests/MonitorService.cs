@@ -1,0 +1,154 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using EVVOTIA.V5.V5Monitor.Shared;
+using Microsoft.Win32;
+using Xunit;
+
+namespace EVVOTIA.V5.V5Monitor.Service.Tests
+{
+    [CollectionDefinition("V5 Monitor service")]
+    public class MonitorCollection : ICollectionFixture<MonitorService>
+    {
+    }
+
+    /// <summary>
+    /// The V5 Monitor service started as the README starts it (mono-service, the build's own
+    /// configuration, %ALLUSERSPROFILE% at a new folder), on a V5 client "installed" in a new folder
+    /// (HKLM\SOFTWARE\EVVOTIA\V5 V5ClientPath, whose evvotia.ini gives the build and the monitor's
+    /// free ports), with the remote servers stand-in on http://127.0.0.1:80, where the
+    /// configuration points.
+    /// </summary>
+    public sealed class MonitorService : IDisposable
+    {
+        private static readonly string Build = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MonitorService).Assembly.Location),
+            "..", "..", "..", "..", "..", "022_EVVOTIAV5V5MonitorService", "bin", "Debug", "net48"));
+
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "evvotia-monitor-" + Guid.NewGuid().ToString("N"));
+        private Process _process;
+
+        public MonitorService()
+        {
+            string v5 = Path.Combine(_root, "V5");
+            Directory.CreateDirectory(v5);
+            File.WriteAllText(Path.Combine(v5, "evvotia.ini"), "[Configuration]\nBuild=5.2.1.0\n[V5Monitor]\nListenV5MonitorServicePort=" + Port
+                + "\nListenNotificationPort=" + ListenerPort + "\n");
+            using (RegistryKey install = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\EVVOTIA\V5"))
+            {
+                install.SetValue("V5ClientPath", v5);
+            }
+            Directory.CreateDirectory(ServiceFolder);
+            foreach (string file in Directory.GetFiles(Build))
+            {
+                File.Copy(file, Path.Combine(ServiceFolder, Path.GetFileName(file)));
+            }
+            Servers = StartServers();
+            Start();
+        }
+
+        public int Port { get; } = FreePort();
+
+        public int ListenerPort { get; } = FreePort();
+
+        public string ServiceFolder => Path.Combine(_root, "service");
+
+        public RemoteServers.RemoteServers Servers { get; }
+
+        /// <summary>A channel to the service's contract that needs no callback.</summary>
+        public IV5MonitorServiceBase Monitor()
+        {
+            return new ChannelFactory<IV5MonitorServiceBase>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://127.0.0.1:" + Port + "/V5MonitorService")).CreateChannel();
+        }
+
+        /// <summary>
+        /// Stops the service and starts it again with the settings it was built with, so that its
+        /// scheduler runs the daily tasks at once, as on a first start.
+        /// </summary>
+        public void Restart()
+        {
+            Stop();
+            Start();
+        }
+
+        /// <summary>Waits until the stand-in has had the request ("{method} {path} {licence number}").</summary>
+        public bool Requested(string request)
+        {
+            for (int i = 0; i < 100 && !Servers.Requests.Contains(request); i++)
+            {
+                Thread.Sleep(200);
+            }
+            return Servers.Requests.Contains(request);
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            Servers.Dispose();
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\EVVOTIA\V5", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\EVVOTIA\V5 Shared", false);
+            Directory.Delete(_root, true);
+        }
+
+        private void Start()
+        {
+            // The settings as the project gives them: the build's copy is the one a started service rewrites.
+            File.Copy(Path.Combine(Build, "..", "..", "..", "V5MonitorSettings.config"), Path.Combine(ServiceFolder, "V5MonitorSettings.config"), true);
+            var start = new ProcessStartInfo("/bin/sh", "-c \"exec mono-service --no-daemon -l:service.lock -d:. EVVOTIA.V5.V5Monitor.Service.exe >> service.out 2>&1\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = ServiceFolder
+            };
+            start.EnvironmentVariables["ALLUSERSPROFILE"] = Path.Combine(_root, "data");
+            _process = Process.Start(start);
+            for (int i = 0; i < 150 && !Client.TestV5MonitorConnection("127.0.0.1", Port); i++)
+            {
+                Thread.Sleep(200);
+            }
+        }
+
+        private void Stop()
+        {
+            if (_process != null && !_process.HasExited)
+            {
+                Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
+                if (!_process.WaitForExit(30000))
+                {
+                    _process.Kill();
+                }
+            }
+            File.Delete(Path.Combine(ServiceFolder, "service.lock"));
+        }
+
+        /// <summary>Port 80 may be held a while by another run of these tests.</summary>
+        private static RemoteServers.RemoteServers StartServers()
+        {
+            for (int i = 0; ; i++)
+            {
+                var servers = new RemoteServers.RemoteServers(80);
+                try
+                {
+                    servers.Start();
+                    return servers;
+                }
+                catch (Exception) when (i < 90)
+                {
+                    Thread.Sleep(2000);
+                }
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
