@@ -1,7 +1,7 @@
 using EVVOTIA.V5.DataUpdate.Service.Server;
 using log4net;
 using log4net.Config;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 using Topshelf;
 using Topshelf.Common.Logging;
@@ -13,6 +13,8 @@ namespace EVVOTIA.V5.DataUpdate.Service
     {
         static void Main(string[] args)
         {
+            // Logging is configured from the <log4net> section of the service's .config.
+            XmlConfigurator.Configure();
             HostFactory.Run(x =>
              {
                  IUnityContainer container = null;

@@ -3,15 +3,11 @@ using EVVOTIA.V5.DataUpdate.Shared;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Controller;
 using EVVOTIA.V5.DataUpdate.Service.Database;
-using EVVOTIA.V5.DataUpdate.Service.Database.Utilities.Extensions;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
-using EVVOTIA.V5.Shared.Helpers;
 using EVVOTIA.V5.Shared.Model;
-using EVVOTIA.V5.Shared.Model.Config;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Settings.Manager;
 using EVVOTIA.V5.Shared.Settings.Model;
-using EVVOTIA.V5.Shared.Settings.Source;
 using EVVOTIA.V5.Shared.Licencing.Settings;
 using EVVOTIA.V5.V5Monitor.Shared;
 using log4net;
@@ -72,7 +68,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
             Throw.IfNull(licenceManager, "licenceManager");
             Throw.IfNull(serviceJobController, "serviceJobController");
             Throw.IfNull(databaseJobController, "databaseJobController");
-            Throw.IfNull(databaseJobController, "databaseManager");
+            Throw.IfNull(databaseManager, "databaseManager");
             _wcfInstanceProvider = wcfInstanceProvider;
             _configManager = configManager;
             _licenceManager = licenceManager;
@@ -397,7 +393,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
                 if (_serviceJobController.Status.State != ServiceState.ServiceStopped)
                 {
                     _log.Info("System configuration has been updated attempting restart");
-                    _serviceJobController.Stop();
+                    _serviceJobController.Stop(false);
                     _serviceJobController.Start();
                 }
             }
@@ -503,7 +499,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
                     var cutOffDate = _databaseManager.GetCutOffDate(databaseInfo.Code);
                     if (cutOffDate != null)
                     {
-                        var installedUpdates = _databaseManager.GetUpdates(databaseInfo.Code).ToList();
+                        var installedUpdates = _databaseManager.GetUpdates(databaseInfo.Code, InstallType.Manual | InstallType.Automatic).ToList();
                         // Find all updates newer than cut off date
                         // and which are for the database
                         return _serviceJobController.Updates.
@@ -548,7 +544,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
             _log.Debug("StopService called");
             _fromService = false;
             _databaseJobController.Stop();
-            _serviceJobController.Stop();
+            _serviceJobController.Stop(false);
             UpdateEnableServiceConfiguration(false);
         }
 
@@ -1270,7 +1266,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
                         {
                             _log.Info("Licence has been updated attempting restart");
                             _serviceJobController.SkipStatusChange = true;
-                            _serviceJobController.Stop();
+                            _serviceJobController.Stop(false);
                             _serviceJobController.Start();
                             _serviceJobController.SkipStatusChange = false;
                         }

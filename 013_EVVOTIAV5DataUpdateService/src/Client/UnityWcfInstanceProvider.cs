@@ -2,7 +2,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
 {
     using System.ServiceModel;
     using Unity.Wcf;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Service.Helpers;
    
     /// <summary>

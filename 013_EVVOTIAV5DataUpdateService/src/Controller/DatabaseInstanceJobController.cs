@@ -124,7 +124,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                                                    StoreDurably().
                                                    Build();
             fileDownloadJobDetail.JobDataMap["Overwrite.Files"] = true;
-            this._scheduler.AddJob(fileDownloadJobDetail, replace: true);
+            this._scheduler.AddJob(fileDownloadJobDetail, replace: true).GetAwaiter().GetResult();
 
             this._downloadStatusJobKey = new JobKey("Database Download Status", this._userDatabaseConfig.Id);
             var downloadStatusJobDetail = JobBuilder.Create<DatabaseDownloadStatusJob>().
@@ -132,7 +132,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                                                      StoreDurably().
                                                      Build();
             DatabaseDownloadStatusJob.InitialiseJob(downloadStatusJobDetail, this._userDatabaseConfig, this._fileDownloadJobKey, database);
-            this._scheduler.AddJob(downloadStatusJobDetail, replace: true);
+            this._scheduler.AddJob(downloadStatusJobDetail, replace: true).GetAwaiter().GetResult();
 
             this._installStatusJobKey = new JobKey("Database Install Status", this._userDatabaseConfig.Id);
             var installStatusJobDetail = JobBuilder.Create<DatabaseInstallStatusJob>().
@@ -146,7 +146,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                                                    this._installUpdateJobKey,
                                                    this._premarkDatabaseJobKey,
                                                    database);
-            this._scheduler.AddJob(installStatusJobDetail, replace: true);
+            this._scheduler.AddJob(installStatusJobDetail, replace: true).GetAwaiter().GetResult();
 
             this._updateInstallStatusJobKey = new JobKey("Database Update Install Status", this._userDatabaseConfig.Id);
             var updateInstallStatusJobDetail = JobBuilder.Create<DatabaseUpdateInstallStatusJob>().
@@ -154,7 +154,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                                                           StoreDurably().
                                                           Build();
             DatabaseUpdateInstallStatusJob.InitialiseJob(updateInstallStatusJobDetail, this._userDatabaseConfig, this._fileDownloadJobKey, this._installUpdateJobKey, database);
-            this._scheduler.AddJob(updateInstallStatusJobDetail, replace: true);
+            this._scheduler.AddJob(updateInstallStatusJobDetail, replace: true).GetAwaiter().GetResult();
 
             this._downloadJobListener = new DatabaseJobListener(this._downloadStatusJobKey, jobRetryStrategy);
             this._downloadJobListener.StatusUpdate += InvokeStatusUpdateEvent;
@@ -227,7 +227,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             // leaving it as Complete.
             if (GetStatus(this._downloadStatusJobKey).State == DatabaseUpdateState.Complete)
             {
-                BaseDatabaseStatusJob.ResetStatus(this._scheduler.GetJobDetail(this._downloadStatusJobKey), DatabaseUpdateState.Started, wasStopped: true, failed: true);
+                BaseDatabaseStatusJob.ResetStatus(this._scheduler.GetJobDetail(this._downloadStatusJobKey).GetAwaiter().GetResult(), DatabaseUpdateState.Started, clearError: true, clearUpdate: true);
                 InvokeStatusUpdateEvent();
             }
 
@@ -264,7 +264,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
 
             if(GetStatus(this._installStatusJobKey).State == DatabaseUpdateState.Complete)
             {
-                BaseDatabaseStatusJob.ResetStatus(this._scheduler.GetJobDetail(this._installStatusJobKey), DatabaseUpdateState.Started, wasStopped: true, failed: true);
+                BaseDatabaseStatusJob.ResetStatus(this._scheduler.GetJobDetail(this._installStatusJobKey).GetAwaiter().GetResult(), DatabaseUpdateState.Started, clearError: true, clearUpdate: true);
                 InvokeStatusUpdateEvent();
             }
 
@@ -306,9 +306,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
         private void InvokeStoppedEvent(JobKey statusJobKey)
         {
             if(GetStatus(statusJobKey).State == DatabaseUpdateState.Started ||
-               this._scheduler.IsTriggerQueued(BaseDatabaseStatusJob.GetCurrentTrigger(this._scheduler.GetJobDetail(statusJobKey))))
+               this._scheduler.IsTriggerQueued(BaseDatabaseStatusJob.GetCurrentTrigger(this._scheduler.GetJobDetail(statusJobKey).GetAwaiter().GetResult())))
             {
-                BaseDatabaseStatusJob.ResetStatus(this._scheduler.GetJobDetail(statusJobKey), DatabaseUpdateState.Complete, wasStopped: true, failed: false);
+                BaseDatabaseStatusJob.ResetStatus(this._scheduler.GetJobDetail(statusJobKey).GetAwaiter().GetResult(), DatabaseUpdateState.Complete, clearError: true, clearUpdate: false);
                 InvokeStatusUpdateEvent();
             }
         }
@@ -425,7 +425,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
 
         private DatabaseStatus GetStatus(JobKey statusJobKey)
         {
-            return BaseDatabaseStatusJob.GetCurrentStatus(this._scheduler.GetJobDetail(statusJobKey));
+            return BaseDatabaseStatusJob.GetCurrentStatus(this._scheduler.GetJobDetail(statusJobKey).GetAwaiter().GetResult());
         }
 
         /// <summary>
@@ -446,10 +446,10 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
 
         private void UpdateStatusJobConfiguration(JobKey statusJobKey, DatabaseConfiguration configuration)
         {
-            IJobDetail jobDetail = this._scheduler.GetJobDetail(statusJobKey);
+            IJobDetail jobDetail = this._scheduler.GetJobDetail(statusJobKey).GetAwaiter().GetResult();
             BaseDatabaseStatusJob.SetConfiguration(jobDetail, configuration);
             // The changed detail must be stored again for the scheduler to keep it.
-            this._scheduler.AddJob(jobDetail, replace: true);
+            this._scheduler.AddJob(jobDetail, replace: true).GetAwaiter().GetResult();
         }
 
 
@@ -461,13 +461,13 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             // The listener is enabled before the job is triggered so the run reports its status.
             this._updateInstallJobListener.Enabled = true;
 
-            var updateInstallStatusJob = this._scheduler.GetJobDetail(this._updateInstallStatusJobKey);
+            var updateInstallStatusJob = this._scheduler.GetJobDetail(this._updateInstallStatusJobKey).GetAwaiter().GetResult();
             DatabaseUpdateInstallStatusJob.SetUpdateFiles(updateInstallStatusJob, updateFiles);
 
-            BaseDatabaseStatusJob.ResetStatus(updateInstallStatusJob, DatabaseUpdateState.Started, wasStopped: true, failed: true);
+            BaseDatabaseStatusJob.ResetStatus(updateInstallStatusJob, DatabaseUpdateState.Started, clearError: true, clearUpdate: true);
             // The changed detail is stored back with replace: true so the scheduler keeps the
             // update files and the reset state.
-            this._scheduler.AddJob(updateInstallStatusJob, replace: true);
+            this._scheduler.AddJob(updateInstallStatusJob, replace: true).GetAwaiter().GetResult();
 
             _log.DebugFormat("Triggering job {0}", this._updateInstallStatusJobKey.ToString());
             this._scheduler.TriggerJobWithPriority(this._updateInstallStatusJobKey, forcedInstallPriority);
@@ -476,7 +476,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
         public void ResumeInstallUpdates()
         {
             // Nothing happens unless the stored job still holds update files.
-            if(DatabaseUpdateInstallStatusJob.GetUpdateFiles(this._scheduler.GetJobDetail(this._updateInstallStatusJobKey)).Any())
+            if(DatabaseUpdateInstallStatusJob.GetUpdateFiles(this._scheduler.GetJobDetail(this._updateInstallStatusJobKey).GetAwaiter().GetResult()).Any())
             {
                 this._updateInstallJobListener.Enabled = true;
 
@@ -551,10 +551,10 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 this._scheduler.ListenerManager.RemoveJobListener(this._downloadJobListener.Name);
                 this._scheduler.ListenerManager.RemoveJobListener(this._updateInstallJobListener.Name);
 
-                this._scheduler.DeleteJob(this._downloadStatusJobKey);
-                this._scheduler.DeleteJob(this._installStatusJobKey);
-                this._scheduler.DeleteJob(this._updateInstallStatusJobKey);
-                this._scheduler.DeleteJob(this._fileDownloadJobKey);
+                this._scheduler.DeleteJob(this._downloadStatusJobKey).GetAwaiter().GetResult();
+                this._scheduler.DeleteJob(this._installStatusJobKey).GetAwaiter().GetResult();
+                this._scheduler.DeleteJob(this._updateInstallStatusJobKey).GetAwaiter().GetResult();
+                this._scheduler.DeleteJob(this._fileDownloadJobKey).GetAwaiter().GetResult();
 
                 _log.DebugFormat("Instance {0} has been disposed", this._userDatabaseConfig.Id);
             }

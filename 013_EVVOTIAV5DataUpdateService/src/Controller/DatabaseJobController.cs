@@ -96,15 +96,15 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             // The shared jobs are stored durably because they carry no trigger of their own and
             // Quartz would otherwise drop them; replace is true so a restart overwrites them.
             IJobDetail installDatabaseJob = JobBuilder.Create<InstallDatabaseJob>().WithIdentity(_installDatabaseJobKey).StoreDurably().Build();
-            _scheduler.AddJob(installDatabaseJob, true);
+            _scheduler.AddJob(installDatabaseJob, true).GetAwaiter().GetResult();
 
             _installUpdateJobKey = new JobKey("Database Update Install");
             IJobDetail installUpdateJob = JobBuilder.Create<InstallDatabaseUpdateJob>().WithIdentity(_installUpdateJobKey).StoreDurably().Build();
-            _scheduler.AddJob(installUpdateJob, true);
+            _scheduler.AddJob(installUpdateJob, true).GetAwaiter().GetResult();
 
             _premarkDatabaseJobKey = new JobKey("Premark Database");
             IJobDetail preMarkDatabaseJob = JobBuilder.Create<PremarkDatabaseJob>().WithIdentity(_premarkDatabaseJobKey).StoreDurably().Build();
-            _scheduler.AddJob(preMarkDatabaseJob, true);
+            _scheduler.AddJob(preMarkDatabaseJob, true).GetAwaiter().GetResult();
 
             // Databases are added off the calling thread; Started and Stop wait on this task
             // before acting.
@@ -218,8 +218,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
         {
             // Every trigger for a database lives in a group named after its code, so this removes
             // all of its start and stop triggers at once.
-            var triggerKeys = _scheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.GroupEquals(databaseCode));
-            _scheduler.UnscheduleJobs(triggerKeys.ToList());
+            var triggerKeys = _scheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.GroupEquals(databaseCode)).GetAwaiter().GetResult();
+            _scheduler.UnscheduleJobs(triggerKeys.ToList()).GetAwaiter().GetResult();
         }
 
         private void ScheduleJobs(DatabaseConfiguration userDbConfig)
@@ -286,7 +286,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
 
             // Replace is true so each schedule of the same job name reuses one job, and the extra
             // argument allows storing it without a trigger.
-            _scheduler.AddJob(job, true, true);
+            _scheduler.AddJob(job, true, true).GetAwaiter().GetResult();
 
             var cronExprTimeZone = TimeZoneInfo.Local;
             if(!string.IsNullOrEmpty(timeZoneId))
@@ -305,14 +305,14 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
 
             // The trigger name carries the count of triggers already on the job, so several
             // schedules get distinct names, for example "Start Download.0" and "Start Download.1".
-            var triggerIndex = _scheduler.GetTriggersOfJob(key).Count;
+            var triggerIndex = _scheduler.GetTriggersOfJob(key).GetAwaiter().GetResult().Count;
             var trigger = TriggerBuilder.Create().WithIdentity(String.Format("{0}.{1}", name, triggerIndex), databaseCode).
                 WithCronSchedule(cronExpression, x => x.InTimeZone(cronExprTimeZone)).
                 WithPriority((int)priority).
                 ForJob(job).
                 Build();
 
-            var firstFireTime = _scheduler.ScheduleJob(trigger);
+            var firstFireTime = _scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
             _log.DebugFormat("{0} job will next run at {1}", job.Key, firstFireTime.LocalDateTime.ToString());
             return firstFireTime.LocalDateTime;
         }

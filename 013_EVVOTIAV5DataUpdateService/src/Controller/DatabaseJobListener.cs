@@ -7,6 +7,8 @@ using log4net;
 using Quartz;
 using Quartz.Impl.Matchers;
 using Quartz.Listener;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Controller
 {
@@ -34,7 +36,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
         /// A failed job outside this group is ignored entirely. A successful one falls through to
         /// the follow-on logic below.
         /// </summary>
-        public override void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+        public override async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
         {
             if (jobException != null)
             {
@@ -52,14 +54,14 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                     var trigger = _jobRetryStrategy.GetTrigger(context);
                     // The trigger is replaced under the same key, keeping its data map, so the
                     // retry count survives into the next attempt.
-                    context.Scheduler.RescheduleJob(context.Trigger.Key, trigger);
+                    context.Scheduler.RescheduleJob(context.Trigger.Key, trigger).GetAwaiter().GetResult();
                     return;
                 }
                 else
                 {
                     // Once retries are exhausted, the error is recorded on the status of the main
                     // database job, not on the job that failed.
-                    var databaseStatus = BaseDatabaseStatusJob.GetCurrentStatus(context.Scheduler.GetJobDetail(_databaseJobKey));
+                    var databaseStatus = BaseDatabaseStatusJob.GetCurrentStatus(context.Scheduler.GetJobDetail(_databaseJobKey).GetAwaiter().GetResult());
                     databaseStatus.Error = ResolveErrorMessage(context, jobException);
 
                     if (databaseStatus.Error.HasDatabaseInstallError())
@@ -106,24 +108,24 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                             context.Scheduler.ListenerManager.AddJobListenerMatcher(Name, KeyMatcher<JobKey>.KeyEquals(nextTrigger.JobKey));
                         }
 
-                        var triggerState = context.Scheduler.GetTriggerState(nextTrigger.Key);    
+                        var triggerState = context.Scheduler.GetTriggerState(nextTrigger.Key).GetAwaiter().GetResult();    
                         // Scheduling a trigger whose key already exists would fail, so an existing
                         // one is rescheduled instead.
                         if (triggerState != TriggerState.None)
                         {                            
                             _log.InfoFormat("Rescheduling trigger {0} as it already exists. Current state={1}", nextTrigger.Key, triggerState);
-                            context.Scheduler.RescheduleJob(nextTrigger.Key, nextTrigger);
+                            context.Scheduler.RescheduleJob(nextTrigger.Key, nextTrigger).GetAwaiter().GetResult();
                         }
                         else
                         {
                             _log.DebugFormat("Scheduling trigger {0}", nextTrigger.Key);
-                            context.Scheduler.ScheduleJob(nextTrigger);
+                            context.Scheduler.ScheduleJob(nextTrigger).GetAwaiter().GetResult();
                         }
                     }                                  
                 }
                 else
                 {                    
-                    BaseDatabaseStatusJob.ResetStatus(context.JobDetail, resetCriticalStatus: true, saveDetails: true);                    
+                    BaseDatabaseStatusJob.ResetStatus(context.JobDetail, DatabaseUpdateState.Complete, clearError: true, clearUpdate: false);                    
                     _log.DebugFormat("Stopped {0}", context.JobDetail.Key);
                 }
 
@@ -140,7 +142,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 if (parentJobKey != null)
                 {
                     _log.DebugFormat("Triggering job {0}", parentJobKey);
-                    context.Scheduler.TriggerJob(parentJobKey);
+                    context.Scheduler.TriggerJob(parentJobKey).GetAwaiter().GetResult();
                 }
             }            
         }

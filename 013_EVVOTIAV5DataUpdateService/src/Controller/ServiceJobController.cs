@@ -16,6 +16,8 @@ using Quartz.Impl.Matchers;
 using Quartz.Listener;
 using Quartz.Util;
 using SharpCompress.Readers;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Controller
 {
@@ -70,7 +72,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             if ((Status.State == ServiceStatus.ServiceState.Stopped && _configManager.SystemConfiguration.ServiceEnabled)
                 || SkipStatusChange )
             {
-                _scheduler.Start();
+                _scheduler.Start().GetAwaiter().GetResult();
                 Status.IsOffline = _configManager.SystemConfiguration.OfflineMode;
                 CreateJobs();
                 // In offline mode no download is ever scheduled, so updates cached from an earlier
@@ -94,26 +96,25 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 // torn down.
                 _scheduler.ListenerManager.RemoveJobListener(Name);
                 if (_licenceCheckJobKey != null)
-                    _scheduler.DeleteJob(_licenceCheckJobKey);
+                    _scheduler.DeleteJob(_licenceCheckJobKey).GetAwaiter().GetResult();
                 if (_statusDownloadJobKey != null)
-                    _scheduler.DeleteJob(_statusDownloadJobKey);
+                    _scheduler.DeleteJob(_statusDownloadJobKey).GetAwaiter().GetResult();
                 if (_archiveMaintenanceJobKey != null)
-                    _scheduler.DeleteJob(_archiveMaintenanceJobKey);
+                    _scheduler.DeleteJob(_archiveMaintenanceJobKey).GetAwaiter().GetResult();
                 if (_scheduledLicenceJobKey != null)
-                    _scheduler.DeleteJob(_scheduledLicenceJobKey);
+                    _scheduler.DeleteJob(_scheduledLicenceJobKey).GetAwaiter().GetResult();
                 // Requesting the interrupt
-                foreach (var job in _scheduler.GetCurrentlyExecutingJobs())
+                foreach (var job in _scheduler.GetCurrentlyExecutingJobs().GetAwaiter().GetResult())
                 {
-                    // Only jobs that implement IInterruptableJob can be asked to stop. Other jobs
-                    // that are running keep going until they finish.
-                    if (job.JobInstance is IInterruptableJob)
-                        ((IInterruptableJob)job.JobInstance).Interrupt();
+                    // Every running job is asked to stop through its cancellation token. Only jobs
+                    // that watch it (the file download) stop; the others keep going until they finish.
+                    _scheduler.Interrupt(job.FireInstanceId).GetAwaiter().GetResult();
                 }
                 // Only set scheduler to Standby mode
                 if (shutdownScheduler && !_scheduler.IsShutdown)
-                    _scheduler.Shutdown();
+                    _scheduler.Shutdown().GetAwaiter().GetResult();
                 else
-                    _scheduler.Standby();
+                    _scheduler.Standby().GetAwaiter().GetResult();
                 // Update Satus
                 if (!SkipStatusChange)
                     UpdateServiceStatus(ServiceStatus.ServiceState.Stopped);
@@ -124,7 +125,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
         {
             if (Status.State == ServiceStatus.ServiceState.Running)
             {
-                _scheduler.PauseAll();
+                _scheduler.PauseAll().GetAwaiter().GetResult();
                 UpdateServiceStatus(ServiceStatus.ServiceState.Paused);
             }
         }
@@ -133,7 +134,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
         {
             if (Status.State == ServiceStatus.ServiceState.Paused)
             {
-                _scheduler.ResumeAll();
+                _scheduler.ResumeAll().GetAwaiter().GetResult();
                 UpdateServiceStatus(ServiceStatus.ServiceState.Running);
             }
         }
@@ -144,7 +145,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             _licenceCheckJobKey = new JobKey("Licence Check");
             var jobLicenceCheck = JobBuilder.Create<LicenceCheckJob>().WithIdentity(_licenceCheckJobKey)
                 .StoreDurably().Build();
-            _scheduler.AddJob(jobLicenceCheck, true);
+            _scheduler.AddJob(jobLicenceCheck, true).GetAwaiter().GetResult();
             // Scheduled licence validation job
             CreateScheduledLicenceValidateJob();
             // Download csv file using BITS asynchronously
@@ -164,7 +165,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                     }
                 });
             jobDownloadStatus.JobDataMap.Put("Overwrite.Files", true);
-            _scheduler.AddJob(jobDownloadStatus, true);
+            _scheduler.AddJob(jobDownloadStatus, true).GetAwaiter().GetResult();
 
             // Status Change Listener (download finished)
             _scheduler.ListenerManager. AddJobListener(this, KeyMatcher<JobKey>.KeyEquals(_licenceCheckJobKey),
@@ -190,7 +191,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             
         }
 
-        public override void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+        public override async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
         {
             if (jobException != null)
             {
@@ -201,7 +202,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 if (_jobRetryStrategy.ShouldRetry(context))
                 {
                     var newTrigger = _jobRetryStrategy.GetTrigger(context);
-                    context.Scheduler.RescheduleJob(context.Trigger.Key, newTrigger);
+                    context.Scheduler.RescheduleJob(context.Trigger.Key, newTrigger).GetAwaiter().GetResult();
                 }
             }
             else
@@ -218,7 +219,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                         // _jobTriggerKey holds the key of whichever job ScheduleJob set up last,
                         // so this removes the polling download before the licence check takes over
                         // on the same interval.
-                        _scheduler.UnscheduleJob(_jobTriggerKey);
+                        _scheduler.UnscheduleJob(_jobTriggerKey).GetAwaiter().GetResult();
                         ScheduleJob(_licenceCheckJobKey, _configManager.SystemConfiguration.RemoteServerPollingInterval);
                         // Check licence again after inteval
                     }
@@ -279,7 +280,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 {
                     _log.Info("Licence is valid");
                     // Start Remote Status Download
-                    _scheduler.UnscheduleJob(_jobTriggerKey);
+                    _scheduler.UnscheduleJob(_jobTriggerKey).GetAwaiter().GetResult();
                     if (!Status.IsOffline)
                     {
                         _log.Info("Enabling remote status download");
@@ -314,7 +315,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 .ForJob(jobKey)
                 .StartNow()
                 .Build();
-            _scheduler.ScheduleJob(jobTrigger);
+            _scheduler.ScheduleJob(jobTrigger).GetAwaiter().GetResult();
         }
 
         public bool HasUpdates => _latestUpdates != null && _latestUpdates.Any();
@@ -396,7 +397,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                 var jobArchiveMaintenance = JobBuilder.Create<ArchiveMaintenanceJob>().WithIdentity(_archiveMaintenanceJobKey).Build();
                 // Here AddJob passes replace and storeNonDurableWithoutTrigger, because the job is
                 // not durable and has no trigger yet when it is stored.
-                _scheduler.AddJob(jobArchiveMaintenance, true, true);
+                _scheduler.AddJob(jobArchiveMaintenance, true, true).GetAwaiter().GetResult();
 
                 var jobTrigger = TriggerBuilder.Create()
                     .WithIdentity(_archiveMaintenanceJobKey.Name)
@@ -404,11 +405,11 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                     .WithPriority(10)
                     .ForJob(jobArchiveMaintenance)
                     .Build();
-                var scheduled = _scheduler.ScheduleJob(jobTrigger);
+                var scheduled = _scheduler.ScheduleJob(jobTrigger).GetAwaiter().GetResult();
                 _log.DebugFormat("{0} job will run now and next at {1}", jobArchiveMaintenance.Key, scheduled.LocalDateTime.ToString());
                 // Besides the cron schedule, the job is fired once immediately, so maintenance
                 // runs at every start.
-                _scheduler.TriggerJob(_archiveMaintenanceJobKey);
+                _scheduler.TriggerJob(_archiveMaintenanceJobKey).GetAwaiter().GetResult();
             }
         }
 
@@ -418,7 +419,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
             {
                 _scheduledLicenceJobKey = new JobKey("Scheduled Licence Validate");
                 var jobScheduledLicenceValidate = JobBuilder.Create<LicenceValidateJob>().WithIdentity(_scheduledLicenceJobKey).Build();
-                _scheduler.AddJob(jobScheduledLicenceValidate, true, true);
+                _scheduler.AddJob(jobScheduledLicenceValidate, true, true).GetAwaiter().GetResult();
 
                 var jobTrigger = TriggerBuilder.Create()
                     .WithIdentity(_scheduledLicenceJobKey.Name)
@@ -426,11 +427,11 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller
                     .WithPriority(10)
                     .ForJob(jobScheduledLicenceValidate)
                     .Build();
-                var scheduled = _scheduler.ScheduleJob(jobTrigger);
+                var scheduled = _scheduler.ScheduleJob(jobTrigger).GetAwaiter().GetResult();
                 _log.DebugFormat("{0} job will run now and next at {1}", jobScheduledLicenceValidate.Key, scheduled.LocalDateTime.ToString());
                 // The job runs once right away in addition to its cron schedule, so validation
                 // happens at every start.
-                _scheduler.TriggerJob(_scheduledLicenceJobKey);
+                _scheduler.TriggerJob(_scheduledLicenceJobKey).GetAwaiter().GetResult();
             }
         }
 

@@ -79,7 +79,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Helpers
             return newStatus;
         }
 
-        public static bool HasDatabaseInstallError(ErrorCode error)
+        public static bool HasDatabaseInstallError(this ErrorCode error)
         {
             return error == ErrorCode.DatabaseCountryMismatch
                 || error == ErrorCode.DatabaseMakeMismatch

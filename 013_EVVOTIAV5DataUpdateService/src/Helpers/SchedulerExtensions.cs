@@ -9,7 +9,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Helpers
     {
         public static ITrigger CreatePriorityTrigger(this IScheduler scheduler, TriggerKey triggerKey, JobKey jobKey, int priority)
         {
-            var triggersOfJob = scheduler.GetTriggersOfJob(jobKey);
+            var triggersOfJob = scheduler.GetTriggersOfJob(jobKey).GetAwaiter().GetResult();
 
             // The new trigger starts at the start time of the last trigger already on the job, or
             // now when there is none, so it lines up behind those queued before it.
@@ -30,16 +30,16 @@ namespace EVVOTIA.V5.DataUpdate.Service.Helpers
         {
             // A null key is passed, so the builder makes up a unique trigger name.
             var trigger = CreatePriorityTrigger(scheduler, null, jobKey, priority);
-            scheduler.ScheduleJob(trigger);
+            scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
         }
 
         public static bool IsTriggerQueued(this IScheduler scheduler, ITrigger trigger)
         {
             // A trigger counts as queued only when it is blocked because its job is already
             // running under a different trigger.
-            if(trigger != null && scheduler.GetTriggerState(trigger.Key) == TriggerState.Blocked)
+            if(trigger != null && scheduler.GetTriggerState(trigger.Key).GetAwaiter().GetResult() == TriggerState.Blocked)
             {
-                var currentJobs = scheduler.GetCurrentlyExecutingJobs();
+                var currentJobs = scheduler.GetCurrentlyExecutingJobs().GetAwaiter().GetResult();
                 var currentJob = currentJobs.FirstOrDefault(c => c.JobDetail.Key.Equals(trigger.JobKey));
                 if(currentJob != null && !currentJob.Trigger.Key.Equals(trigger.Key))
                 {

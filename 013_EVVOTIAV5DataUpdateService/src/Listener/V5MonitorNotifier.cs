@@ -99,7 +99,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Listener
                 statusMsg.Id = 61127;
             }
             // See whether we are to suppress sending any V5 messages
-            if (V5MessageFilter == null || V5MessageFilter.Any(id => id == statusMsg.Id))
+            if (V5MessageFilter != null && V5MessageFilter.Any(id => id == statusMsg.Id))
                 return;
 
             SendMessage(statusMsg, ResolveSource(serviceStatus), null, serviceStatus.HasError, serviceStatus.HasWarning);
@@ -281,7 +281,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Listener
             }
 
             // See whether we are to suppress sending of any V5 messages
-            if (V5MessageFilter == null || V5MessageFilter.Any(id => id == statusMsg.Id))
+            if (V5MessageFilter != null && V5MessageFilter.Any(id => id == statusMsg.Id))
                 return;
 
             SendMessage(statusMsg, ResolveSource(databaseStatus), databaseStatus.Database.DatabaseInfo.Code, databaseStatus.HasError, databaseStatus.HasWarning);

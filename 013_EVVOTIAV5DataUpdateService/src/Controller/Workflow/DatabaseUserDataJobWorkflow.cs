@@ -8,6 +8,8 @@ using Quartz.Listener;
 using System.Collections.Generic;
 using EVVOTIA.V5.DataUpdate.Service.Jobs.Database;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 {
@@ -25,7 +27,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 		private readonly IScheduler _scheduler;
 		private readonly DatabaseStatus _databaseStatus = new DatabaseStatus();
 
-		public DatabaseUserDataJobWorkflow(IScheduler scheduler, IJobRetryStrategy jobRetryStrategy, Database database)
+		public DatabaseUserDataJobWorkflow(IScheduler scheduler, IJobRetryStrategy jobRetryStrategy, Shared.Database database)
 		{
 			 _scheduler = scheduler;
 			_jobRetryStrategy = jobRetryStrategy;
@@ -36,19 +38,19 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 		{
 			ITrigger trigger = CreateJobTrigger<ImportUserDataJob>("ImportUserData", dataType, importFilename, importItems);
 			trigger.JobDataMap.Put("User.Data.Overwrite", overwriteExisting);
-			_scheduler.ScheduleJob(trigger);
+			_scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
 		}
 
 		public void Export(UserDataType dataType, string exportFilename, IEnumerable<DatabaseUserDataItem> exportItems)
 		{
 			ITrigger trigger = CreateJobTrigger<ExportUserDataJob>("ExportUserData", dataType, exportFilename, exportItems);
-			_scheduler.ScheduleJob(trigger);
+			_scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
 		}
 
 		public void Delete(UserDataType dataType, IEnumerable<DatabaseUserDataItem> deleteItems)
 		{
 			ITrigger trigger = CreateJobTrigger<DeleteUserDataJob>("DeleteUserData", dataType, null, deleteItems);
-			_scheduler.ScheduleJob(trigger);
+			_scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
@@ -62,14 +64,14 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 
 			// The job and its listener matcher are set up only on first use for each job key;
 			// later calls add only a trigger.
-			if (_scheduler.CheckExists(jobKey) == false)
+			if (_scheduler.CheckExists(jobKey).GetAwaiter().GetResult() == false)
 			{
 				IJobDetail importJobDetail = JobBuilder
 					.Create<T>()
 					.WithIdentity(jobKey)
 					.StoreDurably()
 					.Build();
-				_scheduler.AddJob(importJobDetail, true);
+				_scheduler.AddJob(importJobDetail, true).GetAwaiter().GetResult();
 
 
 				// One listener instance is registered once under Name; each further job key is
@@ -86,7 +88,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 
 			// The count of triggers already on the job gives the new trigger a distinct name, for
 			// example "ExportUserData 2" when two are pending.
-			int triggerCount = _scheduler.GetTriggersOfJob(jobKey).Count;
+			int triggerCount = _scheduler.GetTriggersOfJob(jobKey).GetAwaiter().GetResult().Count;
 			ITrigger trigger = TriggerBuilder
 				.Create()
 				.WithIdentity(string.Format("{0} {1}", name, triggerCount), databaseCode)
@@ -127,7 +129,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 			}
 		}
 
-		public override void JobToBeExecuted(IJobExecutionContext context)
+		public override async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default)
 		{
 			// A job that is neither export nor import is treated as delete in both state choices.
 			bool isExport = context.JobDetail.JobType.Equals(typeof(ExportUserDataJob));
@@ -152,7 +154,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 			InvokeStatusUpdateEvent();
 		}
 		
-		public override void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+		public override async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
 		{
 			if (jobException != null)
 			{
@@ -160,7 +162,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 				if (_jobRetryStrategy.ShouldRetry(context))
 				{
 					ITrigger newTrigger = _jobRetryStrategy.GetTrigger(context);
-					context.Scheduler.RescheduleJob(context.Trigger.Key, newTrigger);
+					context.Scheduler.RescheduleJob(context.Trigger.Key, newTrigger).GetAwaiter().GetResult();
 					// Returning here skips the status events, so subscribers see nothing until
 					// retries run out.
 					return;

@@ -8,6 +8,8 @@ using log4net;
 using Quartz;
 using Quartz.Impl.Matchers;
 using Quartz.Listener;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 {
@@ -57,9 +59,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
             installDatabaseTrigger.JobDataMap.Put("Install.Directory", databaseFilePath);
             // "Install.Directory" is read back on failure to delete corrupted files.
             installDatabaseTrigger.JobDataMap.Put("Archive.Files", true);
-            _scheduler.ScheduleJob(installDatabaseTrigger);
+            _scheduler.ScheduleJob(installDatabaseTrigger).GetAwaiter().GetResult();
         }
-        public override void JobToBeExecuted(IJobExecutionContext context)
+        public override async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default)
         {                                    
             // The install job is shared, so runs for other databases reach this listener and are
             // ignored here.
@@ -72,7 +74,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
             _databaseStatus.Error = ErrorCode.NoError;
             InvokeStatusUpdateEvent();
         }
-        public override void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+        public override async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
         {            
             if (context.Trigger.Key.Group != _databaseStatus.Database.DatabaseInfo.Code)
             {
@@ -88,7 +90,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
                 if (_jobRetryStrategy.ShouldRetry(context))
                 {                    
                     var trigger = _jobRetryStrategy.GetTrigger(context);
-                    context.Scheduler.RescheduleJob(context.Trigger.Key, trigger);
+                    context.Scheduler.RescheduleJob(context.Trigger.Key, trigger).GetAwaiter().GetResult();
                     return;
                 }
                 else

@@ -6,6 +6,8 @@ using log4net;
 using Quartz;
 using Quartz.Impl.Matchers;
 using Quartz.Listener;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 {
@@ -45,9 +47,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
                                             .StartNow()
                                             .Build();
             premarkDatabaseTrigger.JobDataMap.Put("Database.Name", _databaseStatus.Database.DatabaseInfo.Code);
-            _scheduler.ScheduleJob(premarkDatabaseTrigger);
+            _scheduler.ScheduleJob(premarkDatabaseTrigger).GetAwaiter().GetResult();
         }
-        public override void JobToBeExecuted(IJobExecutionContext context)
+        public override async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default)
         {                                    
             if (context.Trigger.Key.Group != _databaseStatus.Database.DatabaseInfo.Code)
             {
@@ -59,7 +61,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
             _databaseStatus.Error = ErrorCode.NoError;
             InvokeStatusUpdateEvent();
         }
-        public override void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+        public override async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
         {            
             if (context.Trigger.Key.Group != _databaseStatus.Database.DatabaseInfo.Code)
             {
@@ -75,7 +77,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
                 if (_jobRetryStrategy.ShouldRetry(context))
                 {                    
                     var trigger = _jobRetryStrategy.GetTrigger(context);
-                    context.Scheduler.RescheduleJob(context.Trigger.Key, trigger);
+                    context.Scheduler.RescheduleJob(context.Trigger.Key, trigger).GetAwaiter().GetResult();
                     return;
                 }
                 else

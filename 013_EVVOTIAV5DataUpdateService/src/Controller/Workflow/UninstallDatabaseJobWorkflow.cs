@@ -6,6 +6,8 @@ using Quartz.Listener;
 using EVVOTIA.V5.DataUpdate.Shared;
 using EVVOTIA.V5.DataUpdate.Service.Jobs.Database;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 {
@@ -23,7 +25,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 		private readonly IScheduler _scheduler;
 		private readonly DatabaseStatus _databaseStatus = new DatabaseStatus();
 
-		public UninstallDatabaseJobWorkflow(IScheduler scheduler, IJobRetryStrategy jobRetryStrategy, Database database)
+		public UninstallDatabaseJobWorkflow(IScheduler scheduler, IJobRetryStrategy jobRetryStrategy, Shared.Database database)
 		{
 			 _scheduler = scheduler;
 			_jobRetryStrategy = jobRetryStrategy;
@@ -44,7 +46,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 				.Build();
 			// Replacing an existing job of the same key lets Start be called again for the same
 			// database.
-			_scheduler.AddJob(jobDetail, true);
+			_scheduler.AddJob(jobDetail, true).GetAwaiter().GetResult();
 			// The matcher limits this listener to this database's uninstall job, so other jobs
 			// never change this status.
 			_scheduler.ListenerManager.AddJobListener(this, KeyMatcher<JobKey>.KeyEquals(jobKey));
@@ -56,7 +58,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 				.Build();
 			trigger.JobDataMap.Put("Database.Name", databaseCode);
 			trigger.JobDataMap.Put("Backup.User.Data", backupUserData);
-			_scheduler.ScheduleJob(trigger);
+			_scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
 		}
 
 		private void InvokeStatusUpdateEvent()
@@ -79,14 +81,14 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 			}
 		}
 
-		public override void JobToBeExecuted(IJobExecutionContext context)
+		public override async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default)
 		{
 			_databaseStatus.UpdateState(DatabaseUpdateState.Uninstalling);
 			_databaseStatus.Error = ErrorCode.Ok;
 			InvokeStatusUpdateEvent();
 		}
 		
-		public override void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+		public override async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
 		{
 			if (jobException != null)
 			{
@@ -96,7 +98,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 					ITrigger newTrigger = _jobRetryStrategy.GetTrigger(context);
 					// A retry returns before any status event, so subscribers see no failure until
 					// retries run out.
-					context.Scheduler.RescheduleJob(context.Trigger.Key, newTrigger);
+					context.Scheduler.RescheduleJob(context.Trigger.Key, newTrigger).GetAwaiter().GetResult();
 					return;
 				}
 				_databaseStatus.Error = ResolveErrorMessage(jobException);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Archiving
 {
@@ -28,7 +29,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Archiving
 
         #region IJob Members
 
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             var daysToRetain = _configurationManger.SystemConfiguration.ArchiveDeleteDayThreshold;
             // Zero or a negative value disables cleanup entirely; nothing is deleted.

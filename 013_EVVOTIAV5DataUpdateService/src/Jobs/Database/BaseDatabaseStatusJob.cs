@@ -14,6 +14,7 @@ using log4net;
 using Quartz;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using Quartz.Util;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -31,7 +32,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 
         #region IJob Members
 
-        public abstract void Execute(IJobExecutionContext context);
+        public abstract Task Execute(IJobExecutionContext context);
 
         #endregion IJob Members
 

@@ -4,6 +4,7 @@ using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using log4net;
 using Quartz;
 using EVVOTIA.V5.Shared.Model;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -26,7 +27,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 
         #region IJob Members
 
-        public abstract void Execute(IJobExecutionContext context);
+        public abstract Task Execute(IJobExecutionContext context);
 
         #endregion IJob Members
 

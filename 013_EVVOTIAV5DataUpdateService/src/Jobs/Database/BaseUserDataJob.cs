@@ -5,6 +5,7 @@ using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using EVVOTIA.V5.DataUpdate.Shared;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -34,7 +35,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         public const int Priority = 10;
         #region IJob Members
 
-        public abstract void Execute(IJobExecutionContext context);
+        public abstract Task Execute(IJobExecutionContext context);
         #endregion
         protected ILog _log;
         protected readonly IDatabaseManager _databaseManager;

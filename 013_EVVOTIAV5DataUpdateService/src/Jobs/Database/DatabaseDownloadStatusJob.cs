@@ -5,11 +5,10 @@ using EVVOTIA.V5.DataUpdate.Service.Controller;
 using EVVOTIA.V5.DataUpdate.Service.Database;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using EVVOTIA.V5.DataUpdate.Shared;
-using EVVOTIA.V5.DataUpdate.Shared.ErrorCodes;
-using EVVOTIA.V5.DataUpdate.Shared.ServiceContract;
 using EVVOTIA.V5.Shared.Model;
 using Microsoft.Practices.Unity;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -42,7 +41,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// <see cref="ITrigger" /> fires that is associated with the
         /// <see cref="IJob" />.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             // Reads the job detail's own map, not the merged map, so trigger data cannot override
             // it. PersistJobDataAfterExecution keeps the CurrentTrigger entry put below for later
@@ -56,7 +55,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
             {
                 _log.InfoFormat("Database {0} is not licensed", dbConfig.Id);
                 status.Error = ErrorCode.DatabaseNotLicensed;
-                ResetStatus(context.JobDetail, DatabaseUpdateState.NoUpdates, throwError: false);
+                ResetStatus(context.JobDetail, DatabaseUpdateState.NoUpdates, clearError: false);
                 return;
             }
 
@@ -120,7 +119,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
             }
 
             // Reached only when nothing was scheduled.
-            ResetStatus(context.JobDetail, DatabaseUpdateState.NoUpdates, throwError: false, updateStateChanged: true);
+            ResetStatus(context.JobDetail, DatabaseUpdateState.NoUpdates, clearError: false, clearUpdate: true);
         }
 
         /// <summary>

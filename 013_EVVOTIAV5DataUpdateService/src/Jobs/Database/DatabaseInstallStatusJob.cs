@@ -9,6 +9,7 @@ using Quartz;
 using Quartz.Util;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Controller;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -53,7 +54,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// premark trigger under CurrentTrigger and then returns. If the run reaches the end
         /// without scheduling anything, the status is reset.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             var databaseConfig = context.JobDetail.JobDataMap.GetValue<DatabaseConfiguration>(UserDatabaseConfig);
             var status = GetCurrentStatus(context.JobDetail);            
@@ -122,7 +123,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 
                     ITrigger installTrigger;
                     if (CreateInstallTrigger(context.Scheduler, "Database Install", context.JobDetail.Key, context.JobDetail.JobDataMap.GetValue<JobKey>(InstallDatabaseKey), databaseConfig.Id,
-                        installInfo.Files, installDirectory, (int)databaseConfig.Priority, databaseConfig.ArchiveFiles, isDatabaseInstall: true, trigger: out installTrigger))
+                        installInfo.Files, installDirectory, (int)databaseConfig.Priority, databaseConfig.ArchiveFiles, isAutoInstall: true, trigger: out installTrigger))
                     {
                         status.UpdateState(DatabaseUpdateState.WaitingToInstallDatabase);
                         status.Error = ErrorCode.OK;
@@ -200,7 +201,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                             ITrigger installTrigger;
                             if (CreateInstallTrigger(context.Scheduler, "Database Update Install", context.JobDetail.Key, context.JobDetail.JobDataMap.GetValue<JobKey>(InstallUpdateKey), databaseConfig.Id,
                                 new DatabaseFileInfo[] { new DatabaseFileInfo() { Filename = update.Filename, Timestamp = update.Timestamp } }, _configurationManger.SystemConfiguration.UpdatesDownloadDirectory,
-                                (int)databaseConfig.Priority, databaseConfig.ArchiveFiles, isDatabaseInstall: true, trigger: out installTrigger))
+                                (int)databaseConfig.Priority, databaseConfig.ArchiveFiles, isAutoInstall: true, trigger: out installTrigger))
                             {
                                 status.UpdateState(DatabaseUpdateState.WaitingToInstallUpdate, ConvertToDatabaseUpdate(databaseConfig.DatabaseInfo.Code, update));
                                 context.JobDetail.JobDataMap.Put(CurrentTrigger, installTrigger);

@@ -9,6 +9,7 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Controller;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -51,7 +52,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// Works through the file list set by SetUpdateFiles and schedules at most one download or
         /// install per run. When no trigger is needed, the status is set to UpdateCompleted.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             var databaseConfig = context.JobDetail.JobDataMap.GetValue<DatabaseConfiguration>(UserDatabaseConfig);
             var updateFiles = context.JobDetail.JobDataMap.GetValue<List<DatabaseUpdateFileInfo>>(UpdateFilesKey);
@@ -78,7 +79,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                 {
                     if (updateFiles.Exists(u => status.Update.FileInfo.Compare(Path.GetFileName(u.Filename), u.Timestamp)))
                     {
-                        updateFiles.RemoveAt(0);
+                        updateFiles.RemoveAt(updateFiles.FindIndex(u => status.Update.FileInfo.Compare(Path.GetFileName(u.Filename), u.Timestamp)));
                     }
                 }
 
@@ -171,7 +172,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                     if (CreateInstallTrigger(context.Scheduler, "Database Update Install", context.JobDetail.Key,
                         context.JobDetail.JobDataMap.GetValue<JobKey>(InstallUpdateKey), databaseConfig.Id,
                         new DatabaseFileInfo[] { new DatabaseFileInfo() { Filename = updateFile.Filename, Timestamp = updateFile.Timestamp } }, _configurationManger.SystemConfiguration.UpdatesDownloadDirectory,
-                        Priority, databaseConfig.ArchiveFiles, isDatabaseInstall: false, trigger: out installTrigger))
+                        Priority, databaseConfig.ArchiveFiles, isAutoInstall: false, trigger: out installTrigger))
                     {
                         status.UpdateState(DatabaseUpdateState.WaitingToInstallUpdate, databaseUpdate);
                         status.Error = ErrorCode.OK;

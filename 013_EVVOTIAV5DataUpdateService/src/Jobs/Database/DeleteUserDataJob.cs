@@ -8,6 +8,7 @@ using Quartz.Util;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using System.Linq;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -28,7 +29,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// Backs up the selected user data when the configuration asks for it, then always deletes
         /// the items.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             var databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
             var userDataType = context.MergedJobDataMap.GetValue<UserDataType>(UserDataType);
@@ -42,7 +43,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 
             switch (userDataType)
             {
-                case UserDataType.UserDefinedVehicle:
+                case EVVOTIA.V5.DataUpdate.Shared.UserDataType.UserDefinedVehicle:
                     // The export runs before the delete so the backup still contains the vehicles.
                     // The delete runs whether or not the backup is enabled.
                     if (_configurationManger.SystemConfiguration.BackUpUDVs)
@@ -56,8 +57,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                     _databaseManager.DeleteUserDefinedVehicles(databaseName, userDataItems);
                     break;
 
-                case UserDataType.UserQuery:
-                case UserDataType.UserSegment:
+                case EVVOTIA.V5.DataUpdate.Shared.UserDataType.UserQuery:
+                case EVVOTIA.V5.DataUpdate.Shared.UserDataType.UserSegment:
                     // The methods to delete queries and segments will delete the segments and queries 
                     // that are child items, therefore make sure that the parents are exported if available
                     List<DatabaseUserDataItem> exportUserDataItems = null;
@@ -73,13 +74,13 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                         }
                         else
                         {
-                            exportUserDataItems = userDataItems.Where(udi => udi.DataType == UserDataType.UserQuery).ToList();
+                            exportUserDataItems = userDataItems.Where(udi => udi.DataType == EVVOTIA.V5.DataUpdate.Shared.UserDataType.UserQuery).ToList();
                         }
                     }
                     else if (_configurationManger.SystemConfiguration.BackUpSegments)
                     {
                         // Only export the child items
-                        exportUserDataItems = userDataItems.Where(udi => udi.DataType == UserDataType.UserSegment).ToList();
+                        exportUserDataItems = userDataItems.Where(udi => udi.DataType == EVVOTIA.V5.DataUpdate.Shared.UserDataType.UserSegment).ToList();
                     }
 
                     // Export the items requested

@@ -1,14 +1,12 @@
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Database;
-using EVVOTIA.V5.DataUpdate.Service.Exceptions;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using EVVOTIA.V5.DataUpdate.Shared;
-using EVVOTIA.V5.DataUpdate.Shared.ErrorCodes;
-using EVVOTIA.V5.DataUpdate.Shared.ServiceContract;
 using Quartz;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -41,7 +39,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// <see cref="ITrigger" /> fires that is associated with the
         /// <see cref="IJob" />.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             string databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
             UserDataType userDataType = context.MergedJobDataMap.GetValue<UserDataType>(UserDataType);

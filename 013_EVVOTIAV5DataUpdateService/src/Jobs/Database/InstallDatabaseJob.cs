@@ -4,14 +4,12 @@ using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Database;
 using Quartz;
 using System.IO;
-using EVVOTIA.V5.DataUpdate.Service.Exceptions;
 using SharpCompress.Readers;
 using SharpCompress.Archives;
 using EVVOTIA.V5.DataUpdate.Shared;
-using EVVOTIA.V5.DataUpdate.Shared.ErrorCodes;
 using Microsoft.Practices.Unity;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
-using EVVOTIA.V5.DataUpdate.Shared.ServiceContract;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -40,7 +38,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// <see cref="T:Quartz.ITrigger" /> fires that is associated with
         /// the <see cref="T:Quartz.IJob" />.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             string databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
             string installDirectory = context.MergedJobDataMap.GetValue<string>(InstallDirectory);

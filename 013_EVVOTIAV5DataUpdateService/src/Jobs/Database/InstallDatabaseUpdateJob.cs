@@ -1,6 +1,5 @@
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Database;
-using EVVOTIA.V5.DataUpdate.Service.Exceptions;
 using EVVOTIA.V5.DataUpdate.Shared;
 using Quartz;
 using System;
@@ -8,6 +7,7 @@ using System.IO;
 using System.ServiceModel;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using EVVOTIA.V5.Shared.Model;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -40,7 +40,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         /// <see cref="ITrigger" /> fires that is associated with the
         /// <see cref="IJob" />.
         /// </summary>
-        public override void Execute(IJobExecutionContext context)
+        public override async Task Execute(IJobExecutionContext context)
         {
             string databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
             // Files are installed in array order. A failed file throws and the later files are not

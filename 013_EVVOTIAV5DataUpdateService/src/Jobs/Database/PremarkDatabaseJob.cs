@@ -2,6 +2,7 @@ using EVVOTIA.V5.DataUpdate.Service.Configuration;
 using EVVOTIA.V5.DataUpdate.Service.Database;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -34,7 +35,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         #endregion
 
         #region Methods
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             var databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
 

@@ -1,6 +1,7 @@
 using EVVOTIA.V5.DataUpdate.Service.Controller;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -26,7 +27,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
         #endregion
 
         #region IJob Members
-        public void Execute( IJobExecutionContext context )
+        public async Task Execute(IJobExecutionContext context)
         {
             // The name is read from the merged map, so trigger data overrides job data with the
             // same key.

@@ -7,6 +7,7 @@ using Quartz;
 using Quartz.Util;
 using System;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 {
@@ -43,7 +44,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 
         #region Methods
 
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             var databaseName = context.MergedJobDataMap.GetValue<string>(DatabaseName);
              
@@ -77,8 +78,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                             Directory.CreateDirectory(_configurationManger.SystemConfiguration.DatabaseUserDataDirectory);
                         }
  
-                        _databaseManager.ExportUserQueriesSegments(databaseName, segmentExport);
-                        _databaseManager.ExportUserDefinedVehicles(databaseName, vehicleExport);
+                        _databaseManager.ExportUserQueriesSegments(databaseName, segmentExport, null);
+                        _databaseManager.ExportUserDefinedVehicles(databaseName, vehicleExport, null);
                     }
                 }
             }

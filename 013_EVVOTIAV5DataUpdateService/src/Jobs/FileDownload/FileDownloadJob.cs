@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
 {
@@ -12,7 +13,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
 	/// Quartz job to download providied files using provided file downloader
 	/// </summary>
 	[DisallowConcurrentExecution]
-	public class FileDownloadJob : IInterruptableJob
+	public class FileDownloadJob : IJob, IDisposable
 	{
 		#region Constants
 
@@ -48,7 +49,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
 		/// Called when Quartz scheduler attempts to run the job
 		/// </summary>
 		/// <param name="context">The job execution context</param>
-		public void Execute( IJobExecutionContext context )
+		public async Task Execute(IJobExecutionContext context)
 		{
 			// The map must hold a FileDownload[] under FileDownloadList.
 			var fileDownloads = context.MergedJobDataMap.GetValue<FileDownload[]>( FileDownloadList );
@@ -93,12 +94,15 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
                 }
 			}
 
-			// Download files
-            _fileDownloader.Download(fileDownloads);
+			// Download files; an interrupt from the scheduler arrives through the context's token
+            using (context.CancellationToken.Register(Interrupt))
+            {
+                _fileDownloader.Download(fileDownloads);
+            }
 		}
 
 		/// <summary>
-		/// Called by the Quartz.IScheduler when a user interrupts the Job.
+		/// Called through the job's cancellation token when the scheduler interrupts the job.
 		/// </summary>
 		public void Interrupt()
 		{

@@ -2,6 +2,7 @@ using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using EVVOTIA.V5.Shared.Model;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Licence
 {
@@ -21,7 +22,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Licence
             _licenceManager = licenceManager;
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             // Refresh comes before the check so the result reflects the current licence state
             // rather than a cached one.

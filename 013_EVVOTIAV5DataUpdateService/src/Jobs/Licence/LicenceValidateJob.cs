@@ -2,6 +2,7 @@ using EVVOTIA.V5.DataUpdate.Service.Helpers;
 using EVVOTIA.V5.Shared.Model;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Licence
 {
@@ -17,7 +18,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Licence
             _licenceManager = licenceManager;
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             // Validation is run before Refresh so the following check sees the state the
             // validation produced.
