@@ -1,9 +1,10 @@
 // Stands in for the EVVOTIA remote servers, which cannot be reached from here: the licence server,
 // whose validation always refuses, the usage statistics service, and the servers of the V5 Monitor
-// service (doc service, access token, statistics and alerts APIs), which refuse every licence. It
-// listens on http://127.0.0.1:{port}/ only.
+// service (doc service, access token, statistics and alerts APIs), which refuse every licence, and
+// the update server of the Data Update service, which serves the files of a folder. It listens on
+// http://127.0.0.1:{port}/ only.
 //
-//   mono EVVOTIA.RemoteServers.exe [port (18085)] [seconds to run at most (3600)]
+//   mono EVVOTIA.RemoteServers.exe [port (18085)] [seconds to run at most (3600)] [updates folder]
 //
 // It stops when its standard input closes, on a request to /Stop, or when the time is up.
 using System;
@@ -27,6 +28,8 @@ namespace EVVOTIA.RemoteServers
     /// statistics and alerts APIs (GET /Licence/Token) and the licence check (/Licence/LimitedCheck).
     /// As no token is ever given, the statistics API (POST /UsageStatistics) and the alerts API
     /// (POST /Alerts/notifications, /Alerts/group/notifications) refuse every request, 401.
+    /// The update server: GET /Updates/{path} answers the file {path} of UpdatesFolder, its write
+    /// time as Last-Modified (404 when there is none).
     /// Requests lists what was asked, "{method} {path} {licence number}".
     /// </summary>
     public class RemoteServers : IDisposable
@@ -44,11 +47,14 @@ namespace EVVOTIA.RemoteServers
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
+        /// <summary>The folder the update server serves; none when null.</summary>
+        public string UpdatesFolder { get; set; }
+
         public static int Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : DefaultPort;
             int seconds = args.Length > 1 ? int.Parse(args[1]) : 3600;
-            using (var servers = new RemoteServers(port))
+            using (var servers = new RemoteServers(port) { UpdatesFolder = args.Length > 2 ? Path.GetFullPath(args[2]) : null })
             {
                 servers.Start();
                 Console.WriteLine("EVVOTIA remote servers stand-in on http://127.0.0.1:{0}/ for at most {1} s", port, seconds);
@@ -155,6 +161,22 @@ namespace EVVOTIA.RemoteServers
                 || path.StartsWith("/Alerts/", StringComparison.OrdinalIgnoreCase))
             {
                 Answer(context, 401, "Bearer token required");
+            }
+            else if (path.StartsWith("/Updates/", StringComparison.OrdinalIgnoreCase) && context.Request.HttpMethod == "GET")
+            {
+                string file = UpdatesFolder == null ? null : Path.Combine(UpdatesFolder, Uri.UnescapeDataString(path.Substring("/Updates/".Length)));
+                if (file == null || !File.Exists(file))
+                {
+                    Answer(context, 404, "Not found");
+                    return;
+                }
+                byte[] content = File.ReadAllBytes(file);
+                context.Response.StatusCode = 200;
+                context.Response.ContentType = "application/octet-stream";
+                context.Response.Headers[HttpResponseHeader.LastModified] = File.GetLastWriteTimeUtc(file).ToString("r");
+                context.Response.ContentLength64 = content.Length;
+                context.Response.OutputStream.Write(content, 0, content.Length);
+                context.Response.Close();
             }
             else if (path.Equals("/Stop", StringComparison.OrdinalIgnoreCase))
             {

@@ -206,10 +206,10 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
 		{
             // The system section and the user proxy store are saved separately; the proxy values
             // must go to the user proxy store because the getter reads proxy settings only from
-            // there.
+            // there. The store's file (ProxyConfigurationPath) is the user configuration's own and
+            // cannot be set.
             _systemConfigurationSection.Save(systemConfiguration);
 
-            _userProxyConfiguration.ProxyConfigurationPath = systemConfiguration.ProxyConfigurationPath;
             _userProxyConfiguration.ProxyType = systemConfiguration.ProxyType;
             _userProxyConfiguration.ProxyHost = systemConfiguration.ProxyHost;
             _userProxyConfiguration.ProxyPort = systemConfiguration.ProxyPort;

@@ -555,7 +555,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Database
 
             using (var p = new Process())
             {
-                p.StartInfo.FileName = "EVVOTIA.V5.DataUpdate.Database.Installer.exe";
+                p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EVVOTIA.V5.DataUpdate.Database.Installer.exe"); // beside the service; Mono runs it through mono
                 // A directory ending in a backslash gets a second one. Under the standard Windows
                 // argument parsing, a lone backslash before the closing quote would escape that
                 // quote. For example, `C:\db\` is passed as `"C:\db\\"`. Quotes in the description
@@ -650,7 +650,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Database
 
             using (var p = new Process())
             {
-                p.StartInfo.FileName = "EVVOTIA.V5.DataUpdate.QuickUpdate.Installer.exe";
+                p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EVVOTIA.V5.DataUpdate.QuickUpdate.Installer.exe"); // beside the service; Mono runs it through mono
                 p.StartInfo.Arguments = string.Format("{0} \"{1}\" {2}", databaseName, updateFileName, isAutoInstall);
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -706,7 +706,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Database
 
             using (var p = new Process())
             {
-                p.StartInfo.FileName = "EVVOTIA.V5.DataUpdate.Premark.Database.exe";
+                p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EVVOTIA.V5.DataUpdate.Premark.Database.exe"); // beside the service; Mono runs it through mono
                 p.StartInfo.Arguments = databaseName;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;

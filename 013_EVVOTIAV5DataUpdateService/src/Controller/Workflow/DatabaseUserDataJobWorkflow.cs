@@ -76,7 +76,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 
 				// One listener instance is registered once under Name; each further job key is
 				// added to it as an extra matcher.
-				if (_scheduler.ListenerManager.GetJobListener(Name) == null)
+				if (!_scheduler.ListenerManager.GetJobListeners().Any(l => l.Name == Name))
 				{
 					_scheduler.ListenerManager.AddJobListener(this, KeyMatcher<JobKey>.KeyEquals(jobKey));
 				}

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using EVVOTIA.V5.DataUpdate.Shared;
+using EVVOTIA.V5.JLUS.Client;
+using EVVOTIA.V5.Shared.Model;
+using EVVOTIA.V5.Shared.Settings;
+using Xunit;
+
+namespace EVVOTIA.V5.DataUpdate.Service.Tests
+{
+    /// <summary>
+    /// The service started as Program.Main starts it, in a domain of its own (ServiceDomain), with
+    /// the licence refusing; the tests begin behind its licence checks.
+    /// </summary>
+    public sealed class StartedService : IDisposable
+    {
+        private readonly AppDomain _domain;
+
+        public StartedService()
+        {
+            Service = ServiceDomain.Create(Source.Service, out _domain);
+            Service.Start();
+        }
+
+        public UpdateSource Source { get; } = new UpdateSource();
+
+        public ServiceDomain Service { get; }
+
+        public void Dispose()
+        {
+            Service.Stop();
+            AppDomain.Unload(_domain);
+            Source.Dispose();
+        }
+
+        /// <summary>The UK database of the update source, installed through the jobs once.</summary>
+        public Tuple<int, int>[] InstallStates => _installStates ?? (_installStates = Service.DownloadAndInstall("UK"));
+
+        private Tuple<int, int>[] _installStates;
+
+        /// <summary>The UK database uninstalled: the next test that needs it installs it again.</summary>
+        public Tuple<int, int>[] Uninstall()
+        {
+            _installStates = null;
+            return Service.Uninstall(true);
+        }
+    }
+
+    public class JobsBehindTheLicenceCheckTests : IClassFixture<StartedService>
+    {
+        private readonly StartedService _started;
+
+        public JobsBehindTheLicenceCheckTests(StartedService started)
+        {
+            _started = started;
+        }
+
+        [Fact]
+        public void DatabaseIsDownloadedAndInstalledFromTheUpdateSourceAndTheJlusClientListsIt()
+        {
+            Assert.Equal(Tuple.Create((int)ServiceStatus.ServiceState.Running, (int)ErrorCode.LicenceInvalid), _started.Service.ServiceStatus);
+
+            var states = _started.InstallStates;
+
+            Assert.Equal(new[] { DatabaseUpdateState.InstallingScheduled, DatabaseUpdateState.InstallingCompleted, DatabaseUpdateState.StalledScheduledToUpdate },
+                states.Select(s => (DatabaseUpdateState)s.Item1).Distinct().ToArray());
+            Assert.All(states, s => Assert.Equal(ErrorCode.NoError, (ErrorCode)s.Item2));
+            Assert.Equal(UpdateSource.DatabaseDate, _started.Service.DatabaseDate("UK"));
+            string download = Path.Combine(_started.Source.ProgramData, "EVVOTIA", "DataUpdate", "DatabaseArchive", "UK", "20240131");
+            Assert.Equal(new[] { "DB202401.RAR", "JATODATA.001", "JATODATA.cfg", "UK.DBS" }, Directory.GetFiles(download).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+
+            // 006 asks the running service for the database list, keeps it and writes the blacklist.
+            Assert.Equal(0, _started.Source.Run("006_EVVOTIAV5JLUSClient/bin/Debug/net48/EVVOTIA.V5.JLUS.Client.exe", "4"));
+            Assert.Contains("Database:", _started.Source.Output);
+            DatabaseSettings.SettingsProvider = new EVVOTIASettingsProvider(_started.Source.Service, _started.Source.UserSettings);
+            Assert.Equal("UK", DatabaseSettings.Get(null).Single().Code);
+            BlackList blackList = BlackList.Read(Path.Combine(_started.Source.UserSettings, BlackList.DefaultFileName));
+            Assert.Equal(new uint[] { 2024, 1, 2 }, new[] { blackList.Year, blackList.Month, blackList.BackValue });
+        }
+
+        [Fact]
+        public void InstalledDatabaseIsUpdatedPremarkedItsUserDataMovedAndItIsUninstalled()
+        {
+            Assert.NotEmpty(_started.InstallStates);
+            string userData = Path.Combine(_started.Source.ProgramData, "EVVOTIA", "DataUpdate", "UserData");
+
+            _started.Service.DownloadAndInstallUpdate("UK");
+            Assert.Equal(UpdateSource.UpdateDate, _started.Service.LastUpdateDate("UK"));
+
+            var premark = _started.Service.Premark();
+            Assert.Equal(DatabaseUpdateState.PremarkingCompleted, premark.Select(s => (DatabaseUpdateState)s.Item1).Distinct().ElementAt(1));
+            Assert.True(File.Exists(Path.Combine(_started.Source.Databases, "UK", "PREMARK.TXT")));
+
+            Directory.CreateDirectory(userData);
+            string queries = Path.Combine(userData, "UK.EXP");
+            File.WriteAllText(queries, "{ \"Database\": \"UK\", \"Queries\": [ { \"Name\": \"Small cars\", \"Definition\": {} } ], \"Segments\": [] }");
+            Assert.Equal(1, _started.Service.UserData("UK", "ImportUserData", UserDataType.Queries, queries));
+            string export = Path.Combine(userData, "UKexport.EXP");
+            _started.Service.UserData("UK", "ExportUserData", UserDataType.Queries, export);
+            Assert.Contains("Small cars", File.ReadAllText(export));
+            Assert.Equal(0, _started.Service.UserData("UK", "DeleteUserData", UserDataType.Queries, null));
+            Assert.Single(Directory.GetFiles(Path.Combine(_started.Source.ProgramData, "EVVOTIA", "UserDataBackUp"), "UK*.EXP"));
+
+            var uninstall = _started.Uninstall();
+            Assert.Contains(DatabaseUpdateState.Uninstalled, uninstall.Select(s => (DatabaseUpdateState)s.Item1));
+            Assert.False(_started.Service.IsInstalled("UK"));
+            Assert.False(Directory.Exists(Path.Combine(_started.Source.Databases, "UK")));
+        }
+    }
+}
