@@ -134,7 +134,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
                 RedirectStandardOutput = true,
                 WorkingDirectory = _source.Root
             };
-            foreach (var variable in _source.Environment)
+            foreach (var variable in _source.ProgramEnvironment)
             {
                 start.EnvironmentVariables[variable.Item1] = variable.Item2;
             }

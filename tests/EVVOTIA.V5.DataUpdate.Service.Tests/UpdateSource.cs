@@ -69,6 +69,12 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
 
         public string[] Requests => _servers.Requests;
 
+        /// <summary>
+        /// The environment of the programs started: the folders, and a registry of their own (Mono
+        /// keeps it in files), whatever the tests before them left in theirs.
+        /// </summary>
+        public Tuple<string, string>[] ProgramEnvironment => Environment.Concat(new[] { Tuple.Create("MONO_REGISTRY_PATH", Path.Combine(Root, "registry")) }).ToArray();
+
         public Tuple<string, string>[] Environment => new[]
         {
             Tuple.Create("PROGRAMDATA", ProgramData),
@@ -119,7 +125,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
-            foreach (var variable in Environment)
+            foreach (var variable in ProgramEnvironment)
             {
                 start.EnvironmentVariables[variable.Item1] = variable.Item2;
             }
