@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -18,6 +19,8 @@ namespace EVVOTIA.V5.Shared.Configuration
         private static Configuration _systemConfigInstance;
 
         private static Configuration _userConfigInstance;
+
+        private static readonly List<WeakReference<Configuration>> _openedConfigurations = new List<WeakReference<Configuration>>();
 
         #endregion
 
@@ -161,12 +164,21 @@ namespace EVVOTIA.V5.Shared.Configuration
         }
 
         /// <summary>
-        /// The loaded configuration that holds the section (ConfigurationElement.CurrentConfiguration,
-        /// which Mono lacks); null for a section that none of them holds.
+        /// The configuration that holds the section (ConfigurationElement.CurrentConfiguration, which
+        /// Mono lacks): a loaded one, or one that a refresh has since replaced; null for a section
+        /// that none of them holds.
         /// </summary>
         internal static Configuration CurrentConfigurationOf(this ConfigurationSection configurationSection)
         {
-            foreach (var configuration in new[] { _userConfigInstance, _systemConfigInstance }.Where(c => c != null))
+            Configuration opened;
+            lock (_openedConfigurations)
+            {
+                _openedConfigurations.RemoveAll(reference => !reference.TryGetTarget(out opened));
+            }
+
+            var configurations = new[] { _userConfigInstance, _systemConfigInstance }
+                .Concat(_openedConfigurations.ToArray().Select(reference => reference.TryGetTarget(out opened) ? opened : null));
+            foreach (var configuration in configurations.Where(c => c != null))
             {
                 foreach (string name in configuration.Sections.Keys)
                 {
@@ -186,8 +198,13 @@ namespace EVVOTIA.V5.Shared.Configuration
 
         private static Configuration OpenConfig(string configFilename)
         {
-            return ConfigurationManager.OpenMappedExeConfiguration(
+            var configuration = ConfigurationManager.OpenMappedExeConfiguration(
                 new ExeConfigurationFileMap { ExeConfigFilename = Environment.ExpandEnvironmentVariables(configFilename) }, ConfigurationUserLevel.None);
+            lock (_openedConfigurations)
+            {
+                _openedConfigurations.Add(new WeakReference<Configuration>(configuration));
+            }
+            return configuration;
         }
 
         /// <summary>

@@ -84,6 +84,12 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
                 Thread.Sleep(500);
                 Assert.Equal(new[] { ServiceStatus.ServiceState.Paused, ServiceStatus.ServiceState.Running, ServiceStatus.ServiceState.Stopped, ServiceStatus.ServiceState.Running },
                     callback.Statuses.Skip(1).Select(s => s.State).ToArray());
+
+                // A setting a client changes is saved to the service's configuration file.
+                var system = client.GetSystemConfiguration();
+                system.RemoteServerPollingInterval = 7;
+                client.SaveSystemConfiguration(system);
+                Assert.Contains("remoteServerPollingInterval=\"7\"", File.ReadAllText(_source.ServiceConfig));
                 client.Unsubscribe();
             }
         }

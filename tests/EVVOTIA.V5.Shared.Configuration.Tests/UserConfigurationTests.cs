@@ -59,6 +59,19 @@ namespace EVVOTIA.V5.Shared.Configuration.Tests
         }
 
         [Fact]
+        public void SectionReadBeforeARefreshIsStillSavedToItsFile()
+        {
+            var proxy = UserProxyConfigurationSection.GetConfig();
+            proxy.Refresh();
+
+            proxy.ProxyHost = "after.refresh";
+            proxy.Save();
+            proxy.Refresh();
+
+            Assert.Equal("after.refresh", UserProxyConfigurationSection.GetConfig().ProxyHost);
+        }
+
+        [Fact]
         public void UsageStatsLastSentIsSavedAndCountsForTheCalendarMonth()
         {
             var stats = new UsageStatsConfig("usageStats", () => new DateTime(2024, 2, 1));

@@ -437,9 +437,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
             BackUpUDVs = systemConfig.BackUpUDVs;
             OfflineMode = systemConfig.OfflineMode;
 
-            // This saves the whole user configuration file, including the user section and any
-            // pending changes to it.
-            ConfigurationSystem.GetUserConfiguration().Save();
+            // This saves the whole user configuration file that holds this section (the one it was
+            // read from, even after a refresh), including the user section and any pending changes.
+            ConfigurationSystem.Save(this);
 		}
 
 		/// <summary>

@@ -104,8 +104,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
 		/// </summary>
 		public void Save()
 		{
-			// Changes stay in memory until this writes the whole user configuration file.
-			ConfigurationSystem.GetUserConfiguration().Save();
+			// Changes stay in memory until this writes the whole user configuration file that
+			// holds this section.
+			ConfigurationSystem.Save(this);
 		}
 
 		/// <summary>

@@ -164,9 +164,9 @@ namespace EVVOTIA.V5.Shared.Configuration.User.Proxy
 
         public void Save()
         {
-            // Saves the whole user configuration, not just this section; Minimal mode writes only
-            // values that differ from the defaults.
-            ConfigurationSystem.GetUserConfiguration().Save(ConfigurationSaveMode.Minimal);
+            // Saves the whole user configuration that holds this section, even one a refresh has
+            // since replaced; Minimal mode writes only values that differ from the defaults.
+            this.CurrentConfigurationOf().Save(ConfigurationSaveMode.Minimal);
         }
 
         public void Refresh()
