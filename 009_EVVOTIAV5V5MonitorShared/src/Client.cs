@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Serialization;
 using EVVOTIA.V5.Shared.Messaging.Interface;
@@ -48,6 +49,32 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         private static readonly TimeSpan LongestTimeout = TimeSpan.FromMilliseconds(Int32.MaxValue);
 
         /// <summary>
+        /// Opens a channel of a factory that create makes, and gives both. Under Mono a net.tcp
+        /// service now and then leaves a new connection unanswered until the next one comes in, and
+        /// the client waits for that answer with no time limit: so an open not done in 10 s is
+        /// aborted and made again with a new factory, three times at most.
+        /// </summary>
+        public static T OpenChannel<T>(Func<ChannelFactory<T>> create, out ChannelFactory<T> factory)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                factory = create();
+                var channel = (ICommunicationObject)factory.CreateChannel();
+                var open = Task.Run(() => channel.Open());
+                if (Task.WaitAny(new Task[] { open }, TimeSpan.FromSeconds(10)) == 0)
+                {
+                    open.GetAwaiter().GetResult();
+                    return (T)channel;
+                }
+                factory.Abort();
+                if (attempt == 3)
+                {
+                    throw new TimeoutException("The channel to " + factory.Endpoint.Address + " did not open.");
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns the service's own IsAlive answer; any connection or channel failure yields false
         /// with the reason in Lasterror.
         /// </summary>
@@ -57,10 +84,10 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             {
                 var binding = new NetTcpBinding(SecurityMode.None);
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port));
-                var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
-                return proxy.IsAlive();
+                var proxy = OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint), out var factory);
+                var alive = proxy.IsAlive();
+                factory.Close();
+                return alive;
             }
             catch (Exception ex)
             {
@@ -84,9 +111,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
                 // server can block this call that long.
                 var binding = new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = LongestTimeout, SendTimeout = LongestTimeout, MaxReceivedMessageSize = Int32.MaxValue };
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port));
-                var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
+                var proxy = OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint), out var factory);
                 var result = proxy.GetNotifications(Environment.UserName, Environment.MachineName, includeHidden);
                 factory.Close();
                 return result;
@@ -108,9 +133,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             {
                 var binding = new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = LongestTimeout, SendTimeout = LongestTimeout, MaxReceivedMessageSize = Int32.MaxValue };
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port));
-                var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
+                var proxy = OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint), out var factory);
                 var result = proxy.GetLicensedProcedures();
                 factory.Close();
                 return result;
@@ -406,10 +429,10 @@ namespace EVVOTIA.V5.V5Monitor.Shared
                 Log.InfoFormat("Sending notification {0} over WCF protocol", notification.MessageId);
                 var binding = new NetTcpBinding(SecurityMode.None);
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port ?? V5Settings.ListenV5MonitorServicePort));
-                var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
-                return proxy.SendNotification(notification);
+                var proxy = OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint), out var factory);
+                var sent = proxy.SendNotification(notification);
+                factory.Close();
+                return sent;
             }
             catch (Exception ex)
             {
@@ -429,10 +452,9 @@ namespace EVVOTIA.V5.V5Monitor.Shared
                 Log.InfoFormat("ClearInfoNotifications call over WCF protocol");
                 var binding = new NetTcpBinding(SecurityMode.None);
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", server, port ?? V5Settings.ListenV5MonitorServicePort));
-                var factory = new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
+                var proxy = OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(binding, endpoint), out var factory);
                 proxy.ClearInfoNotifications();
+                factory.Close();
             }
             catch (Exception ex)
             {
@@ -473,18 +495,19 @@ namespace EVVOTIA.V5.V5Monitor.Shared
                 // Uses the stats service path, but on the same default port as the monitor
                 // service.
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5StatsService", server, port ?? V5Settings.ListenV5MonitorServicePort));
-                var factory = new ChannelFactory<IV5StatsService>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
+                var proxy = OpenChannel(() => new ChannelFactory<IV5StatsService>(binding, endpoint), out var factory);
+                bool added;
                 if (json == null)
                 {
-                    return proxy.AddStats(licenceNo, key);
+                    added = proxy.AddStats(licenceNo, key);
                 }
                 else
                 {
                     string value = (json is string) ? json.ToString() : JsonConvert.SerializeObject(json);
-                    return proxy.AddStatsWithDetails(licenceNo, key, value);
+                    added = proxy.AddStatsWithDetails(licenceNo, key, value);
                 }
+                factory.Close();
+                return added;
             }
             catch (Exception ex)
             {
@@ -500,10 +523,10 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             {
                 var binding = new NetTcpBinding(SecurityMode.None) { MaxBufferSize = int.MaxValue, MaxReceivedMessageSize = Int32.MaxValue };
                 var endpoint = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5StatsService", server, port ?? V5Settings.ListenV5MonitorServicePort));
-                var factory = new ChannelFactory<IV5StatsService>(binding, endpoint);
-                factory.Open();
-                var proxy = factory.CreateChannel();
-                return proxy.SendLicenceCode(licence, licenceCode);
+                var proxy = OpenChannel(() => new ChannelFactory<IV5StatsService>(binding, endpoint), out var factory);
+                var sent = proxy.SendLicenceCode(licence, licenceCode);
+                factory.Close();
+                return sent;
             }
             catch (Exception ex)
             {

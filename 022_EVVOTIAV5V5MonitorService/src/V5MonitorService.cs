@@ -872,13 +872,12 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 // create proxy to master service for relaying
                 var netTcpBinding = new NetTcpBinding(SecurityMode.None);
                 var endpointAddress = new EndpointAddress(string.Format("net.tcp://{0}:{1}/V5MonitorService", relayServer, relayPort));
-                var factory = new ChannelFactory<IV5MonitorServiceBase>(netTcpBinding, endpointAddress);
-                factory.Open();
-
-                var client = factory.CreateChannel();
+                var client = Client.OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(netTcpBinding, endpointAddress), out var factory);
 
                 // relay for delivery to alert service
-                if (!client.AddRelayNotification(message))
+                bool relayed = client.AddRelayNotification(message);
+                factory.Close();
+                if (!relayed)
                 {
                     // A rejected or failed relay is flagged in storage, so the relay timer picks
                     // the notification up again through GetNotRelayNotification.

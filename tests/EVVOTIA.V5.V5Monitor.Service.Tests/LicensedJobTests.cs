@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -14,13 +15,18 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
     /// to that check. Also the settings clients load and save.
     /// </summary>
     [Collection("V5 Monitor service")]
-    public class LicensedJobTests
+    public class LicensedJobTests : IDisposable
     {
         private readonly MonitorService _service;
 
         public LicensedJobTests(MonitorService service)
         {
             _service = service;
+        }
+
+        public void Dispose()
+        {
+            _service.CloseChannels();
         }
 
         private static string Code(int licence)

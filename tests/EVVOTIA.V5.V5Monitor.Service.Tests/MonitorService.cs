@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -30,6 +31,7 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
             "..", "..", "..", "..", "..", "022_EVVOTIAV5V5MonitorService", "bin", "Debug", "net48"));
 
         private readonly string _root = Path.Combine(Path.GetTempPath(), "evvotia-monitor-" + Guid.NewGuid().ToString("N"));
+        private readonly List<ICommunicationObject> _channels = new List<ICommunicationObject>();
         private Process _process;
 
         public MonitorService()
@@ -59,10 +61,23 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
 
         public RemoteServers.RemoteServers Servers { get; }
 
-        /// <summary>A channel to the service's contract that needs no callback.</summary>
+        public EndpointAddress Address => new EndpointAddress("net.tcp://127.0.0.1:" + Port + "/V5MonitorService");
+
+        /// <summary>
+        /// A channel to the service's contract that needs no callback, open until CloseChannels: under
+        /// Mono the service takes no more than 10 open sessions, and waits for one to close.
+        /// </summary>
         public IV5MonitorServiceBase Monitor()
         {
-            return new ChannelFactory<IV5MonitorServiceBase>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://127.0.0.1:" + Port + "/V5MonitorService")).CreateChannel();
+            var channel = Client.OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(new NetTcpBinding(SecurityMode.None), Address), out _);
+            _channels.Add((ICommunicationObject)channel);
+            return channel;
+        }
+
+        public void CloseChannels()
+        {
+            _channels.ForEach(channel => channel.Abort());
+            _channels.Clear();
         }
 
         /// <summary>

@@ -16,13 +16,18 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
     /// repeat suppression, filtering, subscribers and relayed notifications.
     /// </summary>
     [Collection("V5 Monitor service")]
-    public class NotificationTests
+    public class NotificationTests : IDisposable
     {
         private readonly MonitorService _service;
 
         public NotificationTests(MonitorService service)
         {
             _service = service;
+        }
+
+        public void Dispose()
+        {
+            _service.CloseChannels();
         }
 
         internal static Notification Note(int messageId, NotificationType type, string user, string computer = null, params object[] parameters)
@@ -143,8 +148,8 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
         {
             const string user = "subscriber-test";
             var callback = new Callback();
-            var subscriber = new DuplexChannelFactory<IV5MonitorService>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://127.0.0.1:" + _service.Port + "/V5MonitorService")).CreateChannel();
+            var subscriber = Client.OpenChannel(() => new DuplexChannelFactory<IV5MonitorService>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None),
+                _service.Address), out _);
 
             Assert.True(subscriber.Subscribe(user, false));
             _service.Monitor().SendNotification(Note(61139, NotificationType.Error, user, null, "Project"));

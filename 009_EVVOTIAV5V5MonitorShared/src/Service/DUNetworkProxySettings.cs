@@ -15,9 +15,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared.Service
         {
             try
             {
-                var proxy = new ChannelFactory<IDataUpdateGetProxy>("DataUpdateServerProxy");
-                proxy.Open();
-                var service = proxy.CreateChannel();
+                var service = Client.OpenChannel(() => new ChannelFactory<IDataUpdateGetProxy>("DataUpdateServerProxy"), out var proxy);
 
                 UserProxyDTO result = service.GetProxy();
                 proxy.Close();

@@ -14,9 +14,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared.Service
         {
             try
             {
-                var proxy = new ChannelFactory<IDataUpdateGetLicence>("DataUpdateServer");
-                proxy.Open();
-                var service = proxy.CreateChannel();
+                var service = Client.OpenChannel(() => new ChannelFactory<IDataUpdateGetLicence>("DataUpdateServer"), out var proxy);
 
                 UserLicence result = service.GetLicence();
                 proxy.Close();
