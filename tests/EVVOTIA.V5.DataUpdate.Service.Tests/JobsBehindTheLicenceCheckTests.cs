@@ -80,6 +80,14 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
         }
 
         [Fact]
+        public void ScheduledDownloadStartsAtOnceOnlyInsideItsWindow()
+        {
+            int hour = DateTime.Now.Hour;
+            Assert.True(_started.Service.DownloadRunsWithWindow("DE", (hour + 23) % 24, (hour + 1) % 24));
+            Assert.False(_started.Service.DownloadRunsWithWindow("DE", (hour + 1) % 24, (hour + 2) % 24));
+        }
+
+        [Fact]
         public void InstalledDatabaseIsUpdatedPremarkedItsUserDataMovedAndItIsUninstalled()
         {
             Assert.NotEmpty(_started.InstallStates);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using EVVOTIA.V5.DataUpdate.Service.Configuration;
@@ -175,17 +177,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
         {
             if (_instance == null)
             {
-                var configuration = new DatabaseConfiguration
-                {
-                    Id = code,
-                    DatabaseInfo = DatabaseInfo.Parse(code, _container.Resolve<IConfigurationManager>().CountryManager),
-                    Priority = DatabaseConfiguration.InstallPriority.Medium,
-                    DownloadSchedule = new ScheduleConfiguration { Type = ScheduleConfiguration.ScheduleType.Manual },
-                    InstallSchedule = new ScheduleConfiguration { Type = ScheduleConfiguration.ScheduleType.Manual }
-                };
-                _instance = new DatabaseInstanceJobController(configuration, new JobKey("Database Install"), new JobKey("Database Update Install"),
-                    new JobKey("Premark Database"), _scheduler, _container.Resolve<IServiceJobController>(), Manager,
-                    _container.Resolve<IJobRetryStrategy>(), _container.Resolve<ILicenceManager>());
+                _instance = NewInstance(Configuration(code));
                 _instance.StatusUpdate += s =>
                 {
                     lock (_statuses)
@@ -197,6 +189,48 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
             }
             var downloads = files.Select(f => new FileDownload { SourcePath = f, DestinationPath = Path.Combine(target, Path.GetFileName(f)) }).ToArray();
             Run(new JobKey("File Download", code), new JobDataMap { { "File.Download.List", downloads } });
+        }
+
+        /// <summary>
+        /// A database instance that DatabaseJobController.Add takes on past its licence check, given
+        /// a daily download window by the controller's Update, which schedules it as Add does:
+        /// whether its download runs now.
+        /// </summary>
+        public bool DownloadRunsWithWindow(string code, int startHour, int endHour)
+        {
+            var controller = (DatabaseJobController)_container.Resolve<IDatabaseJobController>();
+            var instances = (ConcurrentDictionary<string, DatabaseInstanceJobController>)typeof(DatabaseJobController)
+                .GetField("_dbInstances", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+            DatabaseConfiguration configuration = Configuration(code);
+            DatabaseInstanceJobController instance = instances.GetOrAdd(code, c => NewInstance(configuration));
+            configuration.DownloadSchedule = new ScheduleConfiguration
+            {
+                Type = ScheduleConfiguration.ScheduleType.Scheduled,
+                Schedules = new List<Schedule> { new Schedule { Start = "0 0 " + startHour + " * * ?", End = "0 0 " + endHour + " * * ?" } }
+            };
+            controller.Update(configuration);
+            var listener = (DatabaseJobListener)typeof(DatabaseInstanceJobController)
+                .GetField("_downloadJobListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(instance);
+            return listener.Enabled;
+        }
+
+        private DatabaseConfiguration Configuration(string code)
+        {
+            return new DatabaseConfiguration
+            {
+                Id = code,
+                DatabaseInfo = DatabaseInfo.Parse(code, _container.Resolve<IConfigurationManager>().CountryManager),
+                Priority = DatabaseConfiguration.InstallPriority.Medium,
+                DownloadSchedule = new ScheduleConfiguration { Type = ScheduleConfiguration.ScheduleType.Manual },
+                InstallSchedule = new ScheduleConfiguration { Type = ScheduleConfiguration.ScheduleType.Manual }
+            };
+        }
+
+        private DatabaseInstanceJobController NewInstance(DatabaseConfiguration configuration)
+        {
+            return new DatabaseInstanceJobController(configuration, new JobKey("Database Install"), new JobKey("Database Update Install"),
+                new JobKey("Premark Database"), _scheduler, _container.Resolve<IServiceJobController>(), Manager,
+                _container.Resolve<IJobRetryStrategy>(), _container.Resolve<ILicenceManager>());
         }
 
         private IEnumerable<IUpdateItem> StatusItems()
