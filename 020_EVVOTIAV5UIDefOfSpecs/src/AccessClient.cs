@@ -1,3 +1,4 @@
+using EVVOTIA.V5.Shared.Model;
 using log4net;
 using Newtonsoft.Json;
 using System;

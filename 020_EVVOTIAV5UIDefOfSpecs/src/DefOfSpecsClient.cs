@@ -72,10 +72,11 @@ namespace EVVOTIA.V5.UI.DefOfSpecs
                 ByteArrayContent content = new ByteArrayContent(bytes);
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                
-                var _response = await client.PostAsync(new Uri(_baseUrl), content, cancellationToken);
-                if (_response.StatusCode == System.Net.HttpStatusCode.OK)
+                var response = await client.PostAsync(new Uri(_baseUrl), content, cancellationToken);
+                _response = await response.Content.ReadAsStringAsync();
+                if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    url = await _response.Content.ReadAsStringAsync();
+                    url = _response;
                 }
 
                 Log.InfoFormat("Request to DefofSpecs API succeeded.");

@@ -54,6 +54,7 @@ namespace EVVOTIA.V5.UI.DefOfSpecs
                 CategorySchemaId = catId,
                 ItemSchemaId = itemId,
                 AttributeSchemaId = attribId,
+                LanguageId = langId,
                 UserName = licenceNum.ToString()
             };
 

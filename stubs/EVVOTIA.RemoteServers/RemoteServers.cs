@@ -1,6 +1,7 @@
 // Stands in for the EVVOTIA remote servers, which cannot be reached from here: the licence server,
 // whose validation always refuses, the usage statistics service, and the servers of the V5 Monitor
-// service (doc service, access token, statistics and alerts APIs), which refuse every licence, and
+// service (doc service, access token, statistics and alerts APIs) and the Definition of Specifications
+// API, which refuse every licence, and
 // the update server of the Data Update service, which serves the files of a folder. It listens on
 // http://127.0.0.1:{port}/ only.
 //
@@ -25,7 +26,8 @@ namespace EVVOTIA.RemoteServers
     /// The V5 Monitor's servers check the Basic credentials "{LicenceNo}:{LicenceCode}" and refuse the
     /// licence, 401 with "MessageCode=61036" and "MessageInformation={licence number}" (without
     /// credentials: 401 asking for them): the doc service (/DocService/...), the access token of the
-    /// statistics and alerts APIs (GET /Licence/Token) and the licence check (/Licence/LimitedCheck).
+    /// statistics and alerts APIs (GET /Licence/Token) and the licence check (/Licence/LimitedCheck);
+    /// so does the Definition of Specifications API (GET /DefOfSpecs/Token, POST /DefOfSpecs/Url).
     /// As no token is ever given, the statistics API (POST /UsageStatistics) and the alerts API
     /// (POST /Alerts/notifications, /Alerts/group/notifications) refuse every request, 401.
     /// The update server: GET /Updates/{path} answers the file {path} of UpdatesFolder, its write
@@ -150,7 +152,8 @@ namespace EVVOTIA.RemoteServers
             }
             else if (path.StartsWith("/DocService/", StringComparison.OrdinalIgnoreCase)
                 || path.Equals("/Licence/Token", StringComparison.OrdinalIgnoreCase)
-                || path.Equals("/Licence/LimitedCheck", StringComparison.OrdinalIgnoreCase))
+                || path.Equals("/Licence/LimitedCheck", StringComparison.OrdinalIgnoreCase)
+                || path.StartsWith("/DefOfSpecs/", StringComparison.OrdinalIgnoreCase))
             {
                 string licence = LicenceNumber(context.Request);
                 Answer(context, 401, licence.Length > 0 && licence.All(char.IsDigit)

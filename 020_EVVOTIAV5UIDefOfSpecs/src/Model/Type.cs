@@ -10,6 +10,12 @@ namespace EVVOTIA.V5.UI.DefOfSpecs.Model
         Commercials,
         Volumes,
         Agricultural,
-        Incentives
+        Incentives,
+        // The kinds Core UI gives by the database's region.
+        Unknown = None,
+        Asia = Cars,
+        Europe = Cars,
+        NorthAmerica = Cars,
+        TruckUS = Commercials
     }
 }
