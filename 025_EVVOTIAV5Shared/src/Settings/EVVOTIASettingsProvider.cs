@@ -150,7 +150,7 @@ namespace EVVOTIA.V5.Shared.Settings
         }
 
         /// <summary>The template profile's folder, from evvotia.ini [User] UserTemplate; null when not set.</summary>
-        internal string TemplateProfilePath
+        public string TemplateProfilePath
         {
             get
             {
