@@ -1,4 +1,5 @@
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
+using DataType = EVVOTIA.V5.Core.UI.ChooseQueryWizard.ViewModel.DataType;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using EVVOTIA.V5.Shared.UI.Languages;
+using DataType = EVVOTIA.V5.Core.UI.ChooseQueryWizard.ViewModel.DataType;
 
 namespace EVVOTIA.V5.Core.UI
 {

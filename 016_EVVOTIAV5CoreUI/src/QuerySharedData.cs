@@ -6,6 +6,7 @@ using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Shared.Model;
 using log4net;
 using EVVOTIA.V5.Shared.Settings;
+using DataType = EVVOTIA.V5.Core.UI.ChooseQueryWizard.ViewModel.DataType;
 
 namespace EVVOTIA.V5.Core.UI
 {

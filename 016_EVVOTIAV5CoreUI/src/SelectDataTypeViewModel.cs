@@ -5,6 +5,7 @@ using EVVOTIA.V5.Core.UI.Utility;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
+using DataType = EVVOTIA.V5.Core.UI.ChooseQueryWizard.ViewModel.DataType;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -9,6 +9,7 @@ using EVVOTIA.V5.Shared.UI.Styles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DataType = EVVOTIA.V5.Core.UI.ChooseQueryWizard.ViewModel.DataType;
 
 namespace EVVOTIA.V5.Core.UI
 {
