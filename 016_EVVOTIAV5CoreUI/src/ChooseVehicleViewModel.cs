@@ -6,7 +6,6 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.Common;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
 using Syncfusion.Data;

@@ -4,7 +4,6 @@ using Microsoft.Office.Interop.Excel;
 
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes;
 
-using EVVOTIA.V5.Core.UI.QueryManagement.Model.Classes;
 
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 

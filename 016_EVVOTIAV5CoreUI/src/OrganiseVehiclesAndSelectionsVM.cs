@@ -1,8 +1,6 @@
 using EVVOTIA.V5.Core.Api.Interface;
-using EVVOTIA.V5.Core.UI.Behaviors;
 using EVVOTIA.V5.Core.UI.Utility;
 using EVVOTIA.V5.Core.UI.Utility.Extensions;
-using EVVOTIA.V5.Core.UI.ViewModels;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;

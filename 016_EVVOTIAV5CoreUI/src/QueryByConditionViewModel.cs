@@ -1,7 +1,6 @@
 using EVVOTIA.V5.Core.Api;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI.Helper;
-using EVVOTIA.V5.Core.UI.Query_Volumes;
 using EVVOTIA.V5.Core.UI.Utility.Extensions;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;

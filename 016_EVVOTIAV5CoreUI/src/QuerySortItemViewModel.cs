@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EVVOTIA.V5.Core.Api.Interface;
-using EVVOTIA.V5.Core.Api.OldModel;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using IQueryInfo = EVVOTIA.V5.Core.Api.Interface.IQueryInfo;
 

@@ -1,6 +1,5 @@
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI.Utility;
-using EVVOTIA.V5.Shared.Configuration.Settings.Enums;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EVVOTIA.V5.Shared.Model.UI;
-using EVVOTIA.V5.Shared.UI.Configuration;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -1,8 +1,6 @@
-using EVVOTIA.V5.Core.UI.QueryWizard.ViewModel;
 using EVVOTIA.V5.Shared.UI.Styles;
 using System.Windows;
 using System.Windows.Controls;
-using static EVVOTIA.V5.Core.UI.QueryWizard.ViewModel.ChooseQueryRuleWizardViewModel;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -1,5 +1,4 @@
 using EVVOTIA.V5.Shared.Model;
-using EVVOTIA.V5.Shared.Service_Interfaces;
 using System;
 using System.Windows;
 using System.Windows.Controls;

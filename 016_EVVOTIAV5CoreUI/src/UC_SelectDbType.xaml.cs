@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using EVVOTIA.V5.Shared.Model;
-using EVVOTIA.V5.Shared.Locale;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -1,7 +1,5 @@
-using EVVOTIA.V5.Core.Api.BLL;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM;
-using EVVOTIA.V5.UI.Utilities;
 
 namespace EVVOTIA.V5.Core.UI.OptionViewer
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using EVVOTIA.V5.Core.Api.Interface;
-using EVVOTIA.V5.Shared.Model.OfferTable;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using EVVOTIA.V5.Core.Api.Interface;
-using EVVOTIA.V5.Core.Shared;
 using EVVOTIA.V5.Core.UI.Segmentation.ViewModel;
 using EVVOTIA.V5.Core.UI.Segmentation.View;
 using EVVOTIA.V5.Shared.Model;
@@ -13,7 +12,6 @@ using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
 using Syncfusion.Windows.Shared;
 using System.Collections.ObjectModel;
-using EVVOTIA.V5.Core.UI.SegmentTab.Shared;
 
 namespace EVVOTIA.V5.Core.UI.Segmentation
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVVOTIA.V5.Core.Api.Common;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI.Helper;
 using EVVOTIA.V5.Core.UI.Utility.Extensions;
-using EVVOTIA.V5.Shared.Model.Common;
 using EVVOTIA.V5.Shared.UI.Languages;
 
 namespace EVVOTIA.V5.Core.UI.UDV

@@ -1,5 +1,4 @@
 using System.Linq;
-using EVVOTIA.V5.Core.Api.Common;
 using EVVOTIA.V5.Core.Api.Interface;
 
 namespace EVVOTIA.V5.Core.UI.UDV

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using EVVOTIA.V5.Core.Api.Common;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI.Helper;
 using EVVOTIA.V5.Core.UI.Utility.Extensions;

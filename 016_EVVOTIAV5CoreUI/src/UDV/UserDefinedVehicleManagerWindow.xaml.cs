@@ -1,6 +1,3 @@
-using EVVOTIA.V5.Core.Api.Interface.Model.UserDefinedVehicle;
-using EVVOTIA.V5.Core.UI.UserDefinedVehicle.ViewModel;
-using EVVOTIA.V5.Shared.Model.VehicleSetting;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,8 +1,4 @@
-using EVVOTIA.V5.ChannelMaintenance.Model;
-using EVVOTIA.V5.Configuration;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model;
-using EVVOTIA.V5.Core.UI.ControlPanel.Viewmodel;
-using EVVOTIA.V5.Shared.UI.Common;
 using System.Windows;
 using System.Windows.Controls; 
  

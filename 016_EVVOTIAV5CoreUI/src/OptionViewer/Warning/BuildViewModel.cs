@@ -9,7 +9,6 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer.Warning
     using EVVOTIA.V5.Core.Api.Interface;
     using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
     using EVVOTIA.V5.Shared.UI.Languages;
-    using EVVOTIA.V5.Core.UI.Clone;
     using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 
     public class BuildViewModel : ViewBaseModel<ViewModel>

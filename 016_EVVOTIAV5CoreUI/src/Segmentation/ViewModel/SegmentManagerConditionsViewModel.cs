@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.V5Monitor.Shared;
 using log4net;
-using EVVOTIA.V5.Shared.UI.MessageBox;
 
 namespace EVVOTIA.V5.Core.UI.Segmentation.ViewModel
 {

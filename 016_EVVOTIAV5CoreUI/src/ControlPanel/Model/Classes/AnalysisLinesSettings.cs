@@ -3,7 +3,6 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
   using EVVOTIA.V5.Core.Api.Interface;
   using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
   using EVVOTIA.V5.Core.UI.Utility;
-    using EVVOTIA.V5.Core.UI.ViewModels;
     using EVVOTIA.V5.Shared.Configuration;
   using EVVOTIA.V5.Shared.Model;
   using EVVOTIA.V5.Shared.Settings;

@@ -2,7 +2,6 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 {
   using EVVOTIA.V5.Shared.Model;
   using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
-  using EVVOTIA.V5.Core.UI.ViewModels;
   using EVVOTIA.V5.Shared.Settings;
   using System;
 

@@ -1,14 +1,10 @@
-using EVVOTIA.V5.ServiceProvider;
-using EVVOTIA.V5.Shared.Data;
 using EVVOTIA.V5.Shared.Settings;
-using EVVOTIA.V5.Shared.UI.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
-using EVVOTIA.V5.Shared.Api;
 using EVVOTIA.V5.Shared.Model;
 using log4net;
 

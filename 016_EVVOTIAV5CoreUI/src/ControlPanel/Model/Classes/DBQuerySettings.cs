@@ -1,4 +1,3 @@
-using EVVOTIA.V5.Core.Api.OldModel;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface.Interface;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Languages;

@@ -1,5 +1,4 @@
 using EVVOTIA.V5.Core.Api.Interface;
-using EVVOTIA.V5.Core.Api.UnitedKingdom;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
 using EVVOTIA.V5.Core.UI.ControlPanel.ViewModel;
 using EVVOTIA.V5.Shared.Configuration;
@@ -7,7 +6,6 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.UI.Controls;
 using EVVOTIA.V5.V5Monitor.Shared;
 using log4net;
 using System;
