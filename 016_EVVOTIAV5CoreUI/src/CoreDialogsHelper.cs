@@ -41,7 +41,7 @@ namespace EVVOTIA.V5.Core.UI
                 {
                     settings.IsAppendQuery = viewModel.IsAppend;
                     settings.IncludeOptionsIncentives = viewModel.IncludeOptionsIncentives;
-                    settings.BuildOption = viewModel.IncludeOptionsIncentives;
+                    settings.BuildOption = viewModel.BuildOption;
                     settings.SelectedStoredQuery = viewModel.SelectedStoredQuery.Key;
                 }
 
@@ -176,7 +176,7 @@ namespace EVVOTIA.V5.Core.UI
 
                 if (res)
                 {
-                    for (int i = 0; i < selection.Count(); i++)
+                    for (int i = 0; i < selection.Count() && i < procedures.Count(); i++)
                     {
                         selection[i] = false;
                         for (int j = 0; j < viewModel.Procedures.Count(); j++)

@@ -119,8 +119,8 @@ namespace EVVOTIA.V5.Core.UI
                         if (element.DataType == DataType.Integer)
                         {
                             // Get the min and max values from the allowed values.
-                            int minAllowedInt = element.AllowValues.Min != null ? (int)element.AllowValues.Min : 0;
-                            int maxAllowedInt = element.AllowValues.Max != null ? (int)element.AllowValues.Max : 0;
+                            int minAllowedInt = element.AllowValues.Min != null ? (int)element.AllowValues.Min.Value : 0;
+                            int maxAllowedInt = element.AllowValues.Max != null ? (int)element.AllowValues.Max.Value : 0;
                             int minAllowedForQueryInt = 0;
                             int maxAllowedForQueryInt = 0;
                             // The query range is shown to the user only when both bounds exist;
@@ -128,8 +128,8 @@ namespace EVVOTIA.V5.Core.UI
                             // hidden.
                             if (element.AllowValues.MinForQuery != null && element.AllowValues.MaxForQuery != null)
                             {
-                                minAllowedForQueryInt = (int)element.AllowValues.MinForQuery;
-                                maxAllowedForQueryInt = (int)element.AllowValues.MaxForQuery;
+                                minAllowedForQueryInt = (int)element.AllowValues.MinForQuery.Value;
+                                maxAllowedForQueryInt = (int)element.AllowValues.MaxForQuery.Value;
                                 ValidRange = minAllowedForQueryInt + " - " + maxAllowedForQueryInt;
                             }
 
@@ -146,15 +146,15 @@ namespace EVVOTIA.V5.Core.UI
                             Precision = element.Precision;
 
                             // Get the min and max values from the allowed values.
-                            float minAllowedFloat = element.AllowValues.Min != null ? (float)element.AllowValues.Min : 0;
-                            float maxAllowedFloat = element.AllowValues.Max != null ? (float)element.AllowValues.Max : 0;
+                            float minAllowedFloat = element.AllowValues.Min != null ? (float)element.AllowValues.Min.Value : 0;
+                            float maxAllowedFloat = element.AllowValues.Max != null ? (float)element.AllowValues.Max.Value : 0;
                             float minAllowedForQueryFloat = 0;
                             float maxAllowedForQueryFloat = 0;
 
                             if (element.AllowValues.MinForQuery != null && element.AllowValues.MaxForQuery != null)
                             {
-                                minAllowedForQueryFloat = (float)element.AllowValues.MinForQuery;
-                                maxAllowedForQueryFloat = (float)element.AllowValues.MaxForQuery;
+                                minAllowedForQueryFloat = (float)element.AllowValues.MinForQuery.Value;
+                                maxAllowedForQueryFloat = (float)element.AllowValues.MaxForQuery.Value;
                                 ValidRange = minAllowedForQueryFloat.ToString("F" + Precision) + " - " + maxAllowedForQueryFloat.ToString("F" + Precision);
                             }
 

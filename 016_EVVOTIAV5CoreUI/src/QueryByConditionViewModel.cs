@@ -493,7 +493,7 @@ namespace EVVOTIA.V5.Core.UI
                     ClearAllItemsProperty();
 
                     bool queryUpdated = false;
-                    var query = Data.CurrentSession.LoadQuery(defaultQuery.Id, out queryUpdated);
+                    var query = Data.CurrentSession.LoadQuery(defaultQuery.Id, ref queryUpdated);
 
                     if (!queryUpdated)
                     {
@@ -1488,7 +1488,7 @@ namespace EVVOTIA.V5.Core.UI
         private IQuery GetQueryFromSession(System.Windows.Window parent, int queryID)
         {
             bool queryUpdated = false;
-            var query = Data.CurrentSession.LoadQuery(queryID, out queryUpdated);
+            var query = Data.CurrentSession.LoadQuery(queryID, ref queryUpdated);
 
             if (queryUpdated)
             {

@@ -29,18 +29,18 @@ namespace EVVOTIA.V5.Core.UI.UDV
 			if (_option.Type == OptionType.Pack)
 				SelectedAvailabilityValue = OptionType.Pack.ToString();
 
-			// Schema slots follow a fixed order: 0 code, 1 description, 2 pack price, 3 base
-			// price, 4 default price.
+			// Schema slots follow a fixed order: 0 code, 1 description, 2 retail price, 3 base
+			// price, 4 wholesale price.
 			_optionSchemas[0].InitializeCurrentValue_ByValue(_option.Code);
 			_optionSchemas[1].InitializeCurrentValue_ByValue(_option.Description);
 
-			IPrice price = _option.AllPrices.FirstOrDefault(p => p.Type == PriceType.Pack);
+			IPrice price = _option.AllPrices.FirstOrDefault(p => p.Type == PriceDataType.RetailPrice);
 			// Prices are shown with two decimals, e.g. 1234.5 shows as "1,234.50" under an en-US
 			// culture.
 			if (price != null) ((Float_SchemaViewModel)_optionSchemas[2]).InitializeCurrentValue_ByValue(price.Value.ToString("N2"));
-			price = _option.AllPrices.FirstOrDefault(p => p.Type == PriceType.BasePrice);
+			price = _option.AllPrices.FirstOrDefault(p => p.Type == PriceDataType.BasePrice);
 			if (price != null) ((Float_SchemaViewModel)_optionSchemas[3]).InitializeCurrentValue_ByValue(price.Value.ToString("N2"));
-			price = _option.AllPrices.FirstOrDefault(p => p.Type == PriceType.DefaultPrice);
+			price = _option.AllPrices.FirstOrDefault(p => p.Type == PriceDataType.WholesalePrice);
 			if (price != null) ((Float_SchemaViewModel)_optionSchemas[4]).InitializeCurrentValue_ByValue(price.Value.ToString("N2"));
 		}
 

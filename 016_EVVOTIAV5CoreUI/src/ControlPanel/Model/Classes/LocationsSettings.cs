@@ -106,7 +106,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 				this.UserName = descirption.Split(';')[0];
 				this.OrganisationName = descirption.Split(';')[1];
 				this.EmailAddress = this.LoadUserSetting<string>("Licence Control", "UserMail", null, true);
-				this.VersionInfo = this._settings.Query<String>(SourceSettings.IWMRegistry, "Configuration", "Build", null);
+				this.VersionInfo = this._settings.Query<String>(SourceSettings.LocalFile, "Configuration", "Build", null);
 				this.IsStatsConsented = this.LoadUserSetting<bool>("Statistics", "SENDSTATS", false, true);
 
 				return true;

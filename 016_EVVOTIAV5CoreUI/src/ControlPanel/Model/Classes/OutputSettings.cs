@@ -410,7 +410,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 // false before any setting is read.
                 if (_dbName.Length == 0)
                 {
-                    _dbName = LoadUserSetting<string>("User", "Database", null, isNew: true);
+                    _dbName = LoadUserSetting<string>("User", "Database", null, refreshWorkbook: true);
                 }
 
                 _mode = LoadUserSetting("Output", "Mode", "PREF_NORMAL");
@@ -434,9 +434,9 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 KeyAttributeSeparatorCharacter = LoadUserSetting<string>("Output", "Separator", "/")[0];
                 CompareCharacter = LoadUserSetting<string>("Output", "CompareSymbol", "=")[0];
                 UpdateStylesInOldWorkbook = LoadUserSetting("Output", "UpdateStyles", true);
-                RetainBuiltOptionAfterRefreshInReplaceMode = LoadUserSetting<bool>("Query", "RetainBuiltAfterReplace", false, isNew: true);
-                CreateARefreshHistory = LoadUserSetting("User", "CreateRefreshHistory", false, isNew: true);
-                MergeAttributes = LoadUserSetting("Output", "MergeAttributes", false, isNew: true);
+                RetainBuiltOptionAfterRefreshInReplaceMode = LoadUserSetting<bool>("Query", "RetainBuiltAfterReplace", false, refreshWorkbook: true);
+                CreateARefreshHistory = LoadUserSetting("User", "CreateRefreshHistory", false, refreshWorkbook: true);
+                MergeAttributes = LoadUserSetting("Output", "MergeAttributes", false, refreshWorkbook: true);
 
                 // Orientation must be set before the description setters run, because those
                 // setters choose the vertical or horizontal backing field from it. An unrecognized

@@ -207,12 +207,12 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                         {
                             if (this._databaseType == DatabaseType.V5_AGRI)
                             {
-                                var item = (IItem)subject.Items.FilterForAgriculture().FirstOrDefault();
+                                var item = (IItem)ControlPanelViewModel.FilterForAgriculture(subject.Items).FirstOrDefault();
                                 if (item == null)
                                 {
                                     foreach (var itempop in subject.Items)
                                     {
-                                        foreach (var attrpop in itempop.Attributes.ToList().FilterForAgriculture())
+                                        foreach (var attrpop in ControlPanelViewModel.FilterForAgriculture(itempop.Attributes.ToList()))
                                         {
                                             if (attrpop != null)
                                             {
@@ -243,7 +243,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                                 }
                                 else
                                 {
-                                    foreach (var tabattr in subject.Attributes.ToList().FilterForAgriculture())
+                                    foreach (var tabattr in ControlPanelViewModel.FilterForAgriculture(subject.Attributes.ToList()))
                                     {
                                         if (tabattr != null)
                                         {
@@ -258,12 +258,12 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                             }
                             else
                             {
-                            var item = (IItem)subject.Items.FilterForSpecifications().FirstOrDefault();
+                            var item = (IItem)ControlPanelViewModel.FilterForSpecifications(subject.Items).FirstOrDefault();
                             if (item == null)
                             {
                                 foreach (var itempop in subject.Items)
                                 {
-                                    foreach (var attrpop in itempop.Attributes.ToList().FilterForSpecifications())
+                                    foreach (var attrpop in ControlPanelViewModel.FilterForSpecifications(itempop.Attributes.ToList()))
                                     {
                                         if (attrpop != null)
                                         {
