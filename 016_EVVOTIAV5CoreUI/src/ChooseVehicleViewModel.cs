@@ -730,7 +730,7 @@ namespace EVVOTIA.V5.Core.UI
 								}
 								else
 								{
-									DateTime temp = value.GetValue<DateTime>(0);
+									DateTime? temp = value.GetValue<DateTime>(0);
 									valueFound = temp;
 								}
 
@@ -1449,7 +1449,7 @@ namespace EVVOTIA.V5.Core.UI
 
 					Vehicles.Clear();
 
-					if ( Data.DialogType == BasketDataGridType.DeleteVehicle )
+					if ( Data.DialogType == QueryDialogType.DeleteVehicle )
 					{
 						// Removes from the end so the remaining indexes stay valid during removal.
 						for (int i = SelectedVehicles.Count() - 1; i >= 0; i--)

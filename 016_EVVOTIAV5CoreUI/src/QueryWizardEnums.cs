@@ -9,6 +9,7 @@ namespace EVVOTIA.V5.Core.UI
         SelectDatabase,
         QueryByCondition,
         ChooseByMakeModel,
+        DeleteVehicle,
         Query = QueryByCondition,
         Choose = ChooseByMakeModel,
         Edit = QueryByCondition

@@ -112,6 +112,11 @@ namespace EVVOTIA.V5.Core.Api.Interface
         OPTION_DNA_DESCRIPTION = 901,
         OPTION_DNA_CONTENT = 902,
         OPTION_COMMENTS_ID = 910,
-        OPTION_COMMENTS_VALUE = 911
+        OPTION_COMMENTS_VALUE = 911,
+
+        /// <summary>An option's additional names: the item, the kind of each name, the name.</summary>
+        E10005 = 10005,
+        A10007 = 10007,
+        A10008 = 10008
     }
 }

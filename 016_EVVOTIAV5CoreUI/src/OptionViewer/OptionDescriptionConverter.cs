@@ -15,12 +15,12 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
         public string GetAlternateDescription(IOption option)
         {
             // Only the first item value of schema type E10005 is examined.
-            var attributeValues = option.ItemValues.FirstOrDefault(x => x.Item.SchemaType == SchemaElementType.E10005);
+            var attributeValues = option.ItemValues.FirstOrDefault(x => x.Item.SchemaType == SchemaType.E10005);
 
             if (attributeValues != null)
             {
-                var attribute = attributeValues.AttributeValues.FirstOrDefault(x => x.SchemaElement.SchemaType == SchemaElementType.A10007);
-                var additionalDescription = attributeValues.AttributeValues.FirstOrDefault(x => x.SchemaElement.SchemaType == SchemaElementType.A10008);
+                var attribute = attributeValues.AttributeValues.FirstOrDefault(x => x.SchemaElement.SchemaType == SchemaType.A10007);
+                var additionalDescription = attributeValues.AttributeValues.FirstOrDefault(x => x.SchemaElement.SchemaType == SchemaType.A10008);
 
                 if (attribute != null)
                 {
