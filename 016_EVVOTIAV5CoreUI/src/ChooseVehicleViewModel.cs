@@ -6,7 +6,6 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.Common;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
 using Syncfusion.Data;
@@ -731,7 +730,7 @@ namespace EVVOTIA.V5.Core.UI
 								}
 								else
 								{
-									DateTime temp = value.GetValue<DateTime>(0);
+									DateTime? temp = value.GetValue<DateTime>(0);
 									valueFound = temp;
 								}
 
@@ -1450,7 +1449,7 @@ namespace EVVOTIA.V5.Core.UI
 
 					Vehicles.Clear();
 
-					if ( Data.DialogType == BasketDataGridType.DeleteVehicle )
+					if ( Data.DialogType == QueryDialogType.DeleteVehicle )
 					{
 						// Removes from the end so the remaining indexes stay valid during removal.
 						for (int i = SelectedVehicles.Count() - 1; i >= 0; i--)

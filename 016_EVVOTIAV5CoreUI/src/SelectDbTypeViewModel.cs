@@ -1,6 +1,5 @@
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI.Utility;
-using EVVOTIA.V5.Shared.Configuration.Settings.Enums;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
@@ -9,6 +8,7 @@ using EVVOTIA.V5.Shared.UI.Styles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DataType = EVVOTIA.V5.Core.UI.ChooseQueryWizard.ViewModel.DataType;
 
 namespace EVVOTIA.V5.Core.UI
 {

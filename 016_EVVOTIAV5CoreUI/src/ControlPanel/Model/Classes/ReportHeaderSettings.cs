@@ -1,5 +1,4 @@
 using EVVOTIA.V5.Core.Api.Interface;
-using EVVOTIA.V5.Core.Api.UnitedKingdom;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
 using EVVOTIA.V5.Core.UI.ControlPanel.ViewModel;
 using EVVOTIA.V5.Shared.Configuration;
@@ -7,7 +6,6 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.UI.Controls;
 using EVVOTIA.V5.V5Monitor.Shared;
 using log4net;
 using System;
@@ -209,12 +207,12 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                         {
                             if (this._databaseType == DatabaseType.V5_AGRI)
                             {
-                                var item = (IItem)subject.Items.FilterForAgriculture().FirstOrDefault();
+                                var item = (IItem)ControlPanelViewModel.FilterForAgriculture(subject.Items).FirstOrDefault();
                                 if (item == null)
                                 {
                                     foreach (var itempop in subject.Items)
                                     {
-                                        foreach (var attrpop in itempop.Attributes.ToList().FilterForAgriculture())
+                                        foreach (var attrpop in ControlPanelViewModel.FilterForAgriculture(itempop.Attributes.ToList()))
                                         {
                                             if (attrpop != null)
                                             {
@@ -245,7 +243,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                                 }
                                 else
                                 {
-                                    foreach (var tabattr in subject.Attributes.ToList().FilterForAgriculture())
+                                    foreach (var tabattr in ControlPanelViewModel.FilterForAgriculture(subject.Attributes.ToList()))
                                     {
                                         if (tabattr != null)
                                         {
@@ -260,12 +258,12 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                             }
                             else
                             {
-                            var item = (IItem)subject.Items.FilterForSpecifications().FirstOrDefault();
+                            var item = (IItem)ControlPanelViewModel.FilterForSpecifications(subject.Items).FirstOrDefault();
                             if (item == null)
                             {
                                 foreach (var itempop in subject.Items)
                                 {
-                                    foreach (var attrpop in itempop.Attributes.ToList().FilterForSpecifications())
+                                    foreach (var attrpop in ControlPanelViewModel.FilterForSpecifications(itempop.Attributes.ToList()))
                                     {
                                         if (attrpop != null)
                                         {
