@@ -8,20 +8,10 @@ using EVVOTIA.V5.Shared.UI.Languages;
 using System.Xml.Serialization;
 using System.Windows;
 using System.Windows.Controls;
-using EVVOTIA.V5.Shared.Configuration.Data.DataProvider.Configuration;
-using EVVOTIA.V5.Shared.UI.Data;
-using EVVOTIA.V5.Shared.UI.Dialogs;
-using EVVOTIA.V5.Shared.UI.IO.System;
-using EVVOTIA.V5.Shared.UI.Managers.Events;
-using EVVOTIA.V5.Shared.UI.Managers.ThemeManager;
 using log4net;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
-using EVVOTIA.V5.Shared.UI.Data.Error;
-using EVVOTIA.V5.Shared.UI.Language;
-using EVVOTIA.V5.Shared.UI.Managers.Data;
-using EVVOTIA.V5.Shared.UI.Utils;
 
 namespace EVVOTIA.V5.Custom.UI
 {

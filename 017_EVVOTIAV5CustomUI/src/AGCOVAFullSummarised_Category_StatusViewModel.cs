@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.Languages;
 using System.Linq;
-using EVVOTIA.V5.Shared.UI.Utils;
 
 namespace EVVOTIA.V5.Custom.UI
 {

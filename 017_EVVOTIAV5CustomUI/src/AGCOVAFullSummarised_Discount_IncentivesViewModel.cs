@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Core.UI.AVC;
 
 namespace EVVOTIA.V5.Custom.UI
 {

@@ -1,10 +1,7 @@
 using EVVOTIA.V5.Core.UI;
 using EVVOTIA.V5.Shared.Configuration;
-using EVVOTIA.V5.Shared.EvvotiaClasses;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.Shared.UI.Styles.Controls.CustomControls;
 using log4net;
-using Syncfusion.Windows.Tools.Controls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

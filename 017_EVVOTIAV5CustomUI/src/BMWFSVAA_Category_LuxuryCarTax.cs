@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using EVVOTIA.V5.Custom.UI;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM;
-using EVVOTIA.V5.Shared.UI.Languages.Interaction;
 using EVVOTIA.V5.Shared.UI.Languages;
 
 

@@ -4,20 +4,13 @@ using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using System.Collections.ObjectModel;
 using EVVOTIA.V5.Shared.UI.Styles.Controls;
 using EVVOTIA.V5.Shared.UI.BaseVM;
-using EVVOTIA.V5.Shared.Settings.Classes;
-using EVVOTIA.V5.Shared.Settings.Enum;
 using EVVOTIA.V5.Shared.Settings;
 using System.ComponentModel;
-using EVVOTIA.V5.Shared.UI.Dialogs.BaseDialog;
 using System.Collections;
-using EVVOTIA.V5.Shared.Logging;
 using System.Windows;
-using EVVOTIA.V5.Shared.UI.Dialogs.OkCancelDialog;
-using EVVOTIA.V5.Shared.UI.Controls.Timer;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.Configuration;
 
-using EVVOTIA.V5.Shared.UI;
 
 
 

@@ -3,8 +3,6 @@ using System.Linq;
 using System.ComponentModel;
 
 using EVVOTIA.V5.Shared.UI.BaseVM;
-using EVVOTIA.V5.Shared.Settings.Classes.IXVIVAN_Classes;
-using EVVOTIA.V5.Shared.Vehicle;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 

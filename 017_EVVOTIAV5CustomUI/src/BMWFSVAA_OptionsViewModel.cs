@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 
 using System.ComponentModel;
-using EVVOTIA.V5.Shared.Settings.Classes;
 using EVVOTIA.V5.Shared.Settings;
-using EVVOTIA.V5.Shared.Vehicle;
 using EVVOTIA.V5.Shared.UI.Languages;
 
 namespace EVVOTIA.V5.Custom.UI

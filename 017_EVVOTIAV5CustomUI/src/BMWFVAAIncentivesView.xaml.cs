@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Runtime.InteropServices;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
-using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 
 namespace EVVOTIA.V5.Custom.UI

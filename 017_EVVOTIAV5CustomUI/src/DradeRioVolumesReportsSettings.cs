@@ -50,12 +50,12 @@ namespace EVVOTIA.V5.Custom.UI
             piPercentageDecimals = settings._piPercentageDecimals;
         }
 
-        public bool pbPriceEvolutionReport { get { return _pbPriceEvolutionReport; } set { _pbPriceEvolutionReport = value; NotifyPropertyChanged("PriceEvolutionReport"); } }
-        public bool pbTransactionPriceEvolutionReport { get { return _pbTransactionPriceEvolutionReport; } set { _pbTransactionPriceEvolutionReport = value; NotifyPropertyChanged("TransactionPriceEvolutionReport"); } }
-        public bool pbTendencePerVersionReport { get { return _pbTendencePerVersionReport; } set { _pbTendencePerVersionReport = value; NotifyPropertyChanged("TendencePerVersionReport"); } }
-        public string psCurrency { get { return _psCurrency; } set { _psCurrency = value; NotifyPropertyChanged("Currency"); } }
-        public int piPriceDecimals { get { return _piPriceDecimals; } set { _piPriceDecimals = value; NotifyPropertyChanged("PriceDecimals"); } }
-        public int piPercentageDecimals { get { return _piPercentageDecimals; } set { _piPercentageDecimals = value; NotifyPropertyChanged("PercentageDecimals"); } }
+        public bool pbPriceEvolutionReport { get { return _pbPriceEvolutionReport; } set { _pbPriceEvolutionReport = value; NotifyPropertyChanged("pbPriceEvolutionReport"); } }
+        public bool pbTransactionPriceEvolutionReport { get { return _pbTransactionPriceEvolutionReport; } set { _pbTransactionPriceEvolutionReport = value; NotifyPropertyChanged("pbTransactionPriceEvolutionReport"); } }
+        public bool pbTendencePerVersionReport { get { return _pbTendencePerVersionReport; } set { _pbTendencePerVersionReport = value; NotifyPropertyChanged("pbTendencePerVersionReport"); } }
+        public string psCurrency { get { return _psCurrency; } set { _psCurrency = value; NotifyPropertyChanged("psCurrency"); } }
+        public int piPriceDecimals { get { return _piPriceDecimals; } set { _piPriceDecimals = value; NotifyPropertyChanged("piPriceDecimals"); } }
+        public int piPercentageDecimals { get { return _piPercentageDecimals; } set { _piPercentageDecimals = value; NotifyPropertyChanged("piPercentageDecimals"); } }
 
         private bool _pbPriceEvolutionReport;
         private bool _pbTransactionPriceEvolutionReport;

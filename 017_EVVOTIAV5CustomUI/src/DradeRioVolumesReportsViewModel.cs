@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.BaseVM.Commands;
 using EVVOTIA.V5.Shared.UI.Styles;
 
 namespace EVVOTIA.V5.Custom.UI

@@ -6,7 +6,6 @@ using Syncfusion.UI.Xaml.Grid;
 using EVVOTIA.V5.Shared.Settings;
 using System.Windows.Controls;
 using log4net.Config;
-using Syncfusion.UI.Xaml.Grid.Helpers;
 using System.Windows.Threading;
 
 namespace EVVOTIA.V5.Custom.UI

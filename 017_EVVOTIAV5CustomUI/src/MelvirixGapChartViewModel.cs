@@ -6,8 +6,6 @@ using System.Windows.Data;
 using Syncfusion.UI.Xaml.Grid;
 using System.Collections.ObjectModel;
 using EVVOTIA.V5.Shared.Settings;
-using EVVOTIA.V5.Custom.UI.EvvotiaDataBase;
-using EVVOTIA.V5.Custom.UI.EvvotiaDataBase.Entities;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using System.Windows.Markup;
@@ -15,7 +13,6 @@ using System.IO;
 using System.Security;
 using System.Xml;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using Syncfusion.Windows.Shared;
 
 namespace EVVOTIA.V5.Custom.UI
@@ -80,12 +77,11 @@ namespace EVVOTIA.V5.Custom.UI
 
                 // The command re-checks IsUpdateEnabled, so the update only runs when some entered
                 // price differs from the stored value.
-                UpdateCommand = new RelayCommand(() => UpdateVehiclePrices(),() => IsUpdateEnabled()); 
+                UpdateCommand = new RelayCommand(() => UpdateVehiclePrices(),() => _selectedVehicle != null && IsUpdateEnabled()); 
 
-                // The list is never null at this point. With an empty vehicles array, indexing
-                // position 0 throws.
-                if (VehiclesDetailsList != null)
-                    _selectedVehicle = VehiclesDetailsList[0];
+                // Selected through the setter, which fills the price boxes and the price type.
+                if (VehiclesDetailsList.Count > 0)
+                    SelectedVehicle = VehiclesDetailsList[0];
             }
         }
 
@@ -113,7 +109,7 @@ namespace EVVOTIA.V5.Custom.UI
         /// </summary>
         public bool IsRetailEnabled
         {
-            get { return (Vehicles[_selectedVehicle.iIndex].fPrice != -1); }
+            get { return _selectedVehicle != null && Vehicles[_selectedVehicle.iIndex].fPrice != -1; }
         }
         private bool _IsRetailChecked;
         public bool IsRetailChecked
@@ -132,7 +128,7 @@ namespace EVVOTIA.V5.Custom.UI
 
         public bool IsBaseEnabled
         {
-            get { return (Vehicles[_selectedVehicle.iIndex].fBasePrice != -1); }
+            get { return _selectedVehicle != null && Vehicles[_selectedVehicle.iIndex].fBasePrice != -1; }
         }
         private bool _IsBaseChecked;
         public bool IsBaseChecked
@@ -149,7 +145,7 @@ namespace EVVOTIA.V5.Custom.UI
 
         public bool IsWholesaleEnabled
         {
-            get { return (Vehicles[_selectedVehicle.iIndex].fWholesalePrice != -1); }
+            get { return _selectedVehicle != null && Vehicles[_selectedVehicle.iIndex].fWholesalePrice != -1; }
         }
         private bool _IsWholesaleChecked;
         public bool IsWholesaleChecked

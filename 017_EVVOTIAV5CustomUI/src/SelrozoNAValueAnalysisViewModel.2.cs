@@ -1,10 +1,6 @@
-using EVVOTIA.V5.Configuration;
-using EVVOTIA.V5.Custom.UI.SelrozoNAValueAnalysisValueSheet;
-using EVVOTIA.V5.Custom.UI.SelrozoNAValueAnalysisValueSheet.UserControls;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.Configuration;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
 using System;
@@ -199,8 +195,8 @@ namespace EVVOTIA.V5.Custom.UI
             {
                 return new List<string>
                 {
-                    JATOVModel.sMember<ValueSet>(x => x.sDescription),
-                    JATOVModel.sMember<ValueSet>(x => x.sFilename),
+                    "sDescription",
+                    "sFilename",
                 };
             }
         }
@@ -236,11 +232,11 @@ namespace EVVOTIA.V5.Custom.UI
                         if (Setting.PbUseValueSetCurrency)
                         {
                             SelectedCurrency = _selectedValueSheet.sCurrencyCountryAndCode;
-                            NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.SelectedCurrency));
+                            NotifyPropertyChanged("SelectedCurrency");
                         }
 
                     }
-                    NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.SelectedValueSheet));
+                    NotifyPropertyChanged("SelectedValueSheet");
                 }
             }
         }
@@ -270,7 +266,7 @@ namespace EVVOTIA.V5.Custom.UI
                             if (_selectedValueSheet != null && Setting.PsDefaultCurrencyCode != _selectedValueSheet.sCurrencyCode)
                             {
                                 UseValueSetCurrency = false;
-                                NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.UseValueSetCurrency));
+                                NotifyPropertyChanged("UseValueSetCurrency");
                                 }
 
                             break;
@@ -301,9 +297,9 @@ namespace EVVOTIA.V5.Custom.UI
                     if (Setting.PbUseValueSetCurrency)
                     {
                         SelectedCurrency = _selectedValueSheet.sCurrencyCountryAndCode;
-                        NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.SelectedCurrency));
+                        NotifyPropertyChanged("SelectedCurrency");
                     }
-                    NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.UseValueSetCurrency));
+                    NotifyPropertyChanged("UseValueSetCurrency");
                 }
             }
         }
@@ -343,7 +339,7 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 this._IncentiveCommand = value;
-                base.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.IncentiveCommand));
+                base.NotifyPropertyChanged("IncentiveCommand");
             }
         }
 
@@ -366,7 +362,7 @@ namespace EVVOTIA.V5.Custom.UI
                     }
                     this._SelectPriceTypeItem = value;
                     this._SelectPriceTypeItem.bSelected = true;
-                    this.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.SelectPriceTypeItem));
+                    this.NotifyPropertyChanged("SelectPriceTypeItem");
                 }
             }
         }
@@ -383,7 +379,7 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 this._PriceTypeList = value;
-                this.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.PriceTypeList));
+                this.NotifyPropertyChanged("PriceTypeList");
             }
         }
 
@@ -399,7 +395,7 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 this._ValueSheetNamesList = value;
-                this.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.ValueSheetNamesList));
+                this.NotifyPropertyChanged("ValueSheetNamesList");
             }
         }
 
@@ -416,7 +412,7 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 _Setting = value;
-                this.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.Setting));
+                this.NotifyPropertyChanged("Setting");
             }
         }
 
@@ -429,7 +425,7 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 this._IsPricesVisible = value;
-                this.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.IsPricesVisible));
+                this.NotifyPropertyChanged("IsPricesVisible");
             }
         }
 
@@ -514,7 +510,7 @@ namespace EVVOTIA.V5.Custom.UI
             {
                 Setting.PsDiscounts = value ? "Yes" : "No";
                 this._DiscountsIncentivesChecked = value;
-                this.NotifyPropertyChanged(JATOVModel.sMember<SelrozoNAValueAnalysisViewModel>(x => x.DiscountsIncentivesChecked));
+                this.NotifyPropertyChanged("DiscountsIncentivesChecked");
             }
         }
 

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Linq;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.Shared.UI.Models;
 
 namespace EVVOTIA.V5.Custom.UI
 {

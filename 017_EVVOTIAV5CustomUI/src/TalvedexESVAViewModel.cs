@@ -12,15 +12,13 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Xml;
-using EVVOTIA.V5.Core.UI.Class;
 using EVVOTIA.V5.Core.UI.Utility.Extensions;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using Syncfusion.Data.Extensions;
+using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Shared;
-using EVVOTIA.V5.Shared.UI;
 using DataTemplate = System.Windows.DataTemplate;
 
 namespace EVVOTIA.V5.Custom.UI
@@ -276,7 +274,7 @@ namespace EVVOTIA.V5.Custom.UI
                 }
 
                 _SelectedCurrency = value;
-                NotifyPropertyChanged("SelectCurrencyName");
+                NotifyPropertyChanged("SelectedCurrency");
             }
         }
 
@@ -359,7 +357,7 @@ namespace EVVOTIA.V5.Custom.UI
                             break;
                     }
 
-                    NotifyPropertyChanged("CurrentUnknownData");
+                    NotifyPropertyChanged("SelectedUnknownData");
 
                 }
             }

@@ -1,6 +1,5 @@
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.CustomStyles.Controls.Forms;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
 using System;
@@ -44,7 +43,7 @@ namespace EVVOTIA.V5.Custom.UI
                 if (objects[0] != null && objects[0] is TalvedexValueAnalysisTranslation)
                 {
 
-                    if (StylesManager.ShowNotification((objects[1] as Window), MessageText.Delete, null, "", false) == MessageBoxResult.Yes)
+                    if (StylesManager.ShowNotification((objects[1] as Window), 56, null, "", false) == MessageBoxResult.Yes)
                     {
                         TranslationList.Remove(objects[0] as TalvedexValueAnalysisTranslation);
                     }

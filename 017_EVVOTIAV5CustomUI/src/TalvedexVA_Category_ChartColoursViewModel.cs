@@ -1,5 +1,4 @@
 using System.Windows;
-using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;

@@ -46,8 +46,9 @@ namespace EVVOTIA.V5.Custom.UI
         {
             foreach (var item in VehiclesList)
             {
-                // OK stays disabled until every row reports GENERICOK. An empty list allows OK.
-                if (item.iValidVehicle != DiscountVehicleDetails.VALIDATIONTYPE.GENERICOK)
+                // OK stays disabled until every row has a valid discount and incentive (3). An
+                // empty list allows OK.
+                if (item.iValidVehicle != 3)
                 {
                     return false;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.ComponentModel;
-using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
@@ -63,6 +62,7 @@ namespace EVVOTIA.V5.Custom.UI
             TabItems.Add(new TalvedexVA_Category_PageHeaderViewModel("KeyPageHeader", this.QueryList, this.Settings,this.Header[0]));
             TabItems.Add(new TalvedexVA_Category_VehicleHeaderViewModel("KeyVehicleHeader", this.QueryList, this.Settings,this.Header[1]));
             TabItems.Add(new TalvedexVA_Category_ChartHeaderViewModel("KeyChartHeader", this.QueryList, this.Settings,this.Header[2]));
+            TabItems.Add(new TalvedexVA_Category_ChartColoursViewModel("KeyChartColours", this.Settings));
             TabItems.Add(new TalvedexVA_Category_AbbrieviationsViewModel("KeyAbbreviations",AbbreviationsList,"Abbreviations"));
             TabItems.Add(new TalvedexVA_Category_FieldTitleViewModel("KeyFieldTitle",FieldTitlesList,"Field Titles"));
             TabItems.Add(new TalvedexVA_Category_NumberFormats("KeyNumberFormats", this.Settings));

@@ -1,17 +1,10 @@
-using IXVIVANValueAnalysisFullSummarisedAdditive.ViewModel;
 using EVVOTIA.V5.Shared.Settings;
 using System.IO.Packaging;
 using System.Windows;
 using System.Windows.Controls;
-using EVVOTIA.V5.Custom.UI.ViewModel;
-using Syncfusion.UI.Xaml.Controls.DataPager;
 using System.Windows.Media.Animation;
 
 using Syncfusion.UI.Xaml.Grid;
-using EVVOTIA.V5.Shared.UI.LanguageCollection;
-using EVVOTIA.V5.Shared.UI.BaseStyling;
-using EVVOTIA.V5.Shared.UI.BaseViewModel;
-using EVVOTIA;
 using System.Xml.Serialization;
 using EVVOTIA.V5.Shared.Configuration;
 using System.Reflection.Emit;

@@ -42,20 +42,20 @@ namespace EVVOTIA.V5.Custom.UI
             //Set user defined values from file
             if (Settings.pfUserDefinedMinimum >= 0)
             {
-                // Saved values go through the validating setters, so a stored value outside the
-                // current axis range makes the constructor throw FormatException. Zero is accepted
-                // for the minimum, so the test here is >= 0.
-                SetUserDefinedMinimum = Settings.pfUserDefinedMinimum.ToString();
+                // Saved values are taken as the text typed, not through the validating setters:
+                // a saved scale outside the current axis range opens the dialog with OK disabled
+                // until it is corrected. Zero is accepted for the minimum, so the test here is >= 0.
+                sUserYAxisMinimum = Settings.pfUserDefinedMinimum.ToString();
             }
             // Maximum and step must be greater than zero, which matches their setters, so zero
             // means "not set" and is skipped.
             if (Settings.pfUserDefinedMaximum > 0)
             {
-                SetUserDefinedMaximum = Settings.pfUserDefinedMaximum.ToString();
+                sUserYAxisMaximum = Settings.pfUserDefinedMaximum.ToString();
             }
             if (Settings.pfUserDefinedStep > 0)
             {
-                SetUserDefinedStep = Settings.pfUserDefinedStep.ToString();
+                sUserYAxisStep = Settings.pfUserDefinedStep.ToString();
             }
         }
         #endregion

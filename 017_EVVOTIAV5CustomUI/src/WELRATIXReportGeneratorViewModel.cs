@@ -1,7 +1,7 @@
+using System.Linq;
 using System.Windows;
 
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.BaseVM.Commands;
 using EVVOTIA.V5.Shared.UI.Styles;
 
 namespace EVVOTIA.V5.Custom.UI
@@ -25,8 +25,8 @@ namespace EVVOTIA.V5.Custom.UI
 
         public override bool CanExecuteOkCommand(object parameter)
         {
-            // OK needs at least one of the three report types to be chosen.
-            return (Settings.pbPriceEvolutionReport || Settings.pbTendencePerVersionReport || Settings.pbTransactionPriceEvolutionReport);
+            // OK needs at least one registration type to be chosen.
+            return PARegistrationTypes.Any(p => p.bSelected);
         }
     }
 }

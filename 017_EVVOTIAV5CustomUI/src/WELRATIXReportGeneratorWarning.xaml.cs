@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.Core.UI.Communications;
 using EVVOTIA.V5.Shared.UI.Styles;
 
 

@@ -1,10 +1,6 @@
-using EVVOTIA.V5.Custom.UI.Common;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
-using EVVOTIA.V5.Shared.UI.BaseVM.GridValidationWrapper;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.Common;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.Shared.UI.Resources;
 using EVVOTIA.V5.Shared.UI.Styles;
 using System;
 using System.ComponentModel;

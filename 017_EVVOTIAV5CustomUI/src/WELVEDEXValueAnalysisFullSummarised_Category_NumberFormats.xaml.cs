@@ -1,7 +1,6 @@
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
-using Syncfusion.Windows.Tools.Controls;
 using System.Windows;
 
 namespace EVVOTIA.V5.Custom.UI

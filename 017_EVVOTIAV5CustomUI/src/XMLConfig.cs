@@ -59,26 +59,27 @@ namespace EVVOTIA.V5.Custom.UI
             NotifyPropertyChanged("HorizontalScaleMin");
             NotifyPropertyChanged("HorizontalScaleMax");
 
-            // Assigning through the string setters runs the same range checks as user input and
-            // also fills the sUserXAxis/sUserYAxis text that CanExecuteOkCommand reads. A minimum
-            // of 0 is a valid stored value, but maximum and step must be above 0.
+            // The saved values fill the sUserXAxis/sUserYAxis text that CanExecuteOkCommand reads,
+            // without the setters' range checks: a saved scale outside the current ranges opens
+            // the dialog with OK disabled. A minimum of 0 is a valid stored value, but maximum
+            // and step must be above 0.
             if (Settings.pfUserDefinedHorizontalMinimum >= 0)
-                SetUserDefinedHorizontalMinimum = Settings.pfUserDefinedHorizontalMinimum.ToString();
+                sUserXAxisMinimum = Settings.pfUserDefinedHorizontalMinimum.ToString();
 
 			if(Settings.pfUserDefinedHorizontalMaximum>0)
-                SetUserDefinedHorizontalMaximum = Settings.pfUserDefinedHorizontalMaximum.ToString();
+                sUserXAxisMaximum = Settings.pfUserDefinedHorizontalMaximum.ToString();
 
 			if(Settings.pfUserDefinedHorizontalStep>0)
-                SetUserDefinedHorizontalStep = Settings.pfUserDefinedHorizontalStep.ToString();
+                sUserXAxisStep = Settings.pfUserDefinedHorizontalStep.ToString();
 
 			if(Settings.pfUserDefinedVerticalMinimum>=0)
-                SetUserDefinedVerticalMinimum = Settings.pfUserDefinedVerticalMinimum.ToString();
+                sUserYAxisMinimum = Settings.pfUserDefinedVerticalMinimum.ToString();
 
 			if(Settings.pfUserDefinedVerticalMaximum>0)
-                SetUserDefinedVerticalMaximum = Settings.pfUserDefinedVerticalMaximum.ToString();
+                sUserYAxisMaximum = Settings.pfUserDefinedVerticalMaximum.ToString();
 
 			if( Settings.pfUserDefinedVerticalStep >0)
-                SetUserDefinedVerticalStep = Settings.pfUserDefinedVerticalStep.ToString();
+                sUserYAxisStep = Settings.pfUserDefinedVerticalStep.ToString();
 				
         }
 
@@ -958,6 +959,15 @@ namespace EVVOTIA.V5.Custom.UI
             {
                 if (Prices[iPriceIdx].plSchemaID == Settings.plPriceSchemaID)
                     break;
+            }
+
+            // Without a selected volume set or a matching price schema there is nothing to
+            // weigh: the price axis range is 0..0.
+            if (iVolumesIdx == VolumesInfo.Count() || iPriceIdx == Prices.Count())
+            {
+                MinPrice = 0;
+                MaxPrice = 0;
+                return;
             }
 
             List<MakeModelBodyType> AvgPrices = new List<MakeModelBodyType>();

@@ -5,13 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
 
-using EVVOTIA.V5.Shared.UI.MethodsAndFunctions;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.UI.BaseVM;
-using EVVOTIA.V5.Shared.UI.Settings;
-using EVVOTIA.V5.Shared.UI.Controls;
-using EVVOTIA.V5.Shared.UI.Commands;
-using EVVOTIA.V5.Core.UI.Enums;
 
 
 
@@ -20,8 +15,6 @@ using EVVOTIA.V5.Core.UI.Enums;
 
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Forms;
-using Syncfusion.UI.Xaml.ScrollAxis;
-using Syncfusion.Windows;
 using log4net;
 using System.Windows.Threading;
 using EVVOTIA.V5.Shared.Settings;

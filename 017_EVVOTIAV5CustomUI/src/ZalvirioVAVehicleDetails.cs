@@ -3,13 +3,8 @@ using System.Collections.Generic; //List
 using System.Collections.ObjectModel;  //ObservableCollection
 using System.ComponentModel;
 using System.Windows;
-using EVVOTIA.V5.Shared.UI.MethodsAndFunctions;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.UI.BaseVM;
-using EVVOTIA.V5.Shared.UI.Settings;
-using EVVOTIA.V5.Shared.UI.Controls;
-using EVVOTIA.V5.Shared.UI.Commands;
-using EVVOTIA.V5.Core.UI.Enums;
 using EVVOTIA.V5.Shared.Settings;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;

@@ -292,7 +292,7 @@ namespace EVVOTIA.V5.Custom.UI
                 // The value is stored even when it matches no currency; then PsDefaultCurrencyCode
                 // keeps its old value.
                 _SelectedCurrency = value;
-                NotifyPropertyChanged("SelectCurrencyName");
+                NotifyPropertyChanged("SelectedCurrency");
             }
         }
 
@@ -376,7 +376,7 @@ namespace EVVOTIA.V5.Custom.UI
                             Setting.DiscardItemFromAnalysis = true;
                             break;
                     }
-                    NotifyPropertyChanged("CurrentUnknownData");
+                    NotifyPropertyChanged("SelectedUnknownData");
                 }
             }
         }
