@@ -22,6 +22,15 @@ namespace EVVOTIA.V5.Custom.UI
             // Must run first: the named elements, such as VehiclesGrid and the radio buttons, stay
             // null until the XAML is loaded.
             InitializeComponent();
+
+            // The grid's columns are made by the view model from the vehicle headers.
+            DataContextChanged += (sender, e) =>
+            {
+                var viewModel = DataContext as MelvirixGapChartViewModel;
+                if (viewModel != null)
+                    foreach (var column in viewModel.ColumnCollection)
+                        VehiclesGrid.Columns.Add(column);
+            };
         }
         #endregion
     }

@@ -38,6 +38,14 @@ namespace EVVOTIA.V5.Custom.UI
         {
             InitializeComponent();
 
+            // Selects the value set the report procedure marked.
+            Loaded += (sender, e) =>
+            {
+                var viewModel = DataContext as ZalvirioProductIndexReportViewModel;
+                if (viewModel != null)
+                    viewModel.OnLoadCommand.Execute(null);
+            };
+
         }
      
 

@@ -15,6 +15,23 @@ namespace EVVOTIA.V5.Custom.UI
         public ZalvirioVA()
         {
             InitializeComponent();
+
+            // The grid's columns are made by the view model from the vehicle headers.
+            DataContextChanged += (sender, e) =>
+            {
+                var viewModel = DataContext as ZalvirioVAViewModel;
+                if (viewModel != null)
+                    foreach (var column in viewModel.ColumnCollection)
+                        VehiclesGrid.Columns.Add(column);
+            };
+
+            // Selects the value set the report procedure marked.
+            Loaded += (sender, e) =>
+            {
+                var viewModel = DataContext as ZalvirioVAViewModel;
+                if (viewModel != null)
+                    viewModel.OnLoadCommand.Execute(null);
+            };
         }
     }    
 }
