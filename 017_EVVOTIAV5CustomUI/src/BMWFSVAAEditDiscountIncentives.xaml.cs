@@ -10,7 +10,6 @@ namespace EVVOTIA.V5.Custom.UI
     {
         public BMWFSVAAEditDiscountIncentives()
         {
-            // The grid gets its rows from a static resource, so no DataContext is set.
             InitializeComponent();
         }
     }

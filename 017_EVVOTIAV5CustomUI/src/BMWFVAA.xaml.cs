@@ -26,6 +26,11 @@ namespace EVVOTIA.V5.Custom.UI
         private void View_Loaded(object sender, RoutedEventArgs e)
         {
             GiveWindowHandleToViewModel();
+
+            // Selects the value set the report procedure marked.
+            BMWFVAAViewModel vm = DataContext as BMWFVAAViewModel;
+            if (vm != null)
+                vm.OnLoadCommand.Execute(null);
         }
         //Call GiveWindowHandleToViewModel() to provide the window handle to modules
         private void View_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

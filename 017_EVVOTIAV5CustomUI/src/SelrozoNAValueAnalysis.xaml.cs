@@ -23,6 +23,11 @@ namespace EVVOTIA.V5.Custom.UI
         void View_Loaded(object sender, RoutedEventArgs e)
         {
             GiveWindowHandleToViewModel();
+
+            // Selects the value set the report procedure marked.
+            var vm = DataContext as SelrozoNAValueAnalysisViewModel;
+            if (vm != null)
+                vm.OnLoadCommand.Execute(null);
         }
 
         void View_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -274,8 +274,7 @@ namespace EVVOTIA.V5.Custom.UI
                     }
                 }
                 this._SelectedCurrency = value;
-                // The notification uses the name "SelectCurrencyName", not the property name.
-                this.NotifyPropertyChanged("SelectCurrencyName");
+                this.NotifyPropertyChanged("SelectedCurrency");
             }
         }
 
