@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace EVVOTIA.V5.Shared.Configuration
 {
@@ -142,7 +143,7 @@ namespace EVVOTIA.V5.Shared.Configuration
 
             try
             {
-                currentConfiguration.Save();
+                currentConfiguration.SaveWhole();
             }
             catch (ConfigurationErrorsException)
             {
@@ -153,7 +154,7 @@ namespace EVVOTIA.V5.Shared.Configuration
                 {
                     activeConfiguration.Sections.Remove(configurationSection.SectionInformation.Name);
                     activeConfiguration.Sections.Add(configurationSection.SectionInformation.Name, clonedSection);
-                    activeConfiguration.Save();
+                    activeConfiguration.SaveWhole();
 
                     // Points the final refresh at the copy that was actually written.
                     configurationSection = clonedSection;
@@ -166,10 +167,13 @@ namespace EVVOTIA.V5.Shared.Configuration
         /// <summary>
         /// The configuration that holds the section (ConfigurationElement.CurrentConfiguration, which
         /// Mono lacks): a loaded one, or one that a refresh has since replaced; null for a section
-        /// that none of them holds.
+        /// that none of them holds. Only the section's own name is asked for where it has one (a
+        /// section added in code has none): Mono saves each section a configuration was asked for from
+        /// the instance it made, which holds nothing of handler or ignored sections (log4net, runtime).
         /// </summary>
         internal static Configuration CurrentConfigurationOf(this ConfigurationSection configurationSection)
         {
+            string sectionName = configurationSection.SectionInformation.Name;
             Configuration opened;
             lock (_openedConfigurations)
             {
@@ -180,7 +184,7 @@ namespace EVVOTIA.V5.Shared.Configuration
                 .Concat(_openedConfigurations.ToArray().Select(reference => reference.TryGetTarget(out opened) ? opened : null));
             foreach (var configuration in configurations.Where(c => c != null))
             {
-                foreach (string name in configuration.Sections.Keys)
+                foreach (string name in string.IsNullOrEmpty(sectionName) ? configuration.Sections.Keys.Cast<string>() : new[] { sectionName })
                 {
                     if (configuration.Sections[name] == configurationSection)
                     {
@@ -190,6 +194,23 @@ namespace EVVOTIA.V5.Shared.Configuration
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Saves the configuration with every section it holds: Mono writes of the sections it has read
+        /// only the values the save mode asks for (Full: all), and drops the dllmaps of the file, which
+        /// are put back.
+        /// </summary>
+        internal static void SaveWhole(this Configuration configuration)
+        {
+            string dllmaps = File.Exists(configuration.FilePath) ? string.Concat(Regex.Matches(File.ReadAllText(configuration.FilePath), "<dllmap [^>]*>")
+                .Cast<Match>().Select(m => "  " + m.Value + Environment.NewLine)) : "";
+            configuration.Save(ConfigurationSaveMode.Full);
+            string saved = File.ReadAllText(configuration.FilePath);
+            if (dllmaps.Length > 0 && !saved.Contains("<dllmap "))
+            {
+                File.WriteAllText(configuration.FilePath, saved.Replace("</configuration>", Environment.NewLine + dllmaps + "</configuration>"));
+            }
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EVVOTIA.V5.DataUpdate.Shared;
@@ -15,23 +16,39 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
     /// </summary>
     public sealed class StartedService : IDisposable
     {
-        private readonly AppDomain _domain;
+        private readonly List<AppDomain> _domains = new List<AppDomain>();
 
         public StartedService()
         {
-            Service = ServiceDomain.Create(Source.Service, out _domain);
-            Service.Start();
+            Start();
         }
 
         public UpdateSource Source { get; } = new UpdateSource();
 
-        public ServiceDomain Service { get; }
+        public ServiceDomain Service { get; private set; }
+
+        /// <summary>
+        /// The service stopped, and started again in a new domain on its configuration as it is now.
+        /// The domains are unloaded at the end only: Mono crashes in a domain made after an unload.
+        /// </summary>
+        public void Restart()
+        {
+            Service.Stop();
+            Start();
+        }
 
         public void Dispose()
         {
             Service.Stop();
-            AppDomain.Unload(_domain);
+            _domains.ForEach(AppDomain.Unload);
             Source.Dispose();
+        }
+
+        private void Start()
+        {
+            Service = ServiceDomain.Create(Source.Service, out AppDomain domain);
+            _domains.Add(domain);
+            Service.Start();
         }
 
         /// <summary>The UK database of the update source, installed through the jobs once.</summary>
@@ -77,6 +94,22 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
             Assert.Equal("UK", DatabaseSettings.Get(null).Single().Code);
             BlackList blackList = BlackList.Read(Path.Combine(_started.Source.UserSettings, BlackList.DefaultFileName));
             Assert.Equal(new uint[] { 2024, 1, 2 }, new[] { blackList.Year, blackList.Month, blackList.BackValue });
+        }
+
+        [Fact]
+        public void SavedConfigurationsKeepEverySectionAndEarlierChangeAndTheServiceStartsAgainOnThem()
+        {
+            _started.Service.SaveConfigurations("UK", 7);
+
+            string config = File.ReadAllText(_started.Source.ServiceConfig);
+            foreach (string kept in new[] { "<unity", "<log4net>", "<countries>", "<appSettings", "<startup>", "<runtime>", "<system.serviceModel>", "<common>",
+                "<userProxyConfiguration", "<dllmap dll=\"EVVOTIA.V5.DB.dll\"", "<dllmap dll=\"EVVOTIA.V5.QU.core.dll\"", "<database id=\"UK\"", "remoteServerPollingInterval=\"7\"" })
+            {
+                Assert.Contains(kept, config);
+            }
+            _started.Restart();
+            Assert.Equal(Tuple.Create((int)ServiceStatus.ServiceState.Running, (int)ErrorCode.LicenceInvalid), _started.Service.ServiceStatus);
+            Assert.Equal(7, _started.Service.PollingInterval);
         }
 
         [Fact]

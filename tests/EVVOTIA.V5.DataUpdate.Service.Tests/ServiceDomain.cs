@@ -97,6 +97,21 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
 
         private IDatabaseManager Manager => _container.Resolve<IDatabaseManager>();
 
+        public int PollingInterval => Settings.RemoteServerPollingInterval;
+
+        /// <summary>
+        /// The saves a client's SaveDatabaseConfiguration and SaveSystemConfiguration make: the
+        /// database's configuration, then the system configuration with another polling interval.
+        /// </summary>
+        public void SaveConfigurations(string code, int pollingInterval)
+        {
+            var manager = _container.Resolve<IConfigurationManager>();
+            manager.SaveDatabaseConfiguration(Configuration(code));
+            SystemConfiguration system = manager.SystemConfiguration;
+            system.RemoteServerPollingInterval = pollingInterval;
+            manager.SaveSystemConfiguration(system);
+        }
+
         private SystemConfiguration Settings => _container.Resolve<IConfigurationManager>().SystemConfiguration;
 
         /// <summary>

@@ -165,8 +165,8 @@ namespace EVVOTIA.V5.Shared.Configuration.User.Proxy
         public void Save()
         {
             // Saves the whole user configuration that holds this section, even one a refresh has
-            // since replaced; Minimal mode writes only values that differ from the defaults.
-            this.CurrentConfigurationOf().Save(ConfigurationSaveMode.Minimal);
+            // since replaced.
+            this.CurrentConfigurationOf().SaveWhole();
         }
 
         public void Refresh()
