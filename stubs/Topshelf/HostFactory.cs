@@ -113,7 +113,9 @@ namespace Topshelf
             }
             catch (Exception e)
             {
-                log.Error("The service failed", e);
+                // Its text: Common.Logging would read each property of the exception, and some throw
+                // under Mono (ConfigurationErrorsException.Errors).
+                log.Error("The service failed: " + e);
                 return TopshelfExitCode.AbnormalExit;
             }
         }
