@@ -253,7 +253,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
                 bool removeSuccessful = false;
                 lock (_callbackLock)
                 {
-                    removeSuccessful = _clientCallbacks.Remove(clientCallback);
+                    // By reference: Mono's callback channel hands Equals to the channel behind it.
+                    removeSuccessful = _clientCallbacks.RemoveAll(c => c == clientCallback) > 0;
                 }
                 if (removeSuccessful)
                 {

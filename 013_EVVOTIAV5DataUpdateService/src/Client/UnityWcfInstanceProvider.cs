@@ -1,6 +1,8 @@
 namespace EVVOTIA.V5.DataUpdate.Service.Client
 {
+    using System.Runtime.CompilerServices;
     using System.ServiceModel;
+    using System.ServiceModel.Channels;
     using Unity.Wcf;
     using Unity;
     using Service.Helpers;
@@ -12,6 +14,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
     {
         #region [ Members ]
         private readonly IUnityContainer _container;
+        // The callback channel of each client's session, as the session's first operation had it.
+        private readonly ConditionalWeakTable<IInputSession, object> _callbacks = new ConditionalWeakTable<IInputSession, object>();
         #endregion [ Members ]
 
         #region [ Constructors ]
@@ -41,9 +45,11 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
         public T GetCurrentCallbackInstance<T>()
         {
             // OperationContext.Current is set only on a thread running a WCF operation; called
-            // anywhere else it is null and this line throws. T must be the callback contract of
-            // the calling client's duplex channel.
-            return OperationContext.Current.GetCallbackChannel<T>();
+            // anywhere else it is null and this method throws. T must be the callback contract of
+            // the calling client's duplex channel. Mono makes a new callback channel for each
+            // operation, so the session's first is given for all, as the same client's callback.
+            var context = OperationContext.Current;
+            return (T)_callbacks.GetValue(context.Channel.InputSession, session => context.GetCallbackChannel<T>());
         }
         #endregion [ Public Methods ]
     }
