@@ -185,8 +185,9 @@ namespace EVVOTIA.V5.V5Monitor.Shared
                             }
 
                             // Values are written without quoting, so a comma inside a value moves
-                            // later columns along.
-                            line += (p.GetValue(notification) == null ? "" : p.GetValue(notification).ToString()) + ",";
+                            // later columns along; the type and sender as their stored names.
+                            object value = p.GetValue(notification);
+                            line += (value == null ? "" : value is NotificationType type ? type.Name() : value is NotificationSource sender ? sender.Name() : value.ToString()) + ",";
                         }
 
                         // Newlines are replaced so each notice stays on a single CSV line.

@@ -287,7 +287,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     cmd.Prepare();
                     cmd.ExecuteNonQuery();
                     Log.Info(HttpUtility.HtmlEncode(
-                        $@"Notification messages {message.ID} from {message.Sender} successfully added {dbConnectionString}"
+                        $@"Notification messages {message.ID} from {message.Sender.Name()} successfully added {dbConnectionString}"
                             .Replace('\n', ' ').Replace('\r', ' ')));
                     return true;
                 }
