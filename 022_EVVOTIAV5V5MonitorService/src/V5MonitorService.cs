@@ -398,12 +398,12 @@ namespace EVVOTIA.V5.V5Monitor.Service
             {
                 Log.Info("V5 Monitor Notification listener is stopping...");
                 ContinueScheduler = false;
-                // Stop is flagged and the token cancelled before the last stats send. The send
-                // below receives this already-cancelled token.
+                // Stop is flagged and the token cancelled before the last stats send, which ends a
+                // send the scheduler has under way; the send below is not cancelled.
                 _cancellationTokenSource.Cancel();
 
                 //Force send the latest UsageStats during shutdown.
-                _wcfService.SendUsageStats(_statisticsManager, _cancellationTokenSource.Token);
+                _wcfService.SendUsageStats(_statisticsManager, CancellationToken.None);
 
                 Log.InfoFormat("V5 Monitor - Send UnsentNotifications before V5 Monitor stops...");
                 var isEmailConsent = _notificationStorage.GetEmailNotificationConsent();
