@@ -27,7 +27,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
         }
 
         private ILicenceService _licenceService;
-        private bool _connectedToDocService;
+        // Connected until the doc service is asked and fails: without a V5 client nothing is asked.
+        private bool _connectedToDocService = true;
         public bool ConnectedToDocService
         {
             get => _connectedToDocService;

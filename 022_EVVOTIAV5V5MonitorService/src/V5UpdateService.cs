@@ -290,7 +290,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         private const string EVVOTIADocService = "https://docs.example/DocService/DocService.svc";
-        private bool _connectedToDocService;
+        // Connected until the doc service is asked and fails: without a V5 client nothing is asked.
+        private bool _connectedToDocService = true;
         private bool _v5ClientExists;
         private bool _duExists;
         private bool _dsExists;
