@@ -1076,9 +1076,10 @@ namespace EVVOTIA.V5.V5Monitor.Service
             if (!string.IsNullOrEmpty(LicenceCode))
             {
                 LicenceCode = Encryption.Decrypt(LicenceCode, Encryption.DataProtectionScope.LocalMachine);
-                if (LicenceCode.Substring(LicenceCode.Length - 6, 6) != LicenceNumber)
+                // The code ends with the licence number in six digits.
+                if (LicenceCode.Substring(LicenceCode.Length - 6, 6) != LicenceNumber.PadLeft(6, '0'))
                 {
-                    LicenceCode = LicenceCode.Substring(0, 32) + LicenceNumber;
+                    LicenceCode = LicenceCode.Substring(0, 32) + LicenceNumber.PadLeft(6, '0');
                 }
             }
             else
