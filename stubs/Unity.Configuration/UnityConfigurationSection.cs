@@ -52,7 +52,7 @@ namespace Microsoft.Practices.Unity.Configuration
         /// Registers in the container what the named &lt;container&gt; element (the one without a
         /// name when none is given) says.
         /// </summary>
-        public void Configure(IUnityContainer container, string containerName)
+        public void Configure(IUnityContainer container, string containerName = null)
         {
             XmlElement element = Children(_section, "container").FirstOrDefault(c => c.GetAttribute("name") == (containerName ?? string.Empty));
             if (element == null)
