@@ -1,4 +1,3 @@
-using EVVOTIA.V5.DataUpdate.Shared.ViewModel;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Controls;

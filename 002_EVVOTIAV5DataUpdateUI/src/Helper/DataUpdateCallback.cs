@@ -44,7 +44,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             App.Logger.Info("AvailableDatabasesUpdate() entering...");
             DisplayMainGridErrorMessage(availableDatabases);
             // An empty or null list leaves the previously stored DBList unchanged and sends no
-            // MSG_DBCHANGE.
+            // MSG_DATABASECHANGE.
             if (availableDatabases == null || availableDatabases.Count == 0)
             {
                 App.Logger.Info("AvailableDatabasesUpdate() - no record received, exiting...");
@@ -57,7 +57,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             NotificationResult notificationResult = NotificationResult.NotRequested;
             try
             {
-                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBCHANGE, _dbList);
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DATABASECHANGE, _dbList);
             }
             catch (Exception ex)
             {
@@ -65,7 +65,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_DBCHANGE not registered");
+                App.Logger.Warn("MessageTypes.MSG_DATABASECHANGE not registered");
             }
             App.Logger.Info("AvailableDatabasesUpdate() exiting...");
         }
@@ -83,7 +83,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             NotificationResult notificationResult = NotificationResult.Default;
             try
             {
-                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBSTATUS, _dbStatus);
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBSTATUSCHANGE, _dbStatus);
 
             }
             catch (Exception ex)
@@ -92,7 +92,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_DBSTATUS not registered");
+                App.Logger.Warn("MessageTypes.MSG_DBSTATUSCHANGE not registered");
             }
         }
 
@@ -116,7 +116,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             App.Logger.Debug("ServiceStatusUpdate() exiting...");
         }
         /// <summary>
-        /// Carries no data; the empty string only fills the message payload for MSG_DBCONFIGRELOAD.
+        /// Carries no data; the empty string only fills the message payload for MSG_CONFIGSTATUSCHANGE.
         /// </summary>
         public void ConfigurationUpdated()
         {
@@ -126,7 +126,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             {
 
                 string message = string.Empty;
-                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_DBCONFIGRELOAD, message);
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_CONFIGSTATUSCHANGE, message);
             }
             catch (Exception ex)
             {
@@ -134,7 +134,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_DBCONFIGRELOAD not registered");
+                App.Logger.Warn("MessageTypes.MSG_CONFIGSTATUSCHANGE not registered");
             }
             App.Logger.Info("ConfigurationUpdated() exiting...");
         }
@@ -147,7 +147,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             NotificationResult notificationResult = NotificationResult.NotRequested;
             try
             {
-                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.MSG_SETMAINGRIDERRMSG, availableDatabases);
+                notificationResult = _controller.Messenger.NotifyColleagues(MessageTypes.RETRIEVE_DATABASE_UPDATES_LIST_COMPLETED, availableDatabases);
             }
             catch (Exception ex)
             {
@@ -155,7 +155,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("DisplayMainGridErrorMessage - MessageTypes.MSG_SETMAINGRIDERRMSG not registered");
+                App.Logger.Warn("DisplayMainGridErrorMessage - MessageTypes.RETRIEVE_DATABASE_UPDATES_LIST_COMPLETED not registered");
             }
         }
     }

@@ -1,6 +1,6 @@
 using Quartz;
-using Quartz.Collection;
 using System;
+using System.Collections.Generic;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Helper
 {
@@ -28,47 +28,47 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
         /// <summary>
         /// Define the System.DayOfWeek equivalent.
         /// </summary>
-        public static readonly DayOfWeek DayOfWeek_Monday = DayOfWeek.Sunday;
+        public static readonly DayOfWeek DayOfWeek_Monday = System.DayOfWeek.Monday;
         /// <summary>
-        /// Each field carries the System.DayOfWeek value one day earlier than its name, e.g.
-        /// DayOfWeek_Tuesday is DayOfWeek.Monday; check callers before changing these mappings.
+        /// Each field carries the System.DayOfWeek value of its name; the cron builder writes it
+        /// plus one, the number the constants above give the same day.
         /// </summary>
-        public static readonly DayOfWeek DayOfWeek_Tuesday = DayOfWeek.Monday;
-        public static readonly DayOfWeek DayOfWeek_Wednesday = DayOfWeek.Tuesday;
-        public static readonly DayOfWeek DayOfWeek_Thursday = DayOfWeek.Wednesday;
-        public static readonly DayOfWeek DayOfWeek_Friday = DayOfWeek.Thursday;
-        public static readonly DayOfWeek DayOfWeek_Saturday = DayOfWeek.Friday;
-        public static readonly DayOfWeek DayOfWeek_Sunday = DayOfWeek.Saturday;
+        public static readonly DayOfWeek DayOfWeek_Tuesday = System.DayOfWeek.Tuesday;
+        public static readonly DayOfWeek DayOfWeek_Wednesday = System.DayOfWeek.Wednesday;
+        public static readonly DayOfWeek DayOfWeek_Thursday = System.DayOfWeek.Thursday;
+        public static readonly DayOfWeek DayOfWeek_Friday = System.DayOfWeek.Friday;
+        public static readonly DayOfWeek DayOfWeek_Saturday = System.DayOfWeek.Saturday;
+        public static readonly DayOfWeek DayOfWeek_Sunday = System.DayOfWeek.Sunday;
 
         /// <summary>
         /// Gets the set of days of month.
         /// </summary>
         /// <value>The set of days of month.</value>
-        public TreeSet<int> DaysOfMonth { get { return daysOfMonth; } }
+        public SortedSet<int> DaysOfMonth { get { return daysOfMonth; } }
 
         /// <summary>
         /// Gets the set of days of week.
         /// </summary>
         /// <value>The set of the days of week.</value>
-        public TreeSet<int> DaysOfWeek { get { return daysOfWeek; } }
+        public SortedSet<int> DaysOfWeek { get { return daysOfWeek; } }
 
         /// <summary>
         /// Gets the set of the hours.
         /// </summary>
         /// <value>The set of the hours.</value>
-        public TreeSet<int> Hours { get { return hours; } }
+        public SortedSet<int> Hours { get { return hours; } }
 
         /// <summary>
         /// Gets the set of the minutes.
         /// </summary>
         /// <value>The set of the minutes.</value>
-        public TreeSet<int> Minutes { get { return minutes; } }
+        public SortedSet<int> Minutes { get { return minutes; } }
 
         /// <summary>
         /// Gets the set of the months.
         /// </summary>
         /// <value>The set of the months.</value>
-        public TreeSet<int> Months { get { return months; } }
+        public SortedSet<int> Months { get { return months; } }
 
         /// <summary>
         /// Gets the nthday of week.

@@ -14,6 +14,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
         public static readonly ILog Logger = LogManager.GetLogger(typeof(TimedLock));
         public static readonly string ExceptionMessage = "Timeout waiting for lock";
         private object target;
+        private bool taken;
 
         /// <summary>
         /// Default timeout is ten seconds.
@@ -27,9 +28,9 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
         {
             TimedLock tl = new TimedLock(o);
 
-            // On timeout only an error is logged; the lock is not held, yet Dispose still calls
-            // Monitor.Exit, which throws SynchronizationLockException.
-            if (!Monitor.TryEnter(o, timeout))
+            // On timeout only an error is logged; the lock is not held, so Dispose leaves it.
+            tl.taken = Monitor.TryEnter(o, timeout);
+            if (!tl.taken)
             {
                 Logger.Error(string.Format("THROWING A LOCK TIMEOUT EXCEPTION - {0}{1}Member: {2} - File: {3} - Line: {4}", ExceptionMessage, Environment.NewLine, memberName, sourceFilePath, sourceLineNumber));
             }
@@ -43,7 +44,10 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
 
         public void Dispose()
         {
-            Monitor.Exit(target);
+            if (taken)
+            {
+                Monitor.Exit(target);
+            }
         }
     }
 

@@ -14,7 +14,7 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Model.Proxy;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Settings.Proxy;
-using EVVOTIA.V5.Shared.UI.BaseVM;
+using VMMessenger = EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Model
 {
@@ -22,8 +22,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
     {
         private IDataUpdateController _controller = DependencyFactory.Resolve<IDataUpdateController>();
         private DataUpdateCallback _duCallback;
-        private IDataUpdateServiceContract _contractDuplex;
-        private DuplexChannelFactory<IDataUpdateServiceContract> _dataChannelFactoryDuplex;
+        private IDataUpdateServiceChannel _contractDuplex;
+        private DuplexChannelFactory<IDataUpdateServiceChannel> _dataChannelFactoryDuplex;
 
         #region Unsaved configuration
 
@@ -69,7 +69,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
 
 			// The endpoint name must match a client endpoint in the application configuration. The
 			// factory is reused for every reconnect.
-			_dataChannelFactoryDuplex = new DuplexChannelFactory<IDataUpdateServiceContract>(instanceContext, "DataUpdateServer");
+			_dataChannelFactoryDuplex = new DuplexChannelFactory<IDataUpdateServiceChannel>(instanceContext, "DataUpdateServer");
 
 			// The constructor connects right away. A failure is only logged, and the object is
 			// still built.
@@ -1296,7 +1296,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 HandleDisconnect("Connecting...");
                 if (Connect())
                 {
-                    RaiseNotification(VMMessenger.MessageTypes.RemoteConnectionMessage, "Connected");
+                    RaiseNotification(VMMessenger.MessageTypes.CHANNEL_STATE_CHANGED, "Connected");
                     // The "Connected" text is sent first, and then the reconnect message, so
                     // listeners can reload their data over the new channel.
                     HandleReconnect();
@@ -1313,8 +1313,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// </summary>
         private void HandleDisconnect(string data = null)
         {
-            RaiseNotification(VMMessenger.MessageTypes.RemoteConnectionMessage, data);
-            RaiseNotification(VMMessenger.MessageTypes.ShowConnectingControlMessage, null);
+            RaiseNotification(VMMessenger.MessageTypes.CHANNEL_STATE_CHANGED, data);
+            RaiseNotification(VMMessenger.MessageTypes.MSG_DISCONNECTED, null);
         }
 
         /// <summary>
@@ -1324,7 +1324,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         {
             App.Logger.Info("entering HandleReconnectDuringInitialization()...");
 
-            RaiseNotification(VMMessenger.MessageTypes.ReconnectMessage, null);
+            RaiseNotification(VMMessenger.MessageTypes.MSG_RECONNECTED, null);
 
             App.Logger.Info("exiting HandleReconnectDuringInitialization()...");
 

@@ -10,7 +10,7 @@ using EVVOTIA.V5.DataUpdate.UI.Helper;
 using EVVOTIA.V5.DataUpdate.UI.Interface;
 using EVVOTIA.V5.ErrorHandling;
 using EVVOTIA.V5.Shared.Model;
-using EVVOTIA.V5.Shared.UI.BaseVM;
+using VMMessenger = EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Service
 {

@@ -1,4 +1,3 @@
-using EVVOTIA.V5.DataUpdate.UI.MainPages.Scheduler;
 using EVVOTIA.V5.DataUpdate.UI.ViewModel;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 using Microsoft.Practices.Unity;

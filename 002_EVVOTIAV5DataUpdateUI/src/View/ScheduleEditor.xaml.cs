@@ -26,6 +26,14 @@ namespace EVVOTIA.V5.DataUpdate.UI.View
             Set_MonthlyTheXYOfEveryZMonth_EndRadioButtonContent();
         }
 
+        /// <summary>
+        /// Save (whose command then hands the schedule over) and Cancel close the editor.
+        /// </summary>
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         private void Set_DailyEveryNDays_StartRadioButtonContent()
         {
             // The picker is XAML text, not a control. Its binding resolves against the data
@@ -33,13 +41,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.View
             var day = @"<Styles:IntegerPicker Minimum='0' Maximum='30' Value='{Binding DailyEveryNDaysStart, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
             // The localized sentence is combined with the picker so the input appears inline where
             // the text places it, whatever the language's word order.
-            DailyEveryNDays_StartRadioButton.Content = Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyEveryXDay"), new System.Collections.Generic.List<string> { day }, null);
+            DailyEveryNDays_StartRadioButton.Content = Helper.Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyEveryXDay"), new System.Collections.Generic.List<string> { day }, null);
         }
 
         private void Set_DailyEveryNDays_EndRadioButtonContent()
         {
             var day = @"<Styles:IntegerPicker Minimum='0' Maximum='30' Value='{Binding DailyEveryNDaysEnd, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
-            DailyEveryNDays_EndRadioButton.Content = Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyEveryXDay"), new System.Collections.Generic.List<string> { day }, null);
+            DailyEveryNDays_EndRadioButton.Content = Helper.Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyEveryXDay"), new System.Collections.Generic.List<string> { day }, null);
         }
 
         private void Set_MonthlyDayXOfEveryXMonth_StartRadioButtonContent()
@@ -49,7 +57,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.View
             var day01 = @"<Styles:IntegerPicker Minimum='0' Maximum='30' Value='{Binding MonthlyDayX_Start, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
             // Month interval is limited to 0 to 12.
             var day02 = @"<Styles:IntegerPicker Minimum='0' Maximum='12' Value='{Binding MonthlyEveryXMonth_Start, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
-            MonthlyDayXOfEveryXMonth_StartRadioButton.Content = Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyDayXOfEveryXMonth"), new System.Collections.Generic.List<string> { day01, day02 }, null);
+            MonthlyDayXOfEveryXMonth_StartRadioButton.Content = Helper.Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyDayXOfEveryXMonth"), new System.Collections.Generic.List<string> { day01, day02 }, null);
         }
 
         private void Set_MonthlyTheXYOfEveryZMonth_StartRadioButtonContent()
@@ -80,7 +88,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.View
             var day03 = @"<Styles:IntegerPicker Minimum='0' Maximum='12' Value='{Binding MonthlyEveryZMonth_Start, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
             // Fragments are listed as ordinal, weekday, then month interval, matching the sentence
             // "the X Y of every Z month".
-            MonthlyTheXYOfEveryZMonth_StartRadioButton.Content = Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyTheXYOfEveryZMonth"), new System.Collections.Generic.List<string> { day01, day02, day03 }, null);
+            MonthlyTheXYOfEveryZMonth_StartRadioButton.Content = Helper.Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyTheXYOfEveryZMonth"), new System.Collections.Generic.List<string> { day01, day02, day03 }, null);
         }
 
         private void Set_MonthlyDayXOfEveryXMonth_EndRadioButtonContent()
@@ -88,7 +96,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.View
             // Same ranges as the start rule, bound to the end properties.
             var day01 = @"<Styles:IntegerPicker Minimum='0' Maximum='30' Value='{Binding MonthlyDayX_End, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
             var day02 = @"<Styles:IntegerPicker Minimum='0' Maximum='12' Value='{Binding MonthlyEveryXMonth_End, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
-            MonthlyDayXOfEveryXMonth_EndRadioButton.Content = Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyDayXOfEveryXMonth"), new System.Collections.Generic.List<string> { day01, day02 }, null);
+            MonthlyDayXOfEveryXMonth_EndRadioButton.Content = Helper.Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyDayXOfEveryXMonth"), new System.Collections.Generic.List<string> { day01, day02 }, null);
         }
 
         private void Set_MonthlyTheXYOfEveryZMonth_EndRadioButtonContent()
@@ -113,7 +121,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.View
                         <ComboBoxItem Content='{DynamicResource KeySaturday}' Style='{DynamicResource DUScheduleEditor}' />
                     </ComboBox>";
             var day03 = @"<Styles:IntegerPicker Minimum='0' Maximum='12' Value='{Binding MonthlyEveryZMonth_End, Mode=TwoWay, UpdateSourceTrigger=PropertyChanged}' />";
-            MonthlyTheXYOfEveryZMonth_EndRadioButton.Content = Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyTheXYOfEveryZMonth"), new System.Collections.Generic.List<string> { day01, day02, day03 }, null);
+            MonthlyTheXYOfEveryZMonth_EndRadioButton.Content = Helper.Language.FormatTextWithControls(EVVOTIA.V5.Shared.UI.Languages.LanguageManager.GetLanguageString("KeyTheXYOfEveryZMonth"), new System.Collections.Generic.List<string> { day01, day02, day03 }, null);
         }
 
     }

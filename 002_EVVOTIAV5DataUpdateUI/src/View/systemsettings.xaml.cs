@@ -1,6 +1,5 @@
 #region Using
 
-using EVVOTIA.V5.DataUpdate.UI.Annotations;
 using EVVOTIA.V5.DataUpdate.UI.ViewModel;
 using EVVOTIA.V5.Shared.UI.BaseVM;
 using System;
@@ -8,10 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
-using EVVOTIA.V5.Shared.Exceptions;
 using Microsoft.Practices.Unity;
-using EVVOTIA.V5.DataUpdate.UI.Common;
-using EVVOTIA.V5.DataUpdate.UI.Themes;
 
 #endregion
 

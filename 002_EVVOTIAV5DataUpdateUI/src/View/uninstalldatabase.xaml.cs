@@ -6,10 +6,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using EVVOTIA.V5.DataUpdate.Shared.Logging;
 using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
-using EVVOTIA.V5.Shared.BaseVM;
-using EVVOTIA.V5.Shared.Exceptions;
 
 #endregion Using
 

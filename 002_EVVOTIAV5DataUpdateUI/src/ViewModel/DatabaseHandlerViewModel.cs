@@ -582,7 +582,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             // A status that arrives before the grid has finished loading may find no row to apply
             // to yet. It is kept per database code and replayed by PopulateConfiguredDBStatus.
             // TryAdd keeps only the first pending message for a code and ignores later ones.
-            if (_GridCompletelyLoadedEvent.WaitOne(0) == false && dbStatus.State != StatusLevel.Live)
+            if (_GridCompletelyLoadedEvent.WaitOne(0) == false && dbStatus.State != DatabaseUpdateState.Complete)
             {
                 _dbStatusUnprocessedMessages.TryAdd(dbStatus.Database.DatabaseInfo.Code, message);
 

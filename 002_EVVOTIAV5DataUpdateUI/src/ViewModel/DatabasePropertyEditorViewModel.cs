@@ -282,8 +282,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         public ObservableCollection<string> ResearchLevels
         {
             get { return this._data.ResearchLevels; }
-            // The setter assigns the property to itself.
-            set { ResearchLevels = value; RaisePropertyChanged("ResearchLevels"); }
+            set { this._data.ResearchLevels = value; RaisePropertyChanged("ResearchLevels"); }
         }
         public string SelectedResearchLevel
         {

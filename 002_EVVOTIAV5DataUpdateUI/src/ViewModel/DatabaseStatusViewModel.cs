@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using EVVOTIA.V5.DataUpdate.UI.Helper;
 using EVVOTIA.V5.DataUpdate.UI.Interface;
+using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 
@@ -333,7 +334,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
     {
       get
       {
-        return new SpinProgressDelegateCommand((Action)(() =>
+        return new RelayCommand((Action)(() =>
         {
           this.PanelLoading = false;
         }));
@@ -344,7 +345,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
     {
       get
       {
-        return new SpinProgressDelegateCommand((Action)(() =>
+        return new RelayCommand((Action)(() =>
         {
           // The localised text has to contain a {0} placeholder; it is filled with the current
           // time.

@@ -1363,8 +1363,9 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                     bytes[index] ^= key[reset];
                 }
 
-                string databaseType = Encoding.ASCII.GetString(bytes, 11, 16);
-                if (!databaseType.Equals("EVVOTIA V3 DATABASE"))
+                const string controlFileDatabaseType = "EVVOTIA V3 DATABASE";
+                string databaseType = Encoding.ASCII.GetString(bytes, 11, controlFileDatabaseType.Length);
+                if (!databaseType.Equals(controlFileDatabaseType))
                 {
                     App.Logger.ErrorFormat("Unable to decrypt the control file ({0}) in the database file list", DatabaseInstallControlFilename);
                     return false;

@@ -274,6 +274,35 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             }
         }
 
+        protected override bool CanDoAction()
+        {
+            return (QueriesOrSegmentsHasSelections || UDVsHasSelections) && !IsRunning;
+        }
+
+        /// <summary>
+        /// Deletes each kind that has a selection, each after its own confirmation.
+        /// </summary>
+        protected override void DoAction()
+        {
+            if (QueriesHasSelections)
+                DoQueryAction();
+            if (SegmentsHasSelections)
+                DoSegmentAction();
+            if (UDVsHasSelections)
+                DoUDVAction();
+        }
+
+        /// <summary>
+        /// Deleting works on the database's items; there are no files to act on.
+        /// </summary>
+        protected override void DoActionOnQueriesAndSegmentsFile()
+        {
+        }
+
+        protected override void DoActionOnUDVsFile()
+        {
+        }
+
         private void DeleteQueries()
         {
             var itemsForAction = DeletePreparation(UserDataType.Queries);
@@ -336,7 +365,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         /// </summary>
         private List<EVVOTIA.V5.DataUpdate.Shared.DatabaseUserDataItem> DeletePreparation(UserDataType userDataType)
         {
-            var itemsForAction = GetItemsForAction(userDataType, removeItemsFromQueue: true);
+            var itemsForAction = GetItemsForAction(userDataType, delete: true);
             if (itemsForAction != null && itemsForAction.Count == 0)
                 return itemsForAction;
 

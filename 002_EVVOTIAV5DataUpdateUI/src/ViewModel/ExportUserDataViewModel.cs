@@ -484,8 +484,9 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             _database.DataLayer.DownloadFile(fileName,
                 (task) =>
                 {
-                    // On failure, the message is shown and nothing is written to disk.
-                    if (!task.IsCompleted)
+                    // On failure (a faulted task, or no stream from the service), the message is
+                    // shown and nothing is written to disk.
+                    if (task.IsFaulted || task.Result == null)
                     {
                         UpdateMessagesFile_OnActionFailed(fileType, LanguageManager.GetLanguageString("KeyDownloadFileFailed"));
                         return;

@@ -10,8 +10,10 @@ using System.Windows.Input;
 using Syncfusion.UI.Xaml.Grid;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using EVVOTIA.V5.DataUpdate.Shared;
 using Microsoft.Practices.Unity;
+using SharedUserDataItem = EVVOTIA.V5.DataUpdate.Shared.DatabaseUserDataItem;
 
 namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 {
@@ -244,7 +246,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                          }
                      });
         }
-        private void PopulateUserDataAsUploadSucceed(UserDataType userDataType, List<DatabaseUserDataItem> list)
+        private void PopulateUserDataAsUploadSucceed(UserDataType userDataType, List<SharedUserDataItem> list)
         {
             switch (userDataType)
             {
@@ -334,7 +336,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         }
         private void ImportQueries()
         {
-            List<DatabaseUserDataItem> itemsToImport = ImportPreparation(UserDataType.Query);
+            List<SharedUserDataItem> itemsToImport = ImportPreparation(UserDataType.Query);
 
             // A null selection list falls back to the full count of listed items; this count is
             // later shown as the processed number in the "imported" message.
@@ -358,7 +360,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         /// </summary>
         private void ImportSegments()
         {
-            List<DatabaseUserDataItem> itemsToImport = ImportPreparation(UserDataType.ItemSet);
+            List<SharedUserDataItem> itemsToImport = ImportPreparation(UserDataType.ItemSet);
 
             SegmentsProcessed = itemsToImport != null ? itemsToImport.Count :
                                (Segments != null ? Segments.Count : 0);
@@ -378,7 +380,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         /// </summary>
         private void ImportUDVs()
         {
-            List<DatabaseUserDataItem> itemsToImport = ImportPreparation(UserDataType.UserDefinedVariable);
+            List<SharedUserDataItem> itemsToImport = ImportPreparation(UserDataType.UserDefinedVariable);
 
             UDVsProcessed = itemsToImport != null ? itemsToImport.Count :
                             (UDVs != null ? UDVs.Count : 0);
@@ -394,7 +396,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                                                            });
         }
 
-        private List<DatabaseUserDataItem> ImportPreparation(UserDataType userDataType)
+        private List<SharedUserDataItem> ImportPreparation(UserDataType userDataType)
         {
             // Display relevant messages
             switch (userDataType)

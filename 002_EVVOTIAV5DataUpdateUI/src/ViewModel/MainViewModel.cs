@@ -19,7 +19,6 @@ using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
-using EVVOTIA.V5.Shared.UI.BaseVM.Model;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
 using EVVOTIA.V5.Shared.UI.Languages;
@@ -55,6 +54,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             _controller.Messenger.Register(MessageTypes.RETRIEVE_DATABASE_UPDATES_LIST_COMPLETED, new Action<Message>(HandleMainGridErrorMsg));
             _controller.Messenger.Register(MessageTypes.CHANNEL_STATE_CHANGED, new Action<Message>(HandleSystemStatusChange));
+            _controller.Messenger.Register(MessageTypes.MSG_SYSTEMSTATUSCHANGE, new Action<Message>(HandleSystemStatusChange));
         }
         #endregion
 
@@ -577,7 +577,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             {
                 // Stop is also sent to Auto-mode databases that are not running, so they stop
                 // updating automatically.
-                if (_selectedDB.DBCurrentState == DatabaseViewModel.DBState.RUNNING || _selectedDB.InstallMode == DatabaseViewModel.InstallationMode.Auto)
+                if (_selectedDB.DBCurrentState == DatabaseViewModel.DBState.RUNNING || _selectedDB.InstallMode == ScheduleMode.CONTINUOUS)
                 {
                     _selectedDB.Stop();
                 }
@@ -841,7 +841,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             // current states are kept.
             if ((DatabaseViewModel.DBState.NOTRUNNING == _selectedDB.DBCurrentState) && _selectedDB.UpdatesAvailable)
             {
-                StartButtonIsEnabled = _selectedDB.InstallMode != DatabaseViewModel.InstallationMode.Auto || _selectedDB.DBStatus.HasFlag(DBStatusEnum.ERROR);
+                StartButtonIsEnabled = _selectedDB.InstallMode != ScheduleMode.CONTINUOUS || _selectedDB.DBStatus.HasFlag(DBStatusEnum.ERROR);
                 StopButtonIsEnabled = !StartButtonIsEnabled;
             }
             else if (_selectedDB.DBCurrentState == DatabaseViewModel.DBState.RUNNING)

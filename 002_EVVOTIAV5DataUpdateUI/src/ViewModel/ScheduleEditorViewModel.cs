@@ -1427,7 +1427,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 
             CronTriggerImpl dailyCronExpressionCts = null;
 
-            DayOfWeek[] weekdays = new DayOfWeek[] { DayOfWeek.Sunday, DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday };
+            DayOfWeek[] weekdays = new DayOfWeek[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday };
 
             #region Start Schedule
             // This reads the field, while the end section tests the property. Both return the same
@@ -1701,8 +1701,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                 }
                 try
                 {
-                    // The weekday is passed minus one, matching the plus one applied when parsing.
-                    // A _monthlyDayY_Start of 0 gives -1 to the helper.
+                    // The weekday is passed minus one, as a DayOfWeek (Sunday 0), which the helper
+                    // writes plus one. A _monthlyDayY_Start of 0 gives -1, which the helper refuses.
                     _startCronExpression = Common.CustomizeMonthlyCronExpression(monthlyCronExpressionCts.CronExpressionString,
                         _monthlyEveryZMonth_Start, _monthlyTheX_Start, (_monthlyDayY_Start - 1));
                 }
@@ -1808,11 +1808,11 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                 {
                     _monthlyTheXYOfEveryZMonth_StartIsChecked = true;
 
-                    // The weekday is stored plus one. This matches the builder, which passes
-                    // _monthlyDayY_Start - 1. For example, a stored weekday of 2 shows as 3 and is
-                    // written back as 2.
+                    // The weekday's cron number (Sunday 1) is the index of its item in the combo
+                    // box. The builder passes _monthlyDayY_Start - 1, the DayOfWeek the helper
+                    // writes back plus one. For example, a stored weekday of 2 shows as 2 (Monday).
                     _monthlyTheX_Start = cron.NthdayOfWeek;
-                    _monthlyDayY_Start = cron.DaysOfWeek.First() + 1;
+                    _monthlyDayY_Start = cron.DaysOfWeek.First();
 
                     // With a single month the interval is shown as 12. Otherwise it is the gap
                     // between the first two months: months 1,6,11 give 5.
@@ -1911,10 +1911,10 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                 {
                     _monthlyTheXYOfEveryZMonth_EndIsChecked = true;
 
-                    // The stored weekday is plus one, paired with _monthlyDayY_End - 1 in the
-                    // monthly build.
+                    // The stored weekday is the combo box index, paired with _monthlyDayY_End - 1
+                    // in the monthly build.
                     _monthlyTheX_End = cron.NthdayOfWeek;
-                    _monthlyDayY_End = cron.DaysOfWeek.First() + 1;
+                    _monthlyDayY_End = cron.DaysOfWeek.First();
 
                     // A single month is read as every 12 months. Otherwise the interval is the
                     // difference between the first two months.

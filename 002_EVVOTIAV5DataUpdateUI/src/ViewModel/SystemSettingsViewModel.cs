@@ -9,6 +9,8 @@ using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
+using EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using log4net;
 using System;
 using System.IO;
@@ -869,7 +871,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 
             _dataLayer.StartDataUpdateService();
 
-            NotifySubscribers(MessageTypes.SERVICE_STARTED, "Start");
+            NotifySubscribers(MessageTypes.MSG_PLAY, "Start");
         }
 
         /// <summary>
@@ -895,7 +897,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         public void PauseResume(object state)
         {
             string notifyData = string.Empty;
-            MessageTypes msgType = MessageTypes.SERVICE_PAUSED;
+            MessageTypes msgType = MessageTypes.MSG_PAUSE;
 
             // _isPaused is true while the service is running, so true here means "pause now" and
             // false means "resume now".
@@ -910,7 +912,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                 _dataLayer.PauseResumeDataUpdateService('p');
 
                 notifyData = "Pause";
-                msgType = MessageTypes.SERVICE_PAUSED;
+                msgType = MessageTypes.MSG_PAUSE;
 
                 _isPaused = false;
             }
@@ -923,7 +925,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                 _dataLayer.PauseResumeDataUpdateService('r');
 
                 notifyData = "Resume";
-                msgType = MessageTypes.SERVICE_RESUMED;
+                msgType = MessageTypes.MSG_PLAY;
 
                 _isPaused = true;
             }
@@ -959,7 +961,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 
             _dataLayer.StopDataUpdateService();
 
-            NotifySubscribers(MessageTypes.SERVICE_STOPPED, "Stop");
+            NotifySubscribers(MessageTypes.MSG_STOP, "Stop");
         }
 
         /// <summary>

@@ -167,7 +167,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 
         private void IsThereAny(UserDataType userDataType)
         {
-            List<DatabaseUserDataItem> dataItems = _database.DataLayer.GetDatabaseUserData(_database.Config.DatabaseInfo, userDataType);
+            List<Shared.DatabaseUserDataItem> dataItems = _database.DataLayer.GetDatabaseUserData(_database.Config.DatabaseInfo, userDataType);
             // A null result and an empty list both count as no data, and each call overwrites the
             // previous answer.
             _hasUserData = dataItems != null && dataItems.Count > 0;

@@ -679,22 +679,22 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             // This is enabled only while fewer items are selected than exist in the list. It is
             // disabled once all are selected or the list is empty.
             QuerySelectAllCommand = new RelayCommand<object>((object obj) => { SelectAll(obj); },
-                                                             predicate: (object obj) => { if (obj == null) return false; int queryCount = _queries != null ? _queries.Count : 0; return QueriesSelected < queryCount; });
+                                                             canExecute: (object obj) => { if (obj == null) return false; int queryCount = _queries != null ? _queries.Count : 0; return QueriesSelected < queryCount; });
 
             // This is enabled only when at least one query is selected.
             QueryDeselectAllCommand = new RelayCommand<object>((object obj) => { DeselectAll(obj); },
-                                                               predicate: (object obj) => { return obj != null ? QueriesSelected > 0 : false; });
+                                                               canExecute: (object obj) => { return obj != null ? QueriesSelected > 0 : false; });
 
             SegmentSelectAllCommand = new RelayCommand<object>((object obj) => { SelectAll(obj); },
-                                                              predicate: (object obj) => { if (obj == null) return false; int segmentsCount = _segments != null ? _segments.Count : 0; return SegmentsSelected < segmentsCount; });
+                                                              canExecute: (object obj) => { if (obj == null) return false; int segmentsCount = _segments != null ? _segments.Count : 0; return SegmentsSelected < segmentsCount; });
 
             SegmentDeselectAllCommand = new RelayCommand<object>((object obj) => { DeselectAll(obj); },
-                                                                 predicate: (object obj) => { return obj != null ? SegmentsSelected > 0 : false; });
+                                                                 canExecute: (object obj) => { return obj != null ? SegmentsSelected > 0 : false; });
             UDVSelectAllCommand = new RelayCommand<object>((object obj) => { SelectAll(obj); },
-                                                              predicate: (object obj) => { if (obj == null) return false; int udvCount = _udvs != null ? _udvs.Count : 0; return UDVsSelected < udvCount; });
+                                                              canExecute: (object obj) => { if (obj == null) return false; int udvCount = _udvs != null ? _udvs.Count : 0; return UDVsSelected < udvCount; });
 
             UDVDeselectAllCommand = new RelayCommand<object>((object obj) => { DeselectAll(obj); },
-                                                               predicate: (object obj) => { return obj != null ? UDVsSelected > 0 : false; });
+                                                               canExecute: (object obj) => { return obj != null ? UDVsSelected > 0 : false; });
 
             QueryFilterChangedCommand = new DelegateCommand(OnQueryFilterChangedCommand);
 

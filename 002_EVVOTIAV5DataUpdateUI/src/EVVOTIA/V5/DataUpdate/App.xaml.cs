@@ -166,7 +166,7 @@ var mw = new MainWindow
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             Logger.Error("Unhandled exception occurred", e.Exception);
-            Shared.UI.Styles.StylesManager.ShowNotification(IntPtr.Zero, UI.Properties.Message_en.Message_EVVOTIAError, null, LanguageManager.GetLanguageString("KeyJATOV5DataUpdate"), false);
+            StylesManager.ShowNotification(IntPtr.Zero, UI.Properties.Message_en.Message_EVVOTIAError, null, LanguageManager.GetLanguageString("KeyJATOV5DataUpdate"), false);
             DependencyFactory.Resolve<EVVOTIA.V5.DataUpdate.UI.Interface.IDataLayerService>().ShutDown();
 
         }
