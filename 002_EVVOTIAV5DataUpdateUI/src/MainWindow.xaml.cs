@@ -2,6 +2,7 @@ using EVVOTIA.V5.DataUpdate.UI.ViewModel;
 using Syncfusion.UI.Xaml.Grid;
 using System.Linq;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace EVVOTIA.V5.DataUpdate.UI
@@ -26,6 +27,11 @@ namespace EVVOTIA.V5.DataUpdate.UI
         /// </summary>
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // The databases' list is filled from other threads (the grid's loading task and the
+            // service's callbacks), so the grid's view takes its changes through the dispatcher.
+            var databases = ((MainViewModel)DataContext).Databases;
+            BindingOperations.EnableCollectionSynchronization(databases, databases);
+
             (databaseListDataGrid.Columns.ToList()).ForEach(c =>
             {
                 if (c.CellStyle == null)
