@@ -5,7 +5,6 @@ using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
-using EVVOTIA.V5.UI.DefOfSpecs.Core;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Shared;
 using System;

@@ -3,7 +3,6 @@ using EVVOTIA.V5.Core.UI.ErrorHandling;
 using EVVOTIA.V5.Core.Wrapper.AddIn;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
-using EVVOTIA.V5.Shared.UI.Setting;
 using EVVOTIA.V5.Shared.UI.Styles;
 using System;
 using System.Collections.Generic;

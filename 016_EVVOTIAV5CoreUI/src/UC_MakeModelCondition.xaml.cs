@@ -1,5 +1,4 @@
 using EVVOTIA.V5.Shared.Model;
-using Syncfusion.Windows.Tools.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Syncfusion.Windows.Tools;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -10,7 +10,6 @@ using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
-using Syncfusion.Windows.Shared;
 using System.Collections.ObjectModel;
 
 namespace EVVOTIA.V5.Core.UI.Segmentation

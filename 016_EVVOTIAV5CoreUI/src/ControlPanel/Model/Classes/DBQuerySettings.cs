@@ -1,7 +1,6 @@
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface.Interface;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Languages;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
