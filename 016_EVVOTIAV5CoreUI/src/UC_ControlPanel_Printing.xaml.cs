@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace EVVOTIA.V5.Core.UI
 {
@@ -9,9 +11,17 @@ namespace EVVOTIA.V5.Core.UI
     {
         public UC_ControlPanel_Printing()
         {
-            // Builds the header and footer boxes; this page holds no logic beyond laying out its
-            // controls.
+            // Builds the header and footer boxes.
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Tells the page which box has the focus (the box's Tag holds its focus command), so the
+        /// insert buttons write into it.
+        /// </summary>
+        private void TextBox_GotFocus(object sender, RoutedEventArgs e)
+        {
+            ((ICommand)((FrameworkElement)sender).Tag).Execute(null);
         }
     }
 }

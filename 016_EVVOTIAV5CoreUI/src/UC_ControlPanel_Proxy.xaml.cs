@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace EVVOTIA.V5.Core.UI
@@ -12,6 +13,16 @@ namespace EVVOTIA.V5.Core.UI
             // Creates ProxyPasswordPasswordBox, whose Password property is not a dependency
             // property, so it cannot be data-bound.
             InitializeComponent();
+        }
+
+        private void ProxyPasswordPasswordBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            ProxyPasswordPasswordBox.Password = ((ProxyPageViewModel)DataContext).ProxyPassword ?? string.Empty;
+        }
+
+        private void ProxyPasswordPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((ProxyPageViewModel)DataContext).ProxyPassword = ProxyPasswordPasswordBox.Password;
         }
     }
 }

@@ -20,6 +20,14 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.View
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Leaving the format name box offers Add when a new name was typed.
+        /// </summary>
+        private void cmbFormats_LostFocus(object sender, RoutedEventArgs e)
+        {
+            ((ViewModel.OutputEditStylesViewModel)DataContext).LostFocusFormat.Execute(null);
+        }
+
          #endregion Constructor         
     }
 }
