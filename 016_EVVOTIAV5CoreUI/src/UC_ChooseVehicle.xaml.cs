@@ -1,5 +1,8 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
+using Syncfusion.UI.Xaml.Grid;
 
 namespace EVVOTIA.V5.Core.UI
 {
@@ -11,6 +14,40 @@ namespace EVVOTIA.V5.Core.UI
         public UC_ChooseVehicle()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The grids take the view model's columns as added columns and give their basket
+        /// selection as a list of their own, so both are handed over here.
+        /// </summary>
+        private void ChooseVehicleUserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            ChooseVehicleViewModel viewModel = e.NewValue as ChooseVehicleViewModel;
+            if (viewModel != null)
+            {
+                viewModel.SelectedVersions = SelectedVehiclesGrid.SelectedItems;
+                AddColumns(VehicleGrid, viewModel.ColumnCollection);
+                AddColumns(SelectedVehiclesGrid, viewModel.ColumnBasketCollection);
+            }
+        }
+
+        private static void AddColumns(SfDataGrid grid, ObservableCollection<GridColumn> columns)
+        {
+            grid.Columns.Clear();
+            foreach (GridColumn column in columns)
+            {
+                grid.Columns.Add(column);
+            }
+            columns.CollectionChanged += (s, e) =>
+            {
+                if (e.Action == NotifyCollectionChangedAction.Add)
+                {
+                    foreach (GridColumn column in e.NewItems)
+                    {
+                        grid.Columns.Add(column);
+                    }
+                }
+            };
         }
 
         /// <summary>
