@@ -15,12 +15,25 @@ namespace EVVOTIA.V5.Core.UI
         #region Constructors
 
         /// <summary>
-        /// Code-behind only loads the XAML layout; move, remove, benchmark, OK and Cancel buttons
-        /// have no handlers here.
+        /// Move, remove, benchmark, OK and Cancel buttons run the view model's commands.
         /// </summary>
         public OrganiseVehiclesAndSelections()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The basket grid takes the view model's columns as added columns and gives its selection
+        /// as a list of its own.
+        /// </summary>
+        private void OrganiseVehiclesAndSelectionsWindow_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            OrganiseVehiclesAndSelectionsVM viewModel = e.NewValue as OrganiseVehiclesAndSelectionsVM;
+            if (viewModel != null)
+            {
+                viewModel.SelectedVersions = SelectedVehiclesGrid.SelectedItems;
+                UC_ChooseVehicle.AddColumns(SelectedVehiclesGrid, viewModel.ColumnBasketCollection);
+            }
         }
 
         #endregion Constructors

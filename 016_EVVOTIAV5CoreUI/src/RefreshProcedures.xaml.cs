@@ -9,7 +9,7 @@ namespace EVVOTIA.V5.Core.UI
     public partial class RefreshProcedures : Window
     {
         /// <summary>
-        /// The XAML has no bindings; controls are reached through named fields.
+        /// The XAML binds to the view model the caller sets as DataContext.
         /// </summary>
         public RefreshProcedures()
         {

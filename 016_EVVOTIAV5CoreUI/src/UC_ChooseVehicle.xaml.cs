@@ -31,7 +31,7 @@ namespace EVVOTIA.V5.Core.UI
             }
         }
 
-        private static void AddColumns(SfDataGrid grid, ObservableCollection<GridColumn> columns)
+        internal static void AddColumns(SfDataGrid grid, ObservableCollection<GridColumn> columns)
         {
             grid.Columns.Clear();
             foreach (GridColumn column in columns)

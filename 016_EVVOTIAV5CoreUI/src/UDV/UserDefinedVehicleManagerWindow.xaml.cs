@@ -18,5 +18,17 @@ namespace EVVOTIA.V5.Core.UI.UDV
             // Named controls are null until this call returns.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Choosing a make narrows the model list to that make's models.
+        /// </summary>
+        private void ListSchema_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            MakeList_SchemaViewModel make = ((FrameworkElement)sender).DataContext as MakeList_SchemaViewModel;
+            if (make != null)
+            {
+                make.ChangeModelAllowedValuesCommand.Execute(((ComboBox)sender).SelectedItem);
+            }
+        }
     }
 }
