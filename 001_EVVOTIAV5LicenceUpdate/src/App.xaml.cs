@@ -1,6 +1,5 @@
 using EVVOTIA.V5.LicenceUpdate.ViewModel;
 using EVVOTIA.V5.Shared.Licencing;
-using EVVOTIA.V5.Shared.Licencing.ErrorHandling;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Languages;
@@ -49,9 +48,10 @@ namespace EVVOTIA.V5.LicenceUpdate
             {
                 _args = e.Args;
 
-                // Only the first instance does any licence work; a second one just brings the
-                // running window forward.
-                if (!IsLicenceUpdateRunning())
+                // An "L" request only reads the installed licence and is answered even while a
+                // first instance is open; otherwise only the first instance does any licence
+                // work, and a second one just brings the running window forward.
+                if (IsLicInfoRequested() || !IsLicenceUpdateRunning())
                 {
                     // The "L" request returns before silent-mode detection, so "L" with a second
                     // argument never validates a file.
@@ -104,8 +104,9 @@ namespace EVVOTIA.V5.LicenceUpdate
                         writer.AutoFlush = true;
                         writer.WriteLine("SYNC");
                         // Waits until the reader has taken "SYNC" before the licence line is
-                        // written.
-                        stream.WaitForPipeDrain();
+                        // written; Mono's pipes have no drain, and the reader reads line by line.
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                            stream.WaitForPipeDrain();
                         writer.WriteLine($"{licence.LicenceNo}:{licence.LicenceCode}");
                     }
                 }
@@ -125,7 +126,7 @@ namespace EVVOTIA.V5.LicenceUpdate
         {
             IntPtr hWnd = Win32.FindWindow(null, title);
             // A zero handle means no window with that title was found.
-            if (hWnd.ToInt32() > 0)
+            if (hWnd != IntPtr.Zero)
             {
                 Win32.SetForegroundWindow(hWnd);
 

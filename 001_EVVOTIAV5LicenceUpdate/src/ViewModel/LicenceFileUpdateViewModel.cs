@@ -1,5 +1,4 @@
 using EVVOTIA.V5.Shared.Licencing;
-using EVVOTIA.V5.Shared.Licencing.ErrorHandling;
 using EVVOTIA.V5.Shared.Messaging;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
