@@ -107,7 +107,7 @@ namespace EVVOTIA.V5.Util.Migrator
                 // The licence files are keyed by this number, so it must be read before the
                 // profile is deleted; the file names become "LC" + number + ".enc", e.g. 1234
                 // gives "LC1234.enc".
-                int? licNum = _evvotiaSettings.Query<int>(SourceSettings.User, "Licence Control", "LicenceNo", 0);
+                int? licNum = _evvotiaSettings.Query<int?>(SourceSettings.User, "Licence Control", "LicenceNo", null);
 
                 if (licNum != null)
                 {
@@ -219,6 +219,9 @@ namespace EVVOTIA.V5.Util.Migrator
 
                     //// allow to copy licence
                     _evvotiaSettings.Set(SourceSettings.Config, "Configuration", "AllowCopyLicence", true);
+
+                    // The current user's V4 profile, support files and workbooks into V5.
+                    MigrateV4Settings();
                 }
                 else
                 {
