@@ -80,9 +80,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
         public V5MonitorService()
         {
             InitializeComponent();
-            // InitializeComponent sets ServiceName first; this assignment overrides it, so this is
-            // the name in effect.
-            ServiceName = "EVVOTIA V5 Monitor Service";
+            // The name the installer registers and the tray asks for (InitializeComponent's too).
+            ServiceName = "V5MonitorService";
             EventLog.Log = "Application";
 
             CanPauseAndContinue = true;
