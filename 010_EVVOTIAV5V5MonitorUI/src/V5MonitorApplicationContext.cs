@@ -16,6 +16,7 @@ using log4net;
 using EVVOTIA.V5.V5Monitor.UI.Properties;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
+using Resources = EVVOTIA.V5.V5Monitor.UI.Properties.Resources;
 
 namespace EVVOTIA.V5.V5Monitor.UI
 {
@@ -32,10 +33,20 @@ namespace EVVOTIA.V5.V5Monitor.UI
 
         private NotifyIcon trayIcon;
         private Dispatcher _trayIconDispatcher;
-        private NotificationWindow notificationWnd;
-        private SettingsWindow settingsWnd;
-        private AboutWindow aboutWnd;
-        private ImportantNotificationWindow importantWnd;
+        /// <summary>
+        /// The windows are held as objects, so that this type loads where WPF does not run (Mono):
+        /// only the methods that show them need it.
+        /// </summary>
+        private object _notificationWnd, _settingsWnd, _aboutWnd, _importantWnd;
+        private NotificationWindow notificationWnd { get { return (NotificationWindow)_notificationWnd; } set { _notificationWnd = value; } }
+        private SettingsWindow settingsWnd { get { return (SettingsWindow)_settingsWnd; } set { _settingsWnd = value; } }
+        private AboutWindow aboutWnd { get { return (AboutWindow)_aboutWnd; } set { _aboutWnd = value; } }
+        private ImportantNotificationWindow importantWnd { get { return (ImportantNotificationWindow)_importantWnd; } set { _importantWnd = value; } }
+        /// <summary>
+        /// False where WPF does not run (Mono): the tray connects, follows the status and keeps its
+        /// icon as in the program, and shows no window.
+        /// </summary>
+        private readonly bool _showWindows;
         private readonly string _v5Path;
         private readonly string _duPath;
         
@@ -50,10 +61,16 @@ namespace EVVOTIA.V5.V5Monitor.UI
 
         private System.Windows.Forms.Timer keepAliveTimer;
         /// <summary>
-        /// Static and created only once, in StartListen. Every per-call channel below is created
-        /// from it, and its callback object is the first instance that opened it.
+        /// The service's binding and address, set by the first StartListen. Every channel below is
+        /// opened on a factory of its own made from them (009's Client.OpenChannel), and closed
+        /// with it after its call: the service holds a few sessions only.
         /// </summary>
-        private static DuplexChannelFactory<IV5MonitorService> _v5ChannelFactory = null;
+        private static NetTcpBinding _v5Binding = null;
+        private static EndpointAddress _v5EndpointAddress = null;
+        /// <summary>
+        /// The factory of the subscribed channel, whose callbacks come to this instance.
+        /// </summary>
+        private static ChannelFactory<IV5MonitorService> _v5ChannelFactory = null;
         /// <summary>
         /// The long-lived, subscribed channel. Null means not connected, and KeepAlive then
         /// reconnects on its next tick.
@@ -88,12 +105,20 @@ namespace EVVOTIA.V5.V5Monitor.UI
         #region Constructors
 
         /// <summary>
+        /// The tray of the program (App), which shows its windows.
+        /// </summary>
+        public V5MonitorApplicationContext() : this(true)
+        {
+        }
+
+        /// <summary>
         /// Order matters here. The menu is built first, then the connection is made so V5Level and
         /// importantMessages are filled, and only then are the icon and important-message window
         /// drawn from them.
         /// </summary>
-        public V5MonitorApplicationContext()
+        internal V5MonitorApplicationContext(bool showWindows)
         {
+            _showWindows = showWindows;
             EVVOTIA.V5.Shared.Settings.EVVOTIASettingsProvider evvotiaSettings = new EVVOTIA.V5.Shared.Settings.EVVOTIASettingsProvider();
             _v5Path = evvotiaSettings.V5ClientPath;
             _duPath = evvotiaSettings.DUPath;
@@ -131,7 +156,6 @@ namespace EVVOTIA.V5.V5Monitor.UI
                     installLicenceMenuItem,
                     requestLicenceMenuItem,
                     manualValidateLicenceMenuItem,
-                    runSystemDiagnosticMenuItem,
                     runSystemDiagnosticMenuItem,
                     resetV5SystemMenuItem
                 });
@@ -247,9 +271,9 @@ namespace EVVOTIA.V5.V5Monitor.UI
             bool isAlive = false;
             try
             {
-                IV5MonitorService wcfClient = _v5ChannelFactory.CreateChannel();
-                isAlive = wcfClient.IsAlive();                
-                ((IClientChannel)wcfClient).Close();
+                var wcfClient = OpenCallChannel(out var factory);
+                isAlive = wcfClient.IsAlive();
+                factory.Close();
             }
             catch (Exception ex)
             {
@@ -268,9 +292,9 @@ namespace EVVOTIA.V5.V5Monitor.UI
             List<Uri> failedAPIList = new List<Uri>();
             try
             {
-                IV5MonitorService wcfClient = _v5ChannelFactory.CreateChannel();
-                failedAPIList = wcfClient.TestAPIConnectivity();               
-                ((IClientChannel)wcfClient).Close();
+                var wcfClient = OpenCallChannel(out var factory);
+                failedAPIList = wcfClient.TestAPIConnectivity();
+                factory.Close();
             }
             catch (Exception ex)
             {
@@ -288,9 +312,9 @@ namespace EVVOTIA.V5.V5Monitor.UI
             try
             {
 
-                IV5MonitorService wcfClient = _v5ChannelFactory.CreateChannel();
+                var wcfClient = OpenCallChannel(out var factory);
                 wcfClient.SaveNotificationConsentSettings(canSend);
-                ((IClientChannel)wcfClient).Close();
+                factory.Close();
             }
             catch (Exception e)
             {
@@ -349,7 +373,8 @@ namespace EVVOTIA.V5.V5Monitor.UI
             {
                 int msgID = 200;
 
-                var process = new System.ServiceProcess.ServiceController("V5MonitorService");
+                // Mono has no service manager to ask.
+                var process = Type.GetType("Mono.Runtime") == null ? new System.ServiceProcess.ServiceController("V5MonitorService") : null;
                 if (process != null && process.Status != System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Log.ErrorFormat("V5 Monitor Service process status = {0}", process.Status.ToString());
@@ -377,9 +402,9 @@ namespace EVVOTIA.V5.V5Monitor.UI
         {
             try
             {
-                IV5MonitorService wcfClient = _v5ChannelFactory.CreateChannel();
+                var wcfClient = OpenCallChannel(out var factory);
                 bool result = wcfClient.SaveSettings(settings);
-                ((IClientChannel)wcfClient).Close();
+                factory.Close();
                 return result;
             }
             catch (Exception ex)
@@ -393,9 +418,9 @@ namespace EVVOTIA.V5.V5Monitor.UI
         {
             try
             {
-                IV5MonitorService wcfClient = _v5ChannelFactory.CreateChannel();
+                var wcfClient = OpenCallChannel(out var factory);
                 bool result = wcfClient.RestartService(name);
-                ((IClientChannel)wcfClient).Close();
+                factory.Close();
                 return result;
             }
             catch (Exception ex)
@@ -445,13 +470,13 @@ namespace EVVOTIA.V5.V5Monitor.UI
         {
             try
             {
-                _wcfClient1 = _v5ChannelFactory.CreateChannel();
+                _wcfClient1 = OpenListenChannel();
                 if (_wcfClient1.Subscribe(Environment.UserName, _settings.IsAdmin))
                 {
                     Log.Info(string.Format("ConnectToV5MonitorService: Successfully subscribed to listen on {0}", _v5ChannelFactory.Endpoint.Address));
-                    if (importantWnd != null)
+                    if (_importantWnd != null)
                     {
-                        importantWnd.Close();
+                        CloseImportantNotification();
                     }
 
                     _wcfClient1.GetStatus(Environment.UserName, out V5Level, out importantMessages);
@@ -462,11 +487,16 @@ namespace EVVOTIA.V5.V5Monitor.UI
                         ShowImportantNotification();
                     }
                 }
+                else
+                {
+                    // Not subscribed: the next tick tries again.
+                    CloseListenChannel();
+                }
             }
             catch (Exception ex)
             {
                 Log.Info("ConnectToV5MonitorService: Failed to restore listener connection. " + ex.Message, ex);
-                _wcfClient1 = null;
+                CloseListenChannel();
                 AddV5MonitorSystemNotification();
                 UpdateTrayIcon();
                 ShowImportantNotification();
@@ -474,31 +504,42 @@ namespace EVVOTIA.V5.V5Monitor.UI
         }
 
         /// <summary>
-        /// The factory binds this instance as the callback target and is built only on the first
-        /// call. Later retries reuse it and only create a new channel.
+        /// The binding and address are made only on the first call; each try opens a channel of
+        /// its own, with this instance as the callback target.
         /// </summary>
         internal bool StartListen(int Port)
         {
+            // Made at the first start, whether the service answers or not: its ticks connect the
+            // tray once the service is there, and keep the connection.
+            if (keepAliveTimer == null)
+            {
+                keepAliveTimer = new System.Windows.Forms.Timer();
+                keepAliveTimer.Tick += KeepAlive;
+                keepAliveTimer.Interval = (int)_keepAliveInterval.TotalMilliseconds;
+                keepAliveTimer.Start();
+            }
+
             try
             {
-                if (_v5ChannelFactory == null)
+                if (_v5EndpointAddress == null)
                 {
-                    // The maximal timeouts keep the idle duplex channel from being faulted between
-                    // keep-alive probes. The large message size allows long notification lists.
+                    // The longest timeouts a socket takes (Mono refuses TimeSpan.MaxValue) keep the
+                    // idle duplex channel from being faulted between keep-alive probes. The large
+                    // message size allows long notification lists.
                     NetTcpBinding binding = new NetTcpBinding(SecurityMode.None)
                     {
-                        ReceiveTimeout = TimeSpan.MaxValue,
-                        SendTimeout = TimeSpan.MaxValue,
+                        ReceiveTimeout = TimeSpan.FromMilliseconds(int.MaxValue),
+                        SendTimeout = TimeSpan.FromMilliseconds(int.MaxValue),
                         MaxReceivedMessageSize = int.MaxValue
                     };
 
                     EndpointAddress endpointAddress = new EndpointAddress(string.Format("net.tcp://localhost:{0}/V5MonitorService", Port));
 
-                    _v5ChannelFactory = new DuplexChannelFactory<IV5MonitorService>(this, binding, endpointAddress);
-                    _v5ChannelFactory.Open();
+                    _v5Binding = binding;
+                    _v5EndpointAddress = endpointAddress;
                 }
 
-                _wcfClient1 = _v5ChannelFactory.CreateChannel();
+                _wcfClient1 = OpenListenChannel();
                 // The status is fetched before subscribing, so the level and messages are already
                 // set even when Subscribe returns false.
                 _wcfClient1.GetStatus(Environment.UserName, out V5Level, out importantMessages);
@@ -509,15 +550,6 @@ namespace EVVOTIA.V5.V5Monitor.UI
 
                     Log.Info(string.Format("Successfully subscribed to listen on {0}", _v5ChannelFactory.Endpoint.Address));
 
-                    // Created only once and only after a successful subscribe. If the first
-                    // connection never succeeds, there is no keep-alive timer.
-                    if (keepAliveTimer == null)
-                    {
-                        keepAliveTimer = new System.Windows.Forms.Timer();
-                        keepAliveTimer.Tick += KeepAlive;
-                        keepAliveTimer.Interval = (int)_keepAliveInterval.TotalMilliseconds;
-                        keepAliveTimer.Start();
-                    }
                     // The false argument is passed here, while export passes true.
                     data.Load(_wcfClient1.GetNotifications(Environment.UserName, Environment.MachineName, false));
                     return true;
@@ -525,13 +557,14 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 else
                 {
                     Log.Error("Failed to subscribe to V5 Monitor Service");
+                    CloseListenChannel();
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 Log.Error("Failed to start V5 listener " + ex.Message, ex);
-                _wcfClient1 = null;
+                CloseListenChannel();
 
                 return false;
             }
@@ -551,12 +584,9 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 if (_v5ChannelFactory == null || _wcfClient1 == null)
                     return;
 
-                _wcfClient1 = _v5ChannelFactory.CreateChannel();
-
-                if (_wcfClient1.Unsubscribe())
-                {
-                    ((IClientChannel)_wcfClient1).Close();
-                }
+                // On the subscribed channel: the service finds the subscriber by its channel.
+                _wcfClient1.Unsubscribe();
+                _wcfClient1 = null;
 
                 _v5ChannelFactory.Close();
                 _v5ChannelFactory = null;
@@ -565,6 +595,36 @@ namespace EVVOTIA.V5.V5Monitor.UI
             {
                 Log.Error("Failed to disconnect listener " + ex.Message, ex);
             }
+        }
+
+        /// <summary>
+        /// Opens the channel the tray subscribes on, in place of the one before.
+        /// </summary>
+        private IV5MonitorService OpenListenChannel()
+        {
+            CloseListenChannel();
+            return Client.OpenChannel(() => new DuplexChannelFactory<IV5MonitorService>(this, _v5Binding, _v5EndpointAddress), out _v5ChannelFactory);
+        }
+
+        /// <summary>
+        /// Drops the subscribed channel at once (Abort), as it failed or is not subscribed.
+        /// </summary>
+        private static void CloseListenChannel()
+        {
+            if (_v5ChannelFactory != null)
+            {
+                _v5ChannelFactory.Abort();
+                _v5ChannelFactory = null;
+            }
+            _wcfClient1 = null;
+        }
+
+        /// <summary>
+        /// A channel for one call; the caller closes its factory after the call.
+        /// </summary>
+        private static IV5MonitorServiceBase OpenCallChannel(out ChannelFactory<IV5MonitorServiceBase> factory)
+        {
+            return Client.OpenChannel(() => new ChannelFactory<IV5MonitorServiceBase>(_v5Binding, _v5EndpointAddress), out factory);
         }
 
         #region IMessageCallback methods
@@ -578,7 +638,11 @@ namespace EVVOTIA.V5.V5Monitor.UI
             Log.Info(string.Format("Notification messages {0} received", message.ID));
 
             NotificationItem item = new NotificationItem(message);
-            data.AddNotification(item);
+            if (_showWindows)
+            {
+                // The notification window's list, kept on the WPF application's thread.
+                data.AddNotification(item);
+            }
 
             // Each sender has its own popup switch in the settings. Relayed messages never produce
             // a balloon.
@@ -594,7 +658,7 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 return;
             }
 
-            _trayIconDispatcher.Invoke(new Action(() =>
+            InvokeOnTray(new Action(() =>
             {
                 // Caps the balloon text at 256 characters: 253 characters plus "..." gives 256. A
                 // 300-character message shows its first 253 characters.
@@ -630,6 +694,22 @@ namespace EVVOTIA.V5.V5Monitor.UI
         }
 
         /// <summary>
+        /// Runs the action on the tray's thread, which owns the icon. Without windows it runs on
+        /// the calling thread: Mono's dispatcher does not return from its invokes.
+        /// </summary>
+        private void InvokeOnTray(Action action)
+        {
+            if (_showWindows)
+            {
+                _trayIconDispatcher.Invoke(DispatcherPriority.Send, action);
+            }
+            else
+            {
+                action();
+            }
+        }
+
+        /// <summary>
         /// Takes a snapshot of the level and count under the lock and updates the icon outside it
         /// through the tray dispatcher, so the lock is not held during the UI call.
         /// </summary>
@@ -647,7 +727,7 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 level = V5Level;
             }
 
-            _trayIconDispatcher.Invoke(new Action(() =>
+            InvokeOnTray(new Action(() =>
             {
                 switch (level)
                 {
@@ -975,7 +1055,7 @@ namespace EVVOTIA.V5.V5Monitor.UI
             dlg.Filter = LanguageManager.GetLanguageString("KeyCSVFilterLabel");
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                List<Notification> messages = _wcfClient1.GetNotifications(Environment.UserName, Environment.MachineName, true);
+                List<Notification> messages = Client.GetNotification("localhost", V5Settings.ListenV5MonitorServicePort, true);
                 if (messages == null)
                 {
                     Log.Error("No notification returned");
@@ -1015,17 +1095,25 @@ namespace EVVOTIA.V5.V5Monitor.UI
             }
         }
 
+        internal void ShowImportantNotification()
+        {
+            if (_showWindows)
+            {
+                ShowImportantNotificationWindow();
+            }
+        }
+
         /// <summary>
         /// Creates, refreshes or closes the single important-message window to match
         /// importantMessages, all under the status lock. The UI work runs at ContextIdle priority
         /// on the window's dispatcher.
         /// </summary>
-        internal void ShowImportantNotification()
+        private void ShowImportantNotificationWindow()
         {
             lock (lockerV4Status)
             {
                 ImportantNotificationViewModel vm = new ImportantNotificationViewModel();
-                vm.Notifications = new ObservableCollection<ImportantNotificationItem>(importantMessages.Select(n => new ImportantNotificationItem(n)));
+                vm.Notifications = new ObservableCollection<ImportantNotificationItem>((importantMessages ?? new ImportantNotification[0]).Select(n => new ImportantNotificationItem(n)));
 
                 // A window is created only when there is at least one message.
                 if (importantWnd == null) // There is no important message window despite there could have important notification.
@@ -1067,6 +1155,14 @@ namespace EVVOTIA.V5.V5Monitor.UI
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Closed before a new connection's status is shown, so that the window is made anew.
+        /// </summary>
+        private void CloseImportantNotification()
+        {
+            importantWnd.Close();
         }
 
         private void notificationWindow_Closed(object sender, EventArgs e)
