@@ -15,6 +15,14 @@ namespace EVVOTIA.V5.V5Monitor.UI
         {
             // Named elements such as OKCommandButton stay null until this runs.
             InitializeComponent();
+            // OK closes the window (AboutViewModel's OKCommand).
+            DataContextChanged += (sender, e) =>
+            {
+                if (e.NewValue is AboutViewModel vm)
+                {
+                    vm.OKAction = Close;
+                }
+            };
         }
     }
 }
