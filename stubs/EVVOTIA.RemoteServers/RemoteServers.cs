@@ -156,7 +156,13 @@ namespace EVVOTIA.RemoteServers
                 || path.StartsWith("/DefOfSpecs/", StringComparison.OrdinalIgnoreCase))
             {
                 string licence = LicenceNumber(context.Request);
-                Answer(context, 401, licence.Length > 0 && licence.All(char.IsDigit)
+                bool given = licence.Length > 0 && licence.All(char.IsDigit);
+                if (!given)
+                {
+                    // Asks for them, so that clients holding credentials (WebClient) send them.
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"EVVOTIA\"");
+                }
+                Answer(context, 401, given
                     ? "MessageCode=" + LicenceRefusedCode + "\nMessageInformation=" + licence + "\n"
                     : "Basic credentials {licence number}:{licence code} required");
             }

@@ -21,6 +21,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public int Hwnd => 0;
 
+        /// <summary>Excel 2016 and later.</summary>
+        public string Version => "16.0";
+
         public bool DisplayAlerts { get; set; } = true;
 
         public bool ScreenUpdating { get; set; } = true;
@@ -66,5 +69,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public string Caption => _workbook.Name;
+
+        public bool DisplayOutline { get; set; } = true;
     }
 }
