@@ -1,5 +1,4 @@
 using Microsoft.Office.Core;
-using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Office.Interop.Excel;
 using System;
 using EVVOTIA.V5.Core.UI;
@@ -7,24 +6,18 @@ using EVVOTIA.V5.Core.Api.Interface;
 using System.Collections.Generic;
 using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.Styles;
-using EVVOTIA.V5.Shared.UI.Log;
+using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Core.Api;
+using static EVVOTIA.V5.Core.Api.NativeMethods;
 using System.IO.Compression;
-using EVVOTIA.V5.Shared.UI.Navigation;
 using System.Windows;
 using System.Linq;
-using EVVOTIA.Logging;
 using System.Windows.Forms;
-using EVVOTIA.V5.Shared.Monitoring;
 using Newtonsoft.Json;
-using TalriVo.Model;
 using EVVOTIA.V5.Shared.Licencing;
-using EVVOTIA.V5.Shared.Configuration.SettingsManager;
 using EVVOTIA.V5.Shared.Settings;
-using EVVOTIA.V5.Shared.SpecsDatabaseCommon;
 using EVVOTIA.V5.Shared.Messaging;
-using EVVOTIA.V5.Shared.SpecSheets;
 
 namespace TalriVo
 {
@@ -174,7 +167,7 @@ namespace TalriVo
                 int maxNumberOfVehicles = 0;
                 // The dialog is never opened when the query already holds more vehicles than
                 // allowed. The user is told the limit and nothing is changed.
-                if (((EVVOTIA.V5.Core.Api.Query)context.Query).MaxNoOfVehicleExceeded(out maxNumberOfVehicles))
+                if (((EVVOTIA.V5.Core.Api.Query)context.Query).MaxNoOfVehicleExceeded(ref maxNumberOfVehicles))
                 {
                     StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.MaximumNumberOfVScellsReached, string.Empty, false, maxNumberOfVehicles);
                     return;
@@ -360,27 +353,27 @@ namespace TalriVo
                 UpdateChooseVersionItems(data);
 
                 _licenceManager.GetLicenceNumber();
-                EVVOTIA.V5.Shared.Monitoring.Stats.KEY type;
+                Stats.KEY type;
                 // A null stats list marks an Organise call and is recorded as QueryFromOrganise.
                 // Otherwise, each stat collected by the wizard is recorded, followed by the choose
                 // type.
                 if (storedQueryStats != null)
                 {
-                    type = data.IsChooseByMakeModel ? EVVOTIA.V5.Shared.Monitoring.Stats.KEY.QueryFromChooseByMakeModel : EVVOTIA.V5.Shared.Monitoring.Stats.KEY.QueryFromChooseByReg;
+                    type = data.IsChooseByMakeModel ? Stats.KEY.QueryFromChooseByMakeModel : Stats.KEY.QueryFromChooseByReg;
                     // Query stats functions implemented separately for Query,Organise and Choose
                     foreach (string s in storedQueryStats)
                     {
-                        EVVOTIA.V5.Shared.Monitoring.Stats.AddStats(s, null);
+                        Stats.AddStats(s, null);
                     }
                 }
                 else
                 {
-                    type = EVVOTIA.V5.Shared.Monitoring.Stats.KEY.QueryFromOrganise;
+                    type = Stats.KEY.QueryFromOrganise;
                 }
-                var queryStats = EVVOTIA.V5.Shared.Monitoring.Stats.GetQueryStats(data.CurrentQuery);
+                var queryStats = Stats.GetQueryStats(data.CurrentQuery);
                 // Orientation is recorded as horizontal whenever the output is not vertical.
                 queryStats.OrientationHorizontal = !data.IsVertical;
-                EVVOTIA.V5.Shared.Monitoring.Stats.AddStats(type, queryStats);
+                Stats.AddStats(type, queryStats);
                 bool result = RunAndRefreshWorkBook(data.CurrentQuery, data.VehiclesToDelete, waitingTitle, data.IsVertical, newWB, data.IsOrganiseOnly, data.IsChooseByMakeModel);
                 return result;
             }
@@ -489,7 +482,7 @@ namespace TalriVo
                 string newSelectedDatabaseName = string.Empty;
                 int selectedSubjectGroupId = 0;
                 var coreDialogsHelper = new CoreDialogsHelper();
-                if (coreDialogsHelper.ShowSelectDatabase(new IntPtr(_applicationObject.Hwnd), databases, lastUsedDatabases, out newSelectedDatabaseName, out selectedSubjectGroupId))
+                if (coreDialogsHelper.ShowSelectDatabase(new IntPtr(_applicationObject.Hwnd), databases, lastUsedDatabases, ref newSelectedDatabaseName, ref selectedSubjectGroupId))
                 {
                     // First throws if no database has the returned name. The outer catch then logs
                     // the error and resets the cursor.

@@ -13,13 +13,13 @@ using EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Core.UI.ErrorHandling;
 using EVVOTIA.V5.Core.Api;
+using static EVVOTIA.V5.Core.Api.NativeMethods;
 using EVVOTIA.V5.Core.UI.ExcelHelper;
 using log4net;
 using Microsoft.Win32;
 using EVVOTIA.V5.V5Monitor.Shared;
 using EVVOTIA.V5.V5Monitor.Shared.UI;
 using EVVOTIA.V5.Shared.Settings;
-using EVVOTIA.V5.Shared.Settings.Exceptions;
 using EVVOTIA.V5.Shared.Messaging;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Shared.Licencing;
@@ -360,7 +360,8 @@ namespace TalriVo
                     WorkbookContext.Query,
                     null,
                     LanguageManager.GetLanguageString("KeyQuerybyconditions"),
-                    GetEvvotiaOutputMode(GetButtonState()) == OutputDirection.Vertical);
+                    GetEvvotiaOutputMode(GetButtonState()) == OutputDirection.Vertical,
+                    false);
             }
         }
 
@@ -410,9 +411,10 @@ namespace TalriVo
             ExecuteSafely.Catch(() =>
             {
                 var vehicleOptionsArray = selectedOptions.ToString().Split('|');
-                // Entries are sorted by their first character only. The loop below starts a new
-                // group every time the vehicle index differs from the previous entry's index.
-                var orderedVehicleOptions = vehicleOptionsArray.OrderBy(sO => sO[0]).ToList();
+                // Entries are sorted by their vehicle index, keeping their order within one
+                // vehicle. The loop below starts a new group every time the vehicle index differs
+                // from the previous entry's index.
+                var orderedVehicleOptions = vehicleOptionsArray.OrderBy(sO => int.TryParse(sO.Split(',')[0], out var index) ? index : 0).ToList();
 
                 orderedVehicleOptions.ForEach(vO =>
                 {

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using EVVOTIA.V5.Core.Api;
+using static EVVOTIA.V5.Core.Api.NativeMethods;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.UI;
 using EVVOTIA.V5.Core.UI.UDV;
@@ -14,10 +15,8 @@ using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.V5Monitor.Shared;
 using log4net;
-using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools;
 
 namespace TalriVo
 {

@@ -19,7 +19,6 @@ namespace TalriVo
     using EVVOTIA.V5.Shared.UI.Controls;
     using EVVOTIA.V5.Shared;
     using EVVOTIA.V5.Core.Api.Interface;
-    using EVVOTIA.V5.Shared.Settings.Factories;
     using EVVOTIA.V5.Shared.Configuration;
     using EVVOTIA.V5.V5Monitor.Shared;
     using EVVOTIA.V5.Shared.Messaging;
@@ -27,11 +26,6 @@ namespace TalriVo
     using static EVVOTIA.V5.Core.Api.NativeMethods;
     using EVVOTIA.V5.Shared.Model;
     using EVVOTIA.V5.UI.DefOfSpecs;
-    using EVVOTIA.V5.Shared.OptionsBuildUnbuild;
-    using EVVOTIA.V5.UI.CoreWLTPEdits;
-    using EVVOTIA.V5.Shared.WLTP;
-    using EVVOTIA.V5.UI.WLTPOutputFilter;
-    using EVVOTIA.V5.Shared.Utilities;
 
     /// <summary>
     ///   The object for implementing an Add-in.
@@ -182,7 +176,7 @@ namespace TalriVo
 
                 // Usage statistics are recorded for every non-prefixed control, including the
                 // menu-state clicks above, before its mapped function runs.
-                Stats.AddStats(Stats.GetUsageStatsKeyFromControlId(control.Id));
+                Stats.AddStats(Stats.GetUsageStatsKeyFromControlId(control.Id), null);
 
                 // The second switch is keyed on the mapped function name, not the control id, so
                 // several controls can share one handler.
@@ -547,7 +541,7 @@ namespace TalriVo
                         g_fnSetDefaultDatabaseInfo(defaultDatabase, defaultDatabaseInfo.DefaultSubjectGroupId);
 
                         UserNotification um = new UserNotification();
-                        um.SetStatusMessage(61052, defaultDatabaseInfo.Description);
+                        um.SetStatusMessage(61052, new[] { defaultDatabaseInfo.Description });
                     }
                 }
                 else if (QueryHasAtleastOneVehicle())

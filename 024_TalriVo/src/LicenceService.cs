@@ -12,6 +12,7 @@ using System.Web;
 using System.Xml;
 using Newtonsoft.Json;
 using DocService;
+using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
@@ -204,7 +205,7 @@ namespace TalriVo
         /// <summary>
         /// Each read asks the provider for the licence again. This value is not cached.
         /// </summary>
-        public int LicenceNo => _licenceProvider.GetLicenceNumberAndCode().LicenceNo;
+        public int LicenceNo => _licenceProvider.GetLicenceNumberAndCode()?.LicenceNo ?? 0;
 
         private static void CheckAndPrepareDestFolder(string destPath)
         {

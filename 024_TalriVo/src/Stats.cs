@@ -54,6 +54,8 @@ namespace TalriVo
 			SaveEVVOTIAWorkbook,
 			ProcedureRun,
 			ProcedureRefresh,
+			QueryFromChooseByMakeModel,
+			QueryFromChooseByReg,
 		}
 		/// <summary>
 		/// Maps a ribbon control id to the key used for usage statistics. Unknown ids give an empty

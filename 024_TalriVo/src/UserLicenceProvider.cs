@@ -8,8 +8,6 @@ using log4net;
 
 using EVVOTIA.V5.Shared.Model;
 
-using static EVVOTIA.V5.Shared.Model.Delegates;
-
 namespace TalriVo
 {
     /// <summary>

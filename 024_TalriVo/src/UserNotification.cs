@@ -20,7 +20,6 @@ using System.Runtime.InteropServices;
 using EVVOTIA.V5.Shared.UI.Styles.Dialogs;
 using EVVOTIA.V5.UI.DefOfSpecs;
 
-using static EVVOTIA.V5.Shared.Model.Delegates;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -41,9 +40,6 @@ namespace TalriVo
         private static Microsoft.Office.Interop.Excel.Application _applicationObject = null;
         private static string _v5version = string.Empty;
         private static ILicenceManager _licenceManager = null;
-
-        [DllImport("EVVOTIA.V5.XLL")]
-        extern static ushort g_fnAddNote(int vehicleIndex, string note);
 
         /// <summary>
         /// Runs once before first use: the assembly resolver must be hooked before any other add-in

@@ -6,9 +6,9 @@ using System.Text;
 using System.Threading;
 using System.Diagnostics;
 using System.Reflection;
-using TalriVo.DataProvider;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Licencing;
+using EVVOTIA.V5.Shared.Model;
 using log4net;
 using Microsoft.Office.Interop.Excel;
 using EVVOTIA.V5.Shared.Messaging;
@@ -43,7 +43,7 @@ namespace TalriVo
         {
             // The service address comes from settings, with the built-in address used when none is
             // configured.
-            VFReportEndpoint = _evvotiaSettings.Query<string>(default(SourceSettings), "EVVOTIADocService", "Address", @"https://clientdocuments.example/DocService/DocService.svc");
+            VFReportEndpoint = _evvotiaSettings.Query<string>(SourceSettings.EVVOTIAApplicationAppConfig, "EVVOTIADocService", "Address", @"https://clientdocuments.example/DocService/DocService.svc");
 
             _licenceProvider = provider;
             // Null means no list loaded yet; GetCachedVfrFiles relies on this to decide between
@@ -78,7 +78,7 @@ namespace TalriVo
                 var requestUrl = $"{VFReportEndpoint}/{"GetList/VFR/"}";
                 // The address is checked before any request is made; an invalid endpoint returns
                 // NoAccess without touching the network.
-                if (!UtiHelper.ProxyHelper.ValidateUrl(VFReportEndpoint, true))
+                if (!EVVOTIA.V5.Shared.UI.Styles.UtiHelper.ProxyHelper.ValidateUrl(VFReportEndpoint, true))
                 {
                     return ErrorCodes.NoAccess;
                 }
@@ -452,14 +452,15 @@ namespace TalriVo
         }
 
         /// <summary>
-        /// Returns 0 when there is no licence provider, which OpenVfrFile treats as not licensed.
+        /// Returns 0 when there is no licence provider or no licence, which OpenVfrFile treats as not
+        /// licensed.
         /// </summary>
         public int LicenceNo 
         {
             get
             {
                 if (_licenceProvider != null)
-                    return _licenceProvider.GetLicenceNumberAndCode().LicenceNo;
+                    return _licenceProvider.GetLicenceNumberAndCode()?.LicenceNo ?? 0;
 
                 return 0;
             } 

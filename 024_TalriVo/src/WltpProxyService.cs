@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using static EVVOTIA.V5.Core.Api.NativeMethods;
 
 namespace TalriVo
 {
@@ -60,13 +61,10 @@ namespace TalriVo
 
         private bool _showUi;
         private Microsoft.Office.Interop.Excel.Application _applicationObject;
-        private DocService.AccessInfo _accessWltp;
+        private EVVOTIA.V5.Shared.Model.AccessInfo _accessWltp;
         private DocService.RemoteFile _remoteWltp;
         private List<int> _unlicensedVehicle;
         private Dictionary<int, string> _vehicleComments;
-
-        [DllImport(@"EVVOTIA.V5.XLL", EntryPoint = "g_fnAddNote")]
-        static extern ushort g_fnAddNote(int vehicleIndex, string note);
 
         /// <summary>
         /// V5 Version
@@ -549,7 +547,7 @@ namespace TalriVo
                         WaitingDialogHandler.DisplaySimpleMessage(WaitingDialogOptions.GetForSimpleWaiting(wltpWindowTitle, installText));
                     }
 
-                    string downloadedComponent = Path.Combine(Path.GetTempPath(), "wltp.zip");
+                    string downloadedComponent = Path.Combine(Path.GetTempPath(), "WLTP.zip");
                     _Log.InfoFormat("Installing WLTP component {0} to {1} ...", downloadedComponent, _settings.WLTPPath);
                     success = _licensedProcedureService.InstallComponent(downloadedComponent, _settings.WLTPPath);
                     if (_showUi)

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using static EVVOTIA.V5.Core.Api.NativeMethods;
 
 namespace TalriVo
 {
@@ -143,15 +144,6 @@ namespace TalriVo
                 return Query.IsUnique;
             }
         }
-
-        [System.Runtime.InteropServices.DllImport("EVVOTIA.V5.XLL")]
-        private static extern ushort g_fnCurrentTask(ref short taskID);
-
-        [System.Runtime.InteropServices.DllImport("EVVOTIA.V5.XLL")]
-        private static extern ushort g_fnGetDatabaseInfo(short taskID, StringBuilder databaseName, ref int subjectGroup);
-
-        [System.Runtime.InteropServices.DllImport("EVVOTIA.V5.XLL")]
-        private static extern ushort g_fnGetDefaultDatabaseInfo(StringBuilder databaseName, ref int subjectGroup);
 
         /// <summary>
         /// Reuses the cached context when the current task matches. Otherwise it asks the native
