@@ -36,7 +36,7 @@ namespace TalriVo
 
         private static readonly ILicenceManager _licenceManager = new LicenceManager();
 
-        private class EvvotiaCommands
+        private partial class EvvotiaCommands
         {
             private const string TranslationPrefix = "Key";
             /// <summary>
