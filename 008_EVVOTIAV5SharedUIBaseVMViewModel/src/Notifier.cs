@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
 
 namespace EVVOTIA.V5.Shared.UI.BaseVM.ViewModel
 {
@@ -28,13 +29,20 @@ namespace EVVOTIA.V5.Shared.UI.BaseVM.ViewModel
     }
 
     /// <summary>
-    /// The Data Update view models' base, which raise by name.
+    /// The Data Update view models' base, which raise by name and ask their view to close.
     /// </summary>
-    public class ObservableObject : Notifier
+    public class ObservableObject : Notifier, ICloseable
     {
+        public event EventHandler RequestClose;
+
         public void RaisePropertyChanged(string propertyName)
         {
             OnPropertyChanged(propertyName);
+        }
+
+        protected void CloseView()
+        {
+            RequestClose?.Invoke(this, EventArgs.Empty);
         }
     }
 }
