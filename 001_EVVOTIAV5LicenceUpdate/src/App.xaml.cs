@@ -1,6 +1,6 @@
 using EVVOTIA.V5.LicenceUpdate.ViewModel;
 using EVVOTIA.V5.Shared.Licencing;
-using EVVOTIA.V5.Shared.Licencing.ErrorHandling;
+using EVVOTIA.V5.Core.UI.ErrorHandling;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.UI.Languages;

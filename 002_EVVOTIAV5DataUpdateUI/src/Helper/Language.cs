@@ -1,4 +1,4 @@
-using EVVOTIA.V5.ErrorHandling;
+using EVVOTIA.V5.Core.UI.ErrorHandling;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -9,7 +9,7 @@ using System.Timers;
 using EVVOTIA.V5.DataUpdate.Shared;
 using EVVOTIA.V5.DataUpdate.UI.Helper;
 using EVVOTIA.V5.DataUpdate.UI.Interface;
-using EVVOTIA.V5.ErrorHandling;
+using EVVOTIA.V5.Core.UI.ErrorHandling;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Model.Proxy;
 using EVVOTIA.V5.Shared.Settings;
