@@ -76,6 +76,11 @@ namespace EVVOTIA.V5.Shared.UI.Styles
             return Notify(owner, Tag, parameters, titleAddOn, topMost);
         }
 
+        public static MessageBoxResult ShowNotification(object owner, int Tag, params object[] parameters)
+        {
+            return Notify(owner, Tag, parameters, string.Empty, false);
+        }
+
         public static MessageBoxResult ShowNotification(object owner, NotificationCodes code)
         {
             return Notify(owner, (int)code, null, string.Empty, false);
