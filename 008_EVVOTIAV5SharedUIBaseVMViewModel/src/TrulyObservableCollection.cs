@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -6,10 +7,12 @@ namespace EVVOTIA.V5.Shared.UI.BaseVM
 {
     /// <summary>
     /// An observable collection that also reports a change (Reset) when a property of one of its
-    /// items changes.
+    /// items changes; OnChanged is raised after each change.
     /// </summary>
     public class TrulyObservableCollection<T> : ObservableCollection<T> where T : INotifyPropertyChanged
     {
+        public event Action OnChanged;
+
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
@@ -36,6 +39,12 @@ namespace EVVOTIA.V5.Shared.UI.BaseVM
                 item.PropertyChanged -= ItemPropertyChanged;
             }
             base.ClearItems();
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
+            OnChanged?.Invoke();
         }
 
         private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using log4net;
 
 
@@ -26,7 +27,7 @@ namespace EVVOTIA.V5.Shared.UI.BaseVM.ViewModel
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void NotifyPropertyChanged(string info)
+        protected void NotifyPropertyChanged([CallerMemberName] string info = null)
         {
             if (PropertyChanged != null)
             {

@@ -87,6 +87,16 @@ namespace EVVOTIA.V5.Shared.UI.Styles
         }
 
         /// <summary>
+        /// Shows the message itself, formatted with its parameters, in the same way.
+        /// </summary>
+        public static MessageBoxResult ShowNotification(object owner, string message, object[] parameters = null, string titleAddOn = "", bool topMost = false)
+        {
+            var text = parameters == null ? message : string.Format(message, parameters);
+            var buttons = text.TrimEnd().EndsWith("?") ? MessageBoxButton.YesNo : MessageBoxButton.OK;
+            return Ask(owner as Window, text, titleAddOn, buttons, topMost);
+        }
+
+        /// <summary>
         /// Shows the help page of the name (see HelpManager) in a browser window titled with the
         /// text of the key.
         /// </summary>

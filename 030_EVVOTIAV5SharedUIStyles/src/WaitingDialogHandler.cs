@@ -1,17 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
+using EVVOTIA.V5.Shared.UI.Styles.ViewModel;
 
 namespace EVVOTIA.V5.Shared.UI.Styles
 {
-    /// <summary>
-    /// The animation a waiting window shows beside its message.
-    /// </summary>
-    public enum WaitingIcon
-    {
-        None,
-        ATIP
-    }
-
     /// <summary>
     /// What a waiting window shows: its title and message, a progress bar from Minimum to Maximum
     /// (with progress) and an icon.

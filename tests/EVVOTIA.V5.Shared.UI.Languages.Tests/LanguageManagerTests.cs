@@ -14,5 +14,18 @@ namespace EVVOTIA.V5.Shared.UI.Languages.Tests
             Assert.Equal("OK", Resources.BUTTON_OK);
             Assert.Equal("KeyNoSuchText", LanguageManager.GetLanguageString("KeyNoSuchText"));
         }
+
+        private enum Mode
+        {
+            CONTINUOUS,
+            NOSUCHMODE
+        }
+
+        [Fact]
+        public void EnumValuesAreTranslatedByTheirKeyOrShowTheirName()
+        {
+            Assert.Equal("Continuous", Mode.CONTINUOUS.Translate());
+            Assert.Equal("NOSUCHMODE", Mode.NOSUCHMODE.Translate());
+        }
     }
 }

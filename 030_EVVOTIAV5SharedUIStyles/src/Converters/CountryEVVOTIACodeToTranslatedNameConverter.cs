@@ -1,6 +1,3 @@
-using System;
-using System.Globalization;
-using System.Windows.Data;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Shared.Configuration.System.Country;
 
@@ -10,7 +7,7 @@ namespace EVVOTIA.V5.Shared.UI.Styles
     /// The name of a country from its EVVOTIA code, as the system configuration's countries give
     /// it; the code itself for a country it does not list, or without a system configuration.
     /// </summary>
-    public class CountryEVVOTIACodeToTranslatedNameConverter : IValueConverter
+    public static class CountryEVVOTIACodeToTranslatedNameConverter
     {
         private static CountryManager _countries;
 
@@ -22,16 +19,6 @@ namespace EVVOTIA.V5.Shared.UI.Styles
             }
             var country = (_countries ?? (_countries = new CountryManager())).GetCountry(evvotiaCode);
             return country?.Name ?? evvotiaCode;
-        }
-
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Translate(value as string);
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
         }
     }
 }
