@@ -4,6 +4,7 @@ using System.ServiceModel;
 using EVVOTIA.V5.DataUpdate.Shared;
 using EVVOTIA.V5.DataUpdate.UI.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
+using log4net;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Helper
 {    
@@ -16,6 +17,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
     public class DataUpdateCallback : IDataUpdateServiceCallback
     {
         #region variables
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(DataUpdateCallback));
         private IDataUpdateController _controller;
         private List<Database> _dbList;
         private DatabaseStatus _dbStatus;
@@ -41,17 +43,17 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
         /// </summary>
         public void AvailableDatabasesUpdate(List<Database> availableDatabases)
         {
-            App.Logger.Info("AvailableDatabasesUpdate() entering...");
+            Logger.Info("AvailableDatabasesUpdate() entering...");
             DisplayMainGridErrorMessage(availableDatabases);
             // An empty or null list leaves the previously stored DBList unchanged and sends no
             // MSG_DATABASECHANGE.
             if (availableDatabases == null || availableDatabases.Count == 0)
             {
-                App.Logger.Info("AvailableDatabasesUpdate() - no record received, exiting...");
+                Logger.Info("AvailableDatabasesUpdate() - no record received, exiting...");
                 return;
             }
             _dbList = availableDatabases;
-            App.Logger.Info("No of databases available is " + _dbList.Count.ToString());
+            Logger.Info("No of databases available is " + _dbList.Count.ToString());
             // Stays NotRequested if NotifyColleagues throws, so a failed send is also logged as
             // not registered.
             NotificationResult notificationResult = NotificationResult.NotRequested;
@@ -61,13 +63,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             catch (Exception ex)
             {
-                App.Logger.Warn("AvailableDatabasesUpdate can not notify", ex);
+                Logger.Warn("AvailableDatabasesUpdate can not notify", ex);
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_DATABASECHANGE not registered");
+                Logger.Warn("MessageTypes.MSG_DATABASECHANGE not registered");
             }
-            App.Logger.Info("AvailableDatabasesUpdate() exiting...");
+            Logger.Info("AvailableDatabasesUpdate() exiting...");
         }
 
         public DatabaseStatus DBStatus { get { return _dbStatus; } }
@@ -88,18 +90,18 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             catch (Exception ex)
             {
-                App.Logger.Warn("DatabaseStatusUpdate can not notify", ex);
+                Logger.Warn("DatabaseStatusUpdate can not notify", ex);
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_DBSTATUSCHANGE not registered");
+                Logger.Warn("MessageTypes.MSG_DBSTATUSCHANGE not registered");
             }
         }
 
 
         public void ServiceStatusUpdate(ServiceStatus serverStatus)
         {
-            App.Logger.Debug("ServiceStatusUpdate() entering...");
+            Logger.Debug("ServiceStatusUpdate() entering...");
             NotificationResult notificationResult = NotificationResult.Default;
             try
             {
@@ -107,20 +109,20 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             catch (Exception ex)
             {
-                App.Logger.Warn("ServiceStatusUpdate can not notify", ex);
+                Logger.Warn("ServiceStatusUpdate can not notify", ex);
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_SYSTEMSTATUSCHANGE not registered");
+                Logger.Warn("MessageTypes.MSG_SYSTEMSTATUSCHANGE not registered");
             }
-            App.Logger.Debug("ServiceStatusUpdate() exiting...");
+            Logger.Debug("ServiceStatusUpdate() exiting...");
         }
         /// <summary>
         /// Carries no data; the empty string only fills the message payload for MSG_CONFIGSTATUSCHANGE.
         /// </summary>
         public void ConfigurationUpdated()
         {
-            App.Logger.Info("ConfigurationUpdated() entering...");
+            Logger.Info("ConfigurationUpdated() entering...");
             NotificationResult notificationResult = NotificationResult.Default;
             try
             {
@@ -130,13 +132,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             catch (Exception ex)
             {
-                App.Logger.Warn("ConfigurationUpdated() can not notify", ex);
+                Logger.Warn("ConfigurationUpdated() can not notify", ex);
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("MessageTypes.MSG_CONFIGSTATUSCHANGE not registered");
+                Logger.Warn("MessageTypes.MSG_CONFIGSTATUSCHANGE not registered");
             }
-            App.Logger.Info("ConfigurationUpdated() exiting...");
+            Logger.Info("ConfigurationUpdated() exiting...");
         }
 
         /// <summary>
@@ -151,11 +153,11 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
             }
             catch (Exception ex)
             {
-                App.Logger.Warn("DisplayMainGridErrorMessage can not notify its subscribers", ex);
+                Logger.Warn("DisplayMainGridErrorMessage can not notify its subscribers", ex);
             }
             if (notificationResult == NotificationResult.NotRegistered || notificationResult == NotificationResult.NotRequested)
             {
-                App.Logger.Warn("DisplayMainGridErrorMessage - MessageTypes.RETRIEVE_DATABASE_UPDATES_LIST_COMPLETED not registered");
+                Logger.Warn("DisplayMainGridErrorMessage - MessageTypes.RETRIEVE_DATABASE_UPDATES_LIST_COMPLETED not registered");
             }
         }
     }

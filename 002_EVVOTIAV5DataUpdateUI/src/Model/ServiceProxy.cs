@@ -15,11 +15,13 @@ using EVVOTIA.V5.Shared.Model.Proxy;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Settings.Proxy;
 using VMMessenger = EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
+using log4net;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Model
 {
     public class ServiceProxy : IDataUpdateServiceProxy
     {
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(ServiceProxy));
         private IDataUpdateController _controller = DependencyFactory.Resolve<IDataUpdateController>();
         private DataUpdateCallback _duCallback;
         private IDataUpdateServiceChannel _contractDuplex;
@@ -93,7 +95,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
 		public UserConfiguration GetUserConfiguration()
         {
             UserConfiguration userConfiguration = null;
-            App.Logger.Info("Entering GetUserConfiguration()...");
+            Logger.Info("Entering GetUserConfiguration()...");
 
             // Calls that share _lockObject are serialised with a 5-second wait. Connect holds the
             // same lock, so a call can wait for a reconnect that is in progress.
@@ -109,36 +111,36 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetUserConfiguration() has timed out. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetUserConfiguration() has timed out. " + exceptionMsg);
                 }
                 catch (FaultException<DataUpdateServiceFault> dufe)
                 {
                     string exceptionMsg = "Error message: " + dufe.Detail.Message;
                     if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (FaultException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (CommunicationException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown Communication exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown Communication exception. " + exceptionMsg);
                 }
                 catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetUserConfiguration() has thrown exception. " + exceptionMsg);
                 }
             }
-            App.Logger.Info("Exiting GetUserConfiguration()...");
+            Logger.Info("Exiting GetUserConfiguration()...");
             // Returns null when the call failed for any reason, since every exception is caught
             // and logged.
             return userConfiguration;
@@ -150,7 +152,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// <returns></returns>
         public async Task<UserConfiguration> GetUserConfigurationAsync()
         {
-            App.Logger.Info("Entering GetUserConfigurationAsync()...");
+            Logger.Info("Entering GetUserConfigurationAsync()...");
 
             try
             {
@@ -162,7 +164,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             catch (AggregateException ex)
             {
                 // Process async exception. 
-                App.Logger.Fatal("GetUserConfigurationAsync() has thrown exception: " + ex.Message);
+                Logger.Fatal("GetUserConfigurationAsync() has thrown exception: " + ex.Message);
                 return null;
             }
         }
@@ -175,7 +177,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         {
 
             List<Database> availableDatabase = null;
-            App.Logger.Info("Entering GetAvailableDatabases()...");
+            Logger.Info("Entering GetAvailableDatabases()...");
 
             using (TimedLock.Lock(_lockObject, TimeoutMaxWait))
             {
@@ -187,36 +189,36 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetAvailableDatabases() has timed out. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetAvailableDatabases() has timed out. " + exceptionMsg);
                 }
                 catch (FaultException<DataUpdateServiceFault> dufe)
                 {
                     string exceptionMsg = "Error message: " + dufe.Detail.Message;
                     if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (FaultException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (CommunicationException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown Communication exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown Communication exception. " + exceptionMsg);
                 }
                 catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetAvailableDatabases() has thrown exception. " + exceptionMsg);
                 }
             }
-            App.Logger.Info("Exiting GetAvailableDatabases()...");
+            Logger.Info("Exiting GetAvailableDatabases()...");
             return availableDatabase;
         }
 
@@ -236,7 +238,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         public SystemConfiguration GetSystemSettings()
         {
             SystemConfiguration systemConfiguration = null;
-            App.Logger.Info("Entering GetSystemSettings()...");
+            Logger.Info("Entering GetSystemSettings()...");
 
             using (TimedLock.Lock(_lockObject, TimeoutMaxWait))
             {
@@ -248,36 +250,36 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetSystemSettings()() has timed out. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetSystemSettings()() has timed out. " + exceptionMsg);
                 }
                 catch (FaultException<DataUpdateServiceFault> dufe)
                 {
                     string exceptionMsg = "Error message: " + dufe.Detail.Message;
                     if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetSystemSettings() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetSystemSettings() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (FaultException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetSystemSettings() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetSystemSettings() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (CommunicationException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetSystemSettings() has thrown Communication exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetSystemSettings() has thrown Communication exception. " + exceptionMsg);
                 }
                 catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetSystemSettings()() has thrown exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetSystemSettings()() has thrown exception. " + exceptionMsg);
                 }
             }
-            App.Logger.Info("Exiting GetSystemSettings()...");
+            Logger.Info("Exiting GetSystemSettings()...");
             return systemConfiguration;
 
         }
@@ -303,7 +305,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// </summary>
         public void SaveDatabaseConfiguration(DatabaseConfiguration databaseConfiguration)
         {
-            App.Logger.Info("SaveDatabaseConfiguration() entering...");
+            Logger.Info("SaveDatabaseConfiguration() entering...");
 
             //channel down - return
             if (!IsChannelStateOK())
@@ -313,7 +315,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             {
                 // Assumes databaseConfiguration and its DatabaseInfo are not null. A null here
                 // throws outside the try block.
-                App.Logger.Info("SaveDatabaseConfiguration() entering...with DBCode = " + databaseConfiguration.DatabaseInfo.Code);
+                Logger.Info("SaveDatabaseConfiguration() entering...with DBCode = " + databaseConfiguration.DatabaseInfo.Code);
                 try
                 {
                     _contractDuplex.SaveDatabaseConfiguration(databaseConfiguration);
@@ -322,37 +324,37 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveDatabaseConfiguration() has timed out. " + exceptionMsg);
+                    Logger.Fatal("SaveDatabaseConfiguration() has timed out. " + exceptionMsg);
                 }
                 catch (FaultException<DataUpdateServiceFault> dufe)
                 {
                     string exceptionMsg = "Error message: " + dufe.Detail.Message;
                     if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                    App.Logger.Fatal("SaveDatabaseConfiguration() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("SaveDatabaseConfiguration() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (FaultException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveDatabaseConfiguration() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("SaveDatabaseConfiguration() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (CommunicationException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveDatabaseConfiguration() has thrown Communication exception. " + exceptionMsg);
+                    Logger.Fatal("SaveDatabaseConfiguration() has thrown Communication exception. " + exceptionMsg);
                 }
                 catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveDatabaseConfiguration() has thrown exception. " + exceptionMsg);
+                    Logger.Fatal("SaveDatabaseConfiguration() has thrown exception. " + exceptionMsg);
                 }
             }
 
-            App.Logger.Info("SaveDatabaseConfiguration() exiting...");
+            Logger.Info("SaveDatabaseConfiguration() exiting...");
 
         }
 
@@ -361,19 +363,19 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// </summary>
         public async Task SaveDatabaseConfigurationAsync(DatabaseConfiguration databaseConfiguration)
         {
-            App.Logger.Info("Entering SaveDatabaseConfigurationAsync()...");
+            Logger.Info("Entering SaveDatabaseConfigurationAsync()...");
             try
             {
                 // The 100 ms delay yields first, so the synchronous save that follows runs in the
                 // continuation and not on the caller's stack before the first await.
                 await Task.Delay(100);
                 SaveDatabaseConfiguration(databaseConfiguration);
-                App.Logger.Info("Exiting SaveDatabaseConfigurationAsync()...");
+                Logger.Info("Exiting SaveDatabaseConfigurationAsync()...");
             }
             catch (AggregateException ex)
             {
                 // Process async exception. 
-                App.Logger.Fatal("SaveDatabaseConfigurationAsync() has thrown exception: " + ex.Message);
+                Logger.Fatal("SaveDatabaseConfigurationAsync() has thrown exception: " + ex.Message);
             }
         }
 
@@ -386,7 +388,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.Info("SaveSystemConfiguration() entering...");
+            Logger.Info("SaveSystemConfiguration() entering...");
 
             using (TimedLock.Lock(_lockObject, TimeoutMaxWait))
             {
@@ -433,39 +435,39 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
 					string exceptionMsg = ex.Message;
 					if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-					App.Logger.Fatal("SaveSystemConfiguration() has timed out. " + exceptionMsg);
+					Logger.Fatal("SaveSystemConfiguration() has timed out. " + exceptionMsg);
 				}
 				catch (FaultException<DataUpdateServiceFault> dufe)
 				{
 					string exceptionMsg = "Error message: " + dufe.Detail.Message;
 					if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-					App.Logger.Fatal("SaveSystemConfiguration() has thrown Application exception. " + exceptionMsg);
+					Logger.Fatal("SaveSystemConfiguration() has thrown Application exception. " + exceptionMsg);
 
 				}
 				catch (FaultException ex)
 				{
 					string exceptionMsg = ex.Message;
 					if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-					App.Logger.Fatal("SaveSystemConfiguration() has thrown Application exception. " + exceptionMsg);
+					Logger.Fatal("SaveSystemConfiguration() has thrown Application exception. " + exceptionMsg);
 
 				}
 				catch (CommunicationException ex)
 				{
 					string exceptionMsg = ex.Message;
 					if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-					App.Logger.Fatal("SaveSystemConfiguration() has thrown Communication exception. " + exceptionMsg);
+					Logger.Fatal("SaveSystemConfiguration() has thrown Communication exception. " + exceptionMsg);
 				}
 				catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null)
                         exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveSystemConfiguration() has thrown exception. " +
+                    Logger.Fatal("SaveSystemConfiguration() has thrown exception. " +
                                                       exceptionMsg);
                 }
             }
 
-            App.Logger.Info("SaveSystemConfiguration() exiting...");
+            Logger.Info("SaveSystemConfiguration() exiting...");
 
         }
 
@@ -476,19 +478,19 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// <returns></returns>
         public async Task SaveSystemConfigurationAsync(SystemConfiguration systemConfiguration)
         {
-            App.Logger.Info("Entering SaveSystemConfigurationAsync()...");
+            Logger.Info("Entering SaveSystemConfigurationAsync()...");
             try
             {
                 // The 100 ms delay yields first, so the synchronous save that follows runs in the
                 // continuation and not on the caller's stack before the first await.
                 await Task.Delay(100);
                 SaveSystemConfiguration(systemConfiguration);
-                App.Logger.Info("Exiting SaveSystemConfigurationAsync()...");
+                Logger.Info("Exiting SaveSystemConfigurationAsync()...");
             }
             catch (AggregateException ex)
             {
                 // Process async exception. 
-                App.Logger.Fatal("SaveSystemConfigurationAsync() has thrown exception: " + ex.Message);
+                Logger.Fatal("SaveSystemConfigurationAsync() has thrown exception: " + ex.Message);
             }
         }
 
@@ -505,7 +507,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
 
             // Uses databaseInfo.Code before the try block, so a null databaseInfo throws to the
             // caller. This call also does not take the lock.
-            App.Logger.Info("Entering GetDatabaseUpdates()...with DBCode = " + databaseInfo.Code);
+            Logger.Info("Entering GetDatabaseUpdates()...with DBCode = " + databaseInfo.Code);
 
             try
             {
@@ -515,35 +517,35 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             {
                 string exceptionMsg = ex.Message;
                 if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                App.Logger.Fatal("GetDatabaseUpdates() has timed out. " + exceptionMsg);
+                Logger.Fatal("GetDatabaseUpdates() has timed out. " + exceptionMsg);
             }
             catch (FaultException<DataUpdateServiceFault> dufe)
             {
                 string exceptionMsg = "Error message: " + dufe.Detail.Message;
                 if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                App.Logger.Fatal("GetDatabaseUpdates() has thrown Application exception. " + exceptionMsg);
+                Logger.Fatal("GetDatabaseUpdates() has thrown Application exception. " + exceptionMsg);
 
             }
             catch (FaultException ex)
             {
                 string exceptionMsg = ex.Message;
                 if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                App.Logger.Fatal("GetDatabaseUpdates() has thrown Application exception. " + exceptionMsg);
+                Logger.Fatal("GetDatabaseUpdates() has thrown Application exception. " + exceptionMsg);
 
             }
             catch (CommunicationException ex)
             {
                 string exceptionMsg = ex.Message;
                 if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                App.Logger.Fatal("GetDatabaseUpdates() has thrown Communication exception. " + exceptionMsg);
+                Logger.Fatal("GetDatabaseUpdates() has thrown Communication exception. " + exceptionMsg);
             }
             catch (Exception ex)
             {
                 string exceptionMsg = ex.Message;
                 if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                App.Logger.Fatal("GetDatabaseUpdates() has thrown exception. " + exceptionMsg);
+                Logger.Fatal("GetDatabaseUpdates() has thrown exception. " + exceptionMsg);
             }
-            App.Logger.Info("Exiting GetDatabaseUpdates()...");
+            Logger.Info("Exiting GetDatabaseUpdates()...");
             return databaseUpdates;
         }
 
@@ -554,7 +556,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// <returns></returns>
         public async Task<List<DatabaseUpdate>> GetDatabaseUpdatesAsync(DatabaseInfo databaseInfo)
         {
-            App.Logger.Info("Entering GetDatabaseUpdatesAsync()... with DBCode = " + databaseInfo.Code);
+            Logger.Info("Entering GetDatabaseUpdatesAsync()... with DBCode = " + databaseInfo.Code);
             try
             {
                 // Runs synchronously, and the same applies as for GetUserConfigurationAsync.
@@ -563,14 +565,14 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             catch (AggregateException ex)
             {
                 // Process async exception. 
-                App.Logger.Fatal("GetUserConfigurationAsync() has thrown exception: " + ex.Message);
+                Logger.Fatal("GetUserConfigurationAsync() has thrown exception: " + ex.Message);
                 return null;
             }
         }
 
         public void ShutDown()
         {
-            App.Logger.Info("Bye bye " + App.UserName + ", channel shutting down...");
+            Logger.Info("Bye bye " + System.Security.Principal.WindowsIdentity.GetCurrent().Name + ", channel shutting down...");
 			try
 			{
 				_contractDuplex.Unsubscribe();
@@ -578,7 +580,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
 			}
 			catch (Exception ex)
 			{
-				App.Logger.Error(ex.Message);
+				Logger.Error(ex.Message);
 			}
         }
 
@@ -591,7 +593,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.Info("Entering StartDataUpdateService()...");
+            Logger.Info("Entering StartDataUpdateService()...");
             try
             {
                 // Every exception is swallowed, so the caller gets no signal when this fails.
@@ -601,7 +603,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             {
             }
 
-            App.Logger.Info("Leaving StartDataUpdateService()...");
+            Logger.Info("Leaving StartDataUpdateService()...");
         }
 
         /// <summary>
@@ -613,7 +615,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.Info("Entering StopDataUpdateService()...");
+            Logger.Info("Entering StopDataUpdateService()...");
             try
             {
                 // Every exception is swallowed, so the caller gets no signal when this fails.
@@ -623,7 +625,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             {
             }
 
-            App.Logger.Info("Leaving StopDataUpdateService()...");
+            Logger.Info("Leaving StopDataUpdateService()...");
         }
 
         /// <summary>
@@ -632,7 +634,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// <param name="action">Valid values are 'p' for Pause and 'r' for Resume</param>
         public void PauseResumeDataUpdateService(char action)
         {
-            App.Logger.Info("Entering PauseResumeDataUpdateService()...");
+            Logger.Info("Entering PauseResumeDataUpdateService()...");
             if('p' == action)
             {
                 try
@@ -651,10 +653,10 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             }
             else
             {
-                App.Logger.Error("PauseResumeDataUpdateService - Invalid action");
+                Logger.Error("PauseResumeDataUpdateService - Invalid action");
             }
 
-            App.Logger.Info("Leaving PauseResumeDataUpdateService()...");
+            Logger.Info("Leaving PauseResumeDataUpdateService()...");
         }
 
         public ServiceStatus GetServiceStatus()
@@ -666,7 +668,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return status;
 
-            App.Logger.Info("Entering GetServiceStatus()...");
+            Logger.Info("Entering GetServiceStatus()...");
             try
             {
                 status = _contractDuplex.GetServiceStatus();
@@ -674,11 +676,11 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             }
             catch (Exception ex)
             {
-                App.Logger.Info("GetServiceStatus() has thrown exception, " + ex.Message);
+                Logger.Info("GetServiceStatus() has thrown exception, " + ex.Message);
 
             }
 
-            App.Logger.Info("Leaving GetServiceStatus()...");
+            Logger.Info("Leaving GetServiceStatus()...");
             return status;
         }
 
@@ -692,18 +694,18 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.Info("Entering StartDatabaseInstall()...");
+            Logger.Info("Entering StartDatabaseInstall()...");
             try
             {
                 _contractDuplex.StartDatabaseInstall(databaseConfigurationId);
             }
             catch (Exception ex)
             {
-                App.Logger.Info("StartDatabaseInstall() has thrown exception, " + ex.Message);
+                Logger.Info("StartDatabaseInstall() has thrown exception, " + ex.Message);
 
             }
 
-            App.Logger.Info("Exiting StartDatabaseInstall()...");
+            Logger.Info("Exiting StartDatabaseInstall()...");
         }
 
         /// <summary>
@@ -716,18 +718,18 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.Info("Entering StopDatabaseInstall()...");
+            Logger.Info("Entering StopDatabaseInstall()...");
             try
             {
                 _contractDuplex.StopDatabaseInstall(databaseConfigurationId);
             }
             catch (Exception ex)
             {
-                App.Logger.Info("StopDatabaseInstall() has thrown exception, " + ex.Message);
+                Logger.Info("StopDatabaseInstall() has thrown exception, " + ex.Message);
 
             }
 
-            App.Logger.Info("Exiting StopDatabaseInstall()...");
+            Logger.Info("Exiting StopDatabaseInstall()...");
         }
 
         public void UninstallDatabase(string databaseConfigurationId, bool backupUserData)
@@ -737,17 +739,17 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("Entering UninstallDatabase() for {0}, backup={1}...", databaseConfigurationId, backupUserData);
+            Logger.InfoFormat("Entering UninstallDatabase() for {0}, backup={1}...", databaseConfigurationId, backupUserData);
             try
             {
                 _contractDuplex.UninstallDatabase(databaseConfigurationId, backupUserData);
             }
             catch (Exception ex)
             {
-                App.Logger.Info("UninstallDatabase() has thrown exception, " + ex.Message);
+                Logger.Info("UninstallDatabase() has thrown exception, " + ex.Message);
 
             }
-            App.Logger.Info("Exiting UninstallDatabase()");
+            Logger.Info("Exiting UninstallDatabase()");
         }
         /// <summary>
         /// Download and install database updates.
@@ -760,7 +762,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("InstallDatabaseUpdates() for DBID = {0}", databaseId);
+            Logger.InfoFormat("InstallDatabaseUpdates() for DBID = {0}", databaseId);
 
             ExecuteSafely.Catch(
                 () =>
@@ -769,7 +771,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("InstallDatabaseUpdates() has thrown exception for DBID = {0}", databaseId);
+                    Logger.ErrorFormat("InstallDatabaseUpdates() has thrown exception for DBID = {0}", databaseId);
                 });
 
         }
@@ -786,12 +788,12 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                     List<DatabaseUserDataItem> dataItems = _contractDuplex.GetUserDataFromDatabase(databaseInfo, userDataType);
                     // The service may return null. In that case it is logged as 0 occurrences and
                     // the null is passed on.
-                    App.Logger.InfoFormat("{0} - ServiceProxy.GetDatabaseUserData() Type = {1}: {2} occurrences.", databaseInfo.Code, userDataType, dataItems == null ? "0" : dataItems.Count.ToString());
+                    Logger.InfoFormat("{0} - ServiceProxy.GetDatabaseUserData() Type = {1}: {2} occurrences.", databaseInfo.Code, userDataType, dataItems == null ? "0" : dataItems.Count.ToString());
                     return dataItems;
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.GetDatabaseUserData() has thrown exception for type = {0}",
+                    Logger.ErrorFormat("ServiceProxy.GetDatabaseUserData() has thrown exception for type = {0}",
                         userDataType);
                     return null;
                 }
@@ -809,13 +811,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     List<string> names = _contractDuplex.GetUDVItemNames(databaseInfo);
 
-                    App.Logger.InfoFormat("{0} - ServiceProxy.GetUDVItemNames() {1} occurrences.",
+                    Logger.InfoFormat("{0} - ServiceProxy.GetUDVItemNames() {1} occurrences.",
                         databaseInfo.Code, names == null ? "0" : names.Count.ToString());
                     return names;
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.GetUDVItemNames() has thrown exception for database = {0}",
+                    Logger.ErrorFormat("ServiceProxy.GetUDVItemNames() has thrown exception for database = {0}",
                         databaseInfo.Code);
                     return null;
                 }
@@ -833,13 +835,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     List<string> names = _contractDuplex.GetUDVImportItemNames(databaseInfo);
 
-                    App.Logger.InfoFormat("{0} - ServiceProxy.GetUDVImportItemNames() {1} occurrences.",
+                    Logger.InfoFormat("{0} - ServiceProxy.GetUDVImportItemNames() {1} occurrences.",
                         databaseInfo.Code, names == null ? "0" : names.Count.ToString());
                     return names;
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.GetUDVImportItemNames() has thrown exception for database = {0}",
+                    Logger.ErrorFormat("ServiceProxy.GetUDVImportItemNames() has thrown exception for database = {0}",
                         databaseInfo.Code);
                     return null;
                 }
@@ -860,12 +862,12 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                     List<DatabaseUserDataItem> dataItems = _contractDuplex.GetUserDataFromFile(filename, userDataType, databaseInfo) ??
                                                            new List<DatabaseUserDataItem>();
 
-                    App.Logger.InfoFormat("{0} - ServiceProxy.GetUserDataFromFile() Type = {1}, Database = {2}: {3} occurrences.", filename, userDataType, databaseInfo.Code, dataItems.Count.ToString());
+                    Logger.InfoFormat("{0} - ServiceProxy.GetUserDataFromFile() Type = {1}, Database = {2}: {3} occurrences.", filename, userDataType, databaseInfo.Code, dataItems.Count.ToString());
                     return dataItems;
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.GetUserDataFromFile() has thrown exception for file = {0} - Type = {1}, Database = {2}",
+                    Logger.ErrorFormat("ServiceProxy.GetUserDataFromFile() has thrown exception for file = {0} - Type = {1}, Database = {2}",
                         filename, userDataType, databaseInfo.Code);
                     return null;
                 }
@@ -878,7 +880,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("ExportDatabaseUserData() for type = {0}", userDataType);
+            Logger.InfoFormat("ExportDatabaseUserData() for type = {0}", userDataType);
 
             if (databaseUserDataItems == null)
             {
@@ -891,7 +893,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                     },
                     () =>
                     {
-                        App.Logger.ErrorFormat("ExportDatabaseUserData() has thrown exception for type = {0}",
+                        Logger.ErrorFormat("ExportDatabaseUserData() has thrown exception for type = {0}",
                         userDataType);
                     }
                 );
@@ -915,7 +917,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                         },
                         () =>
                         {
-                            App.Logger.ErrorFormat("ExportDatabaseUserData() has thrown exception for type = {0}",
+                            Logger.ErrorFormat("ExportDatabaseUserData() has thrown exception for type = {0}",
                             userDataType);
                         }
                     );
@@ -930,7 +932,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("DeleteDatabaseUserData() for type = {0}", userDataType);
+            Logger.InfoFormat("DeleteDatabaseUserData() for type = {0}", userDataType);
             if (databaseUserDataItems == null)
             {
                 ExecuteSafely.Catch(
@@ -942,7 +944,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                     },
                     () =>
                     {
-                        App.Logger.ErrorFormat("DeleteDatabaseUserData() has thrown exception for type = {0}",
+                        Logger.ErrorFormat("DeleteDatabaseUserData() has thrown exception for type = {0}",
                         userDataType);
                     }
                 );
@@ -963,7 +965,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                         },
                         () =>
                         {
-                            App.Logger.ErrorFormat("DeleteDatabaseUserData() has thrown exception for type = {0}",
+                            Logger.ErrorFormat("DeleteDatabaseUserData() has thrown exception for type = {0}",
                             userDataType);
                         }
                     );
@@ -974,7 +976,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
 
         public Stream DownloadFile(string fileName)
         {
-            App.Logger.InfoFormat("ServiceProxy.DownloadFile() {0}", fileName);
+            Logger.InfoFormat("ServiceProxy.DownloadFile() {0}", fileName);
 
             return ExecuteSafely.Catch(
                 () =>
@@ -990,7 +992,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.DownloadFile() {0} has thrown exception.", fileName);
+                    Logger.ErrorFormat("ServiceProxy.DownloadFile() {0} has thrown exception.", fileName);
                     return null;
                 }
             );
@@ -998,7 +1000,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
 
         public bool FileUpload(UploadFile file)
         {
-            App.Logger.InfoFormat("ServiceProxy.FileUpload() {0}", file.Filename);
+            Logger.InfoFormat("ServiceProxy.FileUpload() {0}", file.Filename);
 
             return ExecuteSafely.Catch(
                 () =>
@@ -1014,7 +1016,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.FileUpload() {0} has thrown exception.", file.Filename);
+                    Logger.ErrorFormat("ServiceProxy.FileUpload() {0} has thrown exception.", file.Filename);
                     return false;
                 }
             );
@@ -1026,7 +1028,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("ImportDatabaseUserData() for type = {0} - File {1}.", userDataType, importFilename);
+            Logger.InfoFormat("ImportDatabaseUserData() for type = {0} - File {1}.", userDataType, importFilename);
 
             if (databaseUserDataItems == null)
             {
@@ -1039,7 +1041,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                     },
                     () =>
                     {
-                        App.Logger.ErrorFormat("ImportDatabaseUserData() has thrown exception for type = {0} - File {1}.",
+                        Logger.ErrorFormat("ImportDatabaseUserData() has thrown exception for type = {0} - File {1}.",
                             userDataType, importFilename);
                     }
                 );
@@ -1060,7 +1062,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                         },
                         () =>
                         {
-                            App.Logger.ErrorFormat("ImportDatabaseUserData() has thrown exception for type = {0} - File {1}.",
+                            Logger.ErrorFormat("ImportDatabaseUserData() has thrown exception for type = {0} - File {1}.",
                             userDataType, importFilename);
                         }
                     );
@@ -1103,12 +1105,12 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 () =>
                 {
                     List<string> dbUserDataFiles = _contractDuplex.GetUserDataFiles(userDataType, databaseInfo);
-                    App.Logger.InfoFormat("ServiceProxy.GetUserDataFiles() for {0} of {1}.", userDataType, databaseInfo.Code);
+                    Logger.InfoFormat("ServiceProxy.GetUserDataFiles() for {0} of {1}.", userDataType, databaseInfo.Code);
                     return dbUserDataFiles;
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("ServiceProxy.GetUserDataFiles() has thrown exception for {0} of {1}.",
+                    Logger.ErrorFormat("ServiceProxy.GetUserDataFiles() has thrown exception for {0} of {1}.",
                         userDataType, databaseInfo.Code);
                     return null;
                 }
@@ -1121,7 +1123,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return false;
 
-            App.Logger.InfoFormat("FileExist() Path {0}.", path);
+            Logger.InfoFormat("FileExist() Path {0}.", path);
 
             return ExecuteSafely.Catch(
                 () =>
@@ -1133,7 +1135,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("FileExist() has thrown exception for path {0}.",
+                    Logger.ErrorFormat("FileExist() has thrown exception for path {0}.",
                         path);
                     return false;
                 }
@@ -1146,7 +1148,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("InstallDatabase() for DBID = {0} - Path {1}.", databaseInfo.Code, directory);
+            Logger.InfoFormat("InstallDatabase() for DBID = {0} - Path {1}.", databaseInfo.Code, directory);
 
             ExecuteSafely.Catch(
                 () =>
@@ -1157,7 +1159,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("InstallDatabase() has thrown exception for DBID = {0} - Directory {1}.", databaseInfo.Code, directory);
+                    Logger.ErrorFormat("InstallDatabase() has thrown exception for DBID = {0} - Directory {1}.", databaseInfo.Code, directory);
                 });
 
         }
@@ -1168,7 +1170,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.InfoFormat("PremarkDatabase() for DBID = {0}", databaseID);
+            Logger.InfoFormat("PremarkDatabase() for DBID = {0}", databaseID);
 
             ExecuteSafely.Catch(
                 () =>
@@ -1177,7 +1179,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("PremarkDatabase() has thrown exception for DBID = {0}", databaseID);
+                    Logger.ErrorFormat("PremarkDatabase() has thrown exception for DBID = {0}", databaseID);
                 });
         }
 
@@ -1187,7 +1189,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return null;
 
-            App.Logger.InfoFormat("InstallLicence() with file {0}", licenceFilename);
+            Logger.InfoFormat("InstallLicence() with file {0}", licenceFilename);
 
     
 
@@ -1199,7 +1201,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 },
                 () =>
                 {
-                    App.Logger.ErrorFormat("InstallLicence() has thrown exception with file {0}", licenceFilename);
+                    Logger.ErrorFormat("InstallLicence() has thrown exception with file {0}", licenceFilename);
                     return null;
                 });
         }
@@ -1212,7 +1214,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// <returns></returns>
         private bool Connect()
         {
-            App.Logger.Info("Connecting...");
+            Logger.Info("Connecting...");
             bool status = true;
 
             using (TimedLock.Lock(_lockObject, TimeoutMaxWait))
@@ -1227,12 +1229,12 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 }
                 catch (CommunicationException commEx)
                 {
-                    App.Logger.Error(commEx.Message);
+                    Logger.Error(commEx.Message);
                     _contractDuplex.Abort();
                 }
                 catch (Exception comEx)
                 {
-                    App.Logger.Error(comEx.Message);
+                    Logger.Error(comEx.Message);
                     _contractDuplex.Abort();
                 }
 
@@ -1242,22 +1244,22 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                     // The state is captured before Subscribe, so the failure log below reports the
                     // state the channel was in when the call was made.
                     _channelState = _contractDuplex.State;
-                    App.Logger.Info("Subscribing...");
+                    Logger.Info("Subscribing...");
                     // Subscribe is the first call made on the channel, so any failure to reach the
                     // service shows up here rather than at CreateChannel.
                     _contractDuplex.Subscribe(true);
-                    App.Logger.Info("Subscribe successfully...");
+                    Logger.Info("Subscribe successfully...");
                     _channelState = _contractDuplex.State;
                 }
                 catch (Exception)
                 {
-					App.Logger.Info("Execption while opening channel. Channel state is " + _channelState);
+					Logger.Info("Execption while opening channel. Channel state is " + _channelState);
 					status = false;
                 }
 
                 // Only logs here. The return value reflects whether Subscribe threw, not the
                 // channel state.
-                if (CommunicationState.Opened == _contractDuplex.State) App.Logger.Info("Channel Opened successfully...");
+                if (CommunicationState.Opened == _contractDuplex.State) Logger.Info("Channel Opened successfully...");
             }
             return status;
         }
@@ -1322,11 +1324,11 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         /// </summary>
         private void HandleReconnect()
         {
-            App.Logger.Info("entering HandleReconnectDuringInitialization()...");
+            Logger.Info("entering HandleReconnectDuringInitialization()...");
 
             RaiseNotification(VMMessenger.MessageTypes.MSG_RECONNECTED, null);
 
-            App.Logger.Info("exiting HandleReconnectDuringInitialization()...");
+            Logger.Info("exiting HandleReconnectDuringInitialization()...");
 
         }
 
@@ -1358,14 +1360,14 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             }
             catch (Exception ex)
             {
-                App.Logger.Fatal(string.Format("Failed to notify subscribers of message type {0}", msgType.ToString()), ex);
+                Logger.Fatal(string.Format("Failed to notify subscribers of message type {0}", msgType.ToString()), ex);
             }
 
             // When NotifyColleagues throws, result keeps its initial MessageTypeNotRegistered
             // value, so that case is also logged as unregistered.
             if ((result == VMMessenger.NotificationResult.MessageTypeNotRegistered) || (result == VMMessenger.NotificationResult.UnknownMessage))
             {
-                App.Logger.ErrorFormat("Message type {0} is not registered", msgType.ToString());
+                Logger.ErrorFormat("Message type {0} is not registered", msgType.ToString());
                 return false;
             }
 
@@ -1383,7 +1385,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
             if (!IsChannelStateOK())
                 return;
 
-            App.Logger.Info("SaveStatsSetting() entering...");
+            Logger.Info("SaveStatsSetting() entering...");
 
             // Serialised with the other configuration calls on _lockObject.
             using (TimedLock.Lock(_lockObject, TimeoutMaxWait))
@@ -1396,37 +1398,37 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveStatsSetting() has timed out. " + exceptionMsg);
+                    Logger.Fatal("SaveStatsSetting() has timed out. " + exceptionMsg);
                 }
                 catch (FaultException<DataUpdateServiceFault> dufe)
                 {
                     string exceptionMsg = "Error message: " + dufe.Detail.Message;
                     if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                    App.Logger.Fatal("SaveStatsSetting() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("SaveStatsSetting() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (FaultException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveStatsSetting() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("SaveStatsSetting() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (CommunicationException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveStatsSetting() has thrown Communication exception. " + exceptionMsg);
+                    Logger.Fatal("SaveStatsSetting() has thrown Communication exception. " + exceptionMsg);
                 }
                 catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("SaveStatsSetting() has thrown exception. " + exceptionMsg);
+                    Logger.Fatal("SaveStatsSetting() has thrown exception. " + exceptionMsg);
                 }
             }
 
-            App.Logger.Info("SaveStatsSetting() exiting...");
+            Logger.Info("SaveStatsSetting() exiting...");
 
         }
 
@@ -1437,7 +1439,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
         public bool? GetStatsSetting()    //Added return type as bool? instead of just bool so that caller can distinguish that connection or GetStatsSetting service call failed
         {
             bool? statsCollection = null;
-            App.Logger.Info("Entering GetStatsSetting()...");
+            Logger.Info("Entering GetStatsSetting()...");
 
             using (TimedLock.Lock(_lockObject, TimeoutMaxWait))
             {
@@ -1451,36 +1453,36 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetStatsSetting()() has timed out. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetStatsSetting()() has timed out. " + exceptionMsg);
                 }
                 catch (FaultException<DataUpdateServiceFault> dufe)
                 {
                     string exceptionMsg = "Error message: " + dufe.Detail.Message;
                     if (dufe.InnerException != null) exceptionMsg += ". Inner exception - " + dufe.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetStatsSetting() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetStatsSetting() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (FaultException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetStatsSetting() has thrown Application exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetStatsSetting() has thrown Application exception. " + exceptionMsg);
 
                 }
                 catch (CommunicationException ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetStatsSetting() has thrown Communication exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetStatsSetting() has thrown Communication exception. " + exceptionMsg);
                 }
                 catch (Exception ex)
                 {
                     string exceptionMsg = ex.Message;
                     if (ex.InnerException != null) exceptionMsg += ". Inner exception - " + ex.InnerException.Message;
-                    App.Logger.Fatal("_contractDuplex.GetStatsSetting()() has thrown exception. " + exceptionMsg);
+                    Logger.Fatal("_contractDuplex.GetStatsSetting()() has thrown exception. " + exceptionMsg);
                 }
             }
-            App.Logger.Info("Exiting GetStatsSetting()...");
+            Logger.Info("Exiting GetStatsSetting()...");
             return statsCollection;
 
         }
