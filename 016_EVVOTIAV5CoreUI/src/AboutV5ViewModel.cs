@@ -1,4 +1,5 @@
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
+using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using System.IO;
@@ -10,7 +11,7 @@ using EVVOTIA.V5.Shared.Settings.Model;
 
 namespace EVVOTIA.V5.Core.UI
 {
-	public class AboutV5ViewModel : Notifier
+	public class AboutV5ViewModel : Notifier, ICloseAction
 	{
 		#region Declarations
 
@@ -25,7 +26,7 @@ namespace EVVOTIA.V5.Core.UI
 			DateTime c_date = File.GetCreationTime(new System.Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 			_versionDate = LanguageManager.GetLanguageString("KeyVersionDate") + " " + c_date.ToShortDateString();
 			_copyright = LanguageManager.GetLanguageString("KeyCopyright") + " " + c_date.ToString("yyyy") + " " + LanguageManager.GetLanguageString("KeyEVVOTIADynamicsLtdAllRightsReserved");
-			OkCommand = new DelegateCommand(o => { Close = true; });
+			OkCommand = new DelegateCommand(o => { Close = true; OKAction?.Invoke(); });
 		} 
 		#endregion
 
@@ -90,6 +91,8 @@ namespace EVVOTIA.V5.Core.UI
 
 		#region Commands
 		public DelegateCommand OkCommand { get; private set; }
+		public Action CloseAction { get; set; }
+		public Action OKAction { get; set; }
 		#endregion
 	}
 

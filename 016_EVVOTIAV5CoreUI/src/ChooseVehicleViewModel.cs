@@ -8,6 +8,7 @@ using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using Syncfusion.Data;
 using Syncfusion.Windows.Shared;
 using System;

@@ -6,6 +6,7 @@ using EVVOTIA.V5.Core.UI.Utility;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Styles;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 
 namespace EVVOTIA.V5.Core.UI
 {

@@ -14,6 +14,7 @@ using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.UI.Styles.Common;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using log4net;
 using System.Linq;
 

@@ -10,6 +10,7 @@ using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using System.Collections.ObjectModel;
 
 namespace EVVOTIA.V5.Core.UI.Segmentation

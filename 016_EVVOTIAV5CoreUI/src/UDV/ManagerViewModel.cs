@@ -10,6 +10,7 @@ using EVVOTIA.V5.Shared.UI.BaseVM.Interface;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.UI.Styles;
+using UtiHelper = EVVOTIA.V5.Shared.UI.Styles.UtiHelper;
 using static EVVOTIA.V5.Core.UI.ErrorHandling.ExecuteSafely;
 using static EVVOTIA.V5.Shared.UI.Languages.LanguageManager;
 
