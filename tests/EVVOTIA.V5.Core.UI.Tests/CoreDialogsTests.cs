@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Linq;
+using EVVOTIA.V5.Core.Api.Interface;
+using EVVOTIA.V5.Core.Api.Tests;
+using EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes;
+using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
+using EVVOTIA.V5.Core.UI.OptionViewer;
+using EVVOTIA.V5.Shared.Model;
+using EVVOTIA.V5.Shared.Settings;
+using Xunit;
+
+namespace EVVOTIA.V5.Core.UI.Tests
+{
+    /// <summary>
+    /// The dialogs' work that runs without WPF, through 016's own classes on 015 and its core stand-in.
+    /// Bulk build goes through OptionManager, which CoreDialogsHelper.BuildOptions/UnBuildOptions call:
+    /// CoreDialogsHelper itself keeps its views in a static field typed with WPF's Window, so Mono
+    /// cannot load the class.
+    /// </summary>
+    [Collection("Core")]
+    public class CoreDialogsTests
+    {
+        private readonly CoreFixture _core;
+
+        public CoreDialogsTests(CoreFixture core)
+        {
+            _core = core;
+        }
+
+        [Fact]
+        public void BulkBuildAndUnbuildWorkOnEachOfAQuerysVehiclesAndRefreshOnce()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                List<IVehicle> vehicles = session.Query(true, 2000101).Where(112, OperatorType.Equals, "AB:12").Run().Vehicles.ToList();
+                int refreshed = 0;
+                var param = new OptionBuilderParameters
+                {
+                    VehiclesToBuildOrUnbuild = vehicles.Select(v => new KeyValuePair<IVehicle, List<IOption>>(v, v.GetOptions().Where(o => o.Code == "TECH").ToList())).ToList(),
+                    RefreshData = () => refreshed++
+                };
+
+                OptionManager.Build(param);
+
+                Assert.Equal(new[] { 700101, 700102 }, vehicles.Select(v => v.UID));
+                Assert.All(vehicles, v => Assert.Contains("TECH", v.Built()));
+                Assert.Equal(new[] { "NAV", "TECH", "ALLOY" }, vehicles[0].Built());
+                OptionManager.UnBuild(param);
+                Assert.All(vehicles, v => Assert.Empty(v.Built()));
+                Assert.Equal(2, refreshed);
+            }
+        }
+
+        [Fact]
+        public void AListConditionWrittenByThePredicateEditorIsReadByTheQuery()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IQuery query = session.Query(false, 2000101);
+                ISchemaElement power = query.SubjectGroup.Search(201);
+                var editor = (PredicatesConditionViewModel)ConditionViewModelBase.Get(power, query.Conditions, query);
+                editor.Operator = PredicateType.IsIn;
+                editor.Values.Add("70");
+                editor.Values.Add("60");
+
+                Assert.True(editor.Apply());
+                query.Conditions.Add(power, editor.Condition);
+
+                Assert.Equal(new[] { 700101, 700201 }, query.Run().Vehicles.Select(v => v.UID).OrderBy(u => u));
+            }
+        }
+
+        [Fact]
+        public void AnExcludingPickListConditionLeavesOutThePickedValues()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IQuery query = session.Query(false, 2000101);
+                ISchemaElement fuel = query.SubjectGroup.Search(202);
+                var editor = (PickListConditionViewModel)ConditionViewModelBase.Get(fuel, query.Conditions, query);
+                editor.Values.Single(v => v.Value == "P").IsSelected = true;
+                editor.IsExclude = true;
+
+                Assert.True(editor.Apply());
+                query.Conditions.Add(fuel, editor.Condition);
+
+                Assert.Equal(new[] { 700103, 700202 }, query.Run().Vehicles.Select(v => v.UID).OrderBy(u => u));
+            }
+        }
+
+        [Fact]
+        public void TheControlPanelsBuildTabSavesItsSettingsAndLoadsThemBack()
+        {
+            IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+            var tab = new BuildPageViewModel("KeyBuild_2", new BuildSettings(settings, false, "Cars_Current_UK", DatabaseType.Cars_Current));
+            tab.BuildMethods = BuildMethods.StandardOrBuiltOrOptional;
+            tab.MustBStdOrBuiltOrNA = true;
+            tab.BuildInitialisation = BuildInitialisation.KeepAllBuiltOptions;
+            tab.OnlyCompareAvailability = true;
+            tab.PutAddedItemIntoWorkSheet = false;
+            tab.MaxTimeToAttmtBuild = "0";
+
+            tab.Save();
+            var loaded = new BuildPageViewModel("KeyBuild_2", new BuildSettings(settings, false, "Cars_Current_UK", DatabaseType.Cars_Current));
+
+            Assert.Equal(new object[] { BuildMethods.StandardOrBuiltOrOptional, true, BuildInitialisation.KeepAllBuiltOptions, true, false, "180" },
+                new object[] { loaded.BuildMethods, loaded.MustBStdOrBuiltOrNA, loaded.BuildInitialisation, loaded.OnlyCompareAvailability, loaded.PutAddedItemIntoWorkSheet, loaded.MaxTimeToAttmtBuild });
+        }
+    }
+}
