@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace EVVOTIA.V5.V5Monitor.UI
+namespace EVVOTIA.V5.V5Monitor.Shared.UI
 {
     /// <summary>
     /// The notifications the service has for the user, newest first (NotificationViewModel).
