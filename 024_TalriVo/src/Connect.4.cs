@@ -11,16 +11,12 @@ using System.IO;
 using EVVOTIA.V5.Shared.Messaging;
 using EVVOTIA.V5.Shared.Configuration.User.DatabaseList;
 using EVVOTIA.V5.Core.UI;
-using EVVOTIA.V5.Core.UI.Utils;
 using EVVOTIA.V5.Core.Api.Interface;
-using V5Dlg = EVVOTIA.V5.Core.UI.Dialogs;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Licencing;
 using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.Styles;
-using EVVOTIA.V5.Core.UI.Messaging;
-using EVVOTIA.V5.Core.UI.LOV;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Core.Api;
 using static EVVOTIA.V5.Core.Api.NativeMethods;
@@ -30,9 +26,7 @@ using EVVOTIA.V5.V5Monitor.Shared;
 using EVVOTIA.V5.V5Monitor.Shared.UI;
 using System.Net.Http;
 using EVVOTIA.V5.V5Monitor.Shared.Service;
-using EVVOTIA.V5.Core.UI.Query;
 using EVVOTIA.V5.Shared.UI.Languages;
-using EVVOTIA.V5.Core.UI.WLTP;
 
 namespace TalriVo
 {

@@ -16,7 +16,6 @@ namespace TalriVo
     using System.Collections.Generic;
     using EVVOTIA.V5.Shared.Settings;
     using System.Linq;
-    using EVVOTIA.V5.Shared.UI.Controls;
     using EVVOTIA.V5.Shared;
     using EVVOTIA.V5.Core.Api.Interface;
     using EVVOTIA.V5.Shared.Configuration;
@@ -91,12 +90,12 @@ namespace TalriVo
                         // Each failure is both sent to the monitor client and shown to the user
                         // with the same message id and arguments.
                         Client.Send(61029, new object[] { vfrFile }, NotificationType.Error, NotificationSource.Shell, "", this._licenceNr);
-                        StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), 61029, new object[] { vfrFile }, "", false);
+                        ShowReportNotification(61029, vfrFile);
                         break;
 
                     case ErrorCodes.FailOpen:
                         Client.Send(61030, new object[] { vfrFile }, NotificationType.Error, NotificationSource.Shell, "", this._licenceNr);
-                        StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), 61030, new object[] { vfrFile }, "", false);
+                        ShowReportNotification(61030, vfrFile);
                         break;
 
                     case ErrorCodes.NoAccess:
@@ -112,12 +111,12 @@ namespace TalriVo
                             endpoint = _vfReportManager.VFReportEndpoint;
                         }
                         Client.Send(61025, new object[] { endpoint }, NotificationType.Error, NotificationSource.Shell, "", this._licenceNr);
-                        StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), 61025, new object[] { endpoint }, "", false);
+                        ShowReportNotification(61025, endpoint);
                         break;
 
                     case ErrorCodes.AccessDenied:
                         Client.Send(61026, new object[] { this._licenceNr }, NotificationType.Error, NotificationSource.Shell, "", this._licenceNr);
-                        StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), 61026, new object[] { this._licenceNr }, "", false);
+                        ShowReportNotification(61026, this._licenceNr);
                         break;
 
                     default:
@@ -379,6 +378,15 @@ namespace TalriVo
             InvalidateRibbon();
 
 
+        }
+
+        /// <summary>
+        /// Shows a report command's message. Apart from EvvotiaAddInCommand, which so names no WPF
+        /// type and also runs where WPF cannot be loaded (Mono).
+        /// </summary>
+        private void ShowReportNotification(int messageId, object parameter)
+        {
+            StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), messageId, new object[] { parameter }, "", false);
         }
 
         /// <summary>

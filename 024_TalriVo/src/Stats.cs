@@ -5,7 +5,6 @@ using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.Api;
 using EVVOTIA.V5.Shared.Licencing;
 using EVVOTIA.V5.V5Monitor.Shared;
-using EVVOTIA.V5.Shared.UI.Styles.Dialogs;
 
 namespace TalriVo
 {

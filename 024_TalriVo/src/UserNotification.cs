@@ -17,7 +17,6 @@ using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.V5Monitor.Shared;
 using EVVOTIA.V5.Core.UI;
 using System.Runtime.InteropServices;
-using EVVOTIA.V5.Shared.UI.Styles.Dialogs;
 using EVVOTIA.V5.UI.DefOfSpecs;
 
 using System.Text.RegularExpressions;
@@ -57,7 +56,15 @@ namespace TalriVo
 
             ConfigurationSystem.Load(configFile);
 
-            StylesManager.EnsureApplicationResources();
+            try
+            {
+                StylesManager.EnsureApplicationResources();
+            }
+            catch (System.IO.FileNotFoundException ex)
+            {
+                // A host without WPF (Mono) shows no windows; the rest of the add-in runs.
+                Log.Warn("No WPF application resources: " + ex.Message);
+            }
             Client.SettingProvider = _settings;
         }
         /// <summary>
