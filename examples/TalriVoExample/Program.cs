@@ -96,10 +96,10 @@ namespace TalriVoExample
             var control = new RibbonControl((string)element.Attribute("id"));
             string label = (string)Call(addIn, (string)element.Attribute("getLabel"), control) ?? (string)element.Attribute("label");
             if (!(bool)(Call(addIn, (string)element.Attribute("getEnabled"), control) ?? true))
-                return string.Format("{0} \"{1}\" disabled, not run", control.Id, label);
+                return string.Format("\"{0}\" disabled, not run", label);
             // A check box's callback also takes its new state; a button's only the control.
             Call(addIn, (string)element.Attribute("onAction"), control, true);
-            return string.Format("{0} \"{1}\" run", control.Id, label);
+            return string.Format("\"{0}\" run", label);
         }
 
         /// <summary>Calls the add-in's callback by the name the ribbon gives, as Excel does; null when the ribbon names none.</summary>
