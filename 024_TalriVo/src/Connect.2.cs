@@ -4,7 +4,6 @@ using System;
 using EVVOTIA.V5.Core.UI;
 using EVVOTIA.V5.Core.Api.Interface;
 using System.Collections.Generic;
-using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.Configuration;

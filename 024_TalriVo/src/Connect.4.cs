@@ -15,7 +15,6 @@ using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using EVVOTIA.V5.Shared.Licencing;
-using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Core.Api;

@@ -16,7 +16,6 @@ namespace TalriVo
     using System.Collections.Generic;
     using EVVOTIA.V5.Shared.Settings;
     using System.Linq;
-    using EVVOTIA.V5.Shared;
     using EVVOTIA.V5.Core.Api.Interface;
     using EVVOTIA.V5.Shared.Configuration;
     using EVVOTIA.V5.V5Monitor.Shared;
