@@ -4,7 +4,6 @@ using System;
 using EVVOTIA.V5.Core.UI;
 using EVVOTIA.V5.Core.Api.Interface;
 using System.Collections.Generic;
-using EVVOTIA.V5.Shared.UI;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.Configuration;
@@ -169,7 +168,7 @@ namespace TalriVo
                 // allowed. The user is told the limit and nothing is changed.
                 if (((EVVOTIA.V5.Core.Api.Query)context.Query).MaxNoOfVehicleExceeded(ref maxNumberOfVehicles))
                 {
-                    StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.MaximumNumberOfVScellsReached, string.Empty, false, maxNumberOfVehicles);
+                    StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), (int)MessageStatsCode.MaximumNumberOfVScellsReached, new object[] { maxNumberOfVehicles }, string.Empty, false);
                     return;
                 }
                 data.CurrentQuery = context.Query;
@@ -384,7 +383,7 @@ namespace TalriVo
                 // shown, so the user is never left with a blocking wait.
                 WaitingDialogHandler.Close();
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
-                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.UnexpectedError, string.Empty, false);
+                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), (int)MessageStatsCode.UnexpectedError, null, string.Empty, false);
                 return false;
             }
         }
@@ -432,7 +431,7 @@ namespace TalriVo
             if (result.RunState != Query_RunState.Query_RunState_Normal)
             {
                 WaitingDialogHandler.Close();
-                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.EVVOTIADataBridgeNotification, string.Empty, false);
+                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), (int)MessageStatsCode.EVVOTIADataBridgeNotification, null, string.Empty, false);
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                 if (result.RunState == Query_RunState.Query_RunState_Null)
                 {
