@@ -168,7 +168,7 @@ namespace TalriVo
                 // allowed. The user is told the limit and nothing is changed.
                 if (((EVVOTIA.V5.Core.Api.Query)context.Query).MaxNoOfVehicleExceeded(ref maxNumberOfVehicles))
                 {
-                    StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), (int)MessageStatsCode.MaximumNumberOfVScellsReached, new object[] { maxNumberOfVehicles }, string.Empty, false);
+                    StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.MaximumNumberOfVScellsReached, string.Empty, false, maxNumberOfVehicles);
                     return;
                 }
                 data.CurrentQuery = context.Query;
@@ -383,7 +383,7 @@ namespace TalriVo
                 // shown, so the user is never left with a blocking wait.
                 WaitingDialogHandler.Close();
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
-                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), (int)MessageStatsCode.UnexpectedError, null, string.Empty, false);
+                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.UnexpectedError, string.Empty, false);
                 return false;
             }
         }
@@ -431,7 +431,7 @@ namespace TalriVo
             if (result.RunState != Query_RunState.Query_RunState_Normal)
             {
                 WaitingDialogHandler.Close();
-                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), (int)MessageStatsCode.EVVOTIADataBridgeNotification, null, string.Empty, false);
+                StylesManager.ShowNotification(new IntPtr(_applicationObject.Hwnd), MessageStatsCode.EVVOTIADataBridgeNotification, string.Empty, false);
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                 if (result.RunState == Query_RunState.Query_RunState_Null)
                 {

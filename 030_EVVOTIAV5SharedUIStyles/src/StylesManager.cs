@@ -86,6 +86,11 @@ namespace EVVOTIA.V5.Shared.UI.Styles
             return Notify(owner, (int)code, null, string.Empty, false);
         }
 
+        public static MessageBoxResult ShowNotification(object owner, MessageStatsCode code, string titleAddOn, bool topMost, params object[] parameters)
+        {
+            return Notify(owner, (int)code, parameters, titleAddOn, topMost);
+        }
+
         /// <summary>
         /// Shows the message itself, formatted with its parameters, in the same way.
         /// </summary>
