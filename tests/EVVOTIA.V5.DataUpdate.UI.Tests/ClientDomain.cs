@@ -98,6 +98,15 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
             });
         }
 
+        /// <summary>The export's download of a user-data file, read to its end.</summary>
+        public string Download(string fileName)
+        {
+            using (var reader = new StreamReader(_proxy.DownloadFile(fileName)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
         public void ShutDown() => _proxy.ShutDown();
     }
 }

@@ -51,5 +51,15 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
             string uploaded = Directory.GetFiles(_service.ProgramData, "UK.DBS", SearchOption.AllDirectories).Single();
             Assert.Equal("database UK", File.ReadAllText(uploaded));
         }
+
+        [Fact]
+        public void ExportedUserDataIsDownloadedWhole()
+        {
+            string folder = Path.Combine(_service.ProgramData, "EVVOTIA", "DataUpdate", "UserData");
+            Directory.CreateDirectory(folder);
+            string content = string.Concat(Enumerable.Repeat("query;segment;udv\n", 20000));
+            File.WriteAllText(Path.Combine(folder, "UK_export.dat"), content);
+            Assert.Equal(content, _client.Download("UK_export.dat"));
+        }
     }
 }
