@@ -19,6 +19,53 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         }
     }
 
+    /// <summary>An element whose attribute "format" is a format string.</summary>
+    public class FormatConfigurationElement : ConfigurationElement
+    {
+        [ConfigurationProperty("format")]
+        public string Format
+        {
+            get => (string)base["format"];
+            set => base["format"] = value;
+        }
+    }
+
+    /// <summary>An element with a value and the language key of its text.</summary>
+    public class ValueTranslationConfigurationElement : ConfigurationElement
+    {
+        [ConfigurationProperty("value")]
+        public string Value
+        {
+            get => (string)base["value"];
+            set => base["value"] = value;
+        }
+
+        [ConfigurationProperty("translation")]
+        public string Translation
+        {
+            get => (string)base["translation"];
+            set => base["translation"] = value;
+        }
+    }
+
+    /// <summary>An element with an id and the language key of its text.</summary>
+    public class IdTranslationConfigurationElement : ConfigurationElement
+    {
+        [ConfigurationProperty("id")]
+        public string Id
+        {
+            get => (string)base["id"];
+            set => base["id"] = value;
+        }
+
+        [ConfigurationProperty("translation")]
+        public string Translation
+        {
+            get => (string)base["translation"];
+            set => base["translation"] = value;
+        }
+    }
+
     /// <summary>The section "languages": its &lt;language&gt; elements.</summary>
     public class LanguageConfigurationSection : ConfigurationSection
     {
@@ -59,14 +106,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<DateFormatConfigurationElement> DateFormat => (ConfigurationElementCollection<DateFormatConfigurationElement>)base[""];
     }
 
-    public class DateFormatConfigurationElement : ConfigurationElement
+    public class DateFormatConfigurationElement : FormatConfigurationElement
     {
-        [ConfigurationProperty("format")]
-        public string Format
-        {
-            get => (string)base["format"];
-            set => base["format"] = value;
-        }
     }
 
     /// <summary>The section "priceFormats": its &lt;priceFormat&gt; elements.</summary>
@@ -77,14 +118,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<PriceFormatConfigurationElement> PriceFormat => (ConfigurationElementCollection<PriceFormatConfigurationElement>)base[""];
     }
 
-    public class PriceFormatConfigurationElement : ConfigurationElement
+    public class PriceFormatConfigurationElement : FormatConfigurationElement
     {
-        [ConfigurationProperty("format")]
-        public string Format
-        {
-            get => (string)base["format"];
-            set => base["format"] = value;
-        }
     }
 
     /// <summary>The section "horizontalAlignments": its &lt;horizontalAlignment&gt; elements.</summary>
@@ -95,21 +130,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<HorizontalAlignmentConfigurationElement> HorizontalAlignmentCode => (ConfigurationElementCollection<HorizontalAlignmentConfigurationElement>)base[""];
     }
 
-    public class HorizontalAlignmentConfigurationElement : ConfigurationElement
+    public class HorizontalAlignmentConfigurationElement : ValueTranslationConfigurationElement
     {
-        [ConfigurationProperty("value")]
-        public string Value
-        {
-            get => (string)base["value"];
-            set => base["value"] = value;
-        }
-
-        [ConfigurationProperty("translation")]
-        public string Translation
-        {
-            get => (string)base["translation"];
-            set => base["translation"] = value;
-        }
     }
 
     /// <summary>The section "verticalAlignments": its &lt;verticalAlignment&gt; elements.</summary>
@@ -120,21 +142,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<VerticalAlignmentConfigurationElement> VerticalAlignmentCode => (ConfigurationElementCollection<VerticalAlignmentConfigurationElement>)base[""];
     }
 
-    public class VerticalAlignmentConfigurationElement : ConfigurationElement
+    public class VerticalAlignmentConfigurationElement : ValueTranslationConfigurationElement
     {
-        [ConfigurationProperty("value")]
-        public string Value
-        {
-            get => (string)base["value"];
-            set => base["value"] = value;
-        }
-
-        [ConfigurationProperty("translation")]
-        public string Translation
-        {
-            get => (string)base["translation"];
-            set => base["translation"] = value;
-        }
     }
 
     /// <summary>The section "textOrientations": its &lt;textOrientation&gt; elements.</summary>
@@ -145,21 +154,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<TextOrientationConfigurationElement> TextOrientationCode => (ConfigurationElementCollection<TextOrientationConfigurationElement>)base[""];
     }
 
-    public class TextOrientationConfigurationElement : ConfigurationElement
+    public class TextOrientationConfigurationElement : ValueTranslationConfigurationElement
     {
-        [ConfigurationProperty("value")]
-        public string Value
-        {
-            get => (string)base["value"];
-            set => base["value"] = value;
-        }
-
-        [ConfigurationProperty("translation")]
-        public string Translation
-        {
-            get => (string)base["translation"];
-            set => base["translation"] = value;
-        }
     }
 
     /// <summary>The section "patternStyles": its &lt;patternStyle&gt; elements.</summary>
@@ -170,21 +166,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<PatternStyleConfigurationElement> PatternStyleCode => (ConfigurationElementCollection<PatternStyleConfigurationElement>)base[""];
     }
 
-    public class PatternStyleConfigurationElement : ConfigurationElement
+    public class PatternStyleConfigurationElement : IdTranslationConfigurationElement
     {
-        [ConfigurationProperty("id")]
-        public string Id
-        {
-            get => (string)base["id"];
-            set => base["id"] = value;
-        }
-
-        [ConfigurationProperty("translation")]
-        public string Translation
-        {
-            get => (string)base["translation"];
-            set => base["translation"] = value;
-        }
     }
 
     /// <summary>The section "borderStyles": its &lt;borderStyle&gt; elements.</summary>
@@ -195,21 +178,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<BorderStyleConfigurationElement> BorderStyleCode => (ConfigurationElementCollection<BorderStyleConfigurationElement>)base[""];
     }
 
-    public class BorderStyleConfigurationElement : ConfigurationElement
+    public class BorderStyleConfigurationElement : IdTranslationConfigurationElement
     {
-        [ConfigurationProperty("id")]
-        public string Id
-        {
-            get => (string)base["id"];
-            set => base["id"] = value;
-        }
-
-        [ConfigurationProperty("translation")]
-        public string Translation
-        {
-            get => (string)base["translation"];
-            set => base["translation"] = value;
-        }
     }
 
     /// <summary>The section "borderStylesCP": its &lt;borderStyle&gt; elements.</summary>
@@ -220,21 +190,8 @@ namespace EVVOTIA.V5.Shared.UI.Styles.Configuration
         public ConfigurationElementCollection<BorderStyleCPConfigurationElement> BorderStyleCPCode => (ConfigurationElementCollection<BorderStyleCPConfigurationElement>)base[""];
     }
 
-    public class BorderStyleCPConfigurationElement : ConfigurationElement
+    public class BorderStyleCPConfigurationElement : IdTranslationConfigurationElement
     {
-        [ConfigurationProperty("id")]
-        public string Id
-        {
-            get => (string)base["id"];
-            set => base["id"] = value;
-        }
-
-        [ConfigurationProperty("translation")]
-        public string Translation
-        {
-            get => (string)base["translation"];
-            set => base["translation"] = value;
-        }
     }
 
     /// <summary>The section "printingCodes": its &lt;printingCode&gt; elements.</summary>
