@@ -3,10 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Xunit;
+using static EVVOTIA.Tests.TestPorts;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -182,15 +181,6 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
             {
                 File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

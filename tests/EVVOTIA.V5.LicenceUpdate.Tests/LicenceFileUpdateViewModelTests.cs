@@ -1,12 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using EVVOTIA.V5.LicenceUpdate.ViewModel;
 using Microsoft.Win32;
 using Xunit;
+using static EVVOTIA.Tests.TestPorts;
 
 namespace EVVOTIA.V5.LicenceUpdate.Tests
 {
@@ -57,15 +56,6 @@ namespace EVVOTIA.V5.LicenceUpdate.Tests
                 Assert.True(File.Exists(Path.Combine(Root, "Profile", "LICENCE", "LC1234.enc")));
                 Assert.Equal(new[] { "POST /Licence/Validate 1234", "POST /Statistics " }, servers.Requests.OrderBy(r => r).ToArray());
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

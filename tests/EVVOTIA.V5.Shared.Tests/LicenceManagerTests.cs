@@ -1,11 +1,10 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using EVVOTIA.V5.Shared.Licencing;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using Xunit;
+using static EVVOTIA.Tests.TestPorts;
 
 namespace EVVOTIA.V5.Shared.Tests
 {
@@ -99,15 +98,6 @@ namespace EVVOTIA.V5.Shared.Tests
             File.WriteAllText(path, "[Licence]\nLicenceNo=1234\nLicenceCode=" + code + "\nExpiryDate=" + expiry + "\nFunctionality=3\nAccessDates=2024-01-01\n"
                 + "[Databases]\nCars_Current_UK=" + expiry + ",PublicIncentives,ColourAndTrim\n[Countries]\nVolumes=GB,DE\n");
             return path;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

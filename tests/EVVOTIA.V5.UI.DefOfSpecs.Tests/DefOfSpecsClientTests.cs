@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using EVVOTIA.V5.UI.DefOfSpecs.Model;
 using Microsoft.Win32;
 using Xunit;
+using static EVVOTIA.Tests.TestPorts;
 
 namespace EVVOTIA.V5.UI.DefOfSpecs.Tests
 {
@@ -77,15 +78,6 @@ namespace EVVOTIA.V5.UI.DefOfSpecs.Tests
                 var details = new SpecificationDetails { UserName = "1234", Type = Model.Type.Cars, ItemSchemaId = 7, LanguageId = 19 };
                 return new DefOfSpecsClient(licUrl, baseUrl).GetDefOfSpecsUrl(details).Result?.ToString();
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using EVVOTIA.V5.V5Monitor.Shared;
 using Microsoft.Win32;
 using Xunit;
+using static EVVOTIA.Tests.TestPorts;
 
 namespace EVVOTIA.V5.V5Monitor.Service.Tests
 {
@@ -155,15 +154,6 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
                     Thread.Sleep(2000);
                 }
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -1,14 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EVVOTIA.V5.V5Monitor.Shared;
 using Microsoft.Win32;
 using Xunit;
+using static EVVOTIA.Tests.TestPorts;
 
 namespace EVVOTIA.V5.V5Monitor.UI.Tests
 {
@@ -95,15 +94,6 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\EVVOTIA\V5", false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\EVVOTIA\V5 Shared", false);
             Directory.Delete(_root, true);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }
