@@ -1,6 +1,5 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
+using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Shared.Model.Proxy;
 
 namespace EVVOTIA.V5.Shared.Settings.Proxy
@@ -9,7 +8,7 @@ namespace EVVOTIA.V5.Shared.Settings.Proxy
     /// The V5 client's proxy settings in the [Proxy] section of a user's settings (user.ini):
     /// ProxyType, ProxyHost, ProxyPort, ProxyAuthenticationScheme, and ProxyUserName and
     /// ProxyPassword encrypted with machine scope (Base64 of the protected UTF-16 text), as the
-    /// V5 Monitor reads them.
+    /// V5 Monitor reads them (007's Encryption).
     /// </summary>
     public class UserProxySettings : IUserProxyConfiguration
     {
@@ -56,8 +55,8 @@ namespace EVVOTIA.V5.Shared.Settings.Proxy
             _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyHost", ProxyHost);
             _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyPort", ProxyPort);
             _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyAuthenticationScheme", ProxyAuthenticationScheme.ToString());
-            _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyUserName", Encrypt(ProxyUserName));
-            _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyPassword", Encrypt(ProxyPassword));
+            _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyUserName", (ProxyUserName ?? string.Empty).Encrypt());
+            _settingsProvider.Set(SourceSettings.User, ProxySection, "ProxyPassword", (ProxyPassword ?? string.Empty).Encrypt());
         }
 
         public void Refresh()
@@ -68,26 +67,8 @@ namespace EVVOTIA.V5.Shared.Settings.Proxy
             ProxyHost = _settingsProvider.Query<string>(SourceSettings.User, ProxySection, "ProxyHost");
             ProxyPort = _settingsProvider.Query(SourceSettings.User, ProxySection, "ProxyPort", 0);
             ProxyAuthenticationScheme = Enum.TryParse(_settingsProvider.Query<string>(SourceSettings.User, ProxySection, "ProxyAuthenticationScheme"), true, out scheme) ? scheme : default(AuthenticationScheme);
-            ProxyUserName = Decrypt(_settingsProvider.Query(SourceSettings.User, ProxySection, "ProxyUserName", string.Empty));
-            ProxyPassword = Decrypt(_settingsProvider.Query(SourceSettings.User, ProxySection, "ProxyPassword", string.Empty));
-        }
-
-        private static string Encrypt(string value)
-        {
-            return Convert.ToBase64String(ProtectedData.Protect(Encoding.Unicode.GetBytes(value ?? string.Empty), null, DataProtectionScope.LocalMachine));
-        }
-
-        /// <summary>Empty for a value that is not there or cannot be read.</summary>
-        private static string Decrypt(string value)
-        {
-            try
-            {
-                return Encoding.Unicode.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.LocalMachine));
-            }
-            catch (Exception)
-            {
-                return string.Empty;
-            }
+            ProxyUserName = _settingsProvider.Query(SourceSettings.User, ProxySection, "ProxyUserName", string.Empty).Decrypt();
+            ProxyPassword = _settingsProvider.Query(SourceSettings.User, ProxySection, "ProxyPassword", string.Empty).Decrypt();
         }
     }
 }
