@@ -3,12 +3,16 @@ using System.Runtime.Serialization;
 namespace EVVOTIA.V5.Shared.Model
 {
     /// <summary>
-    /// The access the doc service gives a licence to a licensed API: its contract, subscription
-    /// key and token.
+    /// Pairs a contract and subscription key with the token obtained for them. Token is null until
+    /// one is assigned.
     /// </summary>
     [DataContract]
     public class AccessInfo
     {
+        /// <summary>
+        /// Declared as decimal, so a fractional or very large ID from the service is kept without
+        /// rounding.
+        /// </summary>
         [DataMember(Name = "contractID")]
         public decimal ContractID { get; set; }
 
