@@ -69,6 +69,7 @@ namespace EVVOTIA.V5.Custom.UI
             // The setter runs the sort rules, which may force PbSortByPrice to true even when the
             // box stays unticked.
             IsPriceChecked = Settings.PbSortByPrice;
+            Settings.PropertyChanged += (sender, e) => { if (e.PropertyName == "PbSortCompetitors") ChangeSelectionInSortSection(); };
             DiscountsIncentivesChecked = Settings.PsDiscounts == "Yes" ? true : false;
             Settings.AverageHundredPercent = Settings.PsAverageHundredPercent == "Yes" ? true : false;
             IsAscending = Settings.PbSortAscending;

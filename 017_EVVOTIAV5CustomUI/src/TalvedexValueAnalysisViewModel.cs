@@ -119,6 +119,7 @@ namespace EVVOTIA.V5.Custom.UI
              // Setting this can force PbSortByPrice to true when there are no volumes, since some
              // sort key must remain.
              IsPriceChecked = Settings.PbSortByPrice;
+             Settings.PropertyChanged += (sender, e) => { if (e.PropertyName == "PbSortCompetitors") ChangeSelectionInSortSection(); };
 
             if (Settings.PsDiscounts == "Yes")
                 DiscountsIncentivesChecked = true;

@@ -87,6 +87,7 @@ namespace EVVOTIA.V5.Custom.UI
             Settings.VolumesWeightingChecked = Settings.VolumesNotEmpty && Settings.PsVolumesWeighting == "Yes" ? true : false;
             IsIndexZeroBasedChecked = Settings.PbIndexZeroBased;
             IsPriceChecked = Settings.PbSortByPrice;
+            Settings.PropertyChanged += (sender, e) => { if (e.PropertyName == "PbSortCompetitors") ChangeSelectionInSortSection(); };
             DiscountsIncentivesChecked = Settings.PsDiscounts == "Yes" ? true : false;
             Settings.AverageHundredPercent = Settings.PsAverageHundredPercent == "Yes" ? true : false;
             // IsAscending is a plain property with no notification. It is only copied back to

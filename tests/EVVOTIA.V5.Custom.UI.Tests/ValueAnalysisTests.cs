@@ -1,0 +1,39 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace EVVOTIA.V5.Custom.UI.Tests
+{
+    public class ValueAnalysisTests
+    {
+        static T Opened<T>(T settings) where T : TalvedexValueAnalysisSettings
+        {
+            settings.VolumesNotEmpty = true;
+            settings.PsCurlyBrackets = settings.PsNoBackground = settings.PsPriceDataLabel = "";
+            return settings;
+        }
+
+        static T[] Headers<T>() where T : BMWFSVAAHeader, new()
+        {
+            return Enumerable.Range(0, 3).Select(i => new T { PsHeader = "", asCustomerText = new[] { "" } }).ToArray();
+        }
+
+        [Fact]
+        public void TickingSortCompetitorsEnablesTheVolumesSort()
+        {
+            var talvedex = Opened(new TalvedexValueAnalysisSettings());
+            var bmwfsvaa = Opened(new BMWFSVAASettings { PsDatabase = "A" });
+            var welvedex = Opened(new WELVEDEXValueAnalysisFullSummarisedSettings { PsDatabase = "A" });
+            var talvedexVM = new TalvedexValueAnalysisViewModel(IntPtr.Zero, talvedex, null, null, Headers<TalvedexValueAnalysisHeader>(), new TalvedexValueAnalysisTranslation[0], new string[0]);
+            var bmwfsvaaVM = new BMWFSVAAViewModel(IntPtr.Zero, bmwfsvaa, null, null, Headers<BMWFSVAAHeader>(), new BMWFSVAATranslation[0], new string[0]);
+            var welvedexVM = new WELVEDEXValueAnalysisFullSummarisedViewModel(IntPtr.Zero, welvedex, null, null,
+                Headers<WELVEDEXValueAnalysisFullSummarisedHeader>(), new WELVEDEXValueAnalysisFullSummarisedTranslation[0], new string[0]);
+
+            talvedex.PbSortCompetitors = bmwfsvaa.PbSortCompetitors = welvedex.PbSortCompetitors = true;
+
+            Assert.True(talvedexVM.IsVolumesEnabled);
+            Assert.True(bmwfsvaaVM.IsVolumesEnabled);
+            Assert.True(welvedexVM.IsVolumesEnabled);
+        }
+    }
+}
