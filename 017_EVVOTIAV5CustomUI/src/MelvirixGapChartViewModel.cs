@@ -457,6 +457,9 @@ namespace EVVOTIA.V5.Custom.UI
                             settings.piPriceType = 0;
                     }
 
+                    NotifyPropertyChanged("IsRetailEnabled");
+                    NotifyPropertyChanged("IsBaseEnabled");
+                    NotifyPropertyChanged("IsWholesaleEnabled");
                     NotifyPropertyChanged("SelectedVehicle");
                 }
             }
