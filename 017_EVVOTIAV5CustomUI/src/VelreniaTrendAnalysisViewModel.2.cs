@@ -450,9 +450,8 @@ namespace EVVOTIA.V5.Custom.UI
                     return false;
                 }
 
-                // These are the same bounds the setters enforce, except that the step must be
-                // strictly less than the range here.
-                return (minvalue <= VerticalScaleMin()) && (minvalue >= 0) && (maxvalue >= VerticalScaleMax()) && (maxvalue > 0) && (stepvalue < (maxvalue - minvalue)) && (stepvalue > 0);
+                // These are the same bounds the setters enforce.
+                return (minvalue <= VerticalScaleMin()) && (minvalue >= 0) && (maxvalue >= VerticalScaleMax()) && (maxvalue > 0) && (stepvalue <= (maxvalue - minvalue)) && (stepvalue > 0);
             }
             return true;
         }

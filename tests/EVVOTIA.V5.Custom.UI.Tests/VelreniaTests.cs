@@ -75,6 +75,19 @@ namespace EVVOTIA.V5.Custom.UI.Tests
         }
 
         [Fact]
+        public void TrendAnalysisStepAsWideAsTheScaleIsAcceptedAndEnablesOK()
+        {
+            var settings = new VelreniaTrendAnalysisSettings { pbLength = true, pbUserDefinedScale = true };
+            var vm = new VelreniaTrendAnalysisViewModel(settings, Ranges(), null);
+            vm.SetUserDefinedMinimum = "3500";
+            vm.SetUserDefinedMaximum = "6000";
+
+            vm.SetUserDefinedStep = "2500";
+
+            Assert.True(vm.OKCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void TrendAnalysisOpensWithASavedScaleOutsideTheRangesAndOKDisabled()
         {
             var settings = new VelreniaTrendAnalysisSettings { pbWidth = true, pbUserDefinedScale = true,
