@@ -24,6 +24,7 @@ namespace EVVOTIA.V5.Custom.UI
             // Settings must be set before anything below, because the price, currency and range
             // lookups all read it.
             Settings = settings != null ? settings : new VelreniaBubbleChartSettings();
+            Settings.PropertyChanged += (sender, e) => { if (e.PropertyName == "pbPriceCurrency") NotifyPropertyChanged("PriceCurrencyEnabled"); };
 
             AxisRanges = axisranges != null ? axisranges : new VelreniaAxisRanges();
 

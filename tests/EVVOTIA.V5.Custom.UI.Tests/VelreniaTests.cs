@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace EVVOTIA.V5.Custom.UI.Tests
@@ -51,6 +52,19 @@ namespace EVVOTIA.V5.Custom.UI.Tests
                 null, new[] { new VolumesInfo() }, new[] { Row("X", 20000, 100) });
 
             Assert.Equal(0F.ToString("0.00"), vm.MaxVerticalScale);
+        }
+
+        [Fact]
+        public void BubbleChartTickingCurrencyRaisesTheCurrencyListEnabled()
+        {
+            var settings = new VelreniaBubbleChartSettings { pbYPrice = true };
+            var vm = new VelreniaBubbleChartViewModel(settings, Ranges(), null, null, null, null);
+            var raised = new List<string>();
+            vm.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            settings.pbPriceCurrency = true;
+
+            Assert.Contains("PriceCurrencyEnabled", raised);
         }
 
         [Fact]
