@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace EVVOTIA.V5.Custom.UI
 {
     /// <summary>
-    /// The value analysis options, plus the database and the Australian luxury car tax.
+    /// The value analysis options, plus the database, the Australian luxury car tax and the benchmark comparison.
     /// </summary>
     [ClassInterface(ClassInterfaceType.AutoDual)]
     [ComVisible(true)]
@@ -31,6 +31,9 @@ namespace EVVOTIA.V5.Custom.UI
 
         private float _pfGSTRate;
         public float pfGSTRate { get { return _pfGSTRate; } set { _pfGSTRate = value; NotifyPropertyChanged("pfGSTRate"); } }
+
+        private bool _CompareBenchmarkModel;
+        public bool CompareBenchmarkModel { get { return _CompareBenchmarkModel; } set { _CompareBenchmarkModel = value; NotifyPropertyChanged("CompareBenchmarkModel"); } }
     }
 
     /// <summary>
