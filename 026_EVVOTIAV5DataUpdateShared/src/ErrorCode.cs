@@ -10,8 +10,9 @@ namespace EVVOTIA.V5.DataUpdate.Shared
         OK = NoError,
         Ok = NoError,
 
-        // Licence
-        LicenceInvalid = 1,
+        // Licence; LicenceInvalid is the id of its message (NotificationCodes.DataUpdateLicenceInvalidForProduct),
+        // on which the Data Update UI re-installs the licence
+        LicenceInvalid = 22002,
         LicenceExpired = 2,
         LicenceJobFailure = 3,
         /// <summary>The database is not in the licence.</summary>

@@ -68,7 +68,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
 
         public void StartService() => _proxy.StartDataUpdateService();
 
-        /// <summary>The state and error of the status message number <paramref name="index"/> (from 0) that reached the messenger.</summary>
+        /// <summary>The state and error (as the number the main view model compares) of the status message number <paramref name="index"/> (from 0) that reached the messenger.</summary>
         public string Status(int index)
         {
             lock (_statuses)
@@ -80,7 +80,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
                         return "none";
                     }
                 }
-                return _statuses[index].State + " " + _statuses[index].Error;
+                return _statuses[index].State + " " + (int)_statuses[index].Error;
             }
         }
 

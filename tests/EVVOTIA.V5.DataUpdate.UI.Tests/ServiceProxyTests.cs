@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using EVVOTIA.V5.Shared.Messaging.MessageCodes;
 using Xunit;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Tests
@@ -35,7 +36,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
         public void ServiceStatusReachesTheControllersMessengerAndServiceControlChangesIt()
         {
             Assert.True(_client.ChannelOK);
-            Assert.Equal("Running LicenceInvalid", _client.Status(0));
+            // The refused licence's error is one the main view model re-installs the licence on.
+            Assert.Equal("Running " + (int)NotificationCodes.DataUpdateLicenceInvalidForProduct, _client.Status(0));
             _client.StopService();
             Assert.StartsWith("Stopped ", _client.Status(1));
             _client.StartService();
