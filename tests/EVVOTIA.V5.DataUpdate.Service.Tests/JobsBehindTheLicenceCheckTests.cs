@@ -103,7 +103,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
 
             string config = File.ReadAllText(_started.Source.ServiceConfig);
             foreach (string kept in new[] { "<unity", "<log4net>", "<countries>", "<appSettings", "<startup>", "<runtime>", "<system.serviceModel>", "<common>",
-                "<userProxyConfiguration", "<dllmap dll=\"EVVOTIA.V5.DB.dll\"", "<dllmap dll=\"EVVOTIA.V5.QU.core.dll\"", "<database id=\"UK\"", "remoteServerPollingInterval=\"7\"" })
+                "<userProxyConfiguration", "<dllmap dll=\"EVVOTIA.V5.DB.dll\"", "<dllmap dll=\"EVVOTIA.V5.QU.core.dll\"", "<database id=\"UK\"", "<schedule start=\"0 0 1 * * ?\"", "remoteServerPollingInterval=\"7\"" })
             {
                 Assert.Contains(kept, config);
             }

@@ -101,12 +101,15 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
 
         /// <summary>
         /// The saves a client's SaveDatabaseConfiguration and SaveSystemConfiguration make: the
-        /// database's configuration, then the system configuration with another polling interval.
+        /// database's configuration with an install window, then the system configuration with
+        /// another polling interval.
         /// </summary>
         public void SaveConfigurations(string code, int pollingInterval)
         {
             var manager = _container.Resolve<IConfigurationManager>();
-            manager.SaveDatabaseConfiguration(Configuration(code));
+            DatabaseConfiguration configuration = Configuration(code);
+            configuration.InstallSchedule.Schedules = new List<Schedule> { new Schedule { Start = "0 0 1 * * ?", End = "0 0 5 * * ?" } };
+            manager.SaveDatabaseConfiguration(configuration);
             SystemConfiguration system = manager.SystemConfiguration;
             system.RemoteServerPollingInterval = pollingInterval;
             manager.SaveSystemConfiguration(system);

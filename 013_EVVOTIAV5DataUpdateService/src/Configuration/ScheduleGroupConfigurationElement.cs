@@ -89,6 +89,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
 
         public ScheduleConfigurationElementCollection(List<Schedule> schedules)
         {
+            // Mono takes AddItemName from the class's attribute only in a collection it makes itself
+            // (one it reads); this one is made here to be written.
+            AddElementName = "schedule";
             // A null list leaves the collection empty.
             if (schedules != null)
             {
