@@ -42,6 +42,9 @@ namespace EVVOTIA.V5.LicenceUpdate
         /// <param name="e">Startup event information.</param>
         private void App_Startup(object sender, StartupEventArgs e)
         {
+            // Reads the log4net section of the exe's .config, which writes LicenceUpdate.log.
+            log4net.Config.XmlConfigurator.Configure();
+
             // The profile is created before the guarded block, so a failure here is not caught or
             // logged by ExecuteSafely.
             UserProfileManager.CreateUserProfile();
