@@ -145,6 +145,7 @@ namespace TalriVo
                         {
                             _userLicenceProvider.Init(true);
                             InitialiseXll();
+                            InvalidateRibbon();
                         }
                     }
                     catch (Exception ex)
