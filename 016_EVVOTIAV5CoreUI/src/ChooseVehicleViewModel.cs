@@ -1393,16 +1393,16 @@ namespace EVVOTIA.V5.Core.UI
 				IDictionary<string, string> makes = this.Data.CurrentSession.GetMakesForCountry(countryCode);
 				foreach (KeyValuePair<string, string> pair in makes)
 				{
-					// Makes come as name-to-id pairs, and models are then requested by the make
-					// id.
-					MakeItem makeItem = new MakeItem() { Name = pair.Key, Id = pair.Value };
+					// Makes come as code-to-name pairs, and models are then requested by the make
+					// code.
+					MakeItem makeItem = new MakeItem() { Name = pair.Value, Id = pair.Key };
 					this._makes.Add(makeItem);
 
 					// get the model    
-					IDictionary<int, string> models = this.Data.CurrentSession.GetModelsForMake(countryCode, pair.Value);
+					IDictionary<int, string> models = this.Data.CurrentSession.GetModelsForMake(countryCode, pair.Key);
 					foreach (KeyValuePair<int, string> pairModel in models)
 					{
-						makeItem.Models.Add(new ModelItemEx() { Name = pairModel.Value, Id = pairModel.Key.ToString(), Make = pair.Key, CountryEvvotiaCode = countryCode });
+						makeItem.Models.Add(new ModelItemEx() { Name = pairModel.Value, Id = pairModel.Key.ToString(), MakeId = pair.Key, Make = pair.Value, CountryEvvotiaCode = countryCode });
 					}
 				}
 
@@ -1477,7 +1477,7 @@ namespace EVVOTIA.V5.Core.UI
 						IDictionary<string, string> makes = this.Data.CurrentSession.GetMakesForCountry(countryCode);
 						foreach (KeyValuePair<string, string> pair in makes)
 						{
-							MakeItem makeItem = new MakeItem() { Name = pair.Key, Id = pair.Value };
+							MakeItem makeItem = new MakeItem() { Name = pair.Value, Id = pair.Key };
 							item.Makes.Add(makeItem);
 						}
 					}
@@ -1502,7 +1502,7 @@ namespace EVVOTIA.V5.Core.UI
 				// models.
 				if (makeItem.Models.Count() == 0)
 				{
-					IDictionary<int, string> models = this.Data.CurrentSession.GetModelsForMake(countryItem.EvvotiaCode, makeItem.Name);
+					IDictionary<int, string> models = this.Data.CurrentSession.GetModelsForMake(countryItem.EvvotiaCode, makeItem.Id);
 					foreach (KeyValuePair<int, string> pairModel in models)
 					{
 						makeItem.Models.Add(new ModelItemEx() { Name = pairModel.Value, Id = pairModel.Key.ToString(), MakeId = makeItem.Id, Make = makeItem.Name, CountryEvvotiaCode = countryItem.EvvotiaCode });

@@ -29,10 +29,9 @@ namespace EVVOTIA.V5.Core.UI
                 {
                     base.IsSelected = value;
 
-                    // Raised only after the base state has changed. The event's model ID is filled
-                    // from Name, not Id.
+                    // Raised only after the base state has changed.
                     if (ModelSelectionChanges != null)
-                        ModelSelectionChanges(this, new ModelItemEventArgs(Name, MakeId, CountryEvvotiaCode, base.IsSelected));
+                        ModelSelectionChanges(this, new ModelItemEventArgs(Id, MakeId, CountryEvvotiaCode, base.IsSelected));
                 }
             }
         }

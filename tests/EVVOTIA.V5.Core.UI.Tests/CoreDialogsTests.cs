@@ -88,6 +88,28 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The models of the choose page's tree, made from 015's makes and models as AddModels makes
+        /// them (ChooseVehicleViewModel itself has a grid-typed field, so Mono cannot load it).
+        /// </summary>
+        [Fact]
+        public void TickingAModelOfTheChoosePageAsksForItsVersionsByMakeAndModelCodes()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                KeyValuePair<string, string> make = session.GetMakesForCountry("UK").First();
+                KeyValuePair<int, string> model = session.GetModelsForMake("UK", make.Key).First();
+                ModelItemEventArgs ticked = null;
+                ModelItemEx.ModelSelectionEventHandler handler = (sender, e) => ticked = e;
+                ModelItemEx.ModelSelectionChanges += handler;
+
+                new ModelItemEx() { Name = model.Value, Id = model.Key.ToString(), MakeId = make.Key, Make = make.Value, CountryEvvotiaCode = "UK" }.IsSelected = true;
+
+                ModelItemEx.ModelSelectionChanges -= handler;
+                Assert.Equal(new[] { 700101, 700102 }, session.GetVersionsForModel(ticked.CountryEvvotiaCode, ticked.MakeId, ticked.ModelId).Vehicles.Select(v => v.UID));
+            }
+        }
+
         [Fact]
         public void TheControlPanelsBuildTabSavesItsSettingsAndLoadsThemBack()
         {
