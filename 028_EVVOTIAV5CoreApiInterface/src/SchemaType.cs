@@ -18,7 +18,7 @@ namespace EVVOTIA.V5.Core.Api.Interface
         LookUp = 7,
         LOV = 8,
         Group = 9,
-        Equipment = 10,
+        Equipment = Group,
         Image = 11,
         Column = 12,
         Width = 13,

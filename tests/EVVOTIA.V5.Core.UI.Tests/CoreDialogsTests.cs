@@ -111,6 +111,19 @@ namespace EVVOTIA.V5.Core.UI.Tests
         }
 
         [Fact]
+        public void TheUserDefinedVehicleManagerUpdatesAnEquipmentItemAsStandardEquipment()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IVehicle vehicle = session.Query(true, 2000101, 402).Where(112, OperatorType.Equals, "AB:30").Run().Vehicles.Single();
+
+                var manager = UDV.ManagerViewModel.Get(new UDVParameters { Vehicle = vehicle, ItemValue = (IItemValue)vehicle.Value(402), OpenMode = OpenMode.Update });
+
+                Assert.IsType<UDV.UpdateStandard_ManagerViewModel>(manager);
+            }
+        }
+
+        [Fact]
         public void TheControlPanelsBuildTabSavesItsSettingsAndLoadsThemBack()
         {
             IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
