@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Syncfusion.UI.Xaml.Grid;
 
 namespace EVVOTIA.V5.Core.UI
@@ -48,6 +49,15 @@ namespace EVVOTIA.V5.Core.UI
                     }
                 }
             };
+        }
+
+        /// <summary>
+        /// Hands the grid to the command its Tag holds (FilterChangedCommand), which keeps it and
+        /// its filters, so that the filters outlast the refreshes of the versions.
+        /// </summary>
+        private void VehicleGrid_FilterChanged(object sender, GridFilterEventArgs e)
+        {
+            ((ICommand)((FrameworkElement)sender).Tag).Execute(sender);
         }
 
         /// <summary>

@@ -2,9 +2,10 @@
 // DataGrid over a view of its own of ItemsSource: its GridColumns (declared, or made from the
 // items' properties when AutoGenerateColumns is on) become the DataGrid's columns, a click on a
 // header sorts (through the column's SortComparer when it has one), the columns' filter predicates
-// filter the rows, and SelectedItems follows the DataGrid's selection both ways. View gives the
-// rows as shown. The grid does not edit (a cell edits through its column's CellTemplate) and has no
-// filter or search boxes of its own: filters come from the columns' FilterPredicates.
+// filter the rows (FilterChanged follows each ClearFilter(s) and View.RefreshFilter), and
+// SelectedItems follows the DataGrid's selection both ways. View gives the rows as shown. The grid
+// does not edit (a cell edits through its column's CellTemplate) and has no filter or search boxes
+// of its own: filters come from the columns' FilterPredicates.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -66,6 +67,9 @@ namespace Syncfusion.UI.Xaml.Grid
         /// <summary>Raised when the rows selected change, before SelectedItems follows.</summary>
         public event EventHandler<GridSelectionChangingEventArgs> SelectionChanging;
 
+        /// <summary>Raised when the columns' filters have been applied again.</summary>
+        public event EventHandler<GridFilterEventArgs> FilterChanged;
+
         public IEnumerable ItemsSource
         {
             get { return (IEnumerable)GetValue(ItemsSourceProperty); }
@@ -114,14 +118,21 @@ namespace Syncfusion.UI.Xaml.Grid
             {
                 column.FilterPredicates.Clear();
             }
-            ApplyFilters();
+            RefreshFilters();
         }
 
         /// <summary>Removes the filter predicates of the column with this mapping name.</summary>
         public void ClearFilter(string mappingName)
         {
             Columns[mappingName]?.FilterPredicates.Clear();
+            RefreshFilters();
+        }
+
+        /// <summary>Applies the filters again and tells so.</summary>
+        private void RefreshFilters()
+        {
             ApplyFilters();
+            FilterChanged?.Invoke(this, new GridFilterEventArgs());
         }
 
         /// <summary>Keeps the rows whose values pass the filter predicates of every column that has some.</summary>
@@ -146,7 +157,7 @@ namespace Syncfusion.UI.Xaml.Grid
             // A view of the grid's own, so that its sorting and filters leave other views of the items alone.
             rows = ItemsSource == null ? null : new CollectionViewSource { Source = ItemsSource }.View;
             grid.ItemsSource = rows;
-            View = rows == null ? null : new RecordsView(grid.Items, () => Columns, ApplyFilters);
+            View = rows == null ? null : new RecordsView(grid.Items, () => Columns, RefreshFilters);
             GenerateColumns();
             ApplyFilters();
         }
@@ -302,6 +313,10 @@ namespace Syncfusion.UI.Xaml.Grid
     }
 
     public class GridSelectionChangingEventArgs : EventArgs
+    {
+    }
+
+    public class GridFilterEventArgs : EventArgs
     {
     }
 
