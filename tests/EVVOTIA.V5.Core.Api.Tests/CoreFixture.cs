@@ -50,7 +50,7 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
 
             _databaseList = _settings.Query<string>(SourceSettings.User, "User", "DatabaseList");
             _settings.Set(SourceSettings.User, "User", "DatabaseList",
-                "Cars_Current_UK,1,UK current cars,local,Cars_Current_DE,1,Germany current cars,local");
+                "Cars_Current_UK,1,UK current cars,local,Cars_Current_DE,1,Germany current cars,local,JMS_UK,1,UK specifications,local");
 
             Sessions = new SessionManager();
         }

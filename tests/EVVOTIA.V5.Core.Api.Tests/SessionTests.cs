@@ -21,7 +21,7 @@ namespace EVVOTIA.V5.Core.Api.Tests
         {
             var databases = new DatabaseManager().GetDatabases().ToList();
 
-            Assert.Equal(new[] { "Cars_Current_DE", "Cars_Current_UK" }, databases.Select(d => d.Code));
+            Assert.Equal(new[] { "Cars_Current_DE", "Cars_Current_UK", "JMS_UK" }, databases.Select(d => d.Code));
             IDatabase uk = databases[1];
             Assert.Equal(DatabaseType.Cars_Current, uk.Type);
             Assert.Equal("United Kingdom", uk.Country.Name);

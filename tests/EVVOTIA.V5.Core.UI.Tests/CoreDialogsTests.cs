@@ -124,6 +124,24 @@ namespace EVVOTIA.V5.Core.UI.Tests
         }
 
         [Fact]
+        public void TheControlPanelsBuildAnalysisLinesAndChooseTabsOpenOnASpecsDatabase()
+        {
+            using (ISession session = _core.Open("JMS_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                IDatabase database = session.Database;
+                ISubjectGroup subjectGroup = session.GetSubjectGroup();
+
+                var build = new BuildPageViewModel("KeyBuild_2", new BuildSettings(settings, false, database.Code, database.Type));
+                var analysisLines = new AnalysisLinesPageViewModel("KeyEvvotiaPrefTip", new AnalysisLinesSettings(new Api.DatabaseManager(), subjectGroup, settings, null, database.Code, database.Description, database.Type));
+                var choose = new ChoosePageViewModel("KeyChoose_2", new ChooseVersionSettings(subjectGroup, settings, false, database.Code, database.Type));
+
+                Assert.True(build.TabEnabled && analysisLines.TabEnabled && choose.TabEnabled);
+                Assert.Contains(choose.GetItemSelectionList, item => item.AttributeName == "Make");
+            }
+        }
+
+        [Fact]
         public void TheControlPanelsBuildTabSavesItsSettingsAndLoadsThemBack()
         {
             IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
