@@ -88,6 +88,59 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The models of the choose page's tree, made from 015's makes and models as AddModels makes
+        /// them (ChooseVehicleViewModel itself has a grid-typed field, so Mono cannot load it).
+        /// </summary>
+        [Fact]
+        public void TickingAModelOfTheChoosePageAsksForItsVersionsByMakeAndModelCodes()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                KeyValuePair<string, string> make = session.GetMakesForCountry("UK").First();
+                KeyValuePair<int, string> model = session.GetModelsForMake("UK", make.Key).First();
+                ModelItemEventArgs ticked = null;
+                ModelItemEx.ModelSelectionEventHandler handler = (sender, e) => ticked = e;
+                ModelItemEx.ModelSelectionChanges += handler;
+
+                new ModelItemEx() { Name = model.Value, Id = model.Key.ToString(), MakeId = make.Key, Make = make.Value, CountryEvvotiaCode = "UK" }.IsSelected = true;
+
+                ModelItemEx.ModelSelectionChanges -= handler;
+                Assert.Equal(new[] { 700101, 700102 }, session.GetVersionsForModel(ticked.CountryEvvotiaCode, ticked.MakeId, ticked.ModelId).Vehicles.Select(v => v.UID));
+            }
+        }
+
+        [Fact]
+        public void TheUserDefinedVehicleManagerUpdatesAnEquipmentItemAsStandardEquipment()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IVehicle vehicle = session.Query(true, 2000101, 402).Where(112, OperatorType.Equals, "AB:30").Run().Vehicles.Single();
+
+                var manager = UDV.ManagerViewModel.Get(new UDVParameters { Vehicle = vehicle, ItemValue = (IItemValue)vehicle.Value(402), OpenMode = OpenMode.Update });
+
+                Assert.IsType<UDV.UpdateStandard_ManagerViewModel>(manager);
+            }
+        }
+
+        [Fact]
+        public void TheControlPanelsBuildAnalysisLinesAndChooseTabsOpenOnASpecsDatabase()
+        {
+            using (ISession session = _core.Open("JMS_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                IDatabase database = session.Database;
+                ISubjectGroup subjectGroup = session.GetSubjectGroup();
+
+                var build = new BuildPageViewModel("KeyBuild_2", new BuildSettings(settings, false, database.Code, database.Type));
+                var analysisLines = new AnalysisLinesPageViewModel("KeyEvvotiaPrefTip", new AnalysisLinesSettings(new Api.DatabaseManager(), subjectGroup, settings, null, database.Code, database.Description, database.Type));
+                var choose = new ChoosePageViewModel("KeyChoose_2", new ChooseVersionSettings(subjectGroup, settings, false, database.Code, database.Type));
+
+                Assert.True(build.TabEnabled && analysisLines.TabEnabled && choose.TabEnabled);
+                Assert.Contains(choose.GetItemSelectionList, item => item.AttributeName == "Make");
+            }
+        }
+
         [Fact]
         public void TheControlPanelsBuildTabSavesItsSettingsAndLoadsThemBack()
         {
