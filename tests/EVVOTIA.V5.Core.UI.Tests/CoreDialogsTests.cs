@@ -1,10 +1,13 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using EVVOTIA.V5.Core.Api;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.Api.Tests;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
 using EVVOTIA.V5.Core.UI.OptionViewer;
+using EVVOTIA.V5.Shared.Licencing;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
 using Xunit;
@@ -105,6 +108,34 @@ namespace EVVOTIA.V5.Core.UI.Tests
 
             Assert.Equal(new object[] { BuildMethods.StandardOrBuiltOrOptional, true, BuildInitialisation.KeepAllBuiltOptions, true, false, "180" },
                 new object[] { loaded.BuildMethods, loaded.MustBStdOrBuiltOrNA, loaded.BuildInitialisation, loaded.OnlyCompareAvailability, loaded.PutAddedItemIntoWorkSheet, loaded.MaxTimeToAttmtBuild });
+        }
+
+        [Fact]
+        public void TheControlPanelOpensOnAFreshProfileAndAgainAfterOKWhichKeepsTheSettingsAndTheHeaderItSaved()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                settings.Set(SourceSettings.User, "User", "Database", "Cars_Current_UK");
+                settings.Set(SourceSettings.User, "Output", "DateFormat", "yyyy-mm-dd");
+                ControlPanelViewModel panel = OpenControlPanel(session);
+                panel.TabItems.OfType<PrintingPageViewModel>().Single().LeftHeader = "EVVOTIA\nPrices";
+
+                panel.OKCommand.Execute(null);
+                ControlPanelViewModel reopened = OpenControlPanel(session);
+                Assert.Equal("EVVOTIA\nPrices", reopened.TabItems.OfType<PrintingPageViewModel>().Single().LeftHeader);
+                reopened.OKCommand.Execute(null);
+
+                Assert.Equal(new[] { "Cars_Current_UK", "yyyy-mm-dd", Path.Combine(settings.DefaultSupportFilesPath, "Workbooks") },
+                    new[] { settings.Query<string>(SourceSettings.User, "User", "Database"), settings.Query<string>(SourceSettings.User, "Output", "DateFormat"), settings.WorkbookPath });
+            }
+        }
+
+        /// <summary>The control panel as the add-in (024) opens it, at its first tab.</summary>
+        private ControlPanelViewModel OpenControlPanel(ISession session)
+        {
+            var databaseManager = new DatabaseManager();
+            return new ControlPanelViewModel(databaseManager, databaseManager.GetDatabases().ToList(), session.Database, _core.Sessions, session, null, new LicenceManager(), "", "", "", "", 0, null);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace EVVOTIA.V5.Setup.Utility.Tests
             Assert.True(Installer.ShouldMigrateV4Settings());
             Assert.Equal(Environment.ExpandEnvironmentVariables("%USERPROFILE%\\EVVOTIA\\"), Installer.GetV4SupportFilesPath());
             Assert.Equal("EVVOTIA.Lang.DEU.dll", new EVVOTIASettingsProvider().Query<string>(SourceSettings.Template, "Modules32", "Language"));
-            Assert.Null(new EVVOTIASettingsProvider().Query<string>(SourceSettings.Template, "User", "UILanguage"));
+            Assert.Equal("", new EVVOTIASettingsProvider().Query<string>(SourceSettings.Template, "User", "UILanguage"));
         }
 
         [Fact]

@@ -197,7 +197,8 @@ namespace EVVOTIA.V5.Shared.Settings
                     }
                 }
             }
-            return defaultValue;
+            // As an INI read: a missing string without a default is "".
+            return defaultValue == null && typeof(T) == typeof(string) ? (T)(object)string.Empty : defaultValue;
         }
 
         public string[] Query(SourceSettings source, string section)
@@ -217,12 +218,18 @@ namespace EVVOTIA.V5.Shared.Settings
 
         /// <summary>
         /// Writes the value to the source's own store, or removes the key when the value is null;
-        /// false when the store can't be written (or, for the template, is not set).
+        /// false when the store can't be written (or, for the template, is not set). "" for a key no
+        /// store holds is not written: the key reads as "" already, and written it would hide the
+        /// default another caller gives.
         /// </summary>
         public bool Set<T>(SourceSettings source, string section, string key, T value)
         {
             string store = Stores(source).FirstOrDefault();
             string text = value == null ? null : System.Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (text == string.Empty && !Merged(source, section).Any(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase)))
+            {
+                return store != null;
+            }
             try
             {
                 if (store == RegistryStore && text == null)
@@ -362,10 +369,10 @@ namespace EVVOTIA.V5.Shared.Settings
             }
         }
 
-        /// <summary>An install folder, ending in a separator as callers append file names to it.</summary>
+        /// <summary>An install folder, ending in a separator as callers append file names to it; "" when not installed.</summary>
         private static string InstallFolder(string name)
         {
-            string folder = InstallValue(name);
+            string folder = InstallValue(name) ?? string.Empty;
             return string.IsNullOrEmpty(folder) || folder.EndsWith("\\") || folder.EndsWith("/")
                 ? folder : folder + Path.DirectorySeparatorChar;
         }

@@ -532,9 +532,9 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
     private void PopulateCurrencies()
     {
 
-      // The support path must be set. A null or empty value throws below and is logged by
-      // LoadSettings.
-      string strSupportFilePath = this.LoadUserSetting<string>("User", "SupportFilesPath", null, true);
+      // The support path, by default the provider's support folder. A stored empty value throws
+      // below and is logged by LoadSettings.
+      string strSupportFilePath = this.LoadUserSetting<string>("User", "SupportFilesPath", this._settings.DefaultSupportFilesPath, true);
 
       strSupportFilePath = Environment.ExpandEnvironmentVariables(strSupportFilePath);
 

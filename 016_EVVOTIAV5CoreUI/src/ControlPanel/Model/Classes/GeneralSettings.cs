@@ -77,7 +77,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 
         private void PopulateCurrencies()
         {
-            string filePath = LoadUserSetting<string>("User", "SupportFilesPath", null, true);
+            string filePath = LoadUserSetting<string>("User", "SupportFilesPath", _settings.DefaultSupportFilesPath, true);
             filePath = Environment.ExpandEnvironmentVariables(filePath);
             // Guarantees a trailing backslash so file names can be appended directly. An empty
             // path would throw here, and LoadSettings would then return false.

@@ -85,7 +85,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 				this.InstallationDir = this._settings.EvvotiaPath;
 				this.WorkbooksDir = this.LoadUserSetting<string>("User", "EvvotiaWorkbookPath", null, true);
 				this.DatabaseDir = this.LoadUserSetting<string>("User", "DatabasePath", null, true);
-				this.SupportFilesDir = this.LoadUserSetting<string>("User", "SUPPORTFILESPATH", null, true);
+				this.SupportFilesDir = this.LoadUserSetting<string>("User", "SUPPORTFILESPATH", this._settings.DefaultSupportFilesPath, true);
 				// Variables are expanded before the file name is dropped, so "%TEMP%\V5\app.log"
 				// gives the expanded temp folder plus "\V5".
 				this.LogFilesDir = Path.GetDirectoryName(Environment.ExpandEnvironmentVariables(this._settings.Query<String>(SourceSettings.IWMRegistry, "Debug", "Filename", String.Empty)));

@@ -436,9 +436,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
         }
 
         /// <summary>
-        /// Joins numbered entries with "\n" until the first empty one. A null result (a missing
-        /// entry, if the provider returns the null default) does not equal "" and so does not stop
-        /// the loop.
+        /// Joins numbered entries with "\n" until the first empty one (a missing entry reads as "").
         /// </summary>
         private string GetPrintSettings(string sEntry)
         {

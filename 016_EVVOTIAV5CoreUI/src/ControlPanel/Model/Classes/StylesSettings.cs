@@ -644,7 +644,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             FormatStructure fs = _modDictFormatsStyles[section.Split(',')[0]].First(xx => xx.FormatName == formatName);
 
             // System formats are read from the system source and all others from the user source.
-            // A missing key yields null and falls through to the empty-value branch below.
+            // A missing key yields "" and falls through to the empty-value branch below.
             string value = settings.Query<string>(IsSystemStyle(section) ? SourceSettings.System : SourceSettings.User, section, setting, null);
 
             if (!String.IsNullOrEmpty(value))
