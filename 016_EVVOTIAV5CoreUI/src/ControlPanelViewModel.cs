@@ -11,7 +11,7 @@ using EVVOTIA.V5.Shared.UI.Languages;
 using EVVOTIA.V5.Shared.Configuration;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Settings;
-using EVVOTIA.V5.Shared.Configuration.User.Proxy;
+using EVVOTIA.V5.Shared.Settings.Proxy;
 
 using System;
 using System.Collections.ObjectModel;
@@ -140,7 +140,7 @@ namespace EVVOTIA.V5.Core.UI
             TabItems.Add(new InformationPageViewModel("KeyInformation", new ControlPanel.Model.Classes.LocationsSettings(settingsProvider, connExcel), logMgr));
             TabItems.Add(new LicencePageViewModel("KeyLicence", new ControlPanel.Model.Classes.LicenceSettings(licManager, settingsProvider, connExcel)));
 
-            TabItems.Add(new ProxyPageViewModel("KeyProxy", UserProxyConfigurationSection.GetConfig()));
+            TabItems.Add(new ProxyPageViewModel("KeyProxy", new UserProxySettings(settingsProvider, true, false)));
             TabItems.Add(new GeneralPageViewModel("KeyGeneral", new ControlPanel.Model.Classes.GeneralSettings(dbManager, settingsProvider, ExcelApp)));
 
             TabItems.Add(new OutputPageViewModel("KeyEvvotiaOrientationTxt", new ControlPanel.Model.Classes.OutputSettings(settingsProvider, connExcel, database_code, database_type), _subjGrp, connExcel, databaseName, database_type, session));

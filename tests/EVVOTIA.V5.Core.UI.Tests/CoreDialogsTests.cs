@@ -9,6 +9,7 @@ using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
 using EVVOTIA.V5.Core.UI.OptionViewer;
 using EVVOTIA.V5.Shared.Licencing;
 using EVVOTIA.V5.Shared.Model;
+using EVVOTIA.V5.Shared.Model.Proxy;
 using EVVOTIA.V5.Shared.Settings;
 using Xunit;
 
@@ -128,6 +129,24 @@ namespace EVVOTIA.V5.Core.UI.Tests
 
                 Assert.Equal(new[] { "Cars_Current_UK", "yyyy-mm-dd", Path.Combine(settings.DefaultSupportFilesPath, "Workbooks") },
                     new[] { settings.Query<string>(SourceSettings.User, "User", "Database"), settings.Query<string>(SourceSettings.User, "Output", "DateFormat"), settings.WorkbookPath });
+            }
+        }
+
+        [Fact]
+        public void TheControlPanelsProxyTabSavesInUserIniWhereTheClientsReadIt()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                ControlPanelViewModel panel = OpenControlPanel(session);
+                ProxyPageViewModel proxy = panel.TabItems.OfType<ProxyPageViewModel>().Single();
+                proxy.ProxyType = ProxyType.CUSTOM_PROXY_CONFIG;
+                proxy.ProxyHost = "proxy.example";
+                proxy.ProxyPort = "3128";
+
+                panel.OKCommand.Execute(null);
+
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                Assert.Equal(new[] { "proxy.example", "3128" }, new[] { "ProxyHost", "ProxyPort" }.Select(k => settings.Query<string>(SourceSettings.User, "Proxy", k)));
             }
         }
 
