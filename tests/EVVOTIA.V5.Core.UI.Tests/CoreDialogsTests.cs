@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
 using EVVOTIA.V5.Core.UI.OptionViewer;
 using EVVOTIA.V5.Shared.Licencing;
+using EVVOTIA.V5.Shared.Messaging;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.Model.Proxy;
 using EVVOTIA.V5.Shared.Settings;
@@ -148,6 +150,43 @@ namespace EVVOTIA.V5.Core.UI.Tests
                 IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
                 Assert.Equal(new[] { "proxy.example", "3128" }, new[] { "ProxyHost", "ProxyPort" }.Select(k => settings.Query<string>(SourceSettings.User, "Proxy", k)));
             }
+        }
+
+        [Fact]
+        public void TheBuildWarningAndAFailedBulkBuildHaveATextForEveryKeyAndIdTheyCompose()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                List<IOption> options = session.Query(true, 2000101).Where(112, OperatorType.Equals, "AB:12").Run().Vehicles.First().GetOptions().ToList();
+                IOptionRelationship[] rules = options.SelectMany(o => o.Relationships).Where(r => r.RelationshipType == RelationshipType.Excludes || r.RelationshipType == RelationshipType.Requires).ToArray();
+
+                IEnumerable<string> conflictTexts = from type in Enum.GetValues(typeof(RelationshipType)).Cast<RelationshipType>()
+                                                    from mode in new[] { BuildMode.Build, BuildMode.UnBuild }
+                                                    from rule in rules
+                                                    select OptionViewer.Warning.BuildViewModel.Get("UK car", options[0], new Rule(type, rule), mode, false, false).ConflictText;
+                var messages = new NotificationManager();
+
+                Assert.DoesNotContain(conflictTexts, t => t.StartsWith("Key"));
+                Assert.DoesNotContain(new[] { 5139, 5140 }.Select(id => messages.GetNotificationText(id, "en-IN")), t => t.StartsWith("Message"));
+            }
+        }
+
+        /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
+        private class Rule : IOptionRelationship
+        {
+            public Rule(RelationshipType type, IOptionRelationship rule)
+            {
+                RelationshipType = type;
+                Children = rule.Children;
+            }
+
+            public RelationshipType RelationshipType { get; }
+
+            public string RelationshipText => "";
+
+            public IList<IRelationshipNode> Children { get; }
+
+            public IRelationshipNode Parent => null;
         }
 
         /// <summary>The control panel as the add-in (024) opens it, at its first tab.</summary>
