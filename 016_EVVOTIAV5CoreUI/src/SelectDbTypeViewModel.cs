@@ -42,7 +42,7 @@ namespace EVVOTIA.V5.Core.UI
                     .Distinct();
 
                 return Enum.GetValues(typeof(DatabaseType))
-                    .Cast<DatabaseType>()
+                    .Cast<DatabaseType>().Distinct()
                     .Where(d => (Data.SelectedDataType == DataType.Volumes && d.IsVolumes() ||
                                  Data.SelectedDataType != DataType.Volumes && !d.IsVolumes()) &&
                                 d != DatabaseType.Newcar)

@@ -171,6 +171,16 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
+        [Fact]
+        public void TheWizardListsEachDatabaseTypeOnce()
+        {
+            var page = new SelectDbTypeViewModel(new QuerySharedData { Databases = new DatabaseManager().GetDatabases(), SelectedDataType = ChooseQueryWizard.ViewModel.DataType.Specs });
+
+            List<DatabaseType> types = page.DbTypes.Select(t => t.Type).ToList();
+
+            Assert.Equal(types.Distinct(), types);
+        }
+
         /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
         private class Rule : IOptionRelationship
         {
