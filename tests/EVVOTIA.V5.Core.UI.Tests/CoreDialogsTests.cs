@@ -1,11 +1,17 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using EVVOTIA.V5.Core.Api;
 using EVVOTIA.V5.Core.Api.Interface;
 using EVVOTIA.V5.Core.Api.Tests;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes;
 using EVVOTIA.V5.Core.UI.ControlPanel.Model.Interface;
 using EVVOTIA.V5.Core.UI.OptionViewer;
+using EVVOTIA.V5.Shared.Licencing;
+using EVVOTIA.V5.Shared.Messaging;
 using EVVOTIA.V5.Shared.Model;
+using EVVOTIA.V5.Shared.Model.Proxy;
 using EVVOTIA.V5.Shared.Settings;
 using Xunit;
 
@@ -158,6 +164,99 @@ namespace EVVOTIA.V5.Core.UI.Tests
 
             Assert.Equal(new object[] { BuildMethods.StandardOrBuiltOrOptional, true, BuildInitialisation.KeepAllBuiltOptions, true, false, "180" },
                 new object[] { loaded.BuildMethods, loaded.MustBStdOrBuiltOrNA, loaded.BuildInitialisation, loaded.OnlyCompareAvailability, loaded.PutAddedItemIntoWorkSheet, loaded.MaxTimeToAttmtBuild });
+        }
+
+        [Fact]
+        public void TheControlPanelOpensOnAFreshProfileAndAgainAfterOKWhichKeepsTheSettingsAndTheHeaderItSaved()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                settings.Set(SourceSettings.User, "User", "Database", "Cars_Current_UK");
+                settings.Set(SourceSettings.User, "Output", "DateFormat", "yyyy-mm-dd");
+                ControlPanelViewModel panel = OpenControlPanel(session);
+                panel.TabItems.OfType<PrintingPageViewModel>().Single().LeftHeader = "EVVOTIA\nPrices";
+
+                panel.OKCommand.Execute(null);
+                ControlPanelViewModel reopened = OpenControlPanel(session);
+                Assert.Equal("EVVOTIA\nPrices", reopened.TabItems.OfType<PrintingPageViewModel>().Single().LeftHeader);
+                reopened.OKCommand.Execute(null);
+
+                Assert.Equal(new[] { "Cars_Current_UK", "yyyy-mm-dd", Path.Combine(settings.DefaultSupportFilesPath, "Workbooks") },
+                    new[] { settings.Query<string>(SourceSettings.User, "User", "Database"), settings.Query<string>(SourceSettings.User, "Output", "DateFormat"), settings.WorkbookPath });
+            }
+        }
+
+        [Fact]
+        public void TheControlPanelsProxyTabSavesInUserIniWhereTheClientsReadIt()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                ControlPanelViewModel panel = OpenControlPanel(session);
+                ProxyPageViewModel proxy = panel.TabItems.OfType<ProxyPageViewModel>().Single();
+                proxy.ProxyType = ProxyType.CUSTOM_PROXY_CONFIG;
+                proxy.ProxyHost = "proxy.example";
+                proxy.ProxyPort = "3128";
+
+                panel.OKCommand.Execute(null);
+
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                Assert.Equal(new[] { "proxy.example", "3128" }, new[] { "ProxyHost", "ProxyPort" }.Select(k => settings.Query<string>(SourceSettings.User, "Proxy", k)));
+            }
+        }
+
+        [Fact]
+        public void TheBuildWarningAndAFailedBulkBuildHaveATextForEveryKeyAndIdTheyCompose()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                List<IOption> options = session.Query(true, 2000101).Where(112, OperatorType.Equals, "AB:12").Run().Vehicles.First().GetOptions().ToList();
+                IOptionRelationship[] rules = options.SelectMany(o => o.Relationships).Where(r => r.RelationshipType == RelationshipType.Excludes || r.RelationshipType == RelationshipType.Requires).ToArray();
+
+                IEnumerable<string> conflictTexts = from type in Enum.GetValues(typeof(RelationshipType)).Cast<RelationshipType>()
+                                                    from mode in new[] { BuildMode.Build, BuildMode.UnBuild }
+                                                    from rule in rules
+                                                    select OptionViewer.Warning.BuildViewModel.Get("UK car", options[0], new Rule(type, rule), mode, false, false).ConflictText;
+                var messages = new NotificationManager();
+
+                Assert.DoesNotContain(conflictTexts, t => t.StartsWith("Key"));
+                Assert.DoesNotContain(new[] { 5139, 5140 }.Select(id => messages.GetNotificationText(id, "en-IN")), t => t.StartsWith("Message"));
+            }
+        }
+
+        [Fact]
+        public void TheWizardListsEachDatabaseTypeOnce()
+        {
+            var page = new SelectDbTypeViewModel(new QuerySharedData { Databases = new DatabaseManager().GetDatabases(), SelectedDataType = ChooseQueryWizard.ViewModel.DataType.Specs });
+
+            List<DatabaseType> types = page.DbTypes.Select(t => t.Type).ToList();
+
+            Assert.Equal(types.Distinct(), types);
+        }
+
+        /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
+        private class Rule : IOptionRelationship
+        {
+            public Rule(RelationshipType type, IOptionRelationship rule)
+            {
+                RelationshipType = type;
+                Children = rule.Children;
+            }
+
+            public RelationshipType RelationshipType { get; }
+
+            public string RelationshipText => "";
+
+            public IList<IRelationshipNode> Children { get; }
+
+            public IRelationshipNode Parent => null;
+        }
+
+        /// <summary>The control panel as the add-in (024) opens it, at its first tab.</summary>
+        private ControlPanelViewModel OpenControlPanel(ISession session)
+        {
+            var databaseManager = new DatabaseManager();
+            return new ControlPanelViewModel(databaseManager, databaseManager.GetDatabases().ToList(), session.Database, _core.Sessions, session, null, new LicenceManager(), "", "", "", "", 0, null);
         }
     }
 }
