@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 using EVVOTIA.V5.V5Monitor.Shared;
@@ -166,6 +167,28 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
         }
 
         [Fact]
+        public void SubscriberAnswersTheDocServiceFailureThroughTheListenerWhileTheServiceHoldsItsLock()
+        {
+            var callback = new Callback();
+            var subscriber = Client.OpenChannel(() => new DuplexChannelFactory<IV5MonitorService>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None),
+                _service.Address), out _);
+            Assert.True(subscriber.Subscribe("docservice-test", false));
+
+            // The doc service refuses the licence: the service calls its subscriber back under its lock.
+            var sent = Task.Run(() => Client.SendLicenceCode(4721, "0123456789ABCDEF0123456789ABCDEF004721", "127.0.0.1", _service.Port));
+
+            Assert.True(callback.DocServiceFailAnswered.WaitOne(10000));
+            // Mono's service reads the callback's reply only while the subscriber's session is busy:
+            // the Unsubscribe, waiting on that lock, keeps it so.
+            var unsubscribed = Task.Run(() => subscriber.Unsubscribe());
+            Thread.Sleep(1000);
+            callback.DocServiceFailReturns.Set();
+            Assert.True(sent.Result);
+            Assert.True(unsubscribed.Result);
+            ((ICommunicationObject)subscriber).Abort();
+        }
+
+        [Fact]
         public void RelayedNotificationIsKeptAsRelayed()
         {
             const string user = "relay-test";
@@ -197,6 +220,8 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
         {
             public readonly ManualResetEvent Added = new ManualResetEvent(false);
             public readonly ManualResetEvent StatusChanged = new ManualResetEvent(false);
+            public readonly ManualResetEvent DocServiceFailAnswered = new ManualResetEvent(false);
+            public readonly ManualResetEvent DocServiceFailReturns = new ManualResetEvent(false);
 
             public Notification Message { get; private set; }
 
@@ -214,8 +239,14 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
                 StatusChanged.Set();
             }
 
+            /// <summary>Answers as the tray does, notice 61119 through the listener; returns when let.</summary>
             public void SendDocServiceFailNotification(string docServiceUrl)
             {
+                if (Client.Send(61119, new object[] { docServiceUrl }, NotificationType.Info, NotificationSource.V5Monitor, string.Empty, 4721))
+                {
+                    DocServiceFailAnswered.Set();
+                }
+                DocServiceFailReturns.WaitOne(10000);
             }
 
             public void OnValidateLicence()
