@@ -242,7 +242,7 @@ namespace EVVOTIA.V5.V5Monitor.UI
             }
 
             // LoadServerSettings needs _wcfClient1, so it has to run after StartListen. When the
-            // connection failed it does nothing and the defaults stay.
+            // connection failed it does nothing: ConnectToV5MonitorService loads them once connected.
             LoadServerSettings();
             UpdateTrayIcon();
             ShowImportantNotification();
@@ -474,6 +474,8 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 if (_wcfClient1.Subscribe(Environment.UserName, _settings.IsAdmin))
                 {
                     Log.Info(string.Format("ConnectToV5MonitorService: Successfully subscribed to listen on {0}", _v5ChannelFactory.Endpoint.Address));
+                    data.Load(_wcfClient1.GetNotifications(Environment.UserName, Environment.MachineName, false));
+                    LoadServerSettings();
                     if (_importantWnd != null)
                     {
                         CloseImportantNotification();

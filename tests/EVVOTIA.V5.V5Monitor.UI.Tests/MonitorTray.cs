@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EVVOTIA.V5.V5Monitor.Shared;
+using EVVOTIA.V5.V5Monitor.Shared.UI;
 using Microsoft.Win32;
 using Xunit;
 using static EVVOTIA.Tests.TestPorts;
@@ -66,6 +67,23 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
 
         internal NotifyIcon TrayIcon => (NotifyIcon)typeof(V5MonitorApplicationContext)
             .GetField("trayIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context);
+
+        /// <summary>The tray's settings, which its balloons and its settings window use.</summary>
+        internal V5MonitorConfiguration Settings
+        {
+            get { return (V5MonitorConfiguration)typeof(V5MonitorApplicationContext).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context); }
+            set { typeof(V5MonitorApplicationContext).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Context, value); }
+        }
+
+        /// <summary>The notification list of the tray's notification window.</summary>
+        internal NotificationViewModel Notifications => (NotificationViewModel)typeof(V5MonitorApplicationContext)
+            .GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context);
+
+        /// <summary>Runs one of the tray's own methods that take no arguments.</summary>
+        internal void Run(string method)
+        {
+            typeof(V5MonitorApplicationContext).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Context, null);
+        }
 
         /// <summary>Waits until the condition holds, or 20 s.</summary>
         internal static bool Eventually(Func<bool> condition)

@@ -53,6 +53,22 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
         }
 
         [Fact]
+        public void TrayConnectingLateLoadsTheNotificationsAndTheServerSettings()
+        {
+            Assert.True(Client.SendWCF(61046, null, NotificationType.Info, NotificationSource.Licence, "", 4700));
+            // As a tray that found no service at its start: not subscribed, default settings, no list.
+            _tray.Run("StopListen");
+            _tray.Settings = new V5MonitorConfiguration();
+            _tray.Notifications.Dispose();
+
+            // Its keep-alive tick connects it.
+            _tray.Run("ConnectToV5MonitorService");
+
+            Assert.True(_tray.Settings.PopupDataUpdateNotification);
+            Assert.Contains(_tray.Notifications.Notifications, n => n.MessageID == 61046);
+        }
+
+        [Fact]
         public void EmailConsentIsAskedFirstThenKeptByTheService()
         {
             // Not answered yet: the tray asks with its first-time dialog.
