@@ -689,7 +689,7 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 }
 
                 // Types not listed in the switch keep the previous icon.
-                trayIcon.BalloonTipTitle = message.Sender.ToString();
+                trayIcon.BalloonTipTitle = message.Sender.Name();
                 trayIcon.Visible = true;
                 trayIcon.ShowBalloonTip(_settings.ShowTime);
             }));

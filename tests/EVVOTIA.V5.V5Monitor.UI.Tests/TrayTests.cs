@@ -53,6 +53,17 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
         }
 
         [Fact]
+        public void BalloonIsTitledWithTheSourcesFirstName()
+        {
+            Assert.True(Client.SendWCF(61045, new object[] { "Title" }, NotificationType.Warning, NotificationSource.DataUpdate, "Title", 4700));
+
+            string shown = new NotificationItem(new Notification { MessageId = 61045, Parameters = new object[] { "Title" } }).Message;
+            MonitorTray.Eventually(() => _tray.TrayIcon.BalloonTipText == shown && _tray.TrayIcon.BalloonTipTitle == "DataUpdate");
+            Assert.Equal(shown, _tray.TrayIcon.BalloonTipText);
+            Assert.Equal("DataUpdate", _tray.TrayIcon.BalloonTipTitle);
+        }
+
+        [Fact]
         public void TrayConnectingLateLoadsTheNotificationsAndTheServerSettings()
         {
             Assert.True(Client.SendWCF(61046, null, NotificationType.Info, NotificationSource.Licence, "", 4700));
