@@ -80,6 +80,18 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
         }
 
         [Fact]
+        public void CancelInTheSettingsLeavesTheTraysSettings()
+        {
+            // As the settings window's menu item makes it.
+            var settings = new ViewModel.SettingsViewModel(_tray.Settings);
+            settings.Settings.PopupDataUpdateNotification = false;
+
+            settings.CancelCommand.Execute(null);
+
+            Assert.True(_tray.Settings.PopupDataUpdateNotification);
+        }
+
+        [Fact]
         public void EmailConsentIsAskedFirstThenKeptByTheService()
         {
             // Not answered yet: the tray asks with its first-time dialog.

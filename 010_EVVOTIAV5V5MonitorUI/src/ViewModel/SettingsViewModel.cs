@@ -3,18 +3,23 @@ using System.Windows;
 using EVVOTIA.V5.Shared.UI.BaseVM.ViewModel;
 using EVVOTIA.V5.Shared.UI.Styles;
 using EVVOTIA.V5.V5Monitor.Shared;
+using EVVOTIA.V5.V5Monitor.Shared.Helper;
 
 namespace EVVOTIA.V5.V5Monitor.UI.ViewModel
 {
     /// <summary>
-    /// The V5 Monitor's settings, as the service gave them to the tray: the window edits that object
-    /// itself, and OK saves it through the service.
+    /// The V5 Monitor's settings, as the service gave them to the tray: the window edits a copy, and
+    /// OK saves it through the service and into the tray's; Cancel leaves the tray's as they were.
     /// </summary>
     public class SettingsViewModel : ViewBaseModel<SettingsViewModel>
     {
+        private readonly V5MonitorConfiguration _traySettings;
+
         public SettingsViewModel(V5MonitorConfiguration settings)
         {
-            Settings = settings;
+            _traySettings = settings;
+            Settings = new V5MonitorConfiguration();
+            Settings.CopyPropertyValues(settings);
         }
 
         public V5MonitorConfiguration Settings { get; private set; }
@@ -32,6 +37,7 @@ namespace EVVOTIA.V5.V5Monitor.UI.ViewModel
         {
             if (V5MonitorApplicationContext.SaveSettings(Settings))
             {
+                _traySettings.CopyPropertyValues(Settings);
                 base.ExecuteOKCommand(parameter);
             }
             else
