@@ -32,6 +32,7 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
         private readonly string _root = Path.Combine(Path.GetTempPath(), "evvotia-monitor-" + Guid.NewGuid().ToString("N"));
         private readonly List<ICommunicationObject> _channels = new List<ICommunicationObject>();
         private Process _process;
+        private int _requestsBeforeStart;
 
         public MonitorService()
         {
@@ -81,22 +82,24 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
 
         /// <summary>
         /// Stops the service and starts it again with the settings it was built with, so that its
-        /// scheduler runs the daily tasks at once, as on a first start.
+        /// scheduler runs the daily tasks at once, as on a first start. Requested then sees only
+        /// the new process's requests, not those the old one made while stopping.
         /// </summary>
         public void Restart()
         {
             Stop();
+            _requestsBeforeStart = Servers.Requests.Length;
             Start();
         }
 
         /// <summary>Waits until the stand-in has had the request ("{method} {path} {licence number}").</summary>
         public bool Requested(string request)
         {
-            for (int i = 0; i < 100 && !Servers.Requests.Contains(request); i++)
+            for (int i = 0; i < 100 && !Servers.Requests.Skip(_requestsBeforeStart).Contains(request); i++)
             {
                 Thread.Sleep(200);
             }
-            return Servers.Requests.Contains(request);
+            return Servers.Requests.Skip(_requestsBeforeStart).Contains(request);
         }
 
         public void Dispose()
@@ -108,8 +111,14 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
             Directory.Delete(_root, true);
         }
 
+        /// <summary>
+        /// Starts the service and waits until its daily tasks are done, the V5 updates last: each may
+        /// end calling the subscribers back (SendDocServiceFailNotification), whose answer Mono's
+        /// service does not receive, so a test subscribes only after them.
+        /// </summary>
         private void Start()
         {
+            int passes = Passes();
             // The settings as the project gives them: the build's copy is the one a started service rewrites.
             File.Copy(Path.Combine(Build, "..", "..", "..", "V5MonitorSettings.config"), Path.Combine(ServiceFolder, "V5MonitorSettings.config"), true);
             var start = new ProcessStartInfo("/bin/sh", "-c \"exec mono-service --no-daemon -l:service.lock -d:. EVVOTIA.V5.V5Monitor.Service.exe >> service.out 2>&1\"")
@@ -119,10 +128,17 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
             };
             start.EnvironmentVariables["ALLUSERSPROFILE"] = Path.Combine(_root, "data");
             _process = Process.Start(start);
-            for (int i = 0; i < 150 && !Client.TestV5MonitorConnection("127.0.0.1", Port); i++)
+            for (int i = 0; i < 150 && (!Client.TestV5MonitorConnection("127.0.0.1", Port) || Passes() == passes); i++)
             {
                 Thread.Sleep(200);
             }
+        }
+
+        /// <summary>The daily tasks the service's log tells of as done.</summary>
+        private int Passes()
+        {
+            string log = Path.Combine(_root, "data", "EVVOTIA", "LOGS", "V5MonitorService.log");
+            return File.Exists(log) ? File.ReadLines(log).Count(line => line.Contains("V5MonitorWCFService::DownloadAndInstallV5Updates completed.")) : 0;
         }
 
         private void Stop()
