@@ -56,7 +56,12 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
             };
             start.EnvironmentVariables["ALLUSERSPROFILE"] = Path.Combine(_root, "data");
             _service = Process.Start(start);
-            for (int i = 0; i < 150 && !Client.TestV5MonitorConnection("127.0.0.1", V5Settings.ListenV5MonitorServicePort); i++)
+            // The tray subscribes once the service's daily tasks at its start are done, the V5 updates
+            // last: with no statistics server here they end calling the subscribers back
+            // (SendDocServiceFailNotification), whose answer Mono's service does not receive.
+            string log = Path.Combine(_root, "data", "EVVOTIA", "LOGS", "V5MonitorService.log");
+            for (int i = 0; i < 150 && !(Client.TestV5MonitorConnection("127.0.0.1", V5Settings.ListenV5MonitorServicePort)
+                && File.Exists(log) && File.ReadAllText(log).Contains("V5MonitorWCFService::DownloadAndInstallV5Updates completed.")); i++)
             {
                 Thread.Sleep(200);
             }
