@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EVVOTIA.V5.V5Monitor.Shared;
+using EVVOTIA.V5.V5Monitor.Shared.UI;
 using Microsoft.Win32;
 using Xunit;
 using static EVVOTIA.Tests.TestPorts;
@@ -55,7 +56,12 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
             };
             start.EnvironmentVariables["ALLUSERSPROFILE"] = Path.Combine(_root, "data");
             _service = Process.Start(start);
-            for (int i = 0; i < 150 && !Client.TestV5MonitorConnection("127.0.0.1", V5Settings.ListenV5MonitorServicePort); i++)
+            // The tray subscribes once the service's daily tasks at its start are done, the V5 updates
+            // last: with no statistics server here they end calling the subscribers back
+            // (SendDocServiceFailNotification), whose answer Mono's service does not receive.
+            string log = Path.Combine(_root, "data", "EVVOTIA", "LOGS", "V5MonitorService.log");
+            for (int i = 0; i < 150 && !(Client.TestV5MonitorConnection("127.0.0.1", V5Settings.ListenV5MonitorServicePort)
+                && File.Exists(log) && File.ReadAllText(log).Contains("V5MonitorWCFService::DownloadAndInstallV5Updates completed.")); i++)
             {
                 Thread.Sleep(200);
             }
@@ -66,6 +72,23 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
 
         internal NotifyIcon TrayIcon => (NotifyIcon)typeof(V5MonitorApplicationContext)
             .GetField("trayIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context);
+
+        /// <summary>The tray's settings, which its balloons and its settings window use.</summary>
+        internal V5MonitorConfiguration Settings
+        {
+            get { return (V5MonitorConfiguration)typeof(V5MonitorApplicationContext).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context); }
+            set { typeof(V5MonitorApplicationContext).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Context, value); }
+        }
+
+        /// <summary>The notification list of the tray's notification window.</summary>
+        internal NotificationViewModel Notifications => (NotificationViewModel)typeof(V5MonitorApplicationContext)
+            .GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context);
+
+        /// <summary>Runs one of the tray's own methods that take no arguments.</summary>
+        internal void Run(string method)
+        {
+            typeof(V5MonitorApplicationContext).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Context, null);
+        }
 
         /// <summary>Waits until the condition holds, or 20 s.</summary>
         internal static bool Eventually(Func<bool> condition)

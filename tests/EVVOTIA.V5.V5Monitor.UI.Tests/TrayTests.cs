@@ -53,6 +53,45 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
         }
 
         [Fact]
+        public void BalloonIsTitledWithTheSourcesFirstName()
+        {
+            Assert.True(Client.SendWCF(61045, new object[] { "Title" }, NotificationType.Warning, NotificationSource.DataUpdate, "Title", 4700));
+
+            string shown = new NotificationItem(new Notification { MessageId = 61045, Parameters = new object[] { "Title" } }).Message;
+            MonitorTray.Eventually(() => _tray.TrayIcon.BalloonTipText == shown && _tray.TrayIcon.BalloonTipTitle == "DataUpdate");
+            Assert.Equal(shown, _tray.TrayIcon.BalloonTipText);
+            Assert.Equal("DataUpdate", _tray.TrayIcon.BalloonTipTitle);
+        }
+
+        [Fact]
+        public void TrayConnectingLateLoadsTheNotificationsAndTheServerSettings()
+        {
+            Assert.True(Client.SendWCF(61046, null, NotificationType.Info, NotificationSource.Licence, "", 4700));
+            // As a tray that found no service at its start: not subscribed, default settings, no list.
+            _tray.Run("StopListen");
+            _tray.Settings = new V5MonitorConfiguration();
+            _tray.Notifications.Dispose();
+
+            // Its keep-alive tick connects it.
+            _tray.Run("ConnectToV5MonitorService");
+
+            Assert.True(_tray.Settings.PopupDataUpdateNotification);
+            Assert.Contains(_tray.Notifications.Notifications, n => n.MessageID == 61046);
+        }
+
+        [Fact]
+        public void CancelInTheSettingsLeavesTheTraysSettings()
+        {
+            // As the settings window's menu item makes it.
+            var settings = new ViewModel.SettingsViewModel(_tray.Settings);
+            settings.Settings.PopupDataUpdateNotification = false;
+
+            settings.CancelCommand.Execute(null);
+
+            Assert.True(_tray.Settings.PopupDataUpdateNotification);
+        }
+
+        [Fact]
         public void EmailConsentIsAskedFirstThenKeptByTheService()
         {
             // Not answered yet: the tray asks with its first-time dialog.
