@@ -234,10 +234,12 @@ namespace EVVOTIA.V5.LicenceUpdate.ViewModel
                 return response;
             }).ContinueWith(r =>
             {
-                // r.Result rethrows if the STA task failed.
-                _isValid = r.Result.IsValid;
+                // A failed STA task leaves the licence invalid and shows its error.
+                _isValid = !r.IsFaulted && r.Result.IsValid;
                 _isInError = !_isValid;
-                Message = Tools.GetNotificationTranslation(NotificationManager, r.Result.MessageCode, r.Result.MessageInformation);
+                Message = r.IsFaulted
+                    ? r.Exception.GetBaseException().Message
+                    : Tools.GetNotificationTranslation(NotificationManager, r.Result.MessageCode, r.Result.MessageInformation);
                 _isInProgress = false;
                 NotifyPropertyChanged("IsValid");
                 NotifyPropertyChanged("IsInError");
