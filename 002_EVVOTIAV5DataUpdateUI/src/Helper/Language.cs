@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
@@ -16,7 +17,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
     public class Language
     {
         /// <summary>
-        /// {0} receives raw text; characters that are special in XAML are not escaped here.
+        /// {0} receives the text with its characters that are special in XAML escaped.
         /// </summary>
         static string _XamlTextBlock = "<TextBlock Text=\"{0}\" Margin='2,0' Style='{DynamicResource ResourceKey=TBDataUpdateDBInfo1}' VerticalAlignment='Center' />";
 
@@ -59,11 +60,11 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
                     controlsPlaceHoldersList.Add(splitStrings[0] + "}");
                     if (splitStrings.Length == 2 && !string.IsNullOrEmpty(splitStrings[1].Trim()))
                     {
-                        controlsPlaceHoldersList.Add(textControl.Replace("{0}", splitStrings[1]));
+                        controlsPlaceHoldersList.Add(textControl.Replace("{0}", SecurityElement.Escape(splitStrings[1])));
                     }
                     return;
                 }
-                string text = textControl.Replace("{0}", t);
+                string text = textControl.Replace("{0}", SecurityElement.Escape(t));
                 controlsPlaceHoldersList.Add(text);
             });
             string dockPanelContentString = string.Concat(controlsPlaceHoldersList);
@@ -88,7 +89,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Helper
         }
         private static DockPanel FormatOnlyText(string textToFormat, string textControl)
         {
-            return LoadDockPanel(textControl.Replace("{0}", textToFormat));
+            return LoadDockPanel(textControl.Replace("{0}", SecurityElement.Escape(textToFormat)));
         }
         /// <summary>
         /// Any XAML parse failure yields null rather than an exception.
