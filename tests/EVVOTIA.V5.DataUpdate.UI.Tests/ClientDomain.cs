@@ -5,6 +5,9 @@ using System.Threading;
 using EVVOTIA.V5.DataUpdate.Shared;
 using EVVOTIA.V5.DataUpdate.UI.Helper;
 using EVVOTIA.V5.DataUpdate.UI.Interface;
+using EVVOTIA.V5.Shared.Model.Proxy;
+using EVVOTIA.V5.Shared.Settings;
+using EVVOTIA.V5.Shared.Settings.Proxy;
 using EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Tests
@@ -105,6 +108,23 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// The system settings saved with the user's own proxy, whose password and scheme differ
+        /// from the remote server's: the proxy password and scheme the user's profile then holds.
+        /// </summary>
+        public string SaveUserProxy(string password, AuthenticationScheme scheme)
+        {
+            SystemConfiguration configuration = _proxy.GetSystemSettings();
+            configuration.ProxyType = ProxyType.User;
+            configuration.ProxyPassword = password;
+            configuration.ProxyAuthenticationScheme = scheme;
+            configuration.RemoteServerPassword = "server " + password;
+            configuration.RemoteServerAuthenticationScheme = AuthenticationScheme.Basic;
+            _proxy.SaveSystemConfiguration(configuration);
+            var saved = new UserProxySettings(new EVVOTIASettingsProvider(null, UserProfileManager.GetUserProfilePath()), true, true);
+            return saved.ProxyPassword + " " + saved.ProxyAuthenticationScheme;
         }
 
         public void ShutDown() => _proxy.ShutDown();

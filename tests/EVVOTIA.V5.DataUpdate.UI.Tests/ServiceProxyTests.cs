@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using EVVOTIA.V5.Shared.Messaging.MessageCodes;
+using EVVOTIA.V5.Shared.Model.Proxy;
 using Xunit;
 
 namespace EVVOTIA.V5.DataUpdate.UI.Tests
@@ -62,6 +63,12 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
             string content = string.Concat(Enumerable.Repeat("query;segment;udv\n", 20000));
             File.WriteAllText(Path.Combine(folder, "UK_export.dat"), content);
             Assert.Equal(content, _client.Download("UK_export.dat"));
+        }
+
+        [Fact]
+        public void SavedSystemSettingsKeepTheUsersOwnProxyPasswordAndScheme()
+        {
+            Assert.Equal("proxy secret Ntlm", _client.SaveUserProxy("proxy secret", AuthenticationScheme.Ntlm));
         }
     }
 }

@@ -412,11 +412,10 @@ namespace EVVOTIA.V5.DataUpdate.UI.Model
                                 userProxySettings.ProxyHost = systemConfiguration.ProxyHost;
                                 userProxySettings.ProxyPort = systemConfiguration.ProxyPort;
                                 // The proxy authentication scheme and password are taken from the
-                                // RemoteServer fields of the system configuration, not from proxy
-                                // fields.
-                                userProxySettings.ProxyAuthenticationScheme = systemConfiguration.RemoteServerAuthenticationScheme;
+                                // proxy fields of the system configuration.
+                                userProxySettings.ProxyAuthenticationScheme = systemConfiguration.ProxyAuthenticationScheme;
                                 userProxySettings.ProxyUserName = systemConfiguration.ProxyUserName;
-                                userProxySettings.ProxyPassword = systemConfiguration.RemoteServerPassword;
+                                userProxySettings.ProxyPassword = systemConfiguration.ProxyPassword;
                             }
 
                             //Save proxy configuration to profile info settings.config file
