@@ -271,10 +271,9 @@ namespace EVVOTIA.V5.DataUpdate.UI.Service
         {
             App.Logger.InfoFormat("DataLayerService.UploadFile() upload {0}.", fileToUpload);
             // The UploadFile object is built inside the background task, so a missing or locked
-            // file surfaces there as an exception. In that case task.Result in the continuation
-            // rethrows it as an AggregateException on the UI thread, and the callback is never
-            // called. The stream opened here is handed to the proxy and is not disposed in this
-            // method.
+            // file surfaces there as an exception. In that case the continuation logs it and
+            // calls the callback with false as the upload result. The stream opened here is
+            // handed to the proxy and is not disposed in this method.
             Task.Factory.StartNew(() => _repository.FileUpload(new UploadFile
                 {
                     Filename = Path.GetFileName(fileToUpload),
@@ -289,9 +288,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.Service
                         // Logged even when FileUpload returned false; the bool is passed on to the
                         // callback as the upload result.
                         App.Logger.InfoFormat("DataLayerService.UploadFile() {0} is uploaded.", fileToUpload);
+                        if (task.IsFaulted)
+                        {
+                            App.Logger.Fatal($"DataLayerService.UploadFile() failed for {fileToUpload} ", task.Exception);
+                        }
                         if (fileUploaded != null)
                         {
-                            fileUploaded(fileToUpload, task.Result);
+                            fileUploaded(fileToUpload, task.Status == TaskStatus.RanToCompletion && task.Result);
                         }
                     },
                     CancellationToken.None,
