@@ -51,9 +51,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             get
             {
-                // Throws if the shared item's Description is null. A blank or whitespace
-                // description falls back to Name.
-                if(!string.IsNullOrEmpty(UserDataItem.Description.Trim()))
+                // A null, blank or whitespace description falls back to Name.
+                if(!string.IsNullOrEmpty((UserDataItem.Description ?? string.Empty).Trim()))
                     return UserDataItem.Description;
 
                 return Name;
