@@ -1511,10 +1511,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                         Model = _currentDBStatus.Update.Model,
                         Country = _currentDBStatus.Update.Country.Name
                     };
-                    __databaseUpdates.Add(_currentDBUpdate);
                     if (QuickUpdates.Count > 0)
                     {
                         QuickUpdates.Add(_currentDBUpdate);
+                    }
+                    else
+                    {
+                        __databaseUpdates.Add(_currentDBUpdate);
                     }
                 }
                 else
