@@ -223,7 +223,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                                                 itemsForAction)
                     .ContinueWith(task =>
                     {
-                        if (!task.IsCompleted)
+                        if (task.Exception != null || task.IsCanceled)
                         {
                             if (QueriesHasSelections)
                                 UpdateMessages_OnActionFailed(UserDataType.Queries, LanguageManager.GetLanguageString("KeyExportQueriesFailed"));
@@ -277,7 +277,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                                                 itemsForAction)
                     .ContinueWith(task =>
                     {
-                        if (!task.IsCompleted)
+                        if (task.Exception != null || task.IsCanceled)
                             UpdateMessages_OnActionFailed(UserDataType.Queries, LanguageManager.GetLanguageString("KeyExportQueriesFailed"));
 
                         PropagatePropertyChanged();
@@ -298,7 +298,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                                                 itemsForAction)
                     .ContinueWith(task =>
                     {
-                        if (!task.IsCompleted)
+                        if (task.Exception != null || task.IsCanceled)
                             UpdateMessages_OnActionFailed(UserDataType.Segments, LanguageManager.GetLanguageString("KeyExportSegmentsFailed"));
 
                         PropagatePropertyChanged();
@@ -318,7 +318,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                                                 itemsForAction)
                     .ContinueWith(task =>
                     {
-                        if (!task.IsCompleted)
+                        if (task.Exception != null || task.IsCanceled)
                             UpdateMessages_OnActionFailed(UserDataType.UDVs, LanguageManager.GetLanguageString("KeyExportUdvsFailed"));
 
                         PropagatePropertyChanged();
