@@ -235,10 +235,14 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                      .GetUserDataFromFileAsync(fileName, userDataType, _database.Config.DatabaseInfo)
                      .ContinueWith(t =>
                      {
-                         // IsCompleted is also true for faulted and cancelled tasks, so reading
-                         // t.Result can rethrow the load error inside this continuation; nothing
-                         // here updates the screen on a failed load.
-                         if (t.IsCompleted)
+                         // A faulted or cancelled load clears the grid for that kind and shows a
+                         // failure message instead of reading t.Result.
+                         if (t.IsFaulted || t.IsCanceled)
+                         {
+                             PopulateUserDataAsUploadSucceed(userDataType, new List<SharedUserDataItem>());
+                             UpdateMessages_OnActionFailed(userDataType, LanguageManager.GetLanguageString(userDataType == UserDataType.Query ? "KeyLoadQueriesFailed" : userDataType == UserDataType.ItemSet ? "KeyLoadSegmentsFailed" : "KeyLoadUdvsFailed"));
+                         }
+                         else
                          {
                              // This continuation runs on a thread-pool thread, not the dispatcher,
                              // so the collections and messages are replaced off the UI thread.
