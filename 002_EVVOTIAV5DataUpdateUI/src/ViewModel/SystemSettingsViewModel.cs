@@ -781,10 +781,13 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             _sc.RemoteServerUserName = EVVOTIAServerUser;
             _sc.RemoteServerPassword = EVVOTIAServerPassword;
             SetProxyConfigType(true);
-            _sc.ProxyHost = ProxyServerAddress;
-            // int.Parse throws on a non-numeric or out-of-range port, and the same parse happens
-            // in HaveSettingsChanged on every property change.
-            _sc.ProxyPort = string.IsNullOrEmpty(ProxyServerPort) ? 0 : int.Parse(ProxyServerPort);
+            if (_sc.ProxyType != ProxyType.AUTOMATIC_OPEN_JAW_ONLY)
+            {
+                _sc.ProxyHost = ProxyServerAddress;
+                // int.Parse throws on a non-numeric or out-of-range port, and the same parse happens
+                // in HaveSettingsChanged on every property change.
+                _sc.ProxyPort = string.IsNullOrEmpty(ProxyServerPort) ? 0 : int.Parse(ProxyServerPort);
+            }
             _sc.ProxyUserName = ProxyServerUser;
             _sc.ProxyPassword = ProxyServerPassword;
             _sc.ProxyAuthenticationScheme = ProxyServerAuthenticationScheme;
@@ -1041,13 +1044,15 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             if (pUIToService)
             {
-                _sc.ProxyType = ConvertToProxyType(this.SystemSettingsProxyConfigMode);
+                if (_sc.ProxyType != ProxyType.AUTOMATIC_OPEN_JAW_ONLY || this.SystemSettingsProxyConfigMode != ProxyConfigMode.AUTO)
+                {
+                    _sc.ProxyType = ConvertToProxyType(this.SystemSettingsProxyConfigMode);
+                }
             }
             else
             {
-                // Because AUTOMATIC_OPEN_JAW_ONLY also maps to AUTO, saving turns it into plain
-                // AUTOMATIC; HaveSettingsChanged therefore marks the settings as changed as soon
-                // as the dialog opens with that type.
+                // AUTOMATIC_OPEN_JAW_ONLY also maps to AUTO; saving keeps the stored type while
+                // the mode stays AUTO.
                 SystemSettingsProxyConfigMode = ConvertToProxyConfigMode(_sc.ProxyType);
             }
         }
@@ -1170,9 +1175,11 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             return !(_sc.RemoteServerUserName == EVVOTIAServerUser &&
                      _sc.RemoteServerPassword == EVVOTIAServerPassword &&
-                     _sc.ProxyType == ConvertToProxyType(SystemSettingsProxyConfigMode) &&
-                     _sc.ProxyHost == ProxyServerAddress &&
-                     _sc.ProxyPort == ((string.IsNullOrEmpty(ProxyServerPort)) ? 0 : int.Parse(ProxyServerPort)) &&
+                     (_sc.ProxyType == ConvertToProxyType(SystemSettingsProxyConfigMode) ||
+                      (_sc.ProxyType == ProxyType.AUTOMATIC_OPEN_JAW_ONLY && SystemSettingsProxyConfigMode == ProxyConfigMode.AUTO)) &&
+                     (_sc.ProxyType == ProxyType.AUTOMATIC_OPEN_JAW_ONLY ||
+                      (_sc.ProxyHost == ProxyServerAddress &&
+                       _sc.ProxyPort == ((string.IsNullOrEmpty(ProxyServerPort)) ? 0 : int.Parse(ProxyServerPort)))) &&
                      _sc.ProxyUserName == ProxyServerUser &&
                      _sc.ProxyPassword == ProxyServerPassword &&
                      _sc.ProxyAuthenticationScheme == ProxyServerAuthenticationScheme &&
