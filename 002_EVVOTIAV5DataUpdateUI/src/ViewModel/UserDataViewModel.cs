@@ -1076,7 +1076,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                     QueriesAndSegmentsFiles = new ObservableCollection<string>(GetFileNameFromExportedUserData(task));
                     // Reassigning the file re-runs the setter, which clears filters and
                     // repopulates the grids against the refreshed list.
-                    QueriesAndSegmentsFile = currentFile;
+                    Application.Current.Dispatcher.Invoke(() => QueriesAndSegmentsFile = currentFile);
                 }
             }); 
         }
@@ -1094,7 +1094,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
                 else
                 {
                     UDVsFiles = new ObservableCollection<string>(GetFileNameFromExportedUserData(task));
-                    UDVsFile = currentFile;
+                    Application.Current.Dispatcher.Invoke(() => UDVsFile = currentFile);
                 }
             }); 
         }
