@@ -116,10 +116,9 @@ namespace EVVOTIA.V5.V5Monitor.Shared.Helper
                 {
                     string r = Encoding.ASCII.GetString(result, 0, resultLength - ((resultLength > 0) ? 1 : 0));
                     string[] res = r.Split((char)0x0);
-                    // Matching is by prefix, so an entry "Path" also picks up "PathExtra"; only
-                    // the text between the first and second '=' is kept, and a line without '='
-                    // throws. defaultValue is not used.
-                    return res.Where(e => e.StartsWith(entry, StringComparison.OrdinalIgnoreCase)).Select(e => e.Split('=')[1]).ToArray();
+                    // Only lines whose key equals the entry are matched; the whole text after the
+                    // first '=' is kept, and a line without '=' is skipped. defaultValue is not used.
+                    return res.Where(e => e.IndexOf('=') >= 0 && string.Equals(e.Substring(0, e.IndexOf('=')).Trim(), entry, StringComparison.OrdinalIgnoreCase)).Select(e => e.Substring(e.IndexOf('=') + 1)).ToArray();
                 }
                 capacity *= 2;
             }
