@@ -128,7 +128,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
                     PropertyInfo info = this.GetType().GetProperty(match.Value);
                     if (info != null)
                     {
-                        newValue = newValue.Replace('{' + match.Value + '}', info.GetValue(this, null).ToString());
+                        newValue = newValue.Replace('{' + match.Value + '}', Convert.ToString(info.GetValue(this, null)));
                     }
                     else
                     {
