@@ -180,8 +180,12 @@ namespace EVVOTIA.V5.V5Monitor.UI
                 {
                     int nextIndex = token.LastIndexOf(" ", index + MaxLength);
                     // A run with no space is hard-broken at MaxLength characters.
-                    if (nextIndex == -1)
-                        nextIndex = index + MaxLength;
+                    if (nextIndex < index)
+                    {
+                        result = result + token.Substring(index, MaxLength) + "\n";
+                        index += MaxLength;
+                        continue;
+                    }
                     result = result + token.Substring(index, nextIndex - index) + "\n";
                     index = nextIndex + 1;
                 }
