@@ -829,9 +829,9 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
                     case UserDataType.UserDefinedVehicles:
                         return UserDefinedVehicleManager.GetVehiclesFromFile(filename, databaseInfo.Code).ToList();
                     case UserDataType.QueryRecords:
-                        return UserQuerySegmentManager.GetQueriesFromFile(filename, databaseInfo.Code).ToList();
+                        return UserQuerySegmentManager.GetQueriesFromFile(filename, databaseInfo?.Code).ToList();
                     case UserDataType.RetentionSegments:
-                        return UserQuerySegmentManager.GetSegmentsFromFile(filename, databaseInfo.Code).ToList();
+                        return UserQuerySegmentManager.GetSegmentsFromFile(filename, databaseInfo?.Code).ToList();
                 }
             }
             catch (Exception e)
