@@ -57,13 +57,13 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
 					{
 						if (_cachedUserConfiguration == null)
 						{
-							_cachedUserConfiguration = _userConfigSection.ToUserConfiguration();
+							var userConfiguration = _userConfigSection.ToUserConfiguration();
 
 							// Descriptions come from the shared database settings rather than the
 							// user section, so the cached copy shows the current description for
 							// each configured database code.
 							var databaseConfiguration = DatabaseSettings.Get(this.CountryManager);
-							foreach (var dbConfig in _cachedUserConfiguration.Databases)
+							foreach (var dbConfig in userConfiguration.Databases)
 							{
 								// Codes are matched ignoring case; a configured database with no
 								// matching entry keeps whatever description the user section gave
@@ -74,6 +74,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
                                     dbConfig.DatabaseInfo.Description = db.Description;
                                 }
                             }
+
+							_cachedUserConfiguration = userConfiguration;
 						}
 					}
                 }
@@ -101,17 +103,19 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
 							// The proxy fields are overwritten after conversion, so proxy values
 							// in the system section never reach callers; the user proxy
 							// configuration is the only source.
-							_cachedSystemConfiguration = _systemConfigurationSection.ToSystemConfiguration();
+							var systemConfiguration = _systemConfigurationSection.ToSystemConfiguration();
 
 							// Get up-to-date proxy settings.
 							_userProxyConfiguration.Refresh();
 
-							_cachedSystemConfiguration.ProxyType = _userProxyConfiguration.ProxyType;
-							_cachedSystemConfiguration.ProxyHost = _userProxyConfiguration.ProxyHost;
-							_cachedSystemConfiguration.ProxyPort = _userProxyConfiguration.ProxyPort;
-							_cachedSystemConfiguration.ProxyUserName = _userProxyConfiguration.ProxyUserName;
-							_cachedSystemConfiguration.ProxyPassword = _userProxyConfiguration.ProxyPassword;
-							_cachedSystemConfiguration.ProxyAuthenticationScheme = _userProxyConfiguration.ProxyAuthenticationScheme;
+							systemConfiguration.ProxyType = _userProxyConfiguration.ProxyType;
+							systemConfiguration.ProxyHost = _userProxyConfiguration.ProxyHost;
+							systemConfiguration.ProxyPort = _userProxyConfiguration.ProxyPort;
+							systemConfiguration.ProxyUserName = _userProxyConfiguration.ProxyUserName;
+							systemConfiguration.ProxyPassword = _userProxyConfiguration.ProxyPassword;
+							systemConfiguration.ProxyAuthenticationScheme = _userProxyConfiguration.ProxyAuthenticationScheme;
+
+							_cachedSystemConfiguration = systemConfiguration;
 						}
 					}
 				}
