@@ -781,7 +781,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Database
             if (database != null)
             {
                 // An unloaded list is read in full from the native library, which already includes
-                // the new update. A loaded list gets a local entry appended instead. Its file name
+                // the new update. A loaded list is replaced by a copy with a local entry appended,
+                // so queries already running over the old list are not disturbed. Its file name
                 // is stripped of its path and its timestamp is the file's last write time in UTC,
                 // which is what Compare will later see.
                 if (database.Updates == null)
@@ -790,11 +791,16 @@ namespace EVVOTIA.V5.DataUpdate.Service.Database
                 }
                 else
                 {
-                    database.Updates.Add(new DatabaseUpdate        
-                    { 
+                    var update = new DatabaseUpdate
+                    {
                         FileInfo = new DatabaseUpdateFileInfo { Filename = Path.GetFileName(updateFileName), Timestamp = File.GetLastWriteTimeUtc(updateFileName) },
                         InstallType = isAutoInstall ? InstallType.Automatic : InstallType.Manual
-                    });
+                    };
+
+                    lock (_lockObject)
+                    {
+                        database.Updates = new List<DatabaseUpdate>(database.Updates) { update };
+                    }
                 }
 
                 // refresh last update date
