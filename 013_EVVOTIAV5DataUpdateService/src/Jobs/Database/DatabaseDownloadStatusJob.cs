@@ -95,8 +95,14 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
 
                 _log.InfoFormat("Last update date is {0}", updateDate.ToString());
 
-                // Needs a date: .Value throws when there is neither a last installed update date
-                // nor install info.
+                // Needs a date: without a last installed update date or install info, no updates
+                // are checked.
+                if (!updateDate.HasValue)
+                {
+                    ResetStatus(context.JobDetail, DatabaseUpdateState.NoUpdates, clearError: false, clearUpdate: true);
+                    return;
+                }
+
                 var onlineUpdates = GetPendingDatabaseUpdates(_serviceJobController.Updates, updateDate.Value, dbConfig.DatabaseInfo, dbConfig.ApplyVolumesUpdates);
 
                 // Counts every pending update, although only one is scheduled per run.
