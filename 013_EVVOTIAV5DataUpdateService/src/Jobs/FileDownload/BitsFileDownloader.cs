@@ -102,6 +102,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
 		{
 			Throw.IfNull( fileDownloads, "fileDownloads" );
 
+			_jobCompleted.Reset();
+
 			// Get the file name to use as the BITS job name
 			_bitsJobName = fileDownloads.First().SourcePath;
 
