@@ -64,6 +64,8 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
                 fileDownloads = fileDownloads.Where(f => !File.Exists(f.DestinationPath)).ToArray();
             }
 
+            fileDownloads = fileDownloads.Where(x => x.DestinationPath != string.Empty).ToArray();
+
             //check to make sure there is at least one file to download
             if (!fileDownloads.Any() || fileDownloads.Count() == fileDownloads.Where(x=>x.DestinationPath == string.Empty).Count())
 			{
