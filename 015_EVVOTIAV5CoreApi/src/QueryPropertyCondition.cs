@@ -154,9 +154,10 @@ namespace EVVOTIA.V5.Core.Api
         /// </returns>
         public ICondition Get(ISchemaElement schemaElement)
         {
-            // Throws KeyNotFoundException for an absent element, despite the documented null
-            // result.
-            return this.queryProperties[schemaElement];
+            // An absent element yields null, as documented.
+            ICondition condition;
+            this.queryProperties.TryGetValue(schemaElement, out condition);
+            return condition;
         }
 
         /// <summary>
