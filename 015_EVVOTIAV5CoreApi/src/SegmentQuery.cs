@@ -45,8 +45,7 @@ namespace EVVOTIA.V5.Core.Api
                 // criteria collection unless it is replaced.
                 nwCond.Criteria = c.Value.Criteria;
                 nwCond.IsExclude = c.Value.IsExclude;
-                // ItemDataType is not copied, so a cloned condition keeps the default for that
-                // property until it is set.
+                ((Condition)nwCond).ItemDataType = ((Condition)c.Value).ItemDataType;
                 nwCond.OperatorType = c.Value.OperatorType;
 
                 // Keys are the same schema element instances, so the clone's conditions apply to
