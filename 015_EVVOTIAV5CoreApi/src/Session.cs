@@ -725,15 +725,17 @@ namespace EVVOTIA.V5.Core.Api
             // appends "46,0,0,0,", giving "45,1,1,0,46,0,0,0,".
             for (var i = 0; i < vehicleSchema.Count(); i += 3)
             {
-                if (sortOrderPreference.Contains(vehicleSchema[i]))
+                if (sortOrderPreference.Split(',').Where((f, k) => k % 4 == 0).Contains(vehicleSchema[i]))
                     continue;
+                if (sortOrderPreference.Length > 0 && !sortOrderPreference.EndsWith(","))
+                    sortOrderPreference = sortOrderPreference + ",";
                 sortOrderPreference = sortOrderPreference + vehicleSchema[i] + ",0,0,0,";
             }
             // Drops the trailing comma so the split below yields no empty last field and the field
             // count stays a multiple of four.
-            if (sortOrderPreference[sortOrderPreference.Length - 1] == ',')
+            if (sortOrderPreference.Length > 0 && sortOrderPreference[sortOrderPreference.Length - 1] == ',')
                 sortOrderPreference = sortOrderPreference.Substring(0, sortOrderPreference.Length - 1);
-            var sortOrderKeys = sortOrderPreference.Split(',');
+            var sortOrderKeys = sortOrderPreference.Length > 0 ? sortOrderPreference.Split(',') : new string[0];
             // Each group of four is id, sort order, priority and a fourth field that is never
             // read. For example, "46,2,1,0" gives schema id 46, SortOrder 2 and priority 1.
             for (var i = 0; i < sortOrderKeys.Count(); i += 4)

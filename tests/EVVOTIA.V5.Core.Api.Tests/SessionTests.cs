@@ -67,6 +67,18 @@ namespace EVVOTIA.V5.Core.Api.Tests
         }
 
         [Fact]
+        public void TheDefaultSortOrderGetsTheHeaderElementsItLacks()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IQueryProperty<ISelection> sorts = session.GetDefaultSortOrderSelections(session.CreateQuery(), session.GetSubjectGroup());
+
+                Assert.Equal(new[] { 111, 112, 2000101 }, sorts.GetKeys().Select(k => k.Id));
+                Assert.Equal(new[] { 1, 2, 0 }, sorts.GetValues().Select(s => s.SortOrderPriority));
+            }
+        }
+
+        [Fact]
         public void VersionsAreChosenByCountryMakeAndModel()
         {
             using (ISession session = _core.Open("Cars_Current_UK"))
