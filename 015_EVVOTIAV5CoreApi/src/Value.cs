@@ -421,7 +421,7 @@ namespace EVVOTIA.V5.Core.Api
 				// When the schema element is not set and we want to set it to blank ensure the Dirty is set to
 				// false, if not we set dirty to true and then when the framework works it all out it sends the 
 				// un-dirty (and unwanted) values to the server that could break it (ie seriesTrimSpecific = ' ' (blank)).
-				object current = this.SchemaElement.DataType == DataType.String && _values[index] == null ? ValueDataState.Blank : _values[index];
+				object current = this.SchemaElement.DataType == DataType.String && _values[index] == null ? ItemCoreWrapper.STR_BLANK : _values[index];
 
 				this.SetValueState(index, ValueDataState.Blank);
 				this.Dirty = current.ToString() != _values[index].ToString();
@@ -473,12 +473,14 @@ namespace EVVOTIA.V5.Core.Api
 			{
 				// Prices (and true conditions etc) need to show blank values, so the last value is cleared
 				_values.Clear();
+				_flags.Clear();
 				this.Dirty = true;
 			}
 			else if (index < _values.Count)
 			{
 				// Deletions of price values are neither tracked nor marked dirty.
 				_values.RemoveAt(index);
+				_flags.RemoveAt(index);
 
 				// Only do tracking if this is not a price
 				if (((SchemaElement)this.SchemaElement).IsPrice == false)

@@ -121,6 +121,20 @@ namespace EVVOTIA.V5.Core.Api.Tests
         }
 
         [Fact]
+        public void DeletingAnInstanceKeepsTheEditStatesOfTheOthers()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                var paint = (ItemValue)Vehicle(session, 700102, 404).RetrieveValues(session.GetSubjectGroup().Search(404));
+                paint.SetValueEditState(2, ValueEditState.Modified);
+
+                paint.DeleteInstance(0);
+
+                Assert.Equal(ValueEditState.Modified, paint.GetValueEditState(1));
+            }
+        }
+
+        [Fact]
         public void AnOptionCreatedForAnItemIsAddedToTheVehicle()
         {
             using (ISession session = _core.Open("Cars_Current_UK"))
