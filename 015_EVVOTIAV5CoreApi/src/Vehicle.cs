@@ -478,11 +478,13 @@ namespace EVVOTIA.V5.Core.Api
         }
         public void AddOption(IOption option)
         {
+            VehicleCoreWrapper.SelectVehicle(Index);
             OptionCoreWrapper o = Option.Convert(option);
             // The engine returns the new option id in the converted object, and it is copied back
             // to the caller's option.
             VehicleCoreWrapper.AddOption(o);
             (option as Option).Id = o.id;
+            _options = null;
         }
         public void UpdateOption(IOption option)
         {
@@ -546,7 +548,8 @@ namespace EVVOTIA.V5.Core.Api
                     indexs.Add((bsv.Item as Item).CoreId);
                     // The model description is shown as its description, so it is mapped back to
                     // its allowed value before saving.
-                    values.Add(bsv.Item.AllowValues.FindFromDescription(bsv.GetValue().ToString()).Value);
+                    var bsvAllow = bsv.Item.AllowValues.FindFromDescription(Convert.ToString(bsv.GetValue()));
+                    values.Add(bsvAllow != null ? bsvAllow.Value : bsv.GetValue());
                     editStates.Add((byte)bsv.GetValueEditState(0));
                 }
                 if (wvta != null)
