@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 {
-    public class AllowDatabaseDate
+    public class AllowDatabaseDate : INotifyPropertyChanged
     {
         private string _dbDate;
         /// <summary>
