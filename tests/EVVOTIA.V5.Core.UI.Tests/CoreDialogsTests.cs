@@ -234,6 +234,23 @@ namespace EVVOTIA.V5.Core.UI.Tests
             Assert.Equal(types.Distinct(), types);
         }
 
+        [Fact]
+        public void TheChooseTabSortsTheStoredColumnsByTheirOneBasedPositions()
+        {
+            using (ISession session = _core.Open("JMS_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                settings.Set(SourceSettings.User, "Query", "VersionInfo", "0,110,0,112,0,2000101");
+                settings.Set(SourceSettings.User, "Query", "VersionSort", "-1,3");
+                var choose = new ChooseVersionSettings(session.GetSubjectGroup(), settings, false, "JMS_UK", session.Database.Type);
+
+                choose.LoadSettings();
+                choose.GetItemSelectionList();
+
+                Assert.Equal(new[] { "110 1 False", "112 0 True", "2000101 2 True" }, choose.GetOutputSelectionList().Select(c => c.SchemaId + " " + c.SortIndex + " " + c.SortAscending));
+            }
+        }
+
         /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
         private class Rule : IOptionRelationship
         {

@@ -84,10 +84,10 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             hdrItemSelection.Clear();
             lstOutput.Clear();
             lstItemSelection.Clear();
-            int j = 0;
-            // ElementAt(0) throws on an empty Subjects collection rather than returning null, so
-            // this check only guards a null first element.
-            if (_subjGrp != null && _subjGrp.Subjects.ElementAt(0) != null)
+            int j = 1;
+            // ElementAtOrDefault(0) yields null on an empty Subjects collection, which is then
+            // logged like a missing subject group.
+            if (_subjGrp != null && _subjGrp.Subjects.ElementAtOrDefault(0) != null)
             {
                 foreach (IItem item in _subjGrp.Subjects.ElementAt(0).Items)
                 {
