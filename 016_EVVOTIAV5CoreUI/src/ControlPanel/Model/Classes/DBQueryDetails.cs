@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 {
-    public class DBQueryDetails
+    public class DBQueryDetails : INotifyPropertyChanged
     {
         private string _databaseDescription;
         public string DatabaseDescription
