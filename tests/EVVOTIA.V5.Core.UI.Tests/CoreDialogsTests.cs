@@ -251,6 +251,15 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
+        [Fact]
+        public void TheDefaultQueryTabListsTheDefaultChoiceWhenNoSessionIsOpen()
+        {
+            var databaseManager = new DatabaseManager();
+            var defaultQueries = new DBQuerySettings(new EVVOTIASettingsProvider(), true, databaseManager.GetDatabases().ToList(), _core.Sessions, null);
+
+            Assert.Equal(new[] { defaultQueries.DefaultSelect }, defaultQueries.GetQueryList("Cars_Current_UK").Select(q => q.QueryName));
+        }
+
         /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
         private class Rule : IOptionRelationship
         {

@@ -88,12 +88,12 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 var database = _databaseList.FirstOrDefault(x => x.Code == databaseCode);
 
                 queries.Add(new Query { Database = database.Description, QueryName = DefaultSelect });
+                int subjectgroupId = 0;
                 try
                 {
                     ISession session = null;
                     IEnumerable<IQueryInfo> queryinfoList = null;
 
-                    int subjectgroupId = 0;
                     var subjectGroups = database.GetSubjectGroups();
                     // The subject group is the database's own group, or its default when that is
                     // 0. If the database does not offer that group, the first available group is
@@ -143,10 +143,10 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 finally
                 {
                     
-                    // This checks the unadjusted subject group, not subjectgroupId from above.
+                    // This checks subjectgroupId from above.
                     // When it differs from the current one, the current session is looked up again
                     // and created if none exists.
-                    if ((database.Code != _currentDatabase.Code) || ((database.SubjectGroupId == 0 ? database.DefaultSubjectGroupId : database.SubjectGroupId) != _currentDatabase.SubjectGroupId))
+                    if (_currentDatabase != null && ((database.Code != _currentDatabase.Code) || (subjectgroupId != _currentDatabase.SubjectGroupId)))
                     {
                         _session = _sessionMgr.GetCurrentSession(_currentDatabase.Code, _currentDatabase.SubjectGroupId);
                         if(_session==null)
