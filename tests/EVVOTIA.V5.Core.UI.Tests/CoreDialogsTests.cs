@@ -260,6 +260,21 @@ namespace EVVOTIA.V5.Core.UI.Tests
             Assert.Equal(new[] { defaultQueries.DefaultSelect }, defaultQueries.GetQueryList("Cars_Current_UK").Select(q => q.QueryName));
         }
 
+        [Fact]
+        public void TheInformationTabLoadsTheUserDetailsWithoutALogFileOrAnOrganisation()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                settings.Set(SourceSettings.User, "User", "Description", "Jane Doe");
+                settings.Set(SourceSettings.User, "Licence Control", "UserMail", "jane@example.com");
+
+                InformationPageViewModel information = OpenControlPanel(session).TabItems.OfType<InformationPageViewModel>().Single();
+
+                Assert.Equal(new[] { "Jane Doe", "", "jane@example.com" }, new[] { information.UserName, information.OrganisationName, information.EmailAddress });
+            }
+        }
+
         /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
         private class Rule : IOptionRelationship
         {

@@ -88,7 +88,8 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 				this.SupportFilesDir = this.LoadUserSetting<string>("User", "SUPPORTFILESPATH", this._settings.DefaultSupportFilesPath, true);
 				// Variables are expanded before the file name is dropped, so "%TEMP%\V5\app.log"
 				// gives the expanded temp folder plus "\V5".
-				this.LogFilesDir = Path.GetDirectoryName(Environment.ExpandEnvironmentVariables(this._settings.Query<String>(SourceSettings.IWMRegistry, "Debug", "Filename", String.Empty)));
+				string logFileName = Environment.ExpandEnvironmentVariables(this._settings.Query<String>(SourceSettings.IWMRegistry, "Debug", "Filename", String.Empty) ?? String.Empty);
+				this.LogFilesDir = String.IsNullOrEmpty(logFileName) ? null : Path.GetDirectoryName(logFileName);
 				this.ExcelDir = this._settings.Query<String>(SourceSettings.IWMRegistry, "Configuration", "EXCELDIR", null);
 
 				string path = this._settings.GetDUUserPath();
@@ -102,9 +103,10 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 						this.DBUserDataDir = additionalDatabaseDir;
 				}
 
-				string descirption = this.LoadUserSetting<string>("User", "Description", null, true);
-				this.UserName = descirption.Split(';')[0];
-				this.OrganisationName = descirption.Split(';')[1];
+				string descirption = this.LoadUserSetting<string>("User", "Description", null, true) ?? String.Empty;
+				string[] descriptionParts = descirption.Split(';');
+				this.UserName = descriptionParts[0];
+				this.OrganisationName = descriptionParts.Length > 1 ? descriptionParts[1] : String.Empty;
 				this.EmailAddress = this.LoadUserSetting<string>("Licence Control", "UserMail", null, true);
 				this.VersionInfo = this._settings.Query<String>(SourceSettings.LocalFile, "Configuration", "Build", null);
 				this.IsStatsConsented = this.LoadUserSetting<bool>("Statistics", "SENDSTATS", false, true);
