@@ -6,7 +6,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
     /// One attribute row of a price schema for pricing setup screens. The int members start at 0
     /// and the strings at null until set, and no setter validates its value.
     /// </summary>
-    public class PriceSchemaInfo
+    public class PriceSchemaInfo : INotifyPropertyChanged
     {
         /// <summary>
         /// PropertyChanged
