@@ -213,8 +213,8 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             List<PriceSchemaInfo> lstPriceschema = new List<PriceSchemaInfo>();
             if (_subjGrp != null)
             {
-                // ElementAt(0) throws when the group has no subjects instead of skipping them.
-                if (_subjGrp.Subjects.ElementAt(0) != null)
+                // ElementAtOrDefault(0) yields null when the group has no subjects, so they are skipped.
+                if (_subjGrp.Subjects.ElementAtOrDefault(0) != null)
                 {
                     // Items are collected only when the group has a subject coded "Version". They
                     // are then taken from every subject in the group, not just that one.
