@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 {
-    public class Query
+    public class Query : INotifyPropertyChanged
     {
         private string _database;
         public string Database
