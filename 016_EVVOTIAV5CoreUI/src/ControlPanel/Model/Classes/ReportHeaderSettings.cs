@@ -153,7 +153,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             this.lstOutput.Clear();
             this.lstItemSelection.Clear();
 
-            if (this._subjGrp != null && this._subjGrp.Subjects.ElementAt(0) != null)
+            if (this._subjGrp != null && this._subjGrp.Subjects.ElementAtOrDefault(0) != null)
             {
                 if (this._subjGrp != null && this._subjGrp.Subjects.ElementAt(0) != null)
                 {
@@ -176,6 +176,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                                 SchemaInformation lstAttrib = new SchemaInformation();
                                 lstAttrib.AttributeName = item.Description + " " + attribute.Description;
                                 lstAttrib.SchemaId = attribute.Id;
+                                lstAttrib.DataType = Convert.ToInt32(attribute.SchemaType);
                                 itemexists = this.lstItemSelection.Where(d => d.SchemaId == lstAttrib.SchemaId).FirstOrDefault();
                                 if (itemexists == null)
                                 {
