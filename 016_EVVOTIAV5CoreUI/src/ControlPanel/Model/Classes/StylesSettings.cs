@@ -36,6 +36,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
         private string unusedTranslation;
         private string trueTranslation;
         private string falseTranslation;
+        private bool formatSaveFailed;
 
         private List<string> _AvailFormats;
         public StylesSettings(IJATOSettingsProvider provider)
@@ -819,6 +820,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             catch (Exception ex)
             {
                 Log.Error("Error Saving Format Structure to XLJATFMT.INI file", ex);
+                formatSaveFailed = true;
             }
         }
 
@@ -921,6 +923,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             catch (Exception ex)
             {
                 Log.Error("Error Deleting Format Structure from XLJATFMT.INI file", ex);
+                formatSaveFailed = true;
             }
         }
 
@@ -1719,9 +1722,10 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             // back to the system value.
             settings.Set(SourceSettings.User, "Formats", "Default", selectedDefaultStyle == "Default" ? string.Empty : selectedDefaultStyle);
 
+            formatSaveFailed = false;
             this.SaveTheEntireFormatStructureToINI();
 
-            return true;
+            return !formatSaveFailed;
         }
 
         public bool LoadSettings()
