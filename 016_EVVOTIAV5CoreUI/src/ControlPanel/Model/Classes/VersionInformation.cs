@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 {
-    public class VersionInformation
+    public class VersionInformation : INotifyPropertyChanged
     {
         private string _AttributeName;
         private int schemaId;
