@@ -297,8 +297,8 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.ViewModel
 
         /// <summary>
         /// Raises change notifications for every bound and preview property after the selected
-        /// format or item changes underneath; the final assignment re-runs the border setter so the
-        /// sample border visibility matches the new style.
+        /// format or item changes underneath; the final assignments re-run the text orientation and
+        /// border setters so the orientation samples and sample border visibility match the new style.
         /// </summary>
         void RefreshAllTheControls()
         {
@@ -336,6 +336,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.ViewModel
             NotifyPropertyChanged("SampleBorderDotVisible");
             NotifyPropertyChanged("SampleBorderDashVisible");
             NotifyPropertyChanged("SampleBorderDoubleVisible");
+            this.SelectedTextOrientation = styleSett.SelectedTextOrientation;
             this.SelectedBorderStyle = styleSett.SelectedBorderStyle;
         }
 
