@@ -137,7 +137,7 @@ namespace EVVOTIA.V5.Core.UI
         public bool ShowControlPanelNoExcel(IntPtr owner, IDatabaseManager databaseManager = null, IDatabase database = null, ISessionManager sessionMgr = null, ISession session = null, ILicenceManager licManager = null
             , string WorkBookName = "", string Database = "", string SubjectGroup = "", string QueryName = "", int tabItemToShow = 0)
         {
-            return ShowControlPanel(owner, databaseManager, database, sessionMgr, session, null, licManager, "", "", "", "", 0);
+            return ShowControlPanel(owner, databaseManager, database, sessionMgr, session, null, licManager, WorkBookName, Database, SubjectGroup, QueryName, tabItemToShow);
         }
 
         public bool ShowControlPanel(IntPtr owner, IDatabaseManager databaseManager = null, IDatabase database = null, ISessionManager sessionMgr = null, ISession session = null, Microsoft.Office.Interop.Excel.Application ExcelApp = null, ILicenceManager licManager = null
