@@ -29,9 +29,10 @@ namespace EVVOTIA.V5.Core.UI
             // Min throws on an empty history, so the constructor requires at least one value.
             var firstYear = this._history.Min(h => h.Year);
 
-            // Runs up to the current year, but only years that have entries are added, so gaps are
-            // skipped.
-            for (int y = firstYear; y <= DateTime.Now.Year; y++)
+            // Runs up to the later of the current year and the last history year, but only years that
+            // have entries are added, so gaps are skipped.
+            var lastYear = Math.Max(this._history.Max(h => h.Year), now.Year);
+            for (int y = firstYear; y <= lastYear; y++)
             {
                 YearItem year = new YearItem() 
                 {
