@@ -17,10 +17,11 @@ namespace EVVOTIA.V5.Core.UI
         private bool _isVolumes;
         private SchemaItem _schemaItem;
         /// <summary>
-        /// This field is static, so it is shared by all instances. Each Get resets it, and
-        /// ApplyHistoryCommand's can-execute compares against it and overwrites it.
+        /// This field is static, so it is shared by all instances. Each Get resets it before
+        /// passing it to the new instance.
         /// </summary>
         private static List<IHistoryValue> _previouslySet;
+        private List<IHistoryValue> _appliedSelection;
 
         protected IEnumerable<IHistoryValue> _history;
         #endregion
@@ -100,6 +101,7 @@ namespace EVVOTIA.V5.Core.UI
         {
             this._schemaItem = schemaItem;
             this._isVolumes = isVolumes;
+            this._appliedSelection = previouslySet;
             this.InitialiseHistories();
             this.InitialiseCommands();
 
@@ -236,7 +238,28 @@ namespace EVVOTIA.V5.Core.UI
              */
             this.ApplyHistoryCommand = new RelayCommand(() =>
             {
-                return;
+                if (this.applySelection == null)
+                {
+                    return;
+                }
+
+                var selectedHistoryValues = this.Years
+                     .Where(y => y.Periods.Any(p => p.IsSelected == true))
+                     .SelectMany(y => y.Periods.Where(p => p.IsSelected).Select(p => p.Value)).ToList();
+
+                //Don't set the conditions if we don't yet have confirmation from the user that this the condition can be applied
+                if (this._appliedSelection == null && selectedHistoryValues.Count() == 0 && NewlySet == false)
+                {
+                    return;
+                }
+
+                // When previously used values are required, an unchanged selection in the same
+                // order is not reapplied.
+                if (this._appliedSelection == null || !Enumerable.SequenceEqual(this._appliedSelection, selectedHistoryValues) || !RequiresPreviouslyUsed)
+                {
+                    this.applySelection(selectedHistoryValues);
+                    this._appliedSelection = selectedHistoryValues;
+                }
             },
             () =>
             {
@@ -250,17 +273,9 @@ namespace EVVOTIA.V5.Core.UI
                      .SelectMany(y => y.Periods.Where(p => p.IsSelected).Select(p => p.Value)).ToList();
 
                 //Don't set the conditions if we don't yet have confirmation from the user that this the condition can be applied
-                if (_previouslySet == null && selectedHistoryValues.Count() == 0 && NewlySet == false)
+                if (this._appliedSelection == null && selectedHistoryValues.Count() == 0 && NewlySet == false)
                 {
                     return false;
-                }
-
-                // When previously used values are required, an unchanged selection in the same
-                // order is not reapplied.
-                if (_previouslySet == null || !Enumerable.SequenceEqual(_previouslySet, selectedHistoryValues) || !RequiresPreviouslyUsed)
-                {
-                    this.applySelection(selectedHistoryValues);
-                    _previouslySet = selectedHistoryValues;
                 }
                 return true;
             });

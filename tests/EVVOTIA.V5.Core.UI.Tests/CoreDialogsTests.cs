@@ -275,6 +275,24 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
+        [Fact]
+        public void AHistoryConditionIsAppliedOnApplyAndNotWhenAskedWhetherItCanBe()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                var history = History_ConditionViewModel.Get(SchemaItem.Get(session.GetSubjectGroup().Search(301)), null, true);
+                var applied = new List<List<IHistoryValue>>();
+                history.applySelection = values => applied.Add(values);
+                history.Years.Single(y => y.Year == 2024).Periods.Single().IsSelected = true;
+
+                Assert.True(history.ApplyHistoryCommand.CanExecute(null));
+                Assert.Empty(applied);
+                history.ApplyHistoryCommand.Execute(null);
+
+                Assert.Equal(new[] { 202401 }, applied.Single().Select(v => v.Year * 100 + v.Period));
+            }
+        }
+
         /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
         private class Rule : IOptionRelationship
         {
