@@ -505,10 +505,10 @@ namespace EVVOTIA.V5.Core.UI
         private void InitializeChangeFolderCommands()
         {
             /*SUPPORT DIRECTORY*/
-            ChangeSupportFolderLocCommand = new DelegateCommand(folder => SupportDir = ChangeFolder(SupportDir), folder=> true);
+            ChangeSupportFolderLocCommand = new DelegateCommand(folder => { string newDir = ChangeFolder(SupportDir); if (newDir != SupportDir) SupportDir = newDir; }, folder=> true);
 
             /*WORKBOOK DIRECTORY*/
-            ChangeWorkbooksFolderCommand = new DelegateCommand(folder => WorkbooksDir = ChangeFolder(WorkbooksDir), folder => true);
+            ChangeWorkbooksFolderCommand = new DelegateCommand(folder => { string newDir = ChangeFolder(WorkbooksDir); if (newDir != WorkbooksDir) WorkbooksDir = newDir; }, folder => true);
 
             /*EXCEL DIRECTORY*/
             ChangeExcelFolderCommand = new DelegateCommand(folder =>
@@ -518,7 +518,11 @@ namespace EVVOTIA.V5.Core.UI
                                                                 // folder dialog.
                                                                 if (HasAdminRights())
                                                                 {
-                                                                    ExcelDir = ChangeFolder(ExcelDir);
+                                                                    string newDir = ChangeFolder(ExcelDir);
+                                                                    if (newDir != ExcelDir)
+                                                                    {
+                                                                        ExcelDir = newDir;
+                                                                    }
                                                                 }
                                                                 else
                                                                 {
