@@ -22,7 +22,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
                 var attribute = attributeValues.AttributeValues.FirstOrDefault(x => x.SchemaElement.SchemaType == SchemaType.A10007);
                 var additionalDescription = attributeValues.AttributeValues.FirstOrDefault(x => x.SchemaElement.SchemaType == SchemaType.A10008);
 
-                if (attribute != null)
+                if (attribute != null && additionalDescription != null)
                 {
                     // Finds the allowed value whose Value is "INT"; its Description is what
                     // attribute values are compared against.
