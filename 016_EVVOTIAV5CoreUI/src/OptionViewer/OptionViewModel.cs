@@ -257,18 +257,20 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
                         if (attrib != null && attribred != null)
                         {
                             var allownValueToChange = attrib.AttributeValue.Attribute.AllowValues.Values.FirstOrDefault(x => x.Value.ToString() == "INT");
-                            // Stays -1 when no value matches, and the index writes below then use
-                            // -1.
+                            // Stays -1 when no value matches, and the index writes below are then
+                            // skipped.
                             int indexToChange = -1;
                             for (int i = 0; i < attrib.AttributeValue.GetValueCount(); i++)
                             {
-                                if (attrib.AttributeValue.GetValue(i).ToString() == allownValueToChange.Description)
+                                if (allownValueToChange != null && attrib.AttributeValue.GetValue(i).ToString() == allownValueToChange.Description)
                                 {
                                     indexToChange = i;
                                     break;
                                 }
                             }
 
+                            if (indexToChange == -1)
+                            { return; }
                             // On apply, the position matched above shows the language "KeyDefault"
                             // string, and the paired attribute shows the option's own description.
                             if (apply)
