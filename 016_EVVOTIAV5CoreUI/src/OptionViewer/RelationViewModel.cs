@@ -286,7 +286,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
         {
             // A condition node with no children is shown as itself, a single entry, rather than as
             // an empty list.
-            if (this._relationShipNode.Children.Count == 0)
+            if (this._relationShipNode.Children == null || this._relationShipNode.Children.Count == 0)
             {
                 _conditions = new ObservableCollection<RelationshipNodeViewModel>
                 {
@@ -469,7 +469,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
         {
             // Every instance reads the format from the external XML settings. When the setting is
             // missing, the given default is used.
-            _numberFormat = V5Settings.Query<string>(SourceSettings.EXTERNAL_XML, "Output", "NumberFormat", "0:#0.##");
+            _numberFormat = V5Settings.Query<string>(SourceSettings.EXTERNAL_XML, "Output", "NumberFormat", "#0.##");
         }
 
         public static PriceViewModel Get(IPrice price)
