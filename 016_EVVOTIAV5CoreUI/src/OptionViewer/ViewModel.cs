@@ -278,6 +278,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
             ShowAttributes = optionViewerParameters.ShowAttributes;
             ShowCTOptions = optionViewerParameters.ShowCTOptions;
             WorksheetOptionsOnly = optionViewerParameters.WorksheetOptionsOnly;
+            _settingUseAdditionalOptionNames = optionViewerParameters.UseAdditionalOptionNames;
             AdditionalOptionNames = optionViewerParameters.UseAdditionalOptionNames;
 
         }
