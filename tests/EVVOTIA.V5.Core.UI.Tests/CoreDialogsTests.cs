@@ -293,13 +293,35 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
-        /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
+        [Fact]
+        public void TheOptionViewerShowsAPriceAsItsNumberAndTheBuildWarningPicksARulesOnlyOption()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IOption tech = session.Query(true, 2000101).Where(112, OperatorType.Equals, "AB:12").Run().Vehicles.First().GetOptions().Single(o => o.Code == "TECH");
+                IOptionRelationship include = tech.Relationships.Single();
+                var warning = OptionViewer.Warning.BuildViewModel.Get("UK car", tech, new Rule(include.RelationshipType, include.Children[0].Children[0]), BuildMode.Build, false, false);
+
+                warning.SelectedConflict = warning.Conflicts.Single();
+
+                Assert.True(warning.SelectedConflict.IsSelectedForBuildUnbuild);
+                Assert.Equal("1400", new OptionViewModel(tech).Prices.Single().StringValue);
+            }
+        }
+
+        /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types), or one node of it.</summary>
         private class Rule : IOptionRelationship
         {
             public Rule(RelationshipType type, IOptionRelationship rule)
             {
                 RelationshipType = type;
                 Children = rule.Children;
+            }
+
+            public Rule(RelationshipType type, IRelationshipNode node)
+            {
+                RelationshipType = type;
+                Children = new[] { node };
             }
 
             public RelationshipType RelationshipType { get; }

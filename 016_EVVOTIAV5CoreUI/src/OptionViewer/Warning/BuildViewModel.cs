@@ -191,13 +191,14 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer.Warning
                 if (Conflicts[i].NodeType == NodeType.OR)
                     continue;
 
-                // Index 0 only looks forward and the last index only looks back, so no neighbour
-                // index goes outside the list.
+                // Index 0 only looks forward, when it has a next node, and the last index only
+                // looks back, so no neighbour index goes outside the list.
                 if (i == 0 && Conflicts.Count > 0)
                 {
                     // An AND neighbour becomes selected when the current node is selected. A
                     // selection that is already set is never cleared here.
-                    Conflicts[i + 1].IsSelectedForBuildUnbuild = Conflicts[i + 1].NodeType == NodeType.AND && Conflicts[i].IsSelectedForBuildUnbuild || Conflicts[i + 1].IsSelectedForBuildUnbuild;
+                    if (i + 1 < Conflicts.Count)
+                        Conflicts[i + 1].IsSelectedForBuildUnbuild = Conflicts[i + 1].NodeType == NodeType.AND && Conflicts[i].IsSelectedForBuildUnbuild || Conflicts[i + 1].IsSelectedForBuildUnbuild;
                     Conflicts[i].IsSelectedForBuildUnbuild = Conflicts[i].NodeType == NodeType.AND || Conflicts[i].IsSelectedForBuildUnbuild;
                 }
                 else if (i == Conflicts.Count - 1)
