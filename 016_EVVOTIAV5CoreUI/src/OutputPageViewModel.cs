@@ -82,6 +82,7 @@ namespace EVVOTIA.V5.Core.UI
                 // The sort order list is built from the current query and subject group; the
                 // dialog edits this same list in place, so it is read again after the dialog
                 // closes.
+                if (_session == null) return;
                 var list = _session.GetDefaultSortOrderSelections(session.GetCurrentQuery(), subjgrp, isSpecs);
                 var viewModel = new QuerySortOrderViewModel(list);
                 //Setup unique option state
