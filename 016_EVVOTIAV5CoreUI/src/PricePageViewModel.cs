@@ -199,9 +199,7 @@ namespace EVVOTIA.V5.Core.UI
 
         public override bool Save()
         {
-            _priceSett.SaveSettings();
-            // Always returns false, whatever SaveSettings does.
-            return false;
+            return _priceSett.SaveSettings();
         }
         #endregion 
     }
