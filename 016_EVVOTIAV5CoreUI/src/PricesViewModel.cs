@@ -269,7 +269,7 @@ namespace EVVOTIA.V5.Core.UI
             _prices.SetPriceIncluded(PriceDataType.Msrp, ShowMsrp);
             _prices.SetPriceIncluded(PriceDataType.BasePrice, ShowBasePrice);
             _prices.SetPriceIncluded(PriceDataType.WholesalePrice, ShowWholesalePrice);
-            _prices.AlternateCurrency = AlternateCurrency;
+            _prices.AlternateCurrency = IsOriginalCurrency ? SelectedCurrency : originalCurrency;
 
             // Use "native" (original) currency if IsOriginalCurrency is true
             _prices.Currency = IsOriginalCurrency ? originalCurrency : SelectedCurrency;
