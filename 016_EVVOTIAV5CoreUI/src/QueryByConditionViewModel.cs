@@ -333,17 +333,17 @@ namespace EVVOTIA.V5.Core.UI
 
         public RelayCommand<object> DefOfSpecCommand { get; internal set; }
 
-        public override string DatabaseStatus { get { return (DatabaseTypeToTranslatedTextConverter.Translate(Data.SelectedDatabase.Type.ToString()) + " " + CountryEVVOTIACodeToTranslatedNameConverter.Translate(Data.SelectedDatabase.Country.EvvotiaCode) + " (" + Data.SelectedSubjectGroup.Value.Value + ")     " + LanguageManager.GetLanguageString("KeyDateOfData") + " : " + Data.SelectedDatabase.GetLastUpdateDate().Value); } }
+        public override string DatabaseStatus { get { return (DatabaseTypeToTranslatedTextConverter.Translate(Data.SelectedDatabase.Type.ToString()) + " " + CountryEVVOTIACodeToTranslatedNameConverter.Translate(Data.SelectedDatabase.Country.EvvotiaCode) + " (" + Data.SelectedSubjectGroup.Value.Value + ")     " + LanguageManager.GetLanguageString("KeyDateOfData") + " : " + (Data.SelectedDatabase.GetLastUpdateDate()?.ToString() ?? LanguageManager.GetLanguageString("KeyUnknown"))); } }
         /// <summary>
-        /// Red when the data is older than DatabaseOutOfDateDays. GetLastUpdateDate().Value throws
-        /// if the date is unknown, unlike LastUpdateDate which falls back to a text.
+        /// Red when the data is older than DatabaseOutOfDateDays. An unknown date gives Black,
+        /// while LastUpdateDate falls back to a text.
         /// </summary>
-        public string DatabaseStatusColour { get { return (DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate().Value).TotalDays > DatabaseOutOfDateDays ? "Red" : "Black"; } }
+        public string DatabaseStatusColour { get { return (DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate())?.TotalDays > DatabaseOutOfDateDays ? "Red" : "Black"; } }
         public string DatabaseStatusTooltip
         {
             get
             {
-                if ((DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate().Value).TotalDays > DatabaseOutOfDateDays)
+                if ((DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate())?.TotalDays > DatabaseOutOfDateDays)
                 {
                     var args = new object[]
                             {
@@ -556,9 +556,12 @@ namespace EVVOTIA.V5.Core.UI
 
             // Stops the whole block moving when its first row is already at the top going up, or
             // its last row is at the bottom going down, so the selected rows keep their relative
-            // order. The lock is left set on this path.
+            // order. The lock is released on this path.
             if ((Selections.IndexOf(currentlySelected[0]) == 0 && variation < 0) || (Selections.IndexOf(currentlySelected[currentlySelected.Count - 1]) == Selections.Count - 1 && variation > 0))
+            {
+                _lockSetConditionAndHistory = false;
                 return;
+            }
 
             // The underlying schema elements are kept so the same rows can be reselected after
             // Selections has been reshuffled and the IsSelected flags reset.
@@ -754,7 +757,7 @@ namespace EVVOTIA.V5.Core.UI
                     Data.CurrentQuery.Conditions.Remove(_currentSelectedSchemaItem_ForConditionOrHistory.Data, condition);
                     // Matches by reference to the schema element, unlike the id match used
                     // elsewhere.
-                    var conditionRemoved = HistoryAndConditions.FirstOrDefault(c => c.SchemaElement == _currentSelectedSchemaItem_ForConditionOrHistory.Data);
+                    var conditionRemoved = HistoryAndConditions.FirstOrDefault(c => c.SchemaElement == _currentSelectedSchemaItem_ForConditionOrHistory.Data && c.IsCondition);
                     HistoryAndConditions.Remove(conditionRemoved);
 
                     SelectedCondition = ConditionViewModelBase.Get(_currentSelectedSchemaItem_ForConditionOrHistory.Data, Data.CurrentQuery.Conditions, Data.CurrentQuery, !IsUIDConditionInChooseContext());
@@ -845,7 +848,7 @@ namespace EVVOTIA.V5.Core.UI
                         var condition = Data.CurrentQuery.Conditions.Get(_currentSelectedSchemaItem_ForConditionOrHistory.Data.Id, _currentSelectedSchemaItem_ForConditionOrHistory.Data.Code);
                         Data.CurrentQuery.Conditions.Remove(_currentSelectedSchemaItem_ForConditionOrHistory.Data, condition);
 
-                        var conditionRemoved = HistoryAndConditions.FirstOrDefault(c => c.SchemaElement.Id == _currentSelectedSchemaItem_ForConditionOrHistory.Data.Id);
+                        var conditionRemoved = HistoryAndConditions.FirstOrDefault(c => c.SchemaElement.Id == _currentSelectedSchemaItem_ForConditionOrHistory.Data.Id && c.IsCondition);
 
                         HistoryAndConditions.Remove(conditionRemoved);
 
@@ -905,9 +908,9 @@ namespace EVVOTIA.V5.Core.UI
                 var item1 = _flatSchemaItems.Find(s => s.Data.Id == Id && s.Data.Parent.Code != newCondition.SchemaElement.Parent.Code);
                 if (item1!=null)
                 {
-                    // The mirrored condition takes SelectedCondition.Condition, so on removal
-                    // SelectedCondition may be null and this line would throw before the branch.
-                    var conditionVM1 = new SchemaItemConditionsViewModel(item1.Data, SelectedCondition.Condition);
+                    // The mirrored condition takes the condition held by newCondition, which is
+                    // set on both add and removal.
+                    var conditionVM1 = new SchemaItemConditionsViewModel(item1.Data, newCondition.Condition);
                     if (Add)
                     {
                         Data.CurrentQuery.Conditions.Add(item1.Data, SelectedCondition.Condition);
@@ -919,7 +922,7 @@ namespace EVVOTIA.V5.Core.UI
                         var condition = Data.CurrentQuery.Conditions.Get(item1.Data.Id, item1.Data.Code);
                         Data.CurrentQuery.Conditions.Remove(item1.Data, condition);
 
-                        var conditionRemoved = HistoryAndConditions.FirstOrDefault(c => c.SchemaElement.Id == item1.Data.Id);
+                        var conditionRemoved = HistoryAndConditions.FirstOrDefault(c => c.SchemaElement.Id == item1.Data.Id && c.IsCondition);
                         HistoryAndConditions.Remove(conditionRemoved);
                         item1.HasCondition = false;
                     }
@@ -934,7 +937,7 @@ namespace EVVOTIA.V5.Core.UI
                 var item = _flatSchemaItems.Find(s => s.Data.Id == newCondition.SchemaElement.Id && s.Data.DataType == newCondition.SchemaElement.DataType && s.Data.Parent.Code != newCondition.SchemaElement.Parent.Code);
                 if (item != null)
                 {
-                    var conditionVM = new SchemaItemConditionsViewModel(item.Data, SelectedCondition.Condition);
+                    var conditionVM = new SchemaItemConditionsViewModel(item.Data, newCondition.Condition);
                     if (Add)
                     {
                         Data.CurrentQuery.Conditions.Add(item.Data, SelectedCondition.Condition);
