@@ -297,7 +297,7 @@ namespace EVVOTIA.V5.Core.UI
                     }
                 }
             },
-            o => (this._query.Id > 0 && !String.IsNullOrEmpty(this.SelectedQueryName) && (this._queries != null && !this._queries.Any(q=>q.Name== this.QueryName))));
+            o => (this.SelectedQuery != null && this.SelectedQuery.Id > 0 && !String.IsNullOrEmpty(this.SelectedQueryName) && (this._queries != null && !this._queries.Any(q=>q.Name== this.SelectedQueryName && q.Id != this.SelectedQuery.Id))));
 
             this.DeleteCommand = new RelayCommand<Window>((parentWindow) =>
             {
