@@ -425,8 +425,7 @@ namespace EVVOTIA.V5.Core.UI
                 if (_currentSession.Database.Code != SelectedDatabase.Code
                     || _currentSession.SubjectGroupId != SelectedSubjectGroup.Value.Key)
                 {
-                    _currentQuery = null;
-                    _currentSession = null;
+                    CleanUp();
                 }
             }
 
