@@ -349,9 +349,9 @@ namespace EVVOTIA.V5.Core.UI
 
         /// <summary>
         /// Pops the back stack and steps back again while the landed page reports
-        /// IsSingleSelection. This mirrors the skipping done in MoveToNextPage so auto-skipped
-        /// pages are not revisited. It relies on _previousPages holding at least one entry whenever
-        /// CanMoveToPreviousPage is true.
+        /// IsSingleSelection and going back is still possible. This mirrors the skipping done in
+        /// MoveToNextPage so auto-skipped pages are not revisited. It relies on _previousPages
+        /// holding at least one entry whenever CanMoveToPreviousPage is true.
         /// </summary>
         private void MoveToPreviousPage()
         {
@@ -413,7 +413,7 @@ namespace EVVOTIA.V5.Core.UI
                     }
                 }
             }
-            while (CurrentPage.IsSingleSelection());
+            while (CurrentPage.IsSingleSelection() && CanMoveToPreviousPage);
         }
 
         /// <summary>
