@@ -53,10 +53,12 @@ namespace EVVOTIA.V5.Core.UI
                 list.Add(specialValue);
             }
 
-            // Each value must convert to an int segment id; values with no local segment are
-            // dropped from the list.
+            // Each value other than "?" must convert to an int segment id; values with no local
+            // segment, including "?", are dropped from the list.
             foreach (var val in list)
             {
+                if (val == specialValue)
+                    continue;
                 //Get the local segment, as the server one does not contain the AllowedValues
                 var segment = segMgr.GetSegment(System.Convert.ToInt32(val.Value));
                 if (segment != null)
