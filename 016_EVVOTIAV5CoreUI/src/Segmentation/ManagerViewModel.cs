@@ -208,6 +208,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
         private void Load()
         {
             UiServices.SetBusyState();
+            _createdNewSegment = false;
             // This replaces the whole collection with rows built from the manager. Unsaved rows
             // and edits are dropped, and existing row objects are no longer in Segments.
             Segments = new ObservableCollection<SegmentItemViewModel>(_segmentManager.GetSegments().ToList().Select(item => new SegmentItemViewModel(item, _segmentManager, _sessionObj, _subjGrp, this))); ;
@@ -449,7 +450,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
                         if (segment.Id != 0)
                         {
                             bResult = true;
-                            selectedSegmentVM.SegmentQueries.All(sq => sq.IsModified = false);
+                            selectedSegmentVM.SegmentQueries.ToList().ForEach(sq => sq.IsModified = false);
                             selectedSegmentVM.SegmentQueryConditionsModified = false;
                             selectedSegmentVM.segmentState = SegmentState.InDB;
                         }
@@ -466,7 +467,10 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
 
                     var segInDB = _segmentManager.GetSegment(selectedSegmentVM.SegmentID);
                     if (segInDB == null)
+                    {
                        bResult = false;
+                       break;
+                    }
 
                     // In the Modified case the name clash is checked against the manager's stored
                     // segments, not the list. Unsaved rows with the same name are not counted.
@@ -504,7 +508,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
                     {
                         segInDB.Save();
                         bResult = true;
-                        selectedSegmentVM.SegmentQueries.All(sq => sq.IsModified = false);
+                        selectedSegmentVM.SegmentQueries.ToList().ForEach(sq => sq.IsModified = false);
                         selectedSegmentVM.segmentState = SegmentState.InDB;
                         selectedSegmentVM.SegmentQueryConditionsModified = false;
                         // The segment is fetched again after saving so the row holds the stored
