@@ -337,10 +337,10 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
 
 		public void EditSegmentQueryConditions(object obj)
 		{
-			if (obj == null)
+			if (obj == null || SelectedSegmentQuery == null)
 				return;
 			
-			// Throws if no group is selected. When a condition refers to values that are no longer
+			// Nothing happens if no group is selected. When a condition refers to values that are no longer
 			// present, the user confirms before those criteria are dropped.
 			if (SelectedSegmentQuery.ConditionsDisplay.Any(cd => cd.ValuesNotPresent))
 				if (StylesManager.ShowNotification<Window>(null, 61049) == MessageBoxResult.No)
@@ -368,7 +368,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
 					_isSegmentQueryConditionsModified = true;
 				}
                 else
-                    _isSegmentQueryConditionsModified = tempSelectedSegmentQuery.IsModified;
+                    _isSegmentQueryConditionsModified = _isSegmentQueryConditionsModified || tempSelectedSegmentQuery.IsModified;
 
 				SwitchModifiedSelectedSegmentQuery(tempSelectedSegmentQuery);
 				MoveGlobalSegmentQueryOnTop();
