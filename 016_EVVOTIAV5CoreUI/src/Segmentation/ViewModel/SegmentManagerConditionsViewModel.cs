@@ -265,9 +265,9 @@ namespace EVVOTIA.V5.Core.UI.Segmentation.ViewModel
 
                 _schemaItems = new ObservableCollection<SchemaItem>(_subjGrp.Subjects.Select(subject => SchemaItem.GetWithChildren(subject)));
 
-                // With fewer than two subjects the flat list stays empty, so expand/collapse and
+                // With no subjects the flat list stays empty, so expand/collapse and
                 // selecting from the grid find nothing.
-                if (_schemaItems.Count < 2)
+                if (_schemaItems.Count < 1)
                 {
                     _flatSchemaItems = new List<SchemaItem>();
                     return;
@@ -464,6 +464,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation.ViewModel
 
             // Clears the tree selection after deleting so no stale editor stays linked to it.
             SelectedSchemaItem = null;
+            SelectedCondition = null;
             
             _segmentQueryVM.IsModified = true;
 
