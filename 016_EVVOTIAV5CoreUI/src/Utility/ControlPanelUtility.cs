@@ -35,6 +35,8 @@ namespace EVVOTIA.V5.Core.UI.Utility
                 excelApp.ScreenUpdating = false;
 
                 Workbook xlWorkBook = excelApp.Workbooks.Open(pathfilename, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
+                try
+                {
                 Worksheet workSheet = xlWorkBook.Worksheets[1] as Worksheet;
 
                 Range rg = workSheet.UsedRange;
@@ -66,10 +68,14 @@ namespace EVVOTIA.V5.Core.UI.Utility
 
                     listCurrencies.Add(currentCountry);
                 }
+                }
+                finally
+                {
                 // The workbook closes without saving before the Excel settings are restored.
                 xlWorkBook.Close(false, Missing.Value, Missing.Value);
                 excelApp.DisplayAlerts = DispAlert;
                 excelApp.ScreenUpdating = ScrUpd;
+                }
             }
 
             return listCurrencies;
