@@ -309,6 +309,21 @@ namespace EVVOTIA.V5.Core.UI.Tests
             }
         }
 
+        [Fact]
+        public void TheSortOrderDialogMovesAFieldToTheBottom()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                var dialog = new QuerySortOrderViewModel(session.Query(true, 2000101, 201, 202).Selections);
+                QuerySortItemViewModel first = dialog.SortedItems[0];
+                dialog.SelectedItem = first;
+
+                Assert.True(dialog.MoveBottomCommand.CanExecute(null));
+                dialog.MoveBottomCommand.Execute(null);
+                Assert.Same(first, dialog.SortedItems.Last());
+            }
+        }
+
         /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types), or one node of it.</summary>
         private class Rule : IOptionRelationship
         {

@@ -277,7 +277,7 @@ namespace EVVOTIA.V5.Core.UI.Utility.Extensions
             //Recalculate to save some if statements
             index += howToMove;
 
-            if (index < 0 || index >= list.Count)
+            if (howToMove != list.Bottom() && (index < 0 || index >= list.Count))
             {
                 return false;
             }
@@ -302,11 +302,18 @@ namespace EVVOTIA.V5.Core.UI.Utility.Extensions
             // The anchor is searched for before the item is removed, so the item itself can match
             // the predicate. In that case it is reinserted at its own position.
             var itemToRemoveAfter = list.LastOrDefault(i => conditionToFindAfterWhat(i));
+            var originalIndex = list.IndexOf(item);
 
             // Remove
             if (list.Contains(item))
             {
                 list.Remove(item);
+            }
+
+            if (itemToRemoveAfter != null && Equals(itemToRemoveAfter, item))
+            {
+                list.Insert(originalIndex, item);
+                return;
             }
 
             // Found nothing to move after, put it on top
