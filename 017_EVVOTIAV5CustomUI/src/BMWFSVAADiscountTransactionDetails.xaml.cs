@@ -7,7 +7,7 @@ namespace EVVOTIA.V5.Custom.UI
 	/// <summary>
 	/// This class hold data for Discount transaction details
 	/// </summary>
-	public class BMWFSVAADiscountVehicleDetails
+	public class BMWFSVAADiscountVehicleDetails : INotifyPropertyChanged
 	{
 		private PropertyChangedEventHandler _propertyChanged;
 
