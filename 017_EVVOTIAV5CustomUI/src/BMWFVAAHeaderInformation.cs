@@ -14,8 +14,8 @@ namespace EVVOTIA.V5.Custom.UI
         /// <summary>
         /// This hides the base event rather than overriding it. Handlers attached through
         /// INotifyPropertyChanged or a BMWFVAASettings reference sit on the base event, which only
-        /// the inherited properties raise. The properties below raise only this event, which is
-        /// reached through a BMWFVAAHeaderInformation reference.
+        /// the inherited properties raise. The properties below raise both this event, which is
+        /// reached through a BMWFVAAHeaderInformation reference, and the base event.
         /// </summary>
         public new event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
@@ -28,6 +28,7 @@ namespace EVVOTIA.V5.Custom.UI
             {
                 PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
+            base.NotifyPropertyChanged(info);
         }
         #endregion
         private bool _bSelected;
