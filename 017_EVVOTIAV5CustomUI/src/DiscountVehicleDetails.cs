@@ -7,7 +7,7 @@ namespace EVVOTIA.V5.Custom.UI
     /// A DiscountVehicleDetails class represents a vehicle together with its
     /// configured discount and incentive
     /// </summary>
-    public class DiscountVehicleDetails
+    public class DiscountVehicleDetails : INotifyPropertyChanged
     {
         #region Constructor
 
