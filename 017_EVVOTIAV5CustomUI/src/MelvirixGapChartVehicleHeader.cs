@@ -7,7 +7,7 @@ namespace EVVOTIA.V5.Custom.UI
     /// </summary>
     [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class MelvirixGapChartVehicleHeader
+    public class MelvirixGapChartVehicleHeader : System.ComponentModel.INotifyPropertyChanged
     {
         #region Private Methods
         // Create the OnPropertyChanged method to raise the event
