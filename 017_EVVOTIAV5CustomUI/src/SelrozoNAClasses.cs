@@ -624,7 +624,7 @@ namespace EVVOTIA.V5.Custom.UI
 	{
 		/// <summary>
 		/// Declared with new, this hides the base PropertyChanged. The properties declared in this
-		/// class raise only this event, through the private NotifyPropertyChanged below. The
+		/// class raise this event and the base event, through the private NotifyPropertyChanged below. The
 		/// inherited settings properties still raise the base event, which is the one reached
 		/// through a SelrozoNAValueAnalysisSettings or INotifyPropertyChanged reference.
 		/// </summary>
@@ -640,6 +640,7 @@ namespace EVVOTIA.V5.Custom.UI
 			{
 				PropertyChanged(this, new PropertyChangedEventArgs(info));
 			}
+			base.NotifyPropertyChanged(info);
 		}
 
 		private int _lSchemaID;
