@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace EVVOTIA.V5.Custom.UI
 {
-    public class SelrozoNADiscountVehicleDetails
+    public class SelrozoNADiscountVehicleDetails : INotifyPropertyChanged
     {
  public event PropertyChangedEventHandler PropertyChanged;
 
