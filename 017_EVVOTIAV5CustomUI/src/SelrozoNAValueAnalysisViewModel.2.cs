@@ -113,24 +113,24 @@ namespace EVVOTIA.V5.Custom.UI
         .Select(val => val.SCountryName + " (" + val.SISOAbbr + ")").ToList());
 
     // Each sheet gets a display string for its own currency code. If the code is not among the
-    // known currencies, the first currency in the given order is shown instead.
+    // known currencies, the first currency in the given order is shown instead, when there is one.
     foreach (var valueSheet in this.ValueSheetNamesList)
     {
         valueSheet.sCurrencyCountryAndCode = null;
-        valueSheet.SelectCurrencyItem = CurrencyNames.Where(x => x.SISOAbbr == valueSheet.sCurrencyCode).FirstOrDefault();
+        valueSheet.SelectCurrencyItem = CurrencyNames?.Where(x => x.SISOAbbr == valueSheet.sCurrencyCode).FirstOrDefault();
         if (valueSheet.SelectCurrencyItem != null)
         {
             valueSheet.sCurrencyCountryAndCode = CurrencyNames.Where(x => (x.SISOAbbr == valueSheet.SelectCurrencyItem.SISOAbbr)).FirstOrDefault().SCountryName + " (" + valueSheet.SelectCurrencyItem.SISOAbbr + ")";
         }
-        else
+        else if (CurrencyNames != null && CurrencyNames.Any())
         {
             valueSheet.sCurrencyCountryAndCode = CurrencyNames.FirstOrDefault().SCountryName + " (" + CurrencyNames.FirstOrDefault().SISOAbbr + ")";
         }
     }
 
     // The saved default currency code is turned back into its display string. If it matches no
-    // currency, the first entry of the sorted list is used, which needs at least one currency.
-    foreach (var name in CurrencyNames)
+    // currency, the first entry of the sorted list is used when there is at least one currency.
+    foreach (var name in CurrencyNames ?? Enumerable.Empty<CurrencyNames>())
     {
         if (Setting.PsDefaultCurrencyCode == name.SISOAbbr)
         {
@@ -139,7 +139,7 @@ namespace EVVOTIA.V5.Custom.UI
         }
     }
 
-    if (SelectedCurrency == null)
+    if (SelectedCurrency == null && CurrencyList.Count > 0)
     {
         SelectedCurrency = CurrencyList[0];
     }
@@ -166,12 +166,12 @@ namespace EVVOTIA.V5.Custom.UI
         /// <summary>
         /// The command parameter is expected to be the owning Window; any other value builds the
         /// sub-dialog model but never shows it. The price type's schema and date pick which price
-        /// each vehicle shows.
+        /// each vehicle shows; with no price type selected, each vehicle shows 0.
         /// </summary>
         public void EditCommands(object obj)
         {
             Window window = obj as Window;
-            SelrozoNAValueAnalysis_Discount_IncentivesViewModel discountView = new SelrozoNAValueAnalysis_Discount_IncentivesViewModel(VehiclesDetailsList, SelectPriceTypeItem.lSchemaID, SelectPriceTypeItem.lDate);
+            SelrozoNAValueAnalysis_Discount_IncentivesViewModel discountView = new SelrozoNAValueAnalysis_Discount_IncentivesViewModel(VehiclesDetailsList, SelectPriceTypeItem == null ? 0 : SelectPriceTypeItem.lSchemaID, SelectPriceTypeItem == null ? 0 : SelectPriceTypeItem.lDate);
 
             if (window != null)
             {
@@ -280,7 +280,7 @@ namespace EVVOTIA.V5.Custom.UI
 
         /// <summary>
         /// Reads false while no settings object is present. Turning it on copies the selected
-        /// sheet's currency into SelectedCurrency, which needs a sheet to be selected already.
+        /// sheet's currency into SelectedCurrency when a sheet is selected.
         /// </summary>
         public bool UseValueSetCurrency
         {
@@ -293,7 +293,7 @@ namespace EVVOTIA.V5.Custom.UI
                 if (Setting != null)
                 {
                     Setting.PbUseValueSetCurrency = value;
-                    if (Setting.PbUseValueSetCurrency)
+                    if (Setting.PbUseValueSetCurrency && _selectedValueSheet != null)
                     {
                         SelectedCurrency = _selectedValueSheet.sCurrencyCountryAndCode;
                         NotifyPropertyChanged("SelectedCurrency");

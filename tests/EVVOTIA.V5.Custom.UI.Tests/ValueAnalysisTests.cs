@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Xunit;
 
@@ -34,6 +36,38 @@ namespace EVVOTIA.V5.Custom.UI.Tests
             Assert.True(talvedexVM.IsVolumesEnabled);
             Assert.True(bmwfsvaaVM.IsVolumesEnabled);
             Assert.True(welvedexVM.IsVolumesEnabled);
+        }
+
+        [Fact]
+        public void DialogsOpenWithoutCurrenciesAndTakeTheValueSetCurrencyBeforeASheet()
+        {
+            foreach (var currencies in new[] { null, new CurrencyNames[0] })
+            {
+                var selrozo = new SelrozoNAValueAnalysisViewModel(IntPtr.Zero, null, new[] { new SelrozoNAValueAnalysisValueSheetNames { sCurrencyCode = "EUR" } },
+                    null, null, currencies, null, new SelrozoNAValueAnalysisPrices[0]);
+                var zalvirio = new ZalvirioProductIndexReportViewModel(IntPtr.Zero, null, new[] { new ZalvirioProductIndexReportValueSheetNames { sCurrencyCode = "EUR" } }, currencies);
+
+                Assert.Null(selrozo.ValueSheetNamesList[0].sCurrencyCountryAndCode);
+                Assert.Null(zalvirio.ValueSheetNamesList[0].sCurrencyCountryAndCode);
+
+                // No sheet is selected yet.
+                selrozo.UseValueSetCurrency = true;
+                Assert.True(selrozo.UseValueSetCurrency);
+            }
+        }
+
+        [Fact]
+        public void HeaderColumnChangesReachBindingsThroughTheInterface()
+        {
+            var raised = new List<string>();
+            INotifyPropertyChanged bmwfvaa = new BMWFVAAHeaderInformation(), selrozo = new SelrozoNAValueAnalysisHeaderInformation();
+            bmwfvaa.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+            selrozo.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            ((BMWFVAAHeaderInformation)bmwfvaa).SText = "A";
+            ((SelrozoNAValueAnalysisHeaderInformation)selrozo).BSelected = true;
+
+            Assert.Equal(new[] { "SText", "BSelected" }, raised);
         }
     }
 }
