@@ -165,7 +165,7 @@ namespace EVVOTIA.V5.Custom.UI
     /// </summary>
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class IncentivesList
+    public class IncentivesList : INotifyPropertyChanged
     {
         #region INotifyPropertyChanged Members
         /// <summary>
