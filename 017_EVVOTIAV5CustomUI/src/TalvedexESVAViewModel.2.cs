@@ -63,7 +63,7 @@ namespace EVVOTIA.V5.Custom.UI
                 {
                     foreach (CurrencyNames _CurrencyDetails in CurrencyNamesAux)
                     {
-                        if (value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
+                        if (_CurrencyDetails != null && value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
                         {
                             // only change Currency
                             Settings.psCurrency = _CurrencyDetails.sISOAbbr;
@@ -105,7 +105,10 @@ namespace EVVOTIA.V5.Custom.UI
                         }
 
                         // check valuations names to not contain special characters like forward slash "/"
-                        _ValueSheetNames.sValuationName = _ValueSheetNames.sValuationName.Replace("/", "-");
+                        if (_ValueSheetNames.sValuationName != null)
+                        {
+                            _ValueSheetNames.sValuationName = _ValueSheetNames.sValuationName.Replace("/", "-");
+                        }
 
                         if (string.IsNullOrWhiteSpace(_ValueSheetNames.sValuationName))
                         {
