@@ -284,9 +284,9 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 Setting.PbUseValueSetCurrency = value;
-                // Turning the option on copies the currency of the current sheet, so a sheet must
-                // already be selected when this runs.
-                if (Setting.PbUseValueSetCurrency == true)
+                // Turning the option on copies the currency of the current sheet, when a sheet
+                // is selected.
+                if (Setting.PbUseValueSetCurrency == true && _selectedValueSheet != null)
                 {
                     SelectedCurrency = _selectedValueSheet.sCurrencyCountryAndCode;
                     NotifyPropertyChanged("SelectedCurrency");
