@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 namespace EVVOTIA.V5.Custom.UI
 {
-	public class VehicleData
+	public class VehicleData : INotifyPropertyChanged
 	{
 		private int _iIndex;
 		public int iIndex
