@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace EVVOTIA.V5.Custom.UI
 {
-    public class WELVEDEXDiscountVehicleDetails
+    public class WELVEDEXDiscountVehicleDetails : INotifyPropertyChanged
     {
         private int _iValidVehicle;
         private string _sDiscount;
