@@ -9,8 +9,7 @@ using EVVOTIA.V5.Shared.UI.Styles;
 namespace EVVOTIA.V5.Custom.UI
 {
     /// <summary>
-    /// Only settings and translations are stored; the vehicle, query and header lists are never
-    /// filled.
+    /// Settings, translations and the vehicle, query and header lists are stored.
     /// </summary>
     public class WELVEDEXValueAnalysisFullSummarisedViewModel : ViewBaseModel<WELVEDEXValueAnalysisFullSummarisedViewModel>
     {
@@ -25,6 +24,9 @@ namespace EVVOTIA.V5.Custom.UI
         {
             this.Settings = settings ?? new WELVEDEXValueAnalysisFullSummarisedSettings();
             Translation = (translation != null) ? translation : new WELVEDEXValueAnalysisFullSummarisedTranslation[0];
+            VehicleDetails = new BindingList<WELVEDEXValueAnalysisFullSummarisedVehicleDetails>((vehicle ?? new WELVEDEXValueAnalysisFullSummarisedVehicleDetails[0]).ToList());
+            QueryRow = new BindingList<WELVEDEXValueAnalysisFullSummarisedQuery>((query ?? new WELVEDEXValueAnalysisFullSummarisedQuery[0]).ToList());
+            HeaderRow = new BindingList<WELVEDEXValueAnalysisFullSummarisedHeader>((header ?? new WELVEDEXValueAnalysisFullSummarisedHeader[0]).ToList());
         }
 
         public override bool CanExecuteOkCommand(object parameter)
