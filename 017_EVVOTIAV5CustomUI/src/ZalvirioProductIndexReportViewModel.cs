@@ -47,14 +47,14 @@ namespace EVVOTIA.V5.Custom.UI
                     // Matches on currency code alone, so a sheet whose code is not in
                     // CurrencyNames gets a null SelectCurrencyItem and falls to the else branch
                     // below.
-                    sheetName.SelectCurrencyItem = CurrencyNames.Where(x => x.SISOAbbr == sheetName.sCurrencyCode).FirstOrDefault();
+                    sheetName.SelectCurrencyItem = CurrencyNames?.Where(x => x.SISOAbbr == sheetName.sCurrencyCode).FirstOrDefault();
 
                     // A sheet with a known currency shows it as country name plus code. Any other
-                    // sheet shows the first entry of CurrencyNames, so that array must hold at
-                    // least one item.
+                    // sheet shows the first entry of CurrencyNames when it has one, and otherwise
+                    // keeps a null label.
                     if (sheetName.SelectCurrencyItem != null)
                         sheetName.sCurrencyCountryAndCode = CurrencyNames.Where(x => x.SISOAbbr == sheetName.SelectCurrencyItem.SISOAbbr).FirstOrDefault().SCountryName + " (" + sheetName.SelectCurrencyItem.SISOAbbr + ")";
-                    else
+                    else if (CurrencyNames != null && CurrencyNames.Any())
                         sheetName.sCurrencyCountryAndCode = CurrencyNames.FirstOrDefault().SCountryName + " (" + CurrencyNames.FirstOrDefault().SISOAbbr + ")";
                 }
             }
