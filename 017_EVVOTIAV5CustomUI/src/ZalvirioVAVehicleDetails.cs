@@ -17,7 +17,7 @@ namespace EVVOTIA.V5.Custom.UI
     [ComVisible(true)]
    [ClassInterface(ClassInterfaceType.AutoDual)]
 
-   public class ZalvirioVAVehicleDetails 
+   public class ZalvirioVAVehicleDetails : INotifyPropertyChanged
    {
        #region Create 
        
