@@ -108,6 +108,7 @@ namespace EVVOTIA.V5.DiagnosticTool
 
             for (uint i = 0; true; i++)
             {
+                targetUserSidLen = (uint)targetUserSid.Capacity;
                 if (MsiEnumPatchesEx(productCode, null,
                      (uint)Utility.ProductContext.Machine,
                      (uint)
