@@ -19,6 +19,9 @@ namespace EVVOTIA.V5.DiagnosticTool.UI.Helpers
         /// <summary>Progress bar view</summary>
         private ProgressView _progressView;
 
+        /// <summary>Signalled once the progress view is shown and its dispatcher exists</summary>
+        private ManualResetEvent _progressReady;
+
         #endregion // Private Members.
 
         #region Public Methods
@@ -35,6 +38,8 @@ namespace EVVOTIA.V5.DiagnosticTool.UI.Helpers
             {
                 // The view is created on the new thread, so it belongs to that thread's
                 // dispatcher, and only that dispatcher may touch it later.
+                ManualResetEvent progressReady = new ManualResetEvent(false);
+                this._progressReady = progressReady;
                 this._progressThread = new Thread(() =>
                 {
                     this._progressView = new ProgressView();
@@ -42,6 +47,7 @@ namespace EVVOTIA.V5.DiagnosticTool.UI.Helpers
                     this._progressView.Topmost = false;
                     this._progressView.DataContext = progressViewModel;
                     this._progressView.Show();
+                    progressReady.Set();
                     // Runs the message loop for this thread; without it the window would never
                     // paint. The loop ends only when Close shuts the dispatcher down.
                     Dispatcher.Run();
@@ -77,6 +83,7 @@ namespace EVVOTIA.V5.DiagnosticTool.UI.Helpers
                 if (this._progressThread != null)
                 {
                     // Close the progress view
+                    this._progressReady.WaitOne();
                     Dispatcher.FromThread(this._progressThread).Invoke(delegate
                     {
                         if (this._progressView != null)
