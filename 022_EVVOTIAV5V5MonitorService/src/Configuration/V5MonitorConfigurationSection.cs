@@ -264,9 +264,9 @@ namespace EVVOTIA.V5.V5Monitor.Service.Configuration
 		{
             try { 
                 object val = this[propertyName];
-                // Convert.ChangeType handles "true" to bool and "10" to int, but it throws for
-                // Nullable<T> targets. Those reads always end in the catch.
-                return (T)Convert.ChangeType(val, typeof(T));
+                // Convert.ChangeType handles "true" to bool and "10" to int. Nullable<T> targets
+                // are converted to their underlying type first.
+                return (T)Convert.ChangeType(val, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch (Exception)
             {
