@@ -329,8 +329,8 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 case "DS":
                     return evvotiaSettings.DUSPath;
                 case "V5MONITOR":
-                    // Returns the service's own assembly file path, not its folder.
-                    return System.Reflection.Assembly.GetExecutingAssembly().Location;
+                    // Returns the folder of the service's own assembly.
+                    return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 case "SUPPORT":
                     //this can change with every reboot
                     if (String.IsNullOrEmpty(SupportFilesDirectory))
