@@ -131,29 +131,33 @@ namespace EVVOTIA.V5.V5Monitor.Service
         /// <returns></returns>
         private async Task<bool> SendRequest(string url, string json, CancellationToken cancellationToken)
         {
-            HttpClient client = new HttpClient();
-            // Headers go on a fresh client each time, so adding them never duplicates earlier
-            // values.
-            SetAuthorization(client);
-
-            Log.DebugFormat("Sending Notification Alert Request: {0}", json);
-
-            byte[] body = Encoding.UTF8.GetBytes(json);
-            var content = new ByteArrayContent(body);
-            // The JSON is sent as UTF-8 bytes with an explicit content type, as ByteArrayContent
-            // sets none.
-            content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
-
-            var response = await client.PostAsync(new Uri(url), content, cancellationToken);
-            // Only 200 counts as success; any other status, including other 2xx codes, returns
-            // false.
-            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+            using (HttpClient client = new HttpClient())
             {
-                Log.InfoFormat("Request to Notification API succeeded.");
-                return true;
+                // Headers go on a fresh client each time, so adding them never duplicates earlier
+                // values.
+                SetAuthorization(client);
+
+                Log.DebugFormat("Sending Notification Alert Request: {0}", json);
+
+                byte[] body = Encoding.UTF8.GetBytes(json);
+                var content = new ByteArrayContent(body);
+                // The JSON is sent as UTF-8 bytes with an explicit content type, as ByteArrayContent
+                // sets none.
+                content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+
+                using (var response = await client.PostAsync(new Uri(url), content, cancellationToken))
+                {
+                    // Only 200 counts as success; any other status, including other 2xx codes, returns
+                    // false.
+                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                    {
+                        Log.InfoFormat("Request to Notification API succeeded.");
+                        return true;
+                    }
+                    else
+                        Log.ErrorFormat("Request to Notification API failed. StatusCode={0}", response.StatusCode);
+                }
             }
-            else
-                Log.ErrorFormat("Request to Notification API failed. StatusCode={0}", response.StatusCode);
 
             return false;
         }
