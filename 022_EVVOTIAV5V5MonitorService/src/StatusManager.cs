@@ -454,10 +454,13 @@ namespace EVVOTIA.V5.V5Monitor.Service
         internal void ClearInfoNotifications()
         {
             // ToList copies the matches first so entries can be removed from the dictionary while
-            // iterating, and this method takes no lock.
-            foreach (var note in this._importantNotifications.Where(kv => kv.Value.Type == NotificationType.Temporary).ToList())
+            // iterating, under the same lock as the other readers and writers.
+            lock (LockStatusManager)
             {
-                this._importantNotifications.Remove(note.Key);
+                foreach (var note in this._importantNotifications.Where(kv => kv.Value.Type == NotificationType.Temporary).ToList())
+                {
+                    this._importantNotifications.Remove(note.Key);
+                }
             }
         }
     }
