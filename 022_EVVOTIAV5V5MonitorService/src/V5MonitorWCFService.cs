@@ -284,7 +284,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         {
                             IPAddress[] IPs = Dns.GetHostAddresses(host);
 
-                            Socket S = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            Socket S = new Socket(IPs[0].AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                             S.Connect(IPs[0], port);
                         }
                         else
@@ -488,7 +488,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     {
                         IPAddress[] IPs = Dns.GetHostAddresses(host);
 
-                        Socket S = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        Socket S = new Socket(IPs[0].AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                         S.Connect(IPs[0], port);
                     }
                     else
