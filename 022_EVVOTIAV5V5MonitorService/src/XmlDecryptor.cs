@@ -53,7 +53,11 @@ namespace EVVOTIA.V5.V5Monitor.Service
                 CryptoStream cryptostreamDecr = new CryptoStream(fsread,
                    decryptor,
                    CryptoStreamMode.Read);
-                var content = new StreamReader(cryptostreamDecr).ReadToEnd();
+                string content;
+                using (var reader = new StreamReader(cryptostreamDecr))
+                {
+                    content = reader.ReadToEnd();
+                }
                 return XDocument.Parse(content);
             }
         }
@@ -76,7 +80,10 @@ namespace EVVOTIA.V5.V5Monitor.Service
                    decryptor,
                    CryptoStreamMode.Read);
                 StreamWriter fsDecrypted = new StreamWriter(sOutputFilename);
-                fsDecrypted.Write(new StreamReader(cryptostreamDecr).ReadToEnd());
+                using (var reader = new StreamReader(cryptostreamDecr))
+                {
+                    fsDecrypted.Write(reader.ReadToEnd());
+                }
                 fsDecrypted.Flush();
                 fsDecrypted.Close();
             }
