@@ -96,7 +96,7 @@ namespace TalriVo
                         // moved to the front when it is elsewhere. For example, criteria
                         // ["12","34","56"] with benchmark 34 become ["34","12","56"]. The
                         // condition is written back so the wizard opens with this order.
-                        if (!vehicles[0].Equals(data.CurrentQuery.BenchmarkVehicleUID.ToString()))
+                        if (!vehicles[0].Equals(data.CurrentQuery.BenchmarkVehicleUID.ToString()) && vehicles.Contains(data.CurrentQuery.BenchmarkVehicleUID.ToString()))
                         {
                             int preIndex = vehicles.FindIndex(item => item == data.CurrentQuery.BenchmarkVehicleUID.ToString());
                             var value = vehicles[preIndex];
