@@ -486,7 +486,7 @@ namespace TalriVo
                     Owner = (IntPtr)_applicationObject.Hwnd,
                     RefreshData = () =>
                     {
-                        if (veh.Status.HasFlag(VehicleStatus.InVehicleDatabase))
+                        if (veh != null && veh.Status.HasFlag(VehicleStatus.InVehicleDatabase))
                         {
                             Client.Send(
                                 61115,
@@ -515,7 +515,7 @@ namespace TalriVo
                     Owner = (IntPtr)_applicationObject.Hwnd,
                     RefreshData = () =>
                     {
-                        if (veh.Status.HasFlag(VehicleStatus.InVehicleDatabase))
+                        if (veh != null && veh.Status.HasFlag(VehicleStatus.InVehicleDatabase))
                         {
                             Client.Send(
                                     61115,
