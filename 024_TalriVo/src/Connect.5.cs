@@ -89,7 +89,7 @@ namespace TalriVo
                 var caption = ((string[])this.m_Commands[commandName])[1];
                 // Captions beginning with the translation prefix are language keys and get
                 // resolved at call time; any other caption is shown as stored.
-                if (caption.StartsWith(TranslationPrefix))
+                if (caption != null && caption.StartsWith(TranslationPrefix))
                 {
                     return LanguageManager.GetLanguageString(caption);
                 }
@@ -101,7 +101,7 @@ namespace TalriVo
                 // An unknown command yields an empty screen tip instead of throwing, unlike
                 // GetFunction and GetCaption.
                 var screenTip = this.m_Commands.Contains(commandName) ? ((string[])this.m_Commands[commandName])[2] : "";
-                if (screenTip.StartsWith(TranslationPrefix))
+                if (screenTip != null && screenTip.StartsWith(TranslationPrefix))
                 {
                     return LanguageManager.GetLanguageString(screenTip);
                 }
