@@ -105,6 +105,7 @@ namespace TalriVo
 
                 //reset container
                 g_fnAddNote(GENERALNOTIFICATIONID, "");
+                _vehicleComments.Clear();
 
                 if (ValidateWltpAccess())
                 {
