@@ -93,10 +93,10 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
             lstOutput.Clear();
             lstItemSelection.Clear();
 
-            // ElementAt(0) throws when Subjects is empty, because the null test only guards a null
-            // first element. The first subject's items, item attributes and subject attributes are
-            // added first, each skipped if its SchemaId is already listed.
-            if (_subjGrp != null && _subjGrp.Subjects.ElementAt(0) != null)
+            // ElementAtOrDefault(0) yields null when Subjects is empty, which is then logged like a
+            // missing subject group. The first subject's items, item attributes and subject
+            // attributes are added first, each skipped if its SchemaId is already listed.
+            if (_subjGrp != null && _subjGrp.Subjects.ElementAtOrDefault(0) != null)
             {
                 foreach (IItem item in _subjGrp.Subjects.ElementAt(0).Items)
                 {
@@ -113,11 +113,11 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                         foreach (IAttribute attrItem in item.Attributes)
                         {
                             SchemaInformation attrib = new SchemaInformation();
-                            // Attribute rows take no DataType, so it stays at its default. Their
-                            // names are prefixed with the parent item's description to tell them
-                            // apart.
+                            // Attribute names are prefixed with the parent item's description to
+                            // tell them apart.
                             attrib.AttributeName = item.Description + " " + attrItem.Description;
                             attrib.SchemaId = attrItem.Id;
+                            attrib.DataType = Convert.ToInt32(attrItem.SchemaType);
                             var found2 = lstItemSelection.Where(d => d.SchemaId == attrib.SchemaId).FirstOrDefault();
                             if (found2 == null) lstItemSelection.Add(attrib);
                         }
