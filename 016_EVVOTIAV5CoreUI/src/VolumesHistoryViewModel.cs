@@ -10,8 +10,8 @@ using System;
 namespace EVVOTIA.V5.Core.UI
 {
     /// <summary>
-    /// Groups history entries by year, from the earliest year present up to the current year, for
-    /// period selection.
+    /// Groups history entries by year, from the earliest year present up to the later of the current
+    /// year and the last year present, for period selection.
     /// </summary>
     public class VolumesHistoryViewModel : ViewBaseModel<VolumesHistoryViewModel>
     {
@@ -30,7 +30,8 @@ namespace EVVOTIA.V5.Core.UI
             Years = new ObservableCollection<YearItem>();
             // Min throws on an empty sequence, so the history must contain at least one entry.
             var firstYear = _history.Select(h => h.Year).Min();
-            for (int y = firstYear; y <= DateTime.Now.Year; ++y)
+            var lastYear = Math.Max(_history.Select(h => h.Year).Max(), now.Year);
+            for (int y = firstYear; y <= lastYear; ++y)
             {
                 var yearItem = new YearItem { Year = y };
                 // The current year is expanded and focused so the latest periods are shown first.
