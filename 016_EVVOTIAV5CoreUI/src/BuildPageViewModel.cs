@@ -52,9 +52,7 @@ namespace EVVOTIA.V5.Core.UI
 
         public override bool Save()
         {
-            _buildSett.SaveSettings();
-            // Returns false even after saving. The caller ignores the value.
-            return false;
+            return _buildSett.SaveSettings();
         }
 
         public BuildMethods BuildMethods
