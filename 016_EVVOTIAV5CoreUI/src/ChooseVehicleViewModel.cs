@@ -1122,7 +1122,7 @@ namespace EVVOTIA.V5.Core.UI
 		{
 			get
 			{
-				return DatabaseTypeToTranslatedTextConverter.Translate(this.Data.SelectedDatabase.Type.ToString()) + " " + CountryEVVOTIACodeToTranslatedNameConverter.Translate(this.Data.SelectedDatabase.Country.EvvotiaCode) + " (" + this.Data.SelectedSubjectGroup.Value.Value + ")" + "     " + LanguageManager.GetLanguageString("KeyDateOfData") + " : " + this.Data.SelectedDatabase.GetLastUpdateDate().Value;
+				return DatabaseTypeToTranslatedTextConverter.Translate(this.Data.SelectedDatabase.Type.ToString()) + " " + CountryEVVOTIACodeToTranslatedNameConverter.Translate(this.Data.SelectedDatabase.Country.EvvotiaCode) + " (" + this.Data.SelectedSubjectGroup.Value.Value + ")" + "     " + LanguageManager.GetLanguageString("KeyDateOfData") + " : " + (this.Data.SelectedDatabase.GetLastUpdateDate()?.ToString() ?? LanguageManager.GetLanguageString("KeyUnknown"));
 			}
 		}
 
@@ -1134,9 +1134,9 @@ namespace EVVOTIA.V5.Core.UI
 			get
 			{
 				// Red once the data is more than DatabaseOutOfDateDays old. With 43 days, an
-				// update 43.5 days ago is red and one exactly 43 days ago is black. This assumes a
-				// last-update date exists, since Value is read directly.
-				return (DateTime.Now - this.Data.SelectedDatabase.GetLastUpdateDate().Value).TotalDays > this.DatabaseOutOfDateDays ? "Red" : "Black";
+				// update 43.5 days ago is red and one exactly 43 days ago is black. An unknown
+				// last-update date stays black.
+				return (DateTime.Now - this.Data.SelectedDatabase.GetLastUpdateDate())?.TotalDays > this.DatabaseOutOfDateDays ? "Red" : "Black";
 			}
 		}
 
@@ -1148,7 +1148,7 @@ namespace EVVOTIA.V5.Core.UI
 			get
 			{
 				// Returns null, so no tooltip is shown, while the data is within the limit.
-				if ((DateTime.Now - this.Data.SelectedDatabase.GetLastUpdateDate().Value).TotalDays > this.DatabaseOutOfDateDays)
+				if ((DateTime.Now - this.Data.SelectedDatabase.GetLastUpdateDate())?.TotalDays > this.DatabaseOutOfDateDays)
 				{
 					object[] args = new object[] { DatabaseTypeToTranslatedTextConverter.Translate(this.Data.SelectedDatabase.Type.ToString()) + " " + CountryEVVOTIACodeToTranslatedNameConverter.Translate(this.Data.SelectedDatabase.Country.EvvotiaCode), this.DatabaseOutOfDateDays.ToString() };
 					return string.Format(LanguageManager.GetLanguageString("KeyDatabaseOutOfDate"), args);
