@@ -306,10 +306,10 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 Setting.PbUseValueSetCurrency = value;
-                if (Setting.PbUseValueSetCurrency)
+                if (Setting.PbUseValueSetCurrency && _selectedValueSheet != null)
                 {
-					// Needs a selected sheet; turning this on before any sheet is selected
-					// dereferences a null sheet.
+					// Copies the selected sheet's currency; with no sheet selected yet, the
+					// sheet's setter copies it once one is selected.
 					SelectedCurrency = _selectedValueSheet.sCurrencyCountryAndCode;
 					NotifyPropertyChanged("SelectedCurrency");
 				}
