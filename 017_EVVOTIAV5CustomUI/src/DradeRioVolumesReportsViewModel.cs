@@ -23,8 +23,8 @@ namespace EVVOTIA.V5.Custom.UI
             this.CurrencyNames = (currencyNames != null && currencyNames.Count() > 0) ?
                 new BindingList<string>(currencyNames.Where(x => x != null).OrderBy(x => x.sCountryName).Select(val => val.sCountryName + " (" + val.sISOAbbr + ")").ToList()) :
                 new BindingList<string>();
-            // Holds the raw array, including nulls and a null array itself. The setter loop and
-            // UpdateCurrency throw on those cases, and UpdateCurrency logs the exception.
+            // Holds the raw array, including nulls and a null array itself. UpdateCurrency throws
+            // on those cases and logs the exception; the setter loop skips null entries.
             CurrencyDetails = currencyNames;
             UpdateCurrency();
         }
@@ -39,7 +39,7 @@ namespace EVVOTIA.V5.Custom.UI
                 {
                     foreach (DradeRioVolumesReportsCurrencyNames _CurrencyDetails in CurrencyDetails)
                     {
-                        if (value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
+                        if (_CurrencyDetails != null && value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
                         {
                             Settings.psCurrency = _CurrencyDetails.sISOAbbr;
                             break;
