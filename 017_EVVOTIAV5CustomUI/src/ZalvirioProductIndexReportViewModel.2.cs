@@ -50,7 +50,7 @@ namespace EVVOTIA.V5.Custom.UI
                 {
                     foreach (CurrencyNames _CurrencyDetails in CurrencyDetails)
                     {
-                        if (value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
+                        if (_CurrencyDetails != null && value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
                         {
                             Settings.psCurrency = _CurrencyDetails.sISOAbbr;
                             break;
@@ -135,7 +135,7 @@ namespace EVVOTIA.V5.Custom.UI
 
 
                         // check valuations names to not contain special characters like forward slash "/"
-                        _ValueSheetNames.sValuationName = _ValueSheetNames.sValuationName.Replace("/", "-");
+                        _ValueSheetNames.sValuationName = _ValueSheetNames.sValuationName != null ? _ValueSheetNames.sValuationName.Replace("/", "-") : null;
 
                         if (string.IsNullOrWhiteSpace(_ValueSheetNames.sValuationName))
                         {
