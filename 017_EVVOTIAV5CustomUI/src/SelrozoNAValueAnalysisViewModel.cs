@@ -53,11 +53,11 @@ namespace EVVOTIA.V5.Custom.UI
             {
                 if (value != null)
                 {
-                    // CurrencyDetails is the raw array, so it throws when it is null or holds a
-                    // null entry.
+                    // CurrencyDetails is the raw array, so it throws when it is null; null
+                    // entries are skipped.
                     foreach (CurrencyNames _CurrencyDetails in CurrencyDetails)
                     {
-                        if (value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
+                        if (_CurrencyDetails != null && value == _CurrencyDetails.sCountryName + " (" + _CurrencyDetails.sISOAbbr + ")")
                         {
                             Settings.psCurrency = _CurrencyDetails.sISOAbbr;
                             break;
@@ -107,7 +107,7 @@ namespace EVVOTIA.V5.Custom.UI
 
 
                         // check valuations names to not contain special characters like forward slash "/"
-                        _ValueSheetNames.sValuationName = _ValueSheetNames.sValuationName.Replace("/", "-");
+                        _ValueSheetNames.sValuationName = _ValueSheetNames.sValuationName != null ? _ValueSheetNames.sValuationName.Replace("/", "-") : null;
 
                         if (string.IsNullOrWhiteSpace(_ValueSheetNames.sValuationName))
                         {
