@@ -234,13 +234,109 @@ namespace EVVOTIA.V5.Core.UI.Tests
             Assert.Equal(types.Distinct(), types);
         }
 
-        /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types).</summary>
+        [Fact]
+        public void TheChooseTabSortsTheStoredColumnsByTheirOneBasedPositions()
+        {
+            using (ISession session = _core.Open("JMS_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                settings.Set(SourceSettings.User, "Query", "VersionInfo", "0,110,0,112,0,2000101");
+                settings.Set(SourceSettings.User, "Query", "VersionSort", "-1,3");
+                var choose = new ChooseVersionSettings(session.GetSubjectGroup(), settings, false, "JMS_UK", session.Database.Type);
+
+                choose.LoadSettings();
+                choose.GetItemSelectionList();
+
+                Assert.Equal(new[] { "110 1 False", "112 0 True", "2000101 2 True" }, choose.GetOutputSelectionList().Select(c => c.SchemaId + " " + c.SortIndex + " " + c.SortAscending));
+            }
+        }
+
+        [Fact]
+        public void TheDefaultQueryTabListsTheDefaultChoiceWhenNoSessionIsOpen()
+        {
+            var databaseManager = new DatabaseManager();
+            var defaultQueries = new DBQuerySettings(new EVVOTIASettingsProvider(), true, databaseManager.GetDatabases().ToList(), _core.Sessions, null);
+
+            Assert.Equal(new[] { defaultQueries.DefaultSelect }, defaultQueries.GetQueryList("Cars_Current_UK").Select(q => q.QueryName));
+        }
+
+        [Fact]
+        public void TheInformationTabLoadsTheUserDetailsWithoutALogFileOrAnOrganisation()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+                settings.Set(SourceSettings.User, "User", "Description", "Jane Doe");
+                settings.Set(SourceSettings.User, "Licence Control", "UserMail", "jane@example.com");
+
+                InformationPageViewModel information = OpenControlPanel(session).TabItems.OfType<InformationPageViewModel>().Single();
+
+                Assert.Equal(new[] { "Jane Doe", "", "jane@example.com" }, new[] { information.UserName, information.OrganisationName, information.EmailAddress });
+            }
+        }
+
+        [Fact]
+        public void AHistoryConditionIsAppliedOnApplyAndNotWhenAskedWhetherItCanBe()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                var history = History_ConditionViewModel.Get(SchemaItem.Get(session.GetSubjectGroup().Search(301)), null, true);
+                var applied = new List<List<IHistoryValue>>();
+                history.applySelection = values => applied.Add(values);
+                history.Years.Single(y => y.Year == 2024).Periods.Single().IsSelected = true;
+
+                Assert.True(history.ApplyHistoryCommand.CanExecute(null));
+                Assert.Empty(applied);
+                history.ApplyHistoryCommand.Execute(null);
+
+                Assert.Equal(new[] { 202401 }, applied.Single().Select(v => v.Year * 100 + v.Period));
+            }
+        }
+
+        [Fact]
+        public void TheOptionViewerShowsAPriceAsItsNumberAndTheBuildWarningPicksARulesOnlyOption()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IOption tech = session.Query(true, 2000101).Where(112, OperatorType.Equals, "AB:12").Run().Vehicles.First().GetOptions().Single(o => o.Code == "TECH");
+                IOptionRelationship include = tech.Relationships.Single();
+                var warning = OptionViewer.Warning.BuildViewModel.Get("UK car", tech, new Rule(include.RelationshipType, include.Children[0].Children[0]), BuildMode.Build, false, false);
+
+                warning.SelectedConflict = warning.Conflicts.Single();
+
+                Assert.True(warning.SelectedConflict.IsSelectedForBuildUnbuild);
+                Assert.Equal("1400", new OptionViewModel(tech).Prices.Single().StringValue);
+            }
+        }
+
+        [Fact]
+        public void TheSortOrderDialogMovesAFieldToTheBottom()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                var dialog = new QuerySortOrderViewModel(session.Query(true, 2000101, 201, 202).Selections);
+                QuerySortItemViewModel first = dialog.SortedItems[0];
+                dialog.SelectedItem = first;
+
+                Assert.True(dialog.MoveBottomCommand.CanExecute(null));
+                dialog.MoveBottomCommand.Execute(null);
+                Assert.Same(first, dialog.SortedItems.Last());
+            }
+        }
+
+        /// <summary>A rule the core gave, as a rule of another type (the core stand-in's data holds a few types), or one node of it.</summary>
         private class Rule : IOptionRelationship
         {
             public Rule(RelationshipType type, IOptionRelationship rule)
             {
                 RelationshipType = type;
                 Children = rule.Children;
+            }
+
+            public Rule(RelationshipType type, IRelationshipNode node)
+            {
+                RelationshipType = type;
+                Children = new[] { node };
             }
 
             public RelationshipType RelationshipType { get; }
