@@ -10,7 +10,7 @@ namespace EVVOTIA.V5.DataUpdate.Database.Installer.Tests
 {
     public sealed class InstallerTests : IDisposable
     {
-        private const string Part = "004_EVVOTIAV5DataUpdateDatabaseInsta";
+        private const string Part = "EVVOTIA.V5.DataUpdate.Database.Installer";
         private const string Program = "EVVOTIA.V5.DataUpdate.Database.Installer.exe";
 
         private readonly DataUpdateFolders _folders = new DataUpdateFolders();

@@ -22,8 +22,8 @@ namespace EVVOTIA.V5.DataUpdate.Premark.Database.Tests
         {
             _folders.Installed("UK", new DateTime(2024, 1, 31, 10, 0, 0, DateTimeKind.Utc));
 
-            Assert.Equal(0, _folders.Run("005_EVVOTIAV5DataUpdatePremarkDataba", "EVVOTIA.V5.DataUpdate.Premark.Database.exe", "uk"));
-            Assert.Equal(10, _folders.Run("005_EVVOTIAV5DataUpdatePremarkDataba", "EVVOTIA.V5.DataUpdate.Premark.Database.exe", "DE"));
+            Assert.Equal(0, _folders.Run("EVVOTIA.V5.DataUpdate.Premark.Database", "EVVOTIA.V5.DataUpdate.Premark.Database.exe", "uk"));
+            Assert.Equal(10, _folders.Run("EVVOTIA.V5.DataUpdate.Premark.Database", "EVVOTIA.V5.DataUpdate.Premark.Database.exe", "DE"));
         }
     }
 }

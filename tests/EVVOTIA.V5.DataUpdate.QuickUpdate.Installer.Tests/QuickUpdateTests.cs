@@ -6,7 +6,7 @@ namespace EVVOTIA.V5.DataUpdate.QuickUpdate.Installer.Tests
 {
     public sealed class QuickUpdateTests : IDisposable
     {
-        private const string Part = "014_EVVOTIAV5DataUpdateQuickUpdateIn";
+        private const string Part = "EVVOTIA.V5.DataUpdate.QuickUpdate.Installer";
         private const string Program = "EVVOTIA.V5.DataUpdate.QuickUpdate.Installer.exe";
 
         private readonly DataUpdateFolders _folders = new DataUpdateFolders();

@@ -88,7 +88,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
             Assert.Equal(new[] { "DB202401.RAR", "JATODATA.001", "JATODATA.cfg", "UK.DBS" }, Directory.GetFiles(download).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
 
             // 006 asks the running service for the database list, keeps it and writes the blacklist.
-            Assert.Equal(0, _started.Source.Run("006_EVVOTIAV5JLUSClient/bin/Debug/net48/EVVOTIA.V5.JLUS.Client.exe", "4"));
+            Assert.Equal(0, _started.Source.Run("EVVOTIA.V5.JLUS.Client/bin/Debug/net48/EVVOTIA.V5.JLUS.Client.exe", "4"));
             Assert.Contains("Database:", _started.Source.Output);
             DatabaseSettings.SettingsProvider = new EVVOTIASettingsProvider(_started.Source.Service, _started.Source.UserSettings);
             Assert.Equal("UK", DatabaseSettings.Get(null).Single().Code);

@@ -31,7 +31,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
             Directory.CreateDirectory(Updates);
             Directory.CreateDirectory(Databases);
             Directory.CreateDirectory(Path.Combine(Home, ".config"));
-            CopyFolder(Path.Combine(RepositoryRoot, "013_EVVOTIAV5DataUpdateService", "bin", "Debug", "net48"), Service);
+            CopyFolder(Path.Combine(RepositoryRoot, "EVVOTIA.V5.DataUpdate.Service", "bin", "Debug", "net48"), Service);
             string config = File.ReadAllText(ServiceConfig).Replace("http://127.0.0.1:18085/", Remote);
             File.WriteAllText(ServiceConfig, config);
             File.WriteAllText(Path.Combine(Service, "address.ini"),

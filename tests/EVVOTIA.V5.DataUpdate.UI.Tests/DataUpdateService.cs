@@ -21,7 +21,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.Tests
 
         public DataUpdateService()
         {
-            string source = Path.Combine(RepositoryRoot, "013_EVVOTIAV5DataUpdateService", "bin", "Debug", "net48");
+            string source = Path.Combine(RepositoryRoot, "EVVOTIA.V5.DataUpdate.Service", "bin", "Debug", "net48");
             Directory.CreateDirectory(Folder);
             foreach (string file in Directory.GetFiles(source))
             {

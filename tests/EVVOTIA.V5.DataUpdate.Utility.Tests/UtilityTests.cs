@@ -11,7 +11,7 @@ namespace EVVOTIA.V5.DataUpdate.Utility.Tests
 {
     public sealed class UtilityTests : IDisposable
     {
-        private const string Part = "012_EVVOTIAV5DataUpdateUtility";
+        private const string Part = "EVVOTIA.V5.DataUpdate.Utility";
         private const string Program = "EVVOTIA.V5.DataUpdate.Utility.exe";
 
         private readonly DataUpdateFolders _folders = new DataUpdateFolders();

@@ -27,7 +27,7 @@ namespace EVVOTIA.V5.V5Monitor.UI.Tests
     public sealed class MonitorTray : IDisposable
     {
         private static readonly string Build = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MonitorTray).Assembly.Location),
-            "..", "..", "..", "..", "..", "022_EVVOTIAV5V5MonitorService", "bin", "Debug", "net48"));
+            "..", "..", "..", "..", "..", "EVVOTIA.V5.V5Monitor.Service", "bin", "Debug", "net48"));
 
         private readonly string _root = Path.Combine(Path.GetTempPath(), "evvotia-tray-" + Guid.NewGuid().ToString("N"));
         private readonly Process _service;
