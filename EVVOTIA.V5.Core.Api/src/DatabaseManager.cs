@@ -47,12 +47,12 @@ namespace EVVOTIA.V5.Core.Api
                 string dbList = "DatabaseList";
 
                 //Accumulate value of all DatabaseList lines
-                string tmpStr = _settings.Query<string>(SourceSettings.ASSEMBLY, "User", dbList, string.Empty),
+                string tmpStr = _settings.Query<string>(SourceSettings.User, "User", dbList, string.Empty),
                        buildStr = tmpStr;
 
                 for (int i = 1; !string.IsNullOrEmpty(tmpStr); i++)
                 {
-                    tmpStr = _settings.Query<string>(SourceSettings.ASSEMBLY, "User", dbList + i.ToString(), string.Empty);
+                    tmpStr = _settings.Query<string>(SourceSettings.User, "User", dbList + i.ToString(), string.Empty);
                     if (!string.IsNullOrEmpty(tmpStr))
                     {
                         buildStr += "," + tmpStr;

@@ -63,7 +63,7 @@ namespace EVVOTIA.V5.Core.UI
 			get
 			{
 				IJATOSettingsProvider evvotiaSettingsProvider = new EVVOTIASettingsProvider();
-				return evvotiaSettingsProvider.Query<String>(SourceSettings.LocalFile, "Configuration", "Build", null);
+				return evvotiaSettingsProvider.Query<String>(SourceSettings.System, "Configuration", "Build", null);
 
 			}
 

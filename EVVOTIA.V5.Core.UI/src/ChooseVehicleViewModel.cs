@@ -107,7 +107,7 @@ namespace EVVOTIA.V5.Core.UI
 
 			// get the number of days after which you should consider the database out of date
 			IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
-			this.DatabaseOutOfDateDays = settings.Query<int>(SourceSettings.Base, "User", "DatabaseOutOfDateDays", 43);
+			this.DatabaseOutOfDateDays = settings.Query<int>(SourceSettings.User, "User", "DatabaseOutOfDateDays", 43);
 		}
 
 		/// <summary>

@@ -66,7 +66,7 @@ namespace EVVOTIA.V5.Core.UI
                 IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
                 // Split is limited to 3 parts, so extra text after the third number stays in
                 // vals[2] and makes byte.Parse fail.
-                string[] vals = settings.Query<string>(SourceSettings.ActiveUserSettings, "Query", type, "").Split(new[] { ' ' }, 3);
+                string[] vals = settings.Query<string>(SourceSettings.User, "Query", type, "").Split(new[] { ' ' }, 3);
                 return new SolidColorBrush(Color.FromRgb(byte.Parse(vals[0]), byte.Parse(vals[1]), byte.Parse(vals[2])));
             }
             catch (Exception ex)

@@ -117,17 +117,17 @@ namespace EVVOTIA.V5.Core.UI
                     
                     var provider = new EVVOTIASettingsProvider();
                     
-                    // The same string is written to both user and application settings, so each
+                    // The same string is written to both user and system settings, so each
                     // store holds the same order.
                     if (!isSpecs) 
                     { 
-                        provider.Set(SourceSettings.UserSettings, "OUTPUT", "SPECSDEFAULTSORTORDER", orderString); 
-                        provider.Set(SourceSettings.AppSettings, "OUTPUT", "SPECSDEFAULTSORTORDER", orderString); 
+                        provider.Set(SourceSettings.User, "OUTPUT", "SPECSDEFAULTSORTORDER", orderString); 
+                        provider.Set(SourceSettings.System, "OUTPUT", "SPECSDEFAULTSORTORDER", orderString); 
                     } 
                     else 
                     { 
-                        provider.Set(SourceSettings.UserSettings, "OUTPUT", "VOLUMESDEFAULTSORTORDER", orderString); 
-                        provider.Set(SourceSettings.AppSettings, "OUTPUT", "VOLUMESDEFAULTSORTORDER", orderString); 
+                        provider.Set(SourceSettings.User, "OUTPUT", "VOLUMESDEFAULTSORTORDER", orderString); 
+                        provider.Set(SourceSettings.System, "OUTPUT", "VOLUMESDEFAULTSORTORDER", orderString); 
                     } 
                 }
             }, (browser) =>

@@ -43,10 +43,10 @@ namespace EVVOTIA.V5.Core.UI
                     .Where(c => c.Name != null)
                     .OrderBy(s => s.Name.ToUpper()).ToList());
 
-                var querycur = settings.Query<string>(SourceSettings.UISettings, "User",
+                var querycur = settings.Query<string>(SourceSettings.User, "User",
                     "DEFAULTQUERYCURRENCY", null);
 
-                var altcur = settings.Query<string>(SourceSettings.UISettings, "User",
+                var altcur = settings.Query<string>(SourceSettings.User, "User",
                    "DEFAULTALTERNATECURRENCY", null);
 
                 // The native currency is checked first, so that exact instance is used instead of
@@ -117,9 +117,9 @@ namespace EVVOTIA.V5.Core.UI
                     }
                     // The same code is written under two keys; the constructor reads
                     // DEFAULTQUERYCURRENCY.
-                    settings.Set(SourceSettings.UISettings, "User", "DEFAULTCURRENCYCODE", DefaultCurrency.Code);
-                    settings.Set(SourceSettings.UISettings, "User", "DEFAULTALTERNATECURRENCY", DefaultAlternateCurrency.Code);
-                    settings.Set(SourceSettings.UISettings, "User", "DEFAULTQUERYCURRENCY", DefaultCurrency.Code);
+                    settings.Set(SourceSettings.User, "User", "DEFAULTCURRENCYCODE", DefaultCurrency.Code);
+                    settings.Set(SourceSettings.User, "User", "DEFAULTALTERNATECURRENCY", DefaultAlternateCurrency.Code);
+                    settings.Set(SourceSettings.User, "User", "DEFAULTQUERYCURRENCY", DefaultCurrency.Code);
                     // Raised explicitly because the setters notify only when the reference
                     // changes.
                     NotifyPropertyChanged("DefaultCurrencyName");

@@ -213,7 +213,7 @@ namespace EVVOTIA.V5.Core.UI
 
                         IJATOSettingsProvider settingsProvider = new EVVOTIASettingsProvider();
                        
-                        string presentation = settingsProvider.Query<string>(SourceSettings.SpecificUser, "Output", "Vertical", "PREF_VERTICAL");
+                        string presentation = settingsProvider.Query<string>(SourceSettings.User, "Output", "Vertical", "PREF_VERTICAL");
                     
                         // The layout is vertical only when the stored user preference equals the
                         // key; that key is also the fallback when no setting exists.

@@ -251,7 +251,7 @@ namespace EVVOTIA.V5.Core.UI
             // Read last, so the status properties compare against the default of 43 days only when
             // the setting is missing.
             IJATOSettingsProvider provider = new EVVOTIASettingsProvider();
-                DatabaseOutOfDateDays = provider.Query(SourceSettings.Internal, "User", "DatabaseOutOfDateDays", 43);
+                DatabaseOutOfDateDays = provider.Query(SourceSettings.User, "User", "DatabaseOutOfDateDays", 43);
 
             Log.Debug("SelectDatabaseViewModel end");
         }

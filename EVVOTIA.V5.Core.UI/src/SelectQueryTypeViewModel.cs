@@ -28,7 +28,7 @@ namespace EVVOTIA.V5.Core.UI
 			var provider = new EVVOTIASettingsProvider();
 			// Staleness threshold in days, read from the user settings file; 43 is used when the
 			// setting is absent.
-			DatabaseOutOfDateDays = provider.Query<int>(SourceSettings.File, "User", "DatabaseOutOfDateDays", 43);
+			DatabaseOutOfDateDays = provider.Query<int>(SourceSettings.User, "User", "DatabaseOutOfDateDays", 43);
 		}
 
 		public QuerySharedData Data { get; set; }

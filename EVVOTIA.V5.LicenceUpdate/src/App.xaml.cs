@@ -211,7 +211,7 @@ namespace EVVOTIA.V5.LicenceUpdate
 
             if (string.IsNullOrEmpty(settingsProvider.V5ClientPath))
             {
-                settingsProvider.Set<bool>(SourceSettings.Action, "DU", "ShowSystemLicence", true);
+                settingsProvider.Set<bool>(SourceSettings.User, "DU", "ShowSystemLicence", true);
             }
 
             // Reading Result blocks until the install task ends; the text is HTML-encoded and line

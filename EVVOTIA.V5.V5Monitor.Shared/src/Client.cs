@@ -466,9 +466,9 @@ namespace EVVOTIA.V5.V5Monitor.Shared
 
         private static bool CanSendStats()
         {
-            // Statistics go out only when the database setting Statistics/SENDSTATS is true; its
+            // Statistics go out only when the user setting Statistics/SENDSTATS is true; its
             // default is false.
-            return SettingProvider != null && SettingProvider.Query(SourceSettings.DataBase, "Statistics", "SENDSTATS", false);
+            return SettingProvider != null && SettingProvider.Query(SourceSettings.User, "Statistics", "SENDSTATS", false);
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             bool overRiden = String.IsNullOrEmpty(V5Settings.V5ClientPath);
 
             var evvotiaSettingsProvider = new EVVOTIASettingsProvider();
-            bool showSystemLicence = evvotiaSettingsProvider.Query(SourceSettings.ShowSystemLicence, "DU", "ShowSystemLicence", false);
+            bool showSystemLicence = evvotiaSettingsProvider.Query(SourceSettings.User, "DU", "ShowSystemLicence", false);
             if (!overRiden || showSystemLicence == false)
             {
                 //From system and not included in valid messages update config, should not show.

@@ -17,7 +17,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         {
             get
             {
-                return _settings.Query(SourceSettings.EVVOTIASettingsProvider, "Licence Control", "LicenceNo", 0);
+                return _settings.Query(SourceSettings.User, "Licence Control", "LicenceNo", 0);
             }
         }
 
@@ -67,7 +67,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         {
             get
             {
-                return _settings.Query(SourceSettings.Declared, "Configuration", "Build", "");
+                return _settings.Query(SourceSettings.System, "Configuration", "Build", "");
             }
         }
 
@@ -75,7 +75,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         {
             get
             {
-                return _settings.Query(SourceSettings.Declared, "Configuration", "PreviousBuild", "");
+                return _settings.Query(SourceSettings.System, "Configuration", "PreviousBuild", "");
             }
         }
 
@@ -83,7 +83,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
         {
             get
             {
-                return _settings.Query(SourceSettings.Declared, "Configuration", "InstalledByUser", "");
+                return _settings.Query(SourceSettings.System, "Configuration", "InstalledByUser", "");
             }
         }
         public static string V5Path
@@ -125,7 +125,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             get
             {
                 // 10218 is used when the V5Monitor section does not set the port.
-                return _settings.Query(SourceSettings.Declared, v5MonitorSection, "ListenNotificationPort", 10218);
+                return _settings.Query(SourceSettings.System, v5MonitorSection, "ListenNotificationPort", 10218);
             }
         }
 
@@ -134,7 +134,7 @@ namespace EVVOTIA.V5.V5Monitor.Shared
             get
             {
                 // 10217 is used when the V5Monitor section does not set the port.
-                return _settings.Query(SourceSettings.Declared, v5MonitorSection, "ListenV5MonitorServicePort", 10217);
+                return _settings.Query(SourceSettings.System, v5MonitorSection, "ListenV5MonitorServicePort", 10217);
             }
         }
     }

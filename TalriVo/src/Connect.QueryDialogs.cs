@@ -298,7 +298,7 @@ namespace TalriVo
             {
                 if (data != null && data.VersionItems != null)
                 {
-                    string[] versionItemsStringArray = _EVVOTIASettings.Query(SourceSettings.UserSettings, "Query", "VersionInfo", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] versionItemsStringArray = _EVVOTIASettings.Query(SourceSettings.User, "Query", "VersionInfo", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                     if (versionItemsStringArray != null && versionItemsStringArray.Count() > 0)
                     {
@@ -321,7 +321,7 @@ namespace TalriVo
                             return versionId_Code_Hash[i] + "," + i;
                         }));
 
-                        _EVVOTIASettings.Set(SourceSettings.UserSettings, "Query", "VersionInfo", storeVersionStr);
+                        _EVVOTIASettings.Set(SourceSettings.User, "Query", "VersionInfo", storeVersionStr);
                     }
                 }
             }

@@ -520,7 +520,7 @@ namespace TalriVo
         {
             try
             {
-                String module_build = _EVVOTIASettings.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.Core, "Configuration", "Build");
+                String module_build = _EVVOTIASettings.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.System, "Configuration", "Build");
                 if (string.IsNullOrEmpty(module_build))
                 {
                     return string.Empty;

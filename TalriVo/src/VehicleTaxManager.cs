@@ -24,7 +24,7 @@ namespace TalriVo
         public static void SetVehicleTaxValue(string vehicleHash, Dictionary<int, string> vehicleTaxValues)
         {
             foreach (var kvp in vehicleTaxValues)
-                _settingsProvider.Set(SourceSettings.UserSettings_Apps, "VEHICLE TAX", vehicleHash + "|" + kvp.Key.ToString(), kvp.Value);
+                _settingsProvider.Set(SourceSettings.User, "VEHICLE TAX", vehicleHash + "|" + kvp.Key.ToString(), kvp.Value);
         }
     }
 }

@@ -296,11 +296,11 @@ namespace TalriVo
                 _wltpDataProvider.SubscriptionKey = _accessWltp.SubscriptionKey;
                 _wltpDataProvider.ContractId = _accessWltp.ContractID;
 
-                int timeout = _settings.Query(SourceSettings.App, "WLTP", "Timeout", 10000);
-                int retry = _settings.Query(SourceSettings.App, "WLTP", "Retry", 3);
+                int timeout = _settings.Query(SourceSettings.Application, "WLTP", "Timeout", 10000);
+                int retry = _settings.Query(SourceSettings.Application, "WLTP", "Retry", 3);
 
                 //Only WLTP built vehicles will be processed when specified in the address.ini
-                bool builtOnly = _settings.Query(SourceSettings.App, "WLTP", "ProcessBuiltVehiclesOnly", false);
+                bool builtOnly = _settings.Query(SourceSettings.Application, "WLTP", "ProcessBuiltVehiclesOnly", false);
                 if (builtOnly)
                 {
                     List<IVehicle> buildNotChanged = new List<IVehicle>();

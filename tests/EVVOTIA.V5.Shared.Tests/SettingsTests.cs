@@ -38,10 +38,10 @@ namespace EVVOTIA.V5.Shared.Tests
         }
 
         [Theory]
-        [InlineData(SourceSettings.USER, "user.ini")]
-        [InlineData(SourceSettings.LocalFile, "evvotia.ini")]
+        [InlineData(SourceSettings.User, "user.ini")]
+        [InlineData(SourceSettings.System, "evvotia.ini")]
         [InlineData(SourceSettings.Xml, "address.ini")]
-        [InlineData(SourceSettings.IWMRegistry, null)]
+        [InlineData(SourceSettings.Registry, null)]
         public void ASettingIsReadBackFromTheStoreOfItsSource(SourceSettings source, string file)
         {
             var settings = new EVVOTIASettingsProvider(Root, UserPath);

@@ -20,8 +20,8 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
             IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
             // A missing or unparsable setting leaves the flag false, since TryParse writes false
             // on failure.
-            bool.TryParse(settings.Query<string>(SourceSettings.File, "User", "UseAdditionalOptionName", "false"), out _alternateOptionName);
-            bool.TryParse(settings.Query<string>(SourceSettings.File, "User", "ShowAttributes", "false"), out _showAttributes);
+            bool.TryParse(settings.Query<string>(SourceSettings.User, "User", "UseAdditionalOptionName", "false"), out _alternateOptionName);
+            bool.TryParse(settings.Query<string>(SourceSettings.User, "User", "ShowAttributes", "false"), out _showAttributes);
         }
     }
 }

@@ -243,7 +243,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
             OptionGroups.Add(new OptionGroupViewModel() { GroupName = LanguageManager.GetLanguageString("KeyColourAndTrim") });
             var setInter = new EVVOTIASettingsProvider();
             // If no licence number is stored, it falls back to 0.
-            LicenceNumber = setInter.Query<int>(SourceSettings.Database, "Licence Control", "LicenceNo", 0);
+            LicenceNumber = setInter.Query<int>(SourceSettings.User, "Licence Control", "LicenceNo", 0);
 
             // Every option of the vehicle is loaded unfiltered here. The worksheet and item
             // filters only change visibility later, so no item model needs rebuilding when a
@@ -485,7 +485,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
             if(_settingUseAdditionalOptionNames!=_useAdditionalOptionNames)
             {
                 IJATOSettingsProvider setInt = new EVVOTIASettingsProvider();
-                setInt.Set<string>(SourceSettings.Database,"User","UseAdditionalOptionName",_useAdditionalOptionNames.ToString());
+                setInt.Set<string>(SourceSettings.User,"User","UseAdditionalOptionName",_useAdditionalOptionNames.ToString());
             }
             if (_helper != null)
             {

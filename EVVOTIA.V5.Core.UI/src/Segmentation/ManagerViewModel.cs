@@ -124,7 +124,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
             EVVOTIASettingsProvider _EVVOTIASettingsProvider = new EVVOTIASettingsProvider();
             // The licence number defaults to 0 when the setting is absent, and it is sent with
             // each save statistic.
-            LicenceNumber = _EVVOTIASettingsProvider.Query<int>(SourceSettings.DatabaseLicenceControl, "Licence Control", "LicenceNo", 0);
+            LicenceNumber = _EVVOTIASettingsProvider.Query<int>(SourceSettings.User, "Licence Control", "LicenceNo", 0);
 
         }
 

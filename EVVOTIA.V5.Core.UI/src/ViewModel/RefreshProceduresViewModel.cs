@@ -37,7 +37,7 @@ namespace EVVOTIA.V5.Core.UI.ViewModel
 
             _procedureManager = new ProcedureManager();
 
-            var namedProcedures = _evvotiaSettings.QueryList(SourceSettings.EVVOTIAIniFile, "Procedures");
+            var namedProcedures = _evvotiaSettings.QueryList(SourceSettings.System, "Procedures");
             var procedureCount = _evvotiaSettings.QueryList(SourceSettings.Registry, "Procedures Count");
             _selection = selection;
             _disableSelection = disableSelection;

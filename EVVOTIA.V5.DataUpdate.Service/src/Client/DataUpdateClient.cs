@@ -1232,7 +1232,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
                     var settingProvider = new EVVOTIASettingsProvider(null, UserProfileManager.GetUserProfilePath(userName));
                     if (string.IsNullOrEmpty(settingProvider.V5ClientPath))
                     {
-                        settingProvider.Set(SourceSettings.Default, _Application, "ShowSystemLicence", true);
+                        settingProvider.Set(SourceSettings.User, _Application, "ShowSystemLicence", true);
                     }
 
                     if (hasUserName && _licenceManager.SetLicencePath(settingProvider.GetLicencePath()))
@@ -1296,11 +1296,11 @@ namespace EVVOTIA.V5.DataUpdate.Service.Client
 
         private bool  ReportUpgrade(IJATOSettingsProvider evvotiaSettings)
         {
-             return evvotiaSettings.Query<bool>(SourceSettings.Default, _Application, _ReportUpgrade, false);
+             return evvotiaSettings.Query<bool>(SourceSettings.User, _Application, _ReportUpgrade, false);
         }
         private void ResetReportUpgrade(IJATOSettingsProvider evvotiaSettings)
         {
-            evvotiaSettings.Set(SourceSettings.Default, _Application, _ReportUpgrade, false);
+            evvotiaSettings.Set(SourceSettings.User, _Application, _ReportUpgrade, false);
         }
 
         private void ApplyProxySettings()

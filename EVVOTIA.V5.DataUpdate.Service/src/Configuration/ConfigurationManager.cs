@@ -261,7 +261,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
             {
                 // The value is a comma-separated list of country codes, for example "GB,DE" gives
                 // ["GB", "DE"].
-                var result = _settingsProvider.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.Custom, "QUpdates", databaseCode);
+                var result = _settingsProvider.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.System, "QUpdates", databaseCode);
 
                 if (!string.IsNullOrEmpty(result))
                 {

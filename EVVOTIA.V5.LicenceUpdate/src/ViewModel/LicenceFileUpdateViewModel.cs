@@ -211,7 +211,7 @@ namespace EVVOTIA.V5.LicenceUpdate.ViewModel
 
                 if (string.IsNullOrEmpty(settingsProvider.V5ClientPath))
                 {
-                    settingsProvider.Set<bool>(SourceSettings.Action, "DU", "ShowSystemLicence", true);
+                    settingsProvider.Set<bool>(SourceSettings.User, "DU", "ShowSystemLicence", true);
                 }
 
                 // Refresh the ProxyURI if any proxy setting has changed

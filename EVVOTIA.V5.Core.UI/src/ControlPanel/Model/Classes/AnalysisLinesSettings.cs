@@ -788,14 +788,14 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 // is on. Otherwise the values stored earlier stay.
                 if (this.ApplyVolumesBasedOn)
                 {
-                    this._settings.Set<string>(SourceSettings.USER, this.SelectedDB, "DefaultQuery", this.VolumesWeightingDesc);
-                    this._settings.Set<string>(SourceSettings.USER, this.SelectedDB, "MatchFields", this.MatchFieldsDesc);
+                    this._settings.Set<string>(SourceSettings.User, this.SelectedDB, "DefaultQuery", this.VolumesWeightingDesc);
+                    this._settings.Set<string>(SourceSettings.User, this.SelectedDB, "MatchFields", this.MatchFieldsDesc);
                 }
 
-                // The two volume flags are also written to the HOST source, in addition to the
+                // The two volume flags are also written to the User source, in addition to the
                 // user settings written by PrepareSettingsForSave.
-                this._settings.Set<bool>(SourceSettings.HOST, "Build", "PREF_VOLUMES_WEIGHTED", this.ApplyVolumesBasedOn);
-                this._settings.Set<bool>(SourceSettings.HOST, "Build", "RealVolumesOnly", this.ActualVolumesOnly);
+                this._settings.Set<bool>(SourceSettings.User, "Build", "PREF_VOLUMES_WEIGHTED", this.ApplyVolumesBasedOn);
+                this._settings.Set<bool>(SourceSettings.User, "Build", "RealVolumesOnly", this.ActualVolumesOnly);
 
 
                 return true;
@@ -864,18 +864,18 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
         // Falls back to "EUR" when no alternative currency is stored.
         this.AlternativeSelectedCurrency = this.LoadUserSetting<string>("User", "DEFAULTALTERNATECURRENCY", "EUR", false);
 
-                this.strSpecs = this._settings.Query(SourceSettings.USER, "Specs");
+                this.strSpecs = this._settings.Query(SourceSettings.User, "Specs");
 
                 // The weighting and match-field settings are stored per database and keyed by
                 // SelectedDB, so SelectedDB must be settled before these reads.
-                this.VolumesWeightingDesc = this._settings.Query<string>(SourceSettings.USER, this.SelectedDB, "DefaultQuery", null);
+                this.VolumesWeightingDesc = this._settings.Query<string>(SourceSettings.User, this.SelectedDB, "DefaultQuery", null);
 
                 if (string.IsNullOrEmpty(this.VolumesWeightingDesc))
                 {                   
                     this.VolumesWeightingDesc = "Last 3 months"; 
                 }
 
-                this.MatchFieldsDesc = this._settings.Query<string>(SourceSettings.USER, this.SelectedDB, "MatchFields", null);
+                this.MatchFieldsDesc = this._settings.Query<string>(SourceSettings.User, this.SelectedDB, "MatchFields", null);
 
                 if (string.IsNullOrEmpty(this.MatchFieldsDesc))
                 {

@@ -233,7 +233,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 
                 // The output language ID is written a second time, directly to the user config
                 // under the upper-case key, in addition to the "Language" setting above.
-                _settings.Set(SourceSettings.UserConfig, "User", "LANGUAGE", SelectedOutputLanguageID.ToString());
+                _settings.Set(SourceSettings.User, "User", "LANGUAGE", SelectedOutputLanguageID.ToString());
 
                 SaveOptionPrices();
 

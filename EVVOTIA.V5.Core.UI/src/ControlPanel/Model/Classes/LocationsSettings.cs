@@ -57,7 +57,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 				this.SaveUserSetting<string>("Value Analysis", "LocationOfSupportFiles", this.SupportFilesDir);
 				// The Excel folder is written straight to the registry source, which is also where
 				// LoadSettings reads it.
-				this._settings.Set<String>(SourceSettings.IWMRegistry, "Configuration", "EXCELDIR", this.ExcelDir);
+				this._settings.Set<String>(SourceSettings.Registry, "Configuration", "EXCELDIR", this.ExcelDir);
 				// Name and organisation share one value; LoadSettings splits it on ';' and takes
 				// the first two pieces.
 				this.SaveUserSetting<string>("User", "Description", this.UserName + ";" + this.OrganisationName);
@@ -88,9 +88,9 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 				this.SupportFilesDir = this.LoadUserSetting<string>("User", "SUPPORTFILESPATH", this._settings.DefaultSupportFilesPath, true);
 				// Variables are expanded before the file name is dropped, so "%TEMP%\V5\app.log"
 				// gives the expanded temp folder plus "\V5".
-				string logFileName = Environment.ExpandEnvironmentVariables(this._settings.Query<String>(SourceSettings.IWMRegistry, "Debug", "Filename", String.Empty) ?? String.Empty);
+				string logFileName = Environment.ExpandEnvironmentVariables(this._settings.Query<String>(SourceSettings.Registry, "Debug", "Filename", String.Empty) ?? String.Empty);
 				this.LogFilesDir = String.IsNullOrEmpty(logFileName) ? null : Path.GetDirectoryName(logFileName);
-				this.ExcelDir = this._settings.Query<String>(SourceSettings.IWMRegistry, "Configuration", "EXCELDIR", null);
+				this.ExcelDir = this._settings.Query<String>(SourceSettings.Registry, "Configuration", "EXCELDIR", null);
 
 				string path = this._settings.GetDUUserPath();
 
@@ -108,7 +108,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
 				this.UserName = descriptionParts[0];
 				this.OrganisationName = descriptionParts.Length > 1 ? descriptionParts[1] : String.Empty;
 				this.EmailAddress = this.LoadUserSetting<string>("Licence Control", "UserMail", null, true);
-				this.VersionInfo = this._settings.Query<String>(SourceSettings.LocalFile, "Configuration", "Build", null);
+				this.VersionInfo = this._settings.Query<String>(SourceSettings.System, "Configuration", "Build", null);
 				this.IsStatsConsented = this.LoadUserSetting<bool>("Statistics", "SENDSTATS", false, true);
 
 				return true;

@@ -186,14 +186,14 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                     + "," + IDMapper.DEFAULT_MODEL_ID + ":" + itemData.SModel;
                 string nodevalue = itemData.IStyle + "," + itemData.IColour;
                 
-                _settings.Set(SourceSettings.UserSetting, nodekey, "Border", nodevalue);
+                _settings.Set(SourceSettings.User, nodekey, "Border", nodevalue);
             }
             foreach (var itemData in dataItemsMake)
             {
                 string nodekey = IDMapper.DEFAULT_MAKE_ID.ToString() + ":" + itemData.SMake;
                 string nodevalue = itemData.IStyle + "," + itemData.IColour;
                 
-                _settings.Set(SourceSettings.UserSetting, nodekey, "Border", nodevalue);
+                _settings.Set(SourceSettings.User, nodekey, "Border", nodevalue);
             }
 
             foreach (var itemData in dataItemsMakeGroup)
@@ -201,7 +201,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 string nodekey = IDMapper.DEFAULT_MAKEGROUP_ID.ToString() + ":" + itemData.SMake;
                 string nodevalue = itemData.IStyle + "," + itemData.IColour;
                 
-                _settings.Set(SourceSettings.UserSetting, nodekey, "Border", nodevalue);
+                _settings.Set(SourceSettings.User, nodekey, "Border", nodevalue);
             }
         }
         #endregion

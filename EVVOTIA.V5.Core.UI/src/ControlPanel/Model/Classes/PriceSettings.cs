@@ -321,7 +321,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 string QueryResult = string.Empty;
                 string index = string.Empty;
 
-                QueryResult = _settings.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.WorkingDirectory, sDBType + " Price Types", lPriceType.ToString(), null);
+                QueryResult = _settings.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.User, sDBType + " Price Types", lPriceType.ToString(), null);
                 if (QueryResult.Length > 0)
                 {
                     int.TryParse(QueryResult.ToString(), out lOptionPriceType);
@@ -345,7 +345,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 string index = string.Empty;
                 string pkey = string.Empty;
 
-                Success = _settings.Set(EVVOTIA.V5.Shared.Settings.SourceSettings.WorkingDirectory, sDBType + " Price Types", lPriceType.ToString(), lOptionPriceType.ToString());
+                Success = _settings.Set(EVVOTIA.V5.Shared.Settings.SourceSettings.User, sDBType + " Price Types", lPriceType.ToString(), lOptionPriceType.ToString());
             }
             catch (Exception ex)
             {
@@ -367,7 +367,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                 string QueryResult = string.Empty;
                 string index = string.Empty;
 
-                QueryResult = _settings.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.WorkingDirectory, sDBType + " Price Types", "Order", null);
+                QueryResult = _settings.Query<string>(EVVOTIA.V5.Shared.Settings.SourceSettings.User, sDBType + " Price Types", "Order", null);
                 if (QueryResult.Length > 0)
                 {
                     priceTypeOrder = QueryResult;
@@ -401,7 +401,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
                     priceTypeOrder = priceTypeOrder.Substring(0, (priceTypeOrder.Length - 1));
                 }
 
-                bSuccess = _settings.Set(EVVOTIA.V5.Shared.Settings.SourceSettings.WorkingDirectory, sDBType + " Price Types", "Order", priceTypeOrder);
+                bSuccess = _settings.Set(EVVOTIA.V5.Shared.Settings.SourceSettings.User, sDBType + " Price Types", "Order", priceTypeOrder);
             }
             catch (Exception ex)
             {

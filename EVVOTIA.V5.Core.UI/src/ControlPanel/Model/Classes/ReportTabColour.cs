@@ -122,7 +122,7 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
         {
             try
             {
-                strProcedures = this._settings.Query(SourceSettings.AppSettings, "Procedures");
+                strProcedures = this._settings.Query(SourceSettings.System, "Procedures");
                 return true;
             }
             catch (Exception exc)
