@@ -10,43 +10,17 @@ namespace EVVOTIA.V5.Shared.Settings
         /// <summary>user.ini in UserPath.</summary>
         User = 0,
         Default = User,
-        USER = User,
-        UserSettings = User,
-        UserSetting = User,
-        UserSettings_Apps = User,
-        UserConfig = User,
-        UISettings = User,
-        SpecificUser = User,
-        ActiveUserSettings = User,
-        File = User,
-        Base = User,
-        Internal = User,
-        Database = User,
-        DataBase = User,
-        DatabaseLicenceControl = User,
         EVVOTIASettingsProvider = User,
-        ShowSystemLicence = User,
-        Action = User,
-        ASSEMBLY = User,
         Workbook = User,
-        WorkingDirectory = User,
-        HOST = User,
 
         /// <summary>evvotia.ini in EvvotiaPath, the installation's settings.</summary>
         System = 1,
-        Declared = System,
-        LocalFile = System,
-        Core = System,
-        EVVOTIAIniFile = System,
         LLPLicense = System,
-        AppSettings = System,
-        Custom = System,
         Config = System,
 
         /// <summary>The registry, HKEY_CURRENT_USER\Software\EVVOTIA\V5\{section}.</summary>
         Registry = 2,
         REGISTRY = Registry,
-        IWMRegistry = Registry,
         NewRegistered = Registry,
 
         /// <summary>The registry, then the options file.</summary>
@@ -54,7 +28,6 @@ namespace EVVOTIA.V5.Shared.Settings
 
         /// <summary>The options file, address.ini in EvvotiaPath: server addresses and timeouts.</summary>
         Application = 4,
-        App = Application,
         ApplicationWide = Application,
         EVVOTIAApplicationAppConfig = Application,
         Evvotia = Application,
