@@ -66,7 +66,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Tests
             var database = new Shared.Database { DatabaseInfo = Uk };
             var install = new DatabaseStatus { Database = database, State = DatabaseUpdateState.WaitingToInstallDatabase };
             var download = new DatabaseStatus { Database = database, State = DatabaseUpdateState.DownloadingInstaller, Error = ErrorCode.DatabaseFileDownloadFailed };
-            var updates = new DatabaseStatus { Database = database, State = DatabaseUpdateState.NoUpdates, Error = ErrorCode.OK };
+            var updates = new DatabaseStatus { Database = database, State = DatabaseUpdateState.NoUpdates, Error = ErrorCode.NoError };
 
             DatabaseStatus combined = install.Combine(download).Combine(updates);
 

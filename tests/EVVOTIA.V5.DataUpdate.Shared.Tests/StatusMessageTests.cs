@@ -34,7 +34,7 @@ namespace EVVOTIA.V5.DataUpdate.Shared.Tests
         public void ServiceMessagesAreTheOnesTheUINames()
         {
             var licenceError = new ServiceStatus { State = ServiceStatus.ServiceState.Running, Error = ErrorCode.LicenceInvalid };
-            var downloading = new ServiceStatus { State = ServiceStateEnum.Downloading, Error = ErrorCode.OK };
+            var downloading = new ServiceStatus { State = ServiceStateEnum.Downloading, Error = ErrorCode.NoError };
 
             Assert.Equal((int)NotificationCodes.DataUpdateNullLicence, StatusMessage.Resolve(licenceError, _noLicence).Id);
             Assert.Equal((int)NotificationCodes.DataUpdateLicenceInvalidForProduct, StatusMessage.Resolve(licenceError, null).Id);

@@ -150,7 +150,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 					_databaseStatus.UpdateState(isExport ? DatabaseUpdateState.ExportingAssetSubscription : (isImport ? DatabaseUpdateState.ImportingAssetSubscription : DatabaseUpdateState.DeletingAssetSubscription));
 					break;
 			}
-			_databaseStatus.Error = ErrorCode.Ok;
+			_databaseStatus.Error = ErrorCode.NoError;
 			InvokeStatusUpdateEvent();
 		}
 		
@@ -215,7 +215,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 
 			_log.WarnFormat("No error code defined for job {0}", context.JobDetail.Key.ToString());
 			// A failed delete has no error code of its own, so it is reported with Ok.
-			return ErrorCode.Ok;
+			return ErrorCode.NoError;
 		}
 
 	}

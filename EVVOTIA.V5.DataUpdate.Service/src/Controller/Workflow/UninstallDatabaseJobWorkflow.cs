@@ -84,7 +84,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 		public override async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default)
 		{
 			_databaseStatus.UpdateState(DatabaseUpdateState.Uninstalling);
-			_databaseStatus.Error = ErrorCode.Ok;
+			_databaseStatus.Error = ErrorCode.NoError;
 			InvokeStatusUpdateEvent();
 		}
 		

@@ -116,7 +116,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                         installInfo.Files, installDirectory, (int)databaseConfig.Priority, out downloadTrigger))
                     {
                         status.UpdateState(DatabaseUpdateState.WaitingToDownloadDatabase);
-                        status.Error = ErrorCode.OK;
+                        status.Error = ErrorCode.NoError;
                         context.JobDetail.JobDataMap.Put(CurrentTrigger, downloadTrigger);
                         return;
                     }
@@ -126,7 +126,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                         installInfo.Files, installDirectory, (int)databaseConfig.Priority, databaseConfig.ArchiveFiles, isAutoInstall: true, trigger: out installTrigger))
                     {
                         status.UpdateState(DatabaseUpdateState.WaitingToInstallDatabase);
-                        status.Error = ErrorCode.OK;
+                        status.Error = ErrorCode.NoError;
                         context.JobDetail.JobDataMap.Put(CurrentTrigger, installTrigger);
                         return;
                     }
@@ -194,7 +194,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                                 // The list is changed in place, so the persisted map keeps it and
                                 // later runs skip this file without retrying.
                                 failedUpdates.Add(status.Update.FileInfo);
-                                status.Error = ErrorCode.OK;
+                                status.Error = ErrorCode.NoError;
                                 continue;
                             }
 

@@ -161,7 +161,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                                 _configurationManger.SystemConfiguration.UpdatesDownloadDirectory, Priority, out downloadTrigger))
                             {
                                 status.UpdateState(DatabaseUpdateState.WaitingToDownloadUpdate, databaseUpdate);
-                                status.Error = ErrorCode.OK;
+                                status.Error = ErrorCode.NoError;
                                 context.JobDetail.JobDataMap.Put(CurrentTrigger, downloadTrigger);
                                 return;
                             }
@@ -175,7 +175,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.Database
                         Priority, databaseConfig.ArchiveFiles, isAutoInstall: false, trigger: out installTrigger))
                     {
                         status.UpdateState(DatabaseUpdateState.WaitingToInstallUpdate, databaseUpdate);
-                        status.Error = ErrorCode.OK;
+                        status.Error = ErrorCode.NoError;
                         context.JobDetail.JobDataMap.Put(CurrentTrigger, installTrigger);
                         return;
                     }
