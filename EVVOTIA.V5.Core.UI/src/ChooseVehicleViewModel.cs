@@ -521,7 +521,7 @@ namespace EVVOTIA.V5.Core.UI
 				// A single inclusive Equal condition lists every basket UID in basket order. An
 				// empty basket gives a condition with no criteria.
 				uidCondition.IsExclude = false;
-				uidCondition.OperatorType = OperatorType.Equal;
+				uidCondition.OperatorType = OperatorType.Equals;
 
 				foreach(VersionItem item in this.SelectedVehicles)
 				{

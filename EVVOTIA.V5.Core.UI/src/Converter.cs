@@ -54,7 +54,7 @@ namespace EVVOTIA.V5.Core.UI
                     case OperatorType.Between:
                         result = LanguageManager.GetLanguageString("KeyIsnotbetween");
                         break;
-                    case OperatorType.Equal_To:
+                    case OperatorType.Equals:
                         result = "<>";
                         break;
                     // The negation of "greater than or equal" is shown as "<=", so the symbol
@@ -85,7 +85,7 @@ namespace EVVOTIA.V5.Core.UI
                     case OperatorType.Between:
                         result = LanguageManager.GetLanguageString("KeyBetween_2");
                         break;
-                    case OperatorType.Equal_To:
+                    case OperatorType.Equals:
                         result = LanguageManager.GetLanguageString("KeyEqualTo");
                         break;
                     // When not negated, this operator is shown as a strict ">" and not as ">=".

@@ -629,7 +629,7 @@ namespace EVVOTIA.V5.Core.UI
 
                     var condition = Data.CurrentQuery.CreateCondition();
                     condition.IsExclude = false;
-                    condition.OperatorType = OperatorType.EqualTo;
+                    condition.OperatorType = OperatorType.Equals;
                     foreach (var version in SelectedVehicles)
                     {
                         ((List<string>)condition.Criteria).Add(version.UID.ToString());

@@ -366,12 +366,12 @@ namespace EVVOTIA.V5.Core.UI
             // reached and a condition saved as Unknown or IsNotUnknown reloads as Equal or
             // NotEqual.
             _condition.OperatorType = _condition.OperatorType == OperatorType.Undefined
-                ? OperatorType.Equal
+                ? OperatorType.Equals
                 : _condition.OperatorType;
 
             switch (_condition.OperatorType)
             {
-                case OperatorType.Equal:
+                case OperatorType.Equals:
                     Operator = _condition.IsExclude ? PredicateType.NotEqual : PredicateType.Equal;
                     break;
                 case OperatorType.GreaterThan:
@@ -419,12 +419,12 @@ namespace EVVOTIA.V5.Core.UI
                 {
                     case PredicateType.Equal:
                         _condition.IsExclude = false;
-                        _condition.OperatorType = OperatorType.Equal;
+                        _condition.OperatorType = OperatorType.Equals;
                         _condition.Criteria.Add(Value);
                         break;
                     case PredicateType.NotEqual:
                         _condition.IsExclude = true;
-                        _condition.OperatorType = OperatorType.Equal;
+                        _condition.OperatorType = OperatorType.Equals;
                         _condition.Criteria.Add(Value);
                         break;
                     case PredicateType.Greater:

@@ -103,7 +103,7 @@ namespace EVVOTIA.V5.Core.UI
             get
             {
                 // Histories always report EQUALS.
-                return OperatorType.EQUALS; //Don't use enumeration = 0.
+                return OperatorType.Equals; //Don't use enumeration = 0.
             }
         }
     }

@@ -99,7 +99,7 @@ namespace EVVOTIA.V5.Core.UI
 
             // One selection becomes Equal, several become MatchesOneOf; the criteria are then
             // replaced by the selected values.
-            _condition.OperatorType = selected.Count() == 1 ? OperatorType.Equal : OperatorType.MatchesOneOf;
+            _condition.OperatorType = selected.Count() == 1 ? OperatorType.Equals : OperatorType.MatchesOneOf;
             _condition.Criteria.Clear();
             foreach (var val in selected)
                 _condition.Criteria.Add(val.Value);
