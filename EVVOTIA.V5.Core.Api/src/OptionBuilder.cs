@@ -135,7 +135,7 @@ namespace EVVOTIA.V5.Core.Api
                         Item option = new Item(optItem);
                         option.SchemaType = optItem.id == (int)SchemaType.OPTION_DNA_ID ? SchemaType.OPTION_DNA_ID :
                                             optItem.id == (int)SchemaType.OPTION_COMMENTS_ID ? SchemaType.OPTION_COMMENTS_ID : SchemaType.OPTION;
-                        option.DataType = DataType.TEXT;
+                        option.DataType = DataType.String;
                         subHeaderItem = new ItemValue(option, null);
                         subHeaderItem.AddValue(optItem.value);
                         itemValues.Add(subHeaderItem.SchemaElement.Id, subHeaderItem);
@@ -157,7 +157,7 @@ namespace EVVOTIA.V5.Core.Api
                         attr.SchemaType = optItem.id == (int)SchemaType.OPTION_DNA_CONTENT ? SchemaType.OPTION_DNA_CONTENT :
                                                 optItem.id == (int)SchemaType.OPTION_DNA_DESCRIPTION ? SchemaType.OPTION_DNA_DESCRIPTION :
                                                 optItem.id == (int)SchemaType.OPTION_COMMENTS_VALUE ? SchemaType.OPTION_COMMENTS_VALUE : SchemaType.OPTION;
-                        attr.DataType = DataType.TEXT;
+                        attr.DataType = DataType.String;
                         ((Item)subHeaderItem.Item).AddAttribute(attr);
                         ((List<IAttributeValue>)subHeaderItem.AttributeValues).Add(new AttributeValue(
                                                             attr, optItem.value));

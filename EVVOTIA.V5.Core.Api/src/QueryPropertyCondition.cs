@@ -53,7 +53,7 @@ namespace EVVOTIA.V5.Core.Api
                     // Numeric criteria are parsed and re-formatted with the invariant culture so
                     // the engine always gets the same text. Convert uses the current culture to
                     // parse and throws FormatException on text that is not a number.
-                    if (schemaElement.DataType == DataType.Int)
+                    if (schemaElement.DataType == DataType.Long)
                     {
                         int number = Convert.ToInt32(criterion);
                         // "D" gives plain digits with a leading minus and no group separators,

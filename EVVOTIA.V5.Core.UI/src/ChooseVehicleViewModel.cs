@@ -699,7 +699,7 @@ namespace EVVOTIA.V5.Core.UI
 
 						switch (value.SchemaElement.DataType)
 						{
-							case DataType.Integer:
+							case DataType.Long:
 								// If the the value has multiple values then use the key:values row else just display the value
 								if (value.GetValueCount() > 1)
 								{
@@ -827,7 +827,7 @@ namespace EVVOTIA.V5.Core.UI
 
 				switch (item.SchemaElement.DataType)
 				{
-					case DataType.Integer:
+					case DataType.Long:
 						if (key == null)
 						{
 							keyColumn = " ";
@@ -990,7 +990,7 @@ namespace EVVOTIA.V5.Core.UI
 						};
 						column.TextAlignment = TextAlignment.Center;
 					}
-					else if (element.DataType == DataType.Integer)
+					else if (element.DataType == DataType.Long)
 					{
 						column.TextAlignment = TextAlignment.Center;
 					}

@@ -223,10 +223,10 @@ namespace EVVOTIA.V5.Core.UI
                         object objValue = null;
                         switch (value.SchemaElement.DataType)
                         {
-                            case DataType.Integer:
+                            case DataType.Long:
                                 objValue = value.GetValue<int>();
                                 break;
-                            case DataType.Floating:
+                            case DataType.Float:
                                 objValue = value.GetValue<float>();
                                 break;
                             case DataType.DateTime:
@@ -391,7 +391,7 @@ namespace EVVOTIA.V5.Core.UI
                                             FilterBehavior = Syncfusion.Data.FilterBehavior.StringTyped,
                                             HeaderToolTipTemplate = toolTip,
                                         };
-            if (element.DataType == DataType.Floating)
+            if (element.DataType == DataType.Float)
             {
                 // Floating values are shown with the element's precision; for example, a precision
                 // of 2 turns 1234.5 into "1,234.50".
@@ -402,7 +402,7 @@ namespace EVVOTIA.V5.Core.UI
                                    };
                 result.TextAlignment = System.Windows.TextAlignment.Center;
             }
-            else if (element.DataType == DataType.Integer)
+            else if (element.DataType == DataType.Long)
             {
                 result.TextAlignment = System.Windows.TextAlignment.Center;
             }

@@ -110,13 +110,13 @@ namespace EVVOTIA.V5.Core.UI
             // The int and float limits start at the widest values of their types and are narrowed
             // only when the element has values for query; any failure while reading them leaves
             // those limits and shows a "no values coded" text instead.
-            if ((element.DataType == DataType.Integer || element.DataType == DataType.Float))
+            if ((element.DataType == DataType.Long || element.DataType == DataType.Float))
             {
                 try
                 {
                     if (element.AllowValues.ValuesForQuery.Any())
                     {
-                        if (element.DataType == DataType.Integer)
+                        if (element.DataType == DataType.Long)
                         {
                             // Get the min and max values from the allowed values.
                             int minAllowedInt = element.AllowValues.Min != null ? (int)element.AllowValues.Min.Value : 0;
@@ -278,7 +278,7 @@ namespace EVVOTIA.V5.Core.UI
             get
             {
                 return (Operator == PredicateType.Between || Operator == PredicateType.IsNotBetween)
-                    && _element.DataType == DataType.Text;
+                    && _element.DataType == DataType.String;
             }
         }
 
@@ -287,7 +287,7 @@ namespace EVVOTIA.V5.Core.UI
             get
             {
                 return (Operator == PredicateType.Between || Operator == PredicateType.IsNotBetween)
-                    && _element.DataType == DataType.Integer;
+                    && _element.DataType == DataType.Long;
             }
         }
 
@@ -314,7 +314,7 @@ namespace EVVOTIA.V5.Core.UI
             {
                 // The unknown operators take no value, so no input mode is active for them.
                 return Operator != PredicateType.Unknown && Operator != PredicateType.IsNotUnknown
-                    && _element.DataType == DataType.Text;
+                    && _element.DataType == DataType.String;
             }
         }
 
@@ -323,7 +323,7 @@ namespace EVVOTIA.V5.Core.UI
             get
             {
                 return Operator != PredicateType.Unknown && Operator != PredicateType.IsNotUnknown
-                    && _element.DataType == DataType.Integer;
+                    && _element.DataType == DataType.Long;
             }
         }
 
@@ -340,7 +340,7 @@ namespace EVVOTIA.V5.Core.UI
         {
             get
             {
-                return _element.DataType == DataType.Text;
+                return _element.DataType == DataType.String;
             }
         }
 

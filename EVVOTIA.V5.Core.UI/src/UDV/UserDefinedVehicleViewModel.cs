@@ -203,7 +203,7 @@ namespace EVVOTIA.V5.Core.UI.UDV
             {
                 return Date_SchemaViewModel.Get(addMode, schemaElement, value, index, parent);
             }
-            else if (schemaElement.DataType == DataType.Int)
+            else if (schemaElement.DataType == DataType.Long)
             {
                 return Int_SchemaViewModel.Get(addMode, schemaElement, value, index, parent);
             }
