@@ -80,7 +80,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
         {
             get
             {
-                return _option.Type == OptionType.BASE;
+                return _option.Type == OptionType.Base;
             }
         }
 
