@@ -46,10 +46,10 @@ namespace EVVOTIA.V5.Core.UI
                 // Types outside the four handled cases display as an empty string.
                 switch (_type.Value)
                 {
-                    case SegmentType.PreMark:
+                    case SegmentType.Premark:
                         result = LanguageManager.GetLanguageString("KeyPremark");
                         break;
-                    case SegmentType.PreMarkTotalled:
+                    case SegmentType.PremarkTotalled:
                         result = LanguageManager.GetLanguageString("KeyPremarkTotalled");
                         break;
                     case SegmentType.RuntimeTotalled:
