@@ -100,7 +100,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
                         // instances, so plain model nodes never raise the branch counter.
                         if (node.Children.Where(c => c is RelationshipNodeViewModel)
                             .ToList()
-                            .Any(cr => ((RelationshipNodeViewModel) cr).NodeType == NodeType.Or))
+                            .Any(cr => ((RelationshipNodeViewModel) cr).NodeType == NodeType.OR))
                         {
                             // The raised branchId is passed down to this subtree and is also kept
                             // for the later siblings in this loop, because the lambda captures and
