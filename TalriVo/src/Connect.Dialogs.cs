@@ -455,7 +455,7 @@ namespace TalriVo
                                 // Build keeps only options that are not yet Built. Unbuild keeps
                                 // only options that are not NotBuilt. Unknown option ids are
                                 // skipped.
-                                if (build && option.BuildState != OptionBuildState.Built
+                                if (build && option.BuildState != OptionBuildState.BUILT
                                     || !build && option.BuildState != OptionBuildState.NotBuilt)
                                 {
                                     vehicleAndOptions.Value.Add(option);
@@ -713,7 +713,7 @@ namespace TalriVo
 
             var options = vehicle.GetOptions();
             if (options != null
-                && options.ToList().Any(o => o.BuildState == OptionBuildState.Built))
+                && options.ToList().Any(o => o.BuildState == OptionBuildState.BUILT))
             {
                 StylesManager.ShowNotification(IntPtr.Zero, 61151);
                 return;
@@ -777,7 +777,7 @@ namespace TalriVo
                     theOption = GetCurrentOption(itemValue);
                     if (theOption != null)
                     {
-                        builtOption = theOption.BuildState == OptionBuildState.Built;
+                        builtOption = theOption.BuildState == OptionBuildState.BUILT;
                     }
                     else
                     {

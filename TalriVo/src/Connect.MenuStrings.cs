@@ -176,7 +176,7 @@ namespace TalriVo
             OptionType optionType;
             if (options != null)
             {
-                builtOption = options.Any(o => o.BuildState == OptionBuildState.BuiltOption);
+                builtOption = options.Any(o => o.BuildState == OptionBuildState.BUILT);
                 if (GetCurrentOptionPackCode(out optionId, out optionCode, out optionType))
                 {
                     // Enum.IsDefined guards against a type value read from the sheet that has no
@@ -208,9 +208,9 @@ namespace TalriVo
                     {
                         if(optionNotFound)
                         {
-                            theOption = options.FirstOrDefault(x => x.BuildState == OptionBuildState.BuiltOption);
+                            theOption = options.FirstOrDefault(x => x.BuildState == OptionBuildState.BUILT);
                         }
-                        else if(theOption.BuildState != OptionBuildState.BuiltOption)
+                        else if(theOption.BuildState != OptionBuildState.BUILT)
                         {
                             builtOption = false;
                         }
@@ -218,7 +218,7 @@ namespace TalriVo
                 } 
                 else if(builtOption)
                 {
-                    theOption = options.FirstOrDefault(x => x.BuildState == OptionBuildState.BuiltOption);
+                    theOption = options.FirstOrDefault(x => x.BuildState == OptionBuildState.BUILT);
                 }
             }
 

@@ -70,7 +70,7 @@ namespace CoreApiExample
                 {
                     Console.WriteLine("  it includes {0}", string.Join(", ", Options(rule).Select(o => o.Code + " (" + o.Description + ")")));
                 }
-                Console.WriteLine("  built now: {0}", string.Join(", ", first.GetOptions().Where(o => o.BuildState == OptionBuildState.Built).Select(o => o.Code)));
+                Console.WriteLine("  built now: {0}", string.Join(", ", first.GetOptions().Where(o => o.BuildState == OptionBuildState.BUILT).Select(o => o.Code)));
                 Console.WriteLine("  {0}: {1}", schema.Search(RetailPrice).Description, first.SchemaValues.First(v => v.SchemaElement.Id == RetailPrice).GetValue());
             }
             return 0;

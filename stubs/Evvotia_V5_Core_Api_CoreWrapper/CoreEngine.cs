@@ -88,7 +88,7 @@ namespace Evvotia_V5_Core_Api_CoreWrapper
 
         public bool IsBuilt
         {
-            get { return BuildState == OptionBuildState.Built; }
+            get { return BuildState == OptionBuildState.BUILT; }
         }
 
         public OptionState Copy()

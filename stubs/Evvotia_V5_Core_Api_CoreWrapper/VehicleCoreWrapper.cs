@@ -409,7 +409,7 @@ namespace Evvotia_V5_Core_Api_CoreWrapper
                 .SelectMany(o => o.Def.Rules.Where(r => r.Type == RelationshipType.Requires && r.Nodes[0].Targets(NodeType.NEEDS).Contains(option.Def.Index) && !Holds(vehicle, r.Nodes[0]))
                     .Select(r => new { Rule = r, Option = o }))
                 .ToList();
-            option.BuildState = OptionBuildState.Built;
+            option.BuildState = OptionBuildState.BUILT;
             foreach (var dependent in dependents)
             {
                 List<int> unwanted;
@@ -440,7 +440,7 @@ namespace Evvotia_V5_Core_Api_CoreWrapper
         private static void Apply(ResultVehicle vehicle, OptionState option, OptionState includedBy)
         {
             option.AddedPrices = includedBy == null ? Prices(vehicle, option) : new float[CoreData.PriceSlots];
-            option.BuildState = OptionBuildState.Built;
+            option.BuildState = OptionBuildState.BUILT;
             option.IncludedBy = includedBy;
             foreach (KeyValuePair<int, string> item in option.Def.Items.Where(i => i.Value != null))
             {

@@ -111,7 +111,7 @@ namespace EVVOTIA.V5.Core.Api.Tests
 
         public static IEnumerable<string> Built(this IVehicle vehicle)
         {
-            return vehicle.GetOptions().Where(o => o.BuildState == OptionBuildState.Built).Select(o => o.Code);
+            return vehicle.GetOptions().Where(o => o.BuildState == OptionBuildState.BUILT).Select(o => o.Code);
         }
     }
 }

@@ -180,7 +180,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
         {
             // Only options that are not built go to the available list and its groups. Built ones
             // are handled in the constructor.
-            var availOptions = options.Where(option => option.BuildState != OptionBuildState.Built);
+            var availOptions = options.Where(option => option.BuildState != OptionBuildState.BUILT);
 
             foreach (IOption option in availOptions)
             {
@@ -260,7 +260,7 @@ namespace EVVOTIA.V5.Core.UI.OptionViewer
             WorksheetOptionsOnly = optionViewerParameters.WorksheetOptionsOnly;
             GroupOptions = optionViewerParameters.GroupOptions;
 
-            var builtOptions = options.Where(option => option.BuildState == OptionBuildState.Built);
+            var builtOptions = options.Where(option => option.BuildState == OptionBuildState.BUILT);
             var models = new List<OptionBuildViewModel>(builtOptions.Select(option => new OptionBuildViewModel(option, _helper, LicenceNumber)
             {
                 OnItemBuilt = OnItemBuiltorUnbuilt,
