@@ -834,7 +834,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         if(v5ClientRunnning)
                         {
                             Log.Info("V5 Client is running so V5 Updates cannot be installed.");
-                            Client.Send(61143, null, NotificationType.INFO, NotificationSource.HTML_UPDATE, string.Empty, Int32.Parse(licenceNo));
+                            Client.Send(61143, null, NotificationType.Info, NotificationSource.HTML_UPDATE, string.Empty, Int32.Parse(licenceNo));
                         }
                         else
                         {
@@ -943,7 +943,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                             if (patchInstalled)
                             {
                                 Log.InfoFormat("Patch {0} installation succeeded.", patch);
-                                var msgSent = Client.Send(61142, new object[] { patch }, NotificationType.INFO, NotificationSource.HTML_UPDATE, "", 0);
+                                var msgSent = Client.Send(61142, new object[] { patch }, NotificationType.Info, NotificationSource.HTML_UPDATE, "", 0);
                                 if (msgSent)
                                 {
                                     patches.Remove(patch);
@@ -981,7 +981,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                             if (patchFailureStatusFromLog != null && (bool)patchFailureStatusFromLog)
                             {
                                 Log.InfoFormat("Patch {0} installation failed.", patch);
-                                var msgSent = Client.Send(61146, new object[] { patch, logsDir }, NotificationType.WARNING, NotificationSource.HTML_UPDATE, "", 0);
+                                var msgSent = Client.Send(61146, new object[] { patch, logsDir }, NotificationType.Warning, NotificationSource.HTML_UPDATE, "", 0);
                                 if (msgSent)
                                 {
                                     patchesUpdated.Remove(patch);
@@ -1167,7 +1167,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         Log.ErrorFormat("Failed to re-start {0}.", serviceName);
                         if (serviceName.ToUpper() == "EVVOTIA_DUS_SERVICE")
                         {
-                            Send(22108, null, NotificationType.ERROR, NotificationSource.V5_SERVICE, "");
+                            Send(22108, null, NotificationType.Error, NotificationSource.V5_SERVICE, "");
                         }
                     }
                     else
@@ -1175,7 +1175,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         Log.InfoFormat("{0} Service has been successfully restarted.", serviceName);
                         if (serviceName.ToUpper() == "EVVOTIA_DUS_SERVICE")
                         {
-                            Send(22107, null, NotificationType.INFO, NotificationSource.V5_SERVICE, "");
+                            Send(22107, null, NotificationType.Info, NotificationSource.V5_SERVICE, "");
                         }
                     }
                 }
@@ -1184,7 +1184,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     if (serviceName.ToUpper() == "EVVOTIA_DUS_SERVICE")
                     {
                         Log.Error("Failed to re-start Data Update Service. The Data Update Service is not installed.");
-                        Send(22108, null, NotificationType.ERROR, NotificationSource.V5_SERVICE, "");
+                        Send(22108, null, NotificationType.Error, NotificationSource.V5_SERVICE, "");
                     }
                 }
             }

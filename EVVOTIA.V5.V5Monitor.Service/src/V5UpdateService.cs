@@ -84,7 +84,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     Client.Send(
                         (int)ClientMessageIndex.V5Update,
                         new object[] { v5Update.Name },
-                        NotificationType.Information,
+                        NotificationType.Info,
                         NotificationSource.V5Monitor);
                 }
                 else

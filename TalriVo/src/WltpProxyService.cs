@@ -201,7 +201,7 @@ namespace TalriVo
                 {
                     WaitingDialogHandler.Close();
                     StylesManager.ShowNotification<IntPtr>((IntPtr)_applicationObject.Hwnd, KeyDocServiceCannotConnect, new[] { url });
-                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyDocServiceCannotConnect, new[] { url}, NotificationType.Information, NotificationSource.V5AddIn, "", _licensedProcedureService.LicenceNo);
+                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyDocServiceCannotConnect, new[] { url}, NotificationType.Info, NotificationSource.V5AddIn, "", _licensedProcedureService.LicenceNo);
                 }
 
                 return false;
@@ -316,7 +316,7 @@ namespace TalriVo
                         {
                             _Log.InfoFormat("Skipping unbuilt vehicle UID {0} for WLTP.", v.UID);
 
-                            EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyBuildDataUnchanged, new object[] { v.UID }, NotificationType.Information, NotificationSource.V5AddIn);
+                            EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyBuildDataUnchanged, new object[] { v.UID }, NotificationType.Info, NotificationSource.V5AddIn);
                             NotificationManager nm = new NotificationManager();
                             string comment = nm.GetNotificationText(KeyBuildDataUnchanged, UISettings.ISOLanguage, new object[] { v.UID, DateTime.Now });
                             AddVehicleNote(v.Index, comment);
@@ -366,7 +366,7 @@ namespace TalriVo
                                 {
 
                                     var updateConfirmationParams = new object[] { vehicle.UID, DateTime.Now };
-                                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPUpdated, updateConfirmationParams, NotificationType.Information, NotificationSource.V5AddIn);
+                                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPUpdated, updateConfirmationParams, NotificationType.Info, NotificationSource.V5AddIn);
                                     string comment = nm.GetNotificationText(KeyWLTPUpdated, UISettings.ISOLanguage, updateConfirmationParams);
                                     string colourOption = "";
                                     string trimOption = "";
@@ -423,7 +423,7 @@ namespace TalriVo
                                 if (_unlicensedVehicle.Contains(v1.Index))
                                 {
                                     v1.ClearWLTPEdits(true);
-                                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPMissingLicence, new object[] { v1.UID }, NotificationType.Information, NotificationSource.V5AddIn);
+                                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPMissingLicence, new object[] { v1.UID }, NotificationType.Info, NotificationSource.V5AddIn);
                                     string comment = nm.GetNotificationText(KeyWLTPMissingLicence, UISettings.ISOLanguage, new object[] { v1.UID });
                                     AddVehicleNote(v1.Index, comment);
                                     vehicleUpdated = true;
@@ -431,7 +431,7 @@ namespace TalriVo
                                 else if (!_wltpDataProvider.Data.Any(d => ((Tuple<int, int>)d.Key).Item1 == v1.Index))
                                 {
                                     v1.ClearWLTPEdits(false);
-                                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPConfirmationMessage, new object[] { v1.UID, DateTime.Now }, NotificationType.Information, NotificationSource.V5AddIn);
+                                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPConfirmationMessage, new object[] { v1.UID, DateTime.Now }, NotificationType.Info, NotificationSource.V5AddIn);
                                     string comment = nm.GetNotificationText(KeyWLTPConfirmationMessage, UISettings.ISOLanguage, new object[] { v1.UID, DateTime.Now });
                                     AddVehicleNote(v1.Index, comment);
                                     vehicleUpdated = true;
@@ -513,7 +513,7 @@ namespace TalriVo
 
             if (!File.Exists(destinationPath) || wltp.Modified > new FileInfo(destinationPath).LastWriteTime)
             {
-                EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPDownloadStart, null, NotificationType.Information, NotificationSource.V5AddIn);
+                EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPDownloadStart, null, NotificationType.Info, NotificationSource.V5AddIn);
                 NotificationManager nm = new NotificationManager();
                 //Set WLTP windows content
                 if (_showUi && _applicationObject != null)
@@ -530,7 +530,7 @@ namespace TalriVo
                 
                 if (!success.GetValueOrDefault() && success.HasValue)
                 {
-                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPDownloadFail, null, NotificationType.Information, NotificationSource.V5AddIn);
+                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPDownloadFail, null, NotificationType.Info, NotificationSource.V5AddIn);
                     if (_applicationObject != null)
                     {
                         StylesManager.ShowNotification<IntPtr>((IntPtr)_applicationObject.Hwnd, KeyWLTPDownloadFail, null);
@@ -541,7 +541,7 @@ namespace TalriVo
                 //Install WLTP
                 if (success.GetValueOrDefault() && success.HasValue)
                 {
-                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPInstallStart, null, NotificationType.Information, NotificationSource.V5AddIn);
+                    EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPInstallStart, null, NotificationType.Info, NotificationSource.V5AddIn);
                     if (_showUi)
                     {
                         string installText = nm.GetNotificationText(KeyWLTPInstallStart, UISettings.ISOLanguage);
@@ -558,7 +558,7 @@ namespace TalriVo
 
                     if (!success.GetValueOrDefault() && success.HasValue)
                     {
-                        EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPInstallFail, null, NotificationType.Information, NotificationSource.V5AddIn);
+                        EVVOTIA.V5.V5Monitor.Shared.Client.Send(KeyWLTPInstallFail, null, NotificationType.Info, NotificationSource.V5AddIn);
                         AddGeneralNote(KeyWLTPInstallFail, null);
 
                         if (_showUi && _applicationObject != null)

@@ -49,7 +49,7 @@ namespace EVVOTIA.V5.V5Monitor.Service.Tests
         public void NotificationsSentOverWcfAndTheListenerAreReadBackNewestFirst()
         {
             Assert.True(Client.Send(61045, new object[] { "Cars_Current_UK" }, NotificationType.Error, NotificationSource.Product, "Cars_Current_UK", 4701));
-            Assert.True(Client.SendWCF(61046, null, NotificationType.Information, NotificationSource.V5AddIn, "", 4701));
+            Assert.True(Client.SendWCF(61046, null, NotificationType.Info, NotificationSource.V5AddIn, "", 4701));
 
             var sent = Client.GetNotification("127.0.0.1", _service.Port).Where(n => n.Licence == "4701").ToList();
 

@@ -302,7 +302,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Listener
         {
             var notification = new Notification
             {
-                Type = isError ? NotificationType.Error : hasWarning ? NotificationType.Warning : NotificationType.Information,
+                Type = isError ? NotificationType.Error : hasWarning ? NotificationType.Warning : NotificationType.Info,
                 Sender = source,
                 Sent = DateTime.Now,
                 MessageId = statusMsg.Id,
