@@ -10,21 +10,16 @@ namespace EVVOTIA.V5.Core.Api.Interface
 
         /// <summary>Whole numbers, held as int.</summary>
         Long = 1,
-        Int = Long,
-        Integer = Long,
         Numeric = Long,
 
         /// <summary>Numbers with decimals (the element's Precision), held as float.</summary>
         Float = 2,
-        Floating = Float,
         NUMERICFLOAT = Float,
         Decimal = Float,
         DECIMAL = Float,
 
         /// <summary>Text, held as string.</summary>
         String = 3,
-        Text = String,
-        TEXT = String,
 
         /// <summary>Dates, held as DateTime.</summary>
         Date = 4,

@@ -30,8 +30,6 @@ namespace EVVOTIA.V5.Core.Api.Interface
         Buildable = AVAILABLE,
 
         BUILT = 1,
-        Built = BUILT,
-        BuiltOption = BUILT,
 
         BUILT_IN_ERROR = 2,
         FORCED_UNBUILD_PENDING_REBUILD = 3,
@@ -89,7 +87,6 @@ namespace EVVOTIA.V5.Core.Api.Interface
     {
         AND = 1,
         OR = 2,
-        Or = OR,
         NOT = 3,
         NEEDS = 4,
         AVAILABLE = 5,

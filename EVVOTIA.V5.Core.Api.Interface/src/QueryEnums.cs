@@ -11,10 +11,6 @@ namespace EVVOTIA.V5.Core.Api.Interface
 
         /// <summary>A value equals the criterion.</summary>
         Equals = 1,
-        EQUALS = Equals,
-        Equal = Equals,
-        EqualTo = Equals,
-        Equal_To = Equals,
 
         /// <summary>A value is greater than the criterion.</summary>
         GreaterThan = 2,
