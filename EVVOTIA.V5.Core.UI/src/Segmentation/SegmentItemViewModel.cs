@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using EVVOTIA.V5.Core.Api.Interface;
+using EVVOTIA.V5.Core.UI.Models;
 using EVVOTIA.V5.Core.UI.Segmentation.ViewModel;
 using EVVOTIA.V5.Core.UI.Segmentation.View;
 using EVVOTIA.V5.Shared.Model;
@@ -435,7 +436,7 @@ namespace EVVOTIA.V5.Core.UI.Segmentation
 			if (_managerVM == null)
 				return;
 
-			if (StylesManager.ShowNotification(window as Window, 34122, new object[] { "Segment" }) == MessageBoxResult.Yes)
+			if (StylesManager.ShowNotification(window as Window, (int)EnumMessage.MessageKeys.CONFIRM_DELETE_CONFIRMATION, new object[] { "Segment" }) == MessageBoxResult.Yes)
 			{
 				// A segment that was only added has nothing stored, so only the view item is
 				// removed.

@@ -3,6 +3,7 @@ using EVVOTIA.V5.DataUpdate.UI.Enums;
 using EVVOTIA.V5.DataUpdate.UI.Helper;
 using EVVOTIA.V5.DataUpdate.UI.Interface;
 using EVVOTIA.V5.Shared.Messaging;
+using EVVOTIA.V5.Shared.Messaging.MessageCodes;
 using EVVOTIA.V5.Shared.Model;
 using EVVOTIA.V5.Shared.UI.BaseVM.Command;
 using EVVOTIA.V5.Shared.UI.BaseVM.VMMessenger;
@@ -1084,7 +1085,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             if (!_dataLayer.IsChannelStateOK())
             {
-                StylesManager.ShowNotification<Window>(null, 61041, null, "", false);
+                StylesManager.ShowNotification<Window>(null, (int)NotificationCodes.ConnectionEstablishmentFailure, null, "", false);
                 return;
             }
             if (!_parent.CheckServiceStatus())
@@ -1237,7 +1238,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             }
             if (!_dataLayer.IsChannelStateOK())
             {
-                StylesManager.ShowNotification<Window>(null, 61041, null, "", false);
+                StylesManager.ShowNotification<Window>(null, (int)NotificationCodes.ConnectionEstablishmentFailure, null, "", false);
                 return;
             }
 
@@ -1275,7 +1276,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             }
             if (_dataLayer != null && !_dataLayer.IsChannelStateOK())
             {
-                StylesManager.ShowNotification<Window>(null, 61041, null, "", false);
+                StylesManager.ShowNotification<Window>(null, (int)NotificationCodes.ConnectionEstablishmentFailure, null, "", false);
                 return;
             }
 

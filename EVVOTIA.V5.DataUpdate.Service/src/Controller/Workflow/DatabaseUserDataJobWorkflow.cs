@@ -92,7 +92,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 			ITrigger trigger = TriggerBuilder
 				.Create()
 				.WithIdentity(string.Format("{0} {1}", name, triggerCount), databaseCode)
-				.WithPriority(10)
+				.WithPriority(BaseUserDataJob.Priority)
 				.ForJob(jobKey)
 				.StartNow()
 				.Build();

@@ -51,7 +51,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
             // Trigger install database job
             var installDatabaseTrigger = TriggerBuilder.Create()
                                             .WithIdentity(_installJobKey.Name, _databaseStatus.Database.DatabaseInfo.Code)
-                                            .WithPriority(10)
+                                            .WithPriority(BaseInstallJob.Priority)
                                             .ForJob(_installJobKey)
                                             .StartNow()
                                             .Build();

@@ -1,6 +1,7 @@
 using System;
 using EVVOTIA.V5.DataUpdate.Service.Controller;
 using EVVOTIA.V5.DataUpdate.Service.Helpers;
+using EVVOTIA.V5.DataUpdate.Service.Jobs.Database;
 using EVVOTIA.V5.DataUpdate.Shared;
 using log4net;
 using Quartz;
@@ -42,7 +43,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
             // Trigger premark database job
             var premarkDatabaseTrigger = TriggerBuilder.Create()
                                             .WithIdentity(_premarkJobKey.Name, _databaseStatus.Database.DatabaseInfo.Code)
-                                            .WithPriority(10)
+                                            .WithPriority(PremarkDatabaseJob.Priority)
                                             .ForJob(_premarkJobKey)
                                             .StartNow()
                                             .Build();

@@ -52,7 +52,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Controller.Workflow
 			_scheduler.ListenerManager.AddJobListener(this, KeyMatcher<JobKey>.KeyEquals(jobKey));
 			ITrigger trigger = TriggerBuilder
 				.Create()
-				.WithPriority(10)
+				.WithPriority(UninstallDatabaseJob.Priority)
 				.ForJob(jobKey)
 				.StartNow()
 				.Build();
