@@ -11,7 +11,7 @@ namespace EVVOTIA.V5.Core.Api
         /// <summary>
         /// Gets query properties (the query at this point) as ordered dictionary of filter, which should be attached to matching subjects.
         /// A <see cref="Condition"/> is added to <see cref="Interface.ISchemaElement"/> collection only when it is mapped to Subject's <see cref="Interface.IItem"/> or <see cref="Interface.IAttribute"/> collection.
-        /// E.g. Values <see cref="Interface.ISamava"/> can be filtered only for Items and Attributes that are in Subject scope, but not outside Subject Scope (global).
+        /// E.g. Values <see cref="Interface.IValue"/> can be filtered only for Items and Attributes that are in Subject scope, but not outside Subject Scope (global).
         /// </summary>
         public Interface.IQueryProperty<Interface.ICondition> Conditions => _conditions;
 
