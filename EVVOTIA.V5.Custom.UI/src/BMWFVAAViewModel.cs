@@ -293,7 +293,7 @@ namespace EVVOTIA.V5.Custom.UI
             var BMWFVAAIncentivesViewModel = new BMWFVAAIncentivesViewModel(IncentivesList, IncentivesFullList, incentivesSettings);
             // The owner is the handle given through OnWindowHandleAvailable; it stays zero until
             // that method is called.
-            bool dialogResult = StylesManager.Show<BMWFVAAIncentivesViewModel, BMWFVAAIncentivesView>((object)_windowHandle, BMWFVAAIncentivesViewModel, true, false);
+            bool dialogResult = StylesManager.Show<BMWFVAAIncentivesViewModel, BMWFVAAIncentivesView>(_windowHandle, BMWFVAAIncentivesViewModel, true, false);
             if (dialogResult)
             {
                 Setting.TakeRateAdjusted = incentivesSettings.bTakeRateAdjusted;

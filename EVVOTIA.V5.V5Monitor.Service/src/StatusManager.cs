@@ -383,7 +383,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                     {
                         // Parameters are compared by reference, so a new array with equal contents
                         // still replaces the entry and raises a change.
-                        if (!this._importantNotifications.ContainsKey(file) || ((ImportantNotification)this._importantNotifications[file]).Parameters != note.Parameters)
+                        if (!this._importantNotifications.ContainsKey(file) || this._importantNotifications[file].Parameters != note.Parameters)
                         {
                             this._importantNotifications[file] = new ImportantNotification(note, criteria.Level, criteria.Actions);
                             update = true;

@@ -200,7 +200,7 @@ namespace TalriVo
                 switch (getFileResult)
                 {
                     case ErrorCodes.AccessDenied:
-                        EVVOTIA.V5.V5Monitor.Shared.Client.Send(61026, new object[] { (object)_licenceNr }, (EVVOTIA.V5.V5Monitor.Shared.NotificationType)NotificationType.Error, (EVVOTIA.V5.V5Monitor.Shared.NotificationSource)NotificationSource.V5Monitor, string.Empty, _licenceNr);
+                        EVVOTIA.V5.V5Monitor.Shared.Client.Send(61026, new object[] { _licenceNr }, NotificationType.Error, NotificationSource.V5Monitor, string.Empty, _licenceNr);
                         break;
 
                     case ErrorCodes.NoAccess:
@@ -216,7 +216,7 @@ namespace TalriVo
                         {
                             reportServerName = _vfReportManager.VFReportEndpoint;
                         }
-                        EVVOTIA.V5.V5Monitor.Shared.Client.Send(61025, new object[] { (object)reportServerName }, (EVVOTIA.V5.V5Monitor.Shared.NotificationType)NotificationType.Error, (EVVOTIA.V5.V5Monitor.Shared.NotificationSource)NotificationSource.V5Monitor, string.Empty, _licenceNr); break;
+                        EVVOTIA.V5.V5Monitor.Shared.Client.Send(61025, new object[] { reportServerName }, NotificationType.Error, NotificationSource.V5Monitor, string.Empty, _licenceNr); break;
                 }
 
                 // This call overwrites the server result, so whether the menu gets built depends

@@ -161,11 +161,11 @@ namespace TalriVo
                         break;
 
                     case "EvvotiaVFReportHelp":
-                        StylesManager.ShowTutorial((object)new IntPtr(_applicationObject.Hwnd), "KeyVfrMenuTxt", "VolumeForecast", true);
+                        StylesManager.ShowTutorial(new IntPtr(_applicationObject.Hwnd), "KeyVfrMenuTxt", "VolumeForecast", true);
                         break;
 
                     case "EvvotiaProceduresHelp":
-                        StylesManager.ShowTutorial((object)new IntPtr(_applicationObject.Hwnd), "KeyProcTitle", "Procedures", true);
+                        StylesManager.ShowTutorial(new IntPtr(_applicationObject.Hwnd), "KeyProcTitle", "Procedures", true);
                         break;
 
                     default:
@@ -423,7 +423,7 @@ namespace TalriVo
 
         private void ShowWLTPHelp()
         {
-            StylesManager.ShowTutorial((object)new IntPtr(_applicationObject.Hwnd), "KeyWLTP", "WLTP", true);
+            StylesManager.ShowTutorial(new IntPtr(_applicationObject.Hwnd), "KeyWLTP", "WLTP", true);
         }
         /// <summary>
         /// Refreshes emissions test data for non-UDV vehicles through the proxy service; UDV
@@ -664,7 +664,7 @@ namespace TalriVo
 
             bool newDatabase = currentTaskDatabase != data.SelectedDatabase.Name;
 
-            if (this.WorkbookContext.TaskID == 0 || newDatabase || g_fnHasDataInSheet((short)this.WorkbookContext.TaskID))
+            if (this.WorkbookContext.TaskID == 0 || newDatabase || g_fnHasDataInSheet(this.WorkbookContext.TaskID))
             {
                 // Database selection changed.
                 short taskID = -1;

@@ -381,7 +381,7 @@ namespace EVVOTIA.V5.Core.UI.UDV
             {
                 return _currentValue.HasValue
                         ? _currentValue.Value.ToShortDateString()
-                        : (string)null;
+                        : null;
             }
         }
 

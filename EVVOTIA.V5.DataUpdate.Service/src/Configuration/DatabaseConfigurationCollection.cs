@@ -62,7 +62,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Configuration
 		{
 			// Lookup is by Id, so an element with a new Id is added at the end while an existing
 			// Id keeps its position.
-			var existingElement = this.BaseGet((object)element.Id);
+			var existingElement = this.BaseGet(element.Id);
 			if (existingElement == null)
 			{
 				BaseAdd(element);
