@@ -304,8 +304,7 @@ namespace EVVOTIA.V5.Core.Api
 				flag = _flags[instance];
 			}
 
-			ValueEditState editState = (ValueEditState)(flag);
-			return editState;
+			return (ValueEditState)flag;
 		}
 
 

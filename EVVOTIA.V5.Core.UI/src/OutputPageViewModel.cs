@@ -397,8 +397,7 @@ namespace EVVOTIA.V5.Core.UI
 
         public override bool IsValid()
         {
-            bool retn = true;
-            return retn;
+            return true;
         }
 
         /// <summary>

@@ -103,8 +103,7 @@ namespace EVVOTIA.V5.Core.UI
         /// <returns>true if valid selection</returns>
         public override bool IsValid()
         {
-            bool status = true;
-            return status;
+            return true;
         }
         #endregion
         #region Public Members
