@@ -231,6 +231,28 @@ namespace EVVOTIA.V5.Core.UI
             });
         }
 
+        List<IHistoryValue> SelectedHistoryValues()
+        {
+            return this.Years
+                 .Where(y => y.Periods.Any(p => p.IsSelected == true))
+                 .SelectMany(y => y.Periods.Where(p => p.IsSelected).Select(p => p.Value)).ToList();
+        }
+
+        bool CanApplyHistory()
+        {
+            if (this.applySelection == null)
+            {
+                return false;
+            }
+
+            //Don't set the conditions if we don't yet have confirmation from the user that this the condition can be applied
+            if (this._appliedSelection == null && this.SelectedHistoryValues().Count() == 0 && NewlySet == false)
+            {
+                return false;
+            }
+            return true;
+        }
+
         void InitialiseCommands()
         {
             /*
@@ -238,20 +260,12 @@ namespace EVVOTIA.V5.Core.UI
              */
             this.ApplyHistoryCommand = new RelayCommand(() =>
             {
-                if (this.applySelection == null)
+                if (!this.CanApplyHistory())
                 {
                     return;
                 }
 
-                var selectedHistoryValues = this.Years
-                     .Where(y => y.Periods.Any(p => p.IsSelected == true))
-                     .SelectMany(y => y.Periods.Where(p => p.IsSelected).Select(p => p.Value)).ToList();
-
-                //Don't set the conditions if we don't yet have confirmation from the user that this the condition can be applied
-                if (this._appliedSelection == null && selectedHistoryValues.Count() == 0 && NewlySet == false)
-                {
-                    return;
-                }
+                var selectedHistoryValues = this.SelectedHistoryValues();
 
                 // When previously used values are required, an unchanged selection in the same
                 // order is not reapplied.
@@ -261,24 +275,7 @@ namespace EVVOTIA.V5.Core.UI
                     this._appliedSelection = selectedHistoryValues;
                 }
             },
-            () =>
-            {
-                if (this.applySelection == null)
-                {
-                    return false;
-                }
-
-                var selectedHistoryValues = this.Years
-                     .Where(y => y.Periods.Any(p => p.IsSelected == true))
-                     .SelectMany(y => y.Periods.Where(p => p.IsSelected).Select(p => p.Value)).ToList();
-
-                //Don't set the conditions if we don't yet have confirmation from the user that this the condition can be applied
-                if (this._appliedSelection == null && selectedHistoryValues.Count() == 0 && NewlySet == false)
-                {
-                    return false;
-                }
-                return true;
-            });
+            this.CanApplyHistory);
 
             /*
              * Clear History
