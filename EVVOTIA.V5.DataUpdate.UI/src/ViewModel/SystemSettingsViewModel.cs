@@ -781,7 +781,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
             _sc.RemoteServerUserName = EVVOTIAServerUser;
             _sc.RemoteServerPassword = EVVOTIAServerPassword;
             SetProxyConfigType(true);
-            if (_sc.ProxyType != ProxyType.AUTOMATIC_OPEN_JAW_ONLY)
+            if (!KeepsOpenJawProxy)
             {
                 _sc.ProxyHost = ProxyServerAddress;
                 // int.Parse throws on a non-numeric or out-of-range port, and the same parse happens
@@ -1037,6 +1037,12 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         }
 
         /// <summary>
+        /// The stored type is the open-jaw automatic one and the screen still shows AUTO: saving keeps
+        /// that type and its host and port.
+        /// </summary>
+        private bool KeepsOpenJawProxy => _sc.ProxyType == ProxyType.AUTOMATIC_OPEN_JAW_ONLY && SystemSettingsProxyConfigMode == ProxyConfigMode.AUTO;
+
+        /// <summary>
         /// Set Proxy config type.
         /// </summary>
         /// <param name="pUIToService">To and from service data.</param>
@@ -1044,7 +1050,7 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             if (pUIToService)
             {
-                if (_sc.ProxyType != ProxyType.AUTOMATIC_OPEN_JAW_ONLY || this.SystemSettingsProxyConfigMode != ProxyConfigMode.AUTO)
+                if (!KeepsOpenJawProxy)
                 {
                     _sc.ProxyType = ConvertToProxyType(this.SystemSettingsProxyConfigMode);
                 }
@@ -1175,9 +1181,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
         {
             return !(_sc.RemoteServerUserName == EVVOTIAServerUser &&
                      _sc.RemoteServerPassword == EVVOTIAServerPassword &&
-                     (_sc.ProxyType == ConvertToProxyType(SystemSettingsProxyConfigMode) ||
-                      (_sc.ProxyType == ProxyType.AUTOMATIC_OPEN_JAW_ONLY && SystemSettingsProxyConfigMode == ProxyConfigMode.AUTO)) &&
-                     (_sc.ProxyType == ProxyType.AUTOMATIC_OPEN_JAW_ONLY ||
+                     (_sc.ProxyType == ConvertToProxyType(SystemSettingsProxyConfigMode) || KeepsOpenJawProxy) &&
+                     (KeepsOpenJawProxy ||
                       (_sc.ProxyHost == ProxyServerAddress &&
                        _sc.ProxyPort == ((string.IsNullOrEmpty(ProxyServerPort)) ? 0 : int.Parse(ProxyServerPort)))) &&
                      _sc.ProxyUserName == ProxyServerUser &&
