@@ -67,7 +67,7 @@ namespace EVVOTIA.V5.DataUpdate.Service.Jobs.FileDownload
             fileDownloads = fileDownloads.Where(x => x.DestinationPath != string.Empty).ToArray();
 
             //check to make sure there is at least one file to download
-            if (!fileDownloads.Any() || fileDownloads.Count() == fileDownloads.Where(x=>x.DestinationPath == string.Empty).Count())
+            if (!fileDownloads.Any())
 			{
 				_log.Info("No files to download");
 				return;
