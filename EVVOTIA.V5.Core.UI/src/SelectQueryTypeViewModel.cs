@@ -66,7 +66,7 @@ namespace EVVOTIA.V5.Core.UI
 			{ 
 				// Compares elapsed days to the threshold, e.g. data last updated 50 days ago with
 				// a threshold of 43 turns red; exactly 43 days stays black.
-				if (Data.SelectedDatabase.GetLastUpdateDate().HasValue && (DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate().Value).TotalDays > DatabaseOutOfDateDays) 
+				if ((DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate())?.TotalDays > DatabaseOutOfDateDays) 
 					return "Red";
 				return "Black"; 
 			}
@@ -76,7 +76,7 @@ namespace EVVOTIA.V5.Core.UI
 		{
 			get
 			{
-				if (Data.SelectedDatabase.GetLastUpdateDate().HasValue && (DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate().Value).TotalDays > DatabaseOutOfDateDays)
+				if ((DateTime.Now - Data.SelectedDatabase.GetLastUpdateDate())?.TotalDays > DatabaseOutOfDateDays)
 					return string.Format(LanguageManager.GetLanguageString("KeyDatabaseOutOfDate"), DatabaseTypeToTranslatedTextConverter.Translate(Data.SelectedDatabase.Type.ToString()) + " " + CountryEVVOTIACodeToTranslatedNameConverter.Translate(Data.SelectedDatabase.Country.EvvotiaCode), DatabaseOutOfDateDays.ToString());
 				return null;
 			}
