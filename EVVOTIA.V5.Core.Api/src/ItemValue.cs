@@ -83,7 +83,6 @@ namespace EVVOTIA.V5.Core.Api
 
             List<int> dups = ItemCoreWrapper.GetDuplicates(_item.CoreId);
             duplicateIds.Add(_item.CoreId, dups);//dup map
-            ids.AddRange(dups);//dups
 
             // The same filtered sequence is used for the ids and for the values, so their counts
             // stay in step.
