@@ -640,7 +640,7 @@ namespace EVVOTIA.V5.Core.Api
                             valueCount = attrVal.GetValueCount();
                         }
                         else if (valueCount != attrVal.GetValueCount())
-                            return;
+                            throw new InvalidOperationException("The attributes of item " + itemIndex + " have different value counts and cannot be saved together.");
 
                         // Enumerate values, converting string descriptions to allow value values when possible...
                         for (int i = 0; i < attrVal.GetValueCount(); i++)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVVOTIA.V5.Core.Api.Interface;
@@ -117,6 +118,24 @@ namespace EVVOTIA.V5.Core.Api.Tests
                 Assert.Equal(new[] { "Solid", "Metallic", "Metallic" }, paint.GetValues());
                 Assert.Equal(new[] { "White", "Ember red", "Pearl white" }, paint.AttributeValues.First(a => a.Attribute.Id == 405).GetValues());
                 Assert.Equal(new[] { "UK", "DE", "FR" }, vehicle.RetrieveValues(schema.Search(140)).GetValues());
+            }
+        }
+
+        [Fact]
+        public void SavingAttributesOfOneItemWithDifferentValueCountsFailsAndKeepsTheEdits()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IVehicle vehicle = Vehicle(session, 700101, 130, 140);
+                IValue body = vehicle.Value(130), markets = vehicle.Value(140);
+                Assert.Equal(new object[] { 1, 2 }, new object[] { body.GetValueCount(), markets.GetValueCount() });
+                body.SetValue("Estate");
+                markets.SetValue("France", 1);
+
+                Assert.Throws<InvalidOperationException>(() => vehicle.SaveVehicle());
+
+                Assert.Equal("Estate", body.GetValue());
+                Assert.Equal(new[] { "UK", "France" }, markets.GetValues());
             }
         }
 
