@@ -693,15 +693,22 @@ namespace EVVOTIA.V5.Core.Api
         }
         public IVehicle Duplicate()
         {
-            // The copy shares this vehicle's value list and header list; Refresh after setting the
-            // new index makes the shared values reflect the copy.
-            Vehicle v = new Vehicle(_values, GetOptions());
+            // The copy gets its own values and header for the same schema elements, each item value
+            // holding the copies of its attribute values, and builds its own options; Refresh after
+            // setting the new index loads them from the copy.
+            var copies = _values.ToDictionary(x => x, CopyValue);
+            _values.OfType<ItemValue>().ToList().ForEach(x => (copies[x] as ItemValue).AttributeValues = x.AttributeValues.Select(a => copies.ContainsKey(a as Value) ? copies[a as Value] : CopyValue(a as Value)).Cast<IAttributeValue>());
+            Vehicle v = new Vehicle(_values.Select(x => copies[x]).ToList(), _optionBuilder);
             int idx = VehicleCoreWrapper.DuplicateVehicle(Index);
-            v.Header = Header;
+            v.Header = Header.Select(CopyValue).ToList();
             v.Index = idx;
             v.Refresh();
 
             return v;
+        }
+        private static Value CopyValue(Value value)
+        {
+            return value is ItemValue ? (Value)new ItemValue((value as ItemValue).Item as Item, null) : new AttributeValue((value as AttributeValue).Attribute as Attribute);
         }
         public void RetrieveUnbuilt()
         {

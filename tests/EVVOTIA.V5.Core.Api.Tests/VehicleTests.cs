@@ -154,6 +154,23 @@ namespace EVVOTIA.V5.Core.Api.Tests
         }
 
         [Fact]
+        public void ADuplicateIsEditedAndBuiltWithoutChangingTheOriginal()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IVehicle vehicle = Vehicle(session, 700101, 111);
+                IVehicle copy = vehicle.Duplicate();
+
+                copy.BuildOption(new[] { copy.GetOptions().Single(o => o.Code == "SUNR") }, Answer(true, new List<IOptionRelationship>()));
+                copy.Value(111).SetValue("Korvel");
+
+                Assert.Equal(new[] { "SUNR" }, copy.Built());
+                Assert.Equal("Abrant", vehicle.Value(111).GetValue());
+                Assert.Empty(vehicle.Built());
+            }
+        }
+
+        [Fact]
         public void AnOptionCreatedForAnItemIsAddedToTheVehicle()
         {
             using (ISession session = _core.Open("Cars_Current_UK"))
