@@ -221,6 +221,14 @@ namespace EVVOTIA.V5.Core.Api
                                 flags.Insert(insertPos, val.EditFlag);
                                 insertPos += idsList.Count;
                             }
+                            else
+                            {
+                                // An instance the related item has no value for yet, such as one
+                                // just added, gets a null value so every instance row keeps its entry.
+                                vals.Insert(insertPos, null);
+                                flags.Insert(insertPos, 0);
+                                insertPos += idsList.Count;
+                            }
                         }
                     }
 

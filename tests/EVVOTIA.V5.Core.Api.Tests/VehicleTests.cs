@@ -122,6 +122,24 @@ namespace EVVOTIA.V5.Core.Api.Tests
         }
 
         [Fact]
+        public void AnAddedInstanceIsSavedWithTheElementsRelatedToIt()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                ISubjectGroup schema = session.GetSubjectGroup();
+                IVehicle vehicle = Vehicle(session, 700103, 404);
+                var paint = (IItemValue)vehicle.RetrieveValues(schema.Search(404));
+
+                paint.AttributeValues.First(a => a.Attribute.Id == 405).SetValue("Pearl white", paint.AddInstance());
+                vehicle.SaveVehicle();
+
+                paint = (IItemValue)vehicle.RetrieveValues(schema.Search(404));
+                Assert.Equal(new[] { "Graphite", "Pearl white" }, paint.AttributeValues.First(a => a.Attribute.Id == 405).GetValues());
+                Assert.Equal("UK", vehicle.RetrieveValues(schema.Search(140)).GetValue());
+            }
+        }
+
+        [Fact]
         public void SavingAttributesOfOneItemWithDifferentValueCountsFailsAndKeepsTheEdits()
         {
             using (ISession session = _core.Open("Cars_Current_UK"))
