@@ -36,16 +36,16 @@ namespace EVVOTIA.V5.Core.UI
             modelSelected = false;
             uiSelected = false;
 
+            Load();
+
             // Take a snapshot of which of the three mutually dependent fields start selected. The
             // selection-changed handler compares later clicks against this snapshot.
-            if (SelectedMFD != null)
+            if (_AnalSett.MatchFieldsDataValues != null)
             {
-                makeSelected = SelectedMFD.FirstOrDefault(it => it.SpecsID == 111).Selected;
-                modelSelected = SelectedMFD.FirstOrDefault(it => it.SpecsID == 112).Selected;
-                uiSelected = SelectedMFD.FirstOrDefault(it => it.SpecsID == 101).Selected;
+                makeSelected = _AnalSett.MatchFieldsDataValues.FirstOrDefault(it => it.SpecsID == 111)?.Selected == true;
+                modelSelected = _AnalSett.MatchFieldsDataValues.FirstOrDefault(it => it.SpecsID == 112)?.Selected == true;
+                uiSelected = _AnalSett.MatchFieldsDataValues.FirstOrDefault(it => it.SpecsID == 101)?.Selected == true;
             }
-
-            Load();
 
             QueriesSelectionChangedCommand = new DelegateCommand(
             (items) =>

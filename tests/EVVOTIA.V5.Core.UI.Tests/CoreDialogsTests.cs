@@ -148,6 +148,24 @@ namespace EVVOTIA.V5.Core.UI.Tests
         }
 
         [Fact]
+        public void TickingTheIdentityMatchFieldOverStoredMakeAndModelFieldsSwitchesThoseOff()
+        {
+            IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+            foreach (string id in new[] { "101", "111", "112" })
+            {
+                settings.Set(SourceSettings.User, "Specs", id, id);
+            }
+            settings.Set(SourceSettings.User, "Build", "PREF_VOLUMES_WEIGHTED", true);
+            settings.Set(SourceSettings.User, "Cars_Current_UK", "MatchFields", "111,112");
+            var page = new AnalysisLinesPageViewModel("KeyEvvotiaPrefTip", new AnalysisLinesSettings(new DatabaseManager(), null, settings, null, "Cars_Current_UK", "", DatabaseType.Cars_Current));
+
+            page.MatchFieldsDataValues.Single(f => f.SpecsID == 101).Selected = true;
+            page.MatchFieldsDataSelectionChangedCommand.Execute(page.MatchFieldsDataValues.Where(f => f.Selected).ToList());
+
+            Assert.Equal(new long[] { 101 }, page.MatchFieldsDataValues.Where(f => f.Selected).Select(f => f.SpecsID));
+        }
+
+        [Fact]
         public void TheControlPanelsBuildTabSavesItsSettingsAndLoadsThemBack()
         {
             IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
