@@ -362,14 +362,14 @@ namespace EVVOTIA.V5.Core.UI
 
             Value = _condition.Criteria.FirstOrDefault();
 
-            // An undefined operator is turned into Equal, so the Undefined case below is never
-            // reached and a condition saved as Unknown or IsNotUnknown reloads as Equal or
-            // NotEqual.
-            _condition.OperatorType = _condition.OperatorType == OperatorType.Undefined
+            // A new condition is undefined and not excluding, and it opens as Equal; the condition
+            // itself is left as it is. A condition saved as Unknown cannot be told from a new one
+            // and opens as Equal too, while one saved as IsNotUnknown reopens as IsNotUnknown.
+            OperatorType operatorType = _condition.OperatorType == OperatorType.Undefined && !_condition.IsExclude
                 ? OperatorType.Equals
                 : _condition.OperatorType;
 
-            switch (_condition.OperatorType)
+            switch (operatorType)
             {
                 case OperatorType.Equals:
                     Operator = _condition.IsExclude ? PredicateType.NotEqual : PredicateType.Equal;

@@ -77,6 +77,25 @@ namespace EVVOTIA.V5.Core.UI.Tests
         }
 
         [Fact]
+        public void AnIsNotUnknownConditionReopensAsSavedInThePredicateEditor()
+        {
+            using (ISession session = _core.Open("Cars_Current_UK"))
+            {
+                IQuery query = session.Query(false, 2000101);
+                ISchemaElement power = query.SubjectGroup.Search(201);
+                var editor = (PredicatesConditionViewModel)ConditionViewModelBase.Get(power, query.Conditions, query);
+                editor.Operator = PredicateType.IsNotUnknown;
+                Assert.True(editor.Apply());
+                query.Conditions.Add(power, editor.Condition);
+
+                var reopened = (PredicatesConditionViewModel)ConditionViewModelBase.Get(power, query.Conditions, query);
+
+                Assert.Equal(PredicateType.IsNotUnknown, reopened.Operator);
+                Assert.Equal(OperatorType.Undefined, query.Conditions.Get(power).OperatorType);
+            }
+        }
+
+        [Fact]
         public void AnExcludingPickListConditionLeavesOutThePickedValues()
         {
             using (ISession session = _core.Open("Cars_Current_UK"))
