@@ -262,6 +262,18 @@ namespace EVVOTIA.V5.Core.UI.Tests
         }
 
         [Fact]
+        public void TheCurrencyListLeavesOutABlankRowOfTheCurrencySheet()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "CURRENCY.XLS"), new[] { "Currencies", "Name,Code,,,Country", "Euro,EUR,,,EU", ",,,,", "Pound,GBP,,,UK" });
+
+            List<Utility.CurrencyNames> currencies = Utility.ControlPanelUtility.GetCurrenciesFromCurrencyManager(folder + Path.DirectorySeparatorChar, new Microsoft.Office.Interop.Excel.Application());
+
+            Assert.Equal(new[] { "NTV", "EUR", "GBP" }, currencies.Select(c => c.CurrencyCode));
+        }
+
+        [Fact]
         public void TheWizardListsEachDatabaseTypeOnce()
         {
             var page = new SelectDbTypeViewModel(new QuerySharedData { Databases = new DatabaseManager().GetDatabases(), SelectedDataType = ChooseQueryWizard.ViewModel.DataType.Specs });

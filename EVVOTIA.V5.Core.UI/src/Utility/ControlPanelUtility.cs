@@ -52,21 +52,21 @@ namespace EVVOTIA.V5.Core.UI.Utility
                 listCurrencies.Add(cur);
 
                 // Data starts at row 3 of the used range. Column 5 gives the country code, column
-                // 1 the name and column 2 the currency code. An empty cell makes Value2 null and
-                // the ToString call throws.
+                // 1 the name and column 2 the currency code. An empty cell reads as "", and a row
+                // without a currency code, such as a blank one, is left out.
                 for (int i = 3; i <= rg.Rows.Count; i++)
                 {
                     CurrencyNames currentCountry = new CurrencyNames();
 
-                    string value = (rg.Cells[i, 5] as Range).Value2.ToString();
+                    string value = System.Convert.ToString((rg.Cells[i, 5] as Range).Value2);
                     // The code "ECU" is mapped to "ES", matched case-insensitively.
                     if (value.ToUpper() == "ECU") value = "ES";
                     currentCountry.CountryCode = value;
 
-                    currentCountry.CountryName = (rg.Cells[i, 1] as Range).Value2.ToString();
-                    currentCountry.CurrencyCode = (rg.Cells[i, 2] as Range).Value2.ToString();
+                    currentCountry.CountryName = System.Convert.ToString((rg.Cells[i, 1] as Range).Value2);
+                    currentCountry.CurrencyCode = System.Convert.ToString((rg.Cells[i, 2] as Range).Value2);
 
-                    listCurrencies.Add(currentCountry);
+                    if (currentCountry.CurrencyCode.Length > 0) listCurrencies.Add(currentCountry);
                 }
                 }
                 finally
