@@ -263,7 +263,7 @@ namespace EVVOTIA.V5.Custom.UI
                 // Null is ignored here: the old category stays and no notification is raised.
                 if (value != null)
                 {
-                    if (this._sStatusDisplay != value)
+                    if (this._sCategory != value)
                     {
                         // Writes the field directly, so no "bUpdated" notification is raised. No
                         // setter here ever clears the flag again.
@@ -283,7 +283,7 @@ namespace EVVOTIA.V5.Custom.UI
                 // Null is ignored here: the old status stays and no notification is raised.
                 if (value != null)
                 {
-                    if (this._sCategory != value)
+                    if (this._sStatus != value)
                     {
                         // Writes the field directly, so no "bUpdated" notification is raised, and
                         // the flag stays set once raised.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Xunit;
@@ -68,6 +69,21 @@ namespace EVVOTIA.V5.Custom.UI.Tests
             ((SelrozoNAValueAnalysisHeaderInformation)selrozo).BSelected = true;
 
             Assert.Equal(new[] { "SText", "BSelected" }, raised);
+        }
+
+        [Fact]
+        public void QueryRowIsMarkedUpdatedOnlyWhenItsCategoryOrStatusChanges()
+        {
+            var same = new BMWFSVAAQuery { SCategory = "Header", SStatus = "Always" };
+            var changed = new BMWFSVAAQuery { SCategory = "Missing", SStatus = "Always" };
+            new BMWFSVAA_Category_StatusViewModel("KeyQueries", new ObservableCollection<BMWFSVAAQuery> { same, changed });
+
+            same.SCategory = "Header";
+            same.SStatus = "Always";
+            changed.SStatus = "Missing";
+
+            Assert.False(same.bUpdated);
+            Assert.True(changed.bUpdated);
         }
     }
 }
