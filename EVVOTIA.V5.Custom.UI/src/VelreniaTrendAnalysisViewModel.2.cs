@@ -354,10 +354,10 @@ namespace EVVOTIA.V5.Custom.UI
                 float minvalue = 0;
                 float maxvalue = 0;
 
-                // The step is checked against the user's min and max when both parse, and against
-                // the data range otherwise. These are the stored values read back through the
-                // rounded getters, not the raw text.
-                if (float.TryParse(SetUserDefinedMinimum, out minvalue) && float.TryParse(SetUserDefinedMaximum, out maxvalue))
+                // The step is checked against the user's min and max once a maximum is set (zero
+                // means not set), and against the data range otherwise. These are the stored
+                // values read back through the rounded getters, not the raw text.
+                if (float.TryParse(SetUserDefinedMinimum, out minvalue) && float.TryParse(SetUserDefinedMaximum, out maxvalue) && maxvalue > 0)
                 {
                     //Check if value is valid for current settings
                     if (value1 > (maxvalue - minvalue))

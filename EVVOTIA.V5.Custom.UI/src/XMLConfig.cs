@@ -686,9 +686,9 @@ namespace EVVOTIA.V5.Custom.UI
                 }
                 float min = 0, max = 0;
                 // The step may not exceed the user's span. With min 0 and max 6000, any step in
-                // (0, 6000] is accepted. If either bound fails to parse, the span of the data
-                // range is used instead.
-                if (float.TryParse(SetUserDefinedVerticalMinimum, out min) && float.TryParse(SetUserDefinedVerticalMaximum, out max))
+                // (0, 6000] is accepted. Until a maximum is set (zero means not set), the span of
+                // the data range is used instead.
+                if (float.TryParse(SetUserDefinedVerticalMinimum, out min) && float.TryParse(SetUserDefinedVerticalMaximum, out max) && max > 0)
                 {
                     if (val > (max - min) || val <= 0)
                     {
@@ -799,9 +799,9 @@ namespace EVVOTIA.V5.Custom.UI
 
                 float min = 0, max = 0;
 
-                // The step is bounded by the user's X span when both bounds parse, otherwise by
-                // the data span.
-                if (float.TryParse(SetUserDefinedHorizontalMinimum, out min) && float.TryParse(SetUserDefinedHorizontalMaximum, out max))
+                // The step is bounded by the user's X span once a maximum is set (zero means not
+                // set), otherwise by the data span.
+                if (float.TryParse(SetUserDefinedHorizontalMinimum, out min) && float.TryParse(SetUserDefinedHorizontalMaximum, out max) && max > 0)
                 {
                     if (val > (max - min) || val <= 0)
                     {

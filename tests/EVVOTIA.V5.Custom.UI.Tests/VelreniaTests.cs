@@ -68,6 +68,20 @@ namespace EVVOTIA.V5.Custom.UI.Tests
         }
 
         [Fact]
+        public void BubbleChartStepsEnteredBeforeAMaximumAreCheckedAgainstTheAxisRanges()
+        {
+            var settings = new VelreniaBubbleChartSettings { pbYLength = true, pbXWidth = true };
+            var vm = new VelreniaBubbleChartViewModel(settings, Ranges(), null, null, null, null);
+
+            vm.SetUserDefinedVerticalStep = "500";
+            vm.SetUserDefinedHorizontalStep = "100";
+            Assert.Throws<FormatException>(() => vm.SetUserDefinedHorizontalStep = "500");
+
+            Assert.Equal(500F, settings.pfUserDefinedVerticalStep);
+            Assert.Equal(100F, settings.pfUserDefinedHorizontalStep);
+        }
+
+        [Fact]
         public void TrendAnalysisUserScaleIsCheckedAgainstTheAxisRanges()
         {
             var settings = new VelreniaTrendAnalysisSettings { pbLength = true, pbUserDefinedScale = true };
@@ -99,6 +113,18 @@ namespace EVVOTIA.V5.Custom.UI.Tests
             vm.SetUserDefinedStep = "2500";
 
             Assert.True(vm.OKCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void TrendAnalysisStepEnteredBeforeAMaximumIsCheckedAgainstTheAxisRange()
+        {
+            var settings = new VelreniaTrendAnalysisSettings { pbLength = true, pbUserDefinedScale = true };
+            var vm = new VelreniaTrendAnalysisViewModel(settings, Ranges(), null);
+
+            vm.SetUserDefinedStep = "500";
+            Assert.Throws<FormatException>(() => vm.SetUserDefinedStep = "1500");
+
+            Assert.Equal(500F, settings.pfUserDefinedStep);
         }
 
         [Fact]
