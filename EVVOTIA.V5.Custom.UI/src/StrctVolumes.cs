@@ -327,6 +327,7 @@ namespace EVVOTIA.V5.Custom.UI
             set
             {
                 _date = value;
+                LDate = value.Year * 10000 + value.Month * 100 + value.Day;
                 NotifyPropertyChanged("Date");
             }
         }
