@@ -527,9 +527,10 @@ namespace EVVOTIA.V5.V5Monitor.Service
         {
             try
             {
-                if (!DoesServiceExists(name))
+                // Only the suite's own services: this monitor (the tray's restart) and the Data Update service.
+                if (!new[] { "V5MonitorService", "EVVOTIA_DUS_Service" }.Contains(name) || !DoesServiceExists(name))
                 {
-                    Log.ErrorFormat("The service {0} doesn't exist.", name);
+                    Log.ErrorFormat("The service {0} is not one of the suite's or doesn't exist.", name);
                     return false;
                 }
                 Thread restartThread = new Thread(RestartService);
