@@ -239,7 +239,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
                         var desArgs = @"/update """ + patches.ToString() + @"""";
                         desArgs += @" /norestart /quiet /l*vx """ + logFilePath + @"""";
                         _Log.InfoFormat("InstallV5Update with arguments {0}", HttpUtility.HtmlEncode(desArgs.Replace('\n', ' ').Replace('\r', ' ')));
-                        status = new Process
+                        var installer = new Process
                         {
                             StartInfo =
                             {
@@ -247,7 +247,18 @@ namespace EVVOTIA.V5.V5Monitor.Service
                                 FileName = "msiexec",
                                 Arguments = desArgs
                             }
-                        }.Start();
+                        };
+                        status = installer.Start();
+                        if (status)
+                        {
+                            // The patches are installed once msiexec exits with 0, or 3010 when they wait for a restart (/norestart).
+                            installer.WaitForExit();
+                            status = installer.ExitCode == 0 || installer.ExitCode == 3010;
+                            if (!status)
+                            {
+                                _Log.ErrorFormat("Failed to install the V5 updates. msiexec exited with code {0}.", installer.ExitCode);
+                            }
+                        }
 
                         if (status)
                         {
