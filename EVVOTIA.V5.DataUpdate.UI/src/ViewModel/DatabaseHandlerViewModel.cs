@@ -462,8 +462,8 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 
             foreach (var userDb in configDBList.Databases)
             {
-                // First throws when a configured code has no row, and the loop then stops.
-                _dbUpdateList.Remove(_dbUpdateList.First(x => x.DBCode == userDb.DatabaseInfo.Code));
+                // A configured code with no row yet gets one, as PopulateConfiguredDB gives it.
+                _dbUpdateList.Remove(_dbUpdateList.FirstOrDefault(x => x.DBCode == userDb.DatabaseInfo.Code));
                 DatabaseViewModel vmdb = new DatabaseViewModel(userDb, this);
                 // The replacement row is added at the end, so reloaded rows move to the bottom of
                 // the grid.
