@@ -110,7 +110,7 @@ namespace EVVOTIA.V5.Shared.Configuration
             }
             catch (ConfigurationErrorsException)
             {
-                Refresh(true);
+                Refresh(configuration.FilePath == _userConfigInstance.FilePath);
                 // After the reload, any path other than the user file is treated as the system
                 // file.
                 var activeConfiguration = configuration.FilePath == _userConfigInstance.FilePath ? _userConfigInstance : _systemConfigInstance;
@@ -147,7 +147,7 @@ namespace EVVOTIA.V5.Shared.Configuration
             }
             catch (ConfigurationErrorsException)
             {
-                Refresh(true);
+                Refresh(currentConfiguration.FilePath == _userConfigInstance.FilePath);
                 var activeConfiguration = currentConfiguration.FilePath == _userConfigInstance.FilePath ? _userConfigInstance : _systemConfigInstance;
                 var clonedSection = ConfigurationCloner.CloneSection(configurationSection);
                 if (clonedSection != null)

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using EVVOTIA.V5.Shared.Configuration.System.Country;
 using EVVOTIA.V5.Shared.Configuration.System.Procedure;
 using Xunit;
@@ -36,6 +38,21 @@ namespace EVVOTIA.V5.Shared.Configuration.Tests
             Assert.True(manager.GetProcedureTranslation("Reports.xla", "PriceList", "fr-FR", ref name, ref description));
             Assert.Equal("Prices of the vehicles", description);
             Assert.False(manager.GetProcedureTranslation("Reports.xla", "Other", "en-IN", ref name, ref description));
+        }
+
+        [Fact]
+        public void SystemSectionIsReadFromItsFileWhenTheFileChangedOnDisk()
+        {
+            var files = new ConfigurationFiles();
+            string systemFile = Path.Combine(files.Folder, "system.config");
+            string written = File.ReadAllText(systemFile);
+            File.WriteAllText(systemFile, written.Replace("type=\"1\"", "type=\"one\""));
+            ConfigurationSystem.Refresh(false);
+            File.WriteAllText(systemFile, written.Replace("type=\"1\"", "type=\"2\""));
+
+            var section = ConfigurationSystem.GetSystemConfiguration().GetSection<ProceduresConfigurationSection>("procedures");
+
+            Assert.Equal(2, section.Procedures.Cast<ProcedureConfigurationElement>().Single().Type);
         }
     }
 }
