@@ -326,11 +326,13 @@ namespace TalriVo
                     vehiclesForWLTP = buildNotChanged;
                 }
 
-                _wltpDataProvider.OnError += (e, i) => ProcessWLTPResponseCode(e, i);
+                Action<ErrorInfo, int> onError = (e, i) => ProcessWLTPResponseCode(e, i);
+                Action<ProgressInfo> onChanged = null;
+                _wltpDataProvider.OnError += onError;
 
                 if (_showUi)
                 {
-                    _wltpDataProvider.OnChanged += (e) =>
+                    _wltpDataProvider.OnChanged += onChanged = (e) =>
                     {
                         if (e != null && e.ProgressState is string)
                         {
@@ -459,6 +461,9 @@ namespace TalriVo
                 {
                     StylesManager.HideProgressWindow();
                 }
+
+                _wltpDataProvider.OnError -= onError;
+                _wltpDataProvider.OnChanged -= onChanged;
             }
             else
             {
