@@ -697,7 +697,11 @@ namespace EVVOTIA.V5.Core.Api
             // holding the copies of its attribute values, and builds its own options; Refresh after
             // setting the new index loads them from the copy.
             var copies = _values.ToDictionary(x => x, CopyValue);
-            _values.OfType<ItemValue>().ToList().ForEach(x => (copies[x] as ItemValue).AttributeValues = x.AttributeValues.Select(a => copies.ContainsKey(a as Value) ? copies[a as Value] : CopyValue(a as Value)).Cast<IAttributeValue>());
+            foreach (ItemValue item in _values.OfType<ItemValue>())
+            {
+                (copies[item] as ItemValue).AttributeValues = item.AttributeValues.Cast<Value>()
+                    .Select(a => copies.ContainsKey(a) ? copies[a] : CopyValue(a)).Cast<IAttributeValue>();
+            }
             Vehicle v = new Vehicle(_values.Select(x => copies[x]).ToList(), _optionBuilder);
             int idx = VehicleCoreWrapper.DuplicateVehicle(Index);
             v.Header = Header.Select(CopyValue).ToList();
