@@ -55,7 +55,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
         private static volatile bool ContinueScheduler = false;
         private const string NotificationConsent = "NOTIFICATIONCONSENT";
         private const string EVVOTIADocService = "https://docservice.example/DocService/DocService.svc";
-        private const string DUS_SERVICE_NAME = "EVVOTIA_DUS_Service";
+        internal const string DUS_SERVICE_NAME = "EVVOTIA_DUS_Service";
 
         private const string Licence = "EVVOTIA V4 Licence information";
 

@@ -528,7 +528,7 @@ namespace EVVOTIA.V5.V5Monitor.Service
             try
             {
                 // Only the suite's own services: this monitor (the tray's restart) and the Data Update service.
-                if (!new[] { "V5MonitorService", "EVVOTIA_DUS_Service" }.Contains(name) || !DoesServiceExists(name))
+                if (!new[] { "V5MonitorService", V5MonitorService.DUS_SERVICE_NAME }.Contains(name) || !DoesServiceExists(name))
                 {
                     Log.ErrorFormat("The service {0} is not one of the suite's or doesn't exist.", name);
                     return false;
