@@ -186,7 +186,18 @@ namespace EVVOTIA.V5.Shared.Configuration
             {
                 foreach (string name in string.IsNullOrEmpty(sectionName) ? configuration.Sections.Keys.Cast<string>() : new[] { sectionName })
                 {
-                    if (configuration.Sections[name] == configurationSection)
+                    ConfigurationSection held;
+                    try
+                    {
+                        held = configuration.Sections[name];
+                    }
+                    catch (ConfigurationErrorsException)
+                    {
+                        // A section that cannot be read has no instance, so it is not the one looked for.
+                        continue;
+                    }
+
+                    if (held == configurationSection)
                     {
                         return configuration;
                     }
