@@ -8,10 +8,7 @@ namespace EVVOTIA.V5.Shared.Configuration.Tests
 {
     public class SystemConfigurationTests
     {
-        public SystemConfigurationTests()
-        {
-            new ConfigurationFiles();
-        }
+        private readonly ConfigurationFiles _files = new ConfigurationFiles();
 
         [Fact]
         public void CountryIsReadFromTheCountriesSectionIgnoringCase()
@@ -43,8 +40,7 @@ namespace EVVOTIA.V5.Shared.Configuration.Tests
         [Fact]
         public void SystemSectionIsReadFromItsFileWhenTheFileChangedOnDisk()
         {
-            var files = new ConfigurationFiles();
-            string systemFile = Path.Combine(files.Folder, "system.config");
+            string systemFile = Path.Combine(_files.Folder, "system.config");
             string written = File.ReadAllText(systemFile);
             File.WriteAllText(systemFile, written.Replace("type=\"1\"", "type=\"one\""));
             ConfigurationSystem.Refresh(false);
