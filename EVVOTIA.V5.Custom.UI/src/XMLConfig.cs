@@ -884,9 +884,9 @@ namespace EVVOTIA.V5.Custom.UI
             }
             else
             {
-                // SingleOrDefault throws if two entries share the same text in parentheses. It
+                // Countries that share the currency are listed each, and the first is chosen. It
                 // returns null when the stored currency is not in the list.
-                SelectCurrencyName = CurrencyNames.Where(x => GetMatch(x) == Settings.psPriceCurrency).SingleOrDefault();
+                SelectCurrencyName = CurrencyNames.Where(x => GetMatch(x) == Settings.psPriceCurrency).FirstOrDefault();
             }
 
             this.SelectCurrencyName = SelectCurrencyName;

@@ -55,6 +55,18 @@ namespace EVVOTIA.V5.Custom.UI.Tests
         }
 
         [Fact]
+        public void BubbleChartOpensOnTheFirstCountryOfTheStoredCurrency()
+        {
+            var settings = new VelreniaBubbleChartSettings { psPriceCurrency = "EUR" };
+            var currencies = new[] { new CurrencyNames { SCountryName = "United Kingdom", SISOAbbr = "GBP" },
+                new CurrencyNames { SCountryName = "France", SISOAbbr = "EUR" }, new CurrencyNames { SCountryName = "Germany", SISOAbbr = "EUR" } };
+
+            var vm = new VelreniaBubbleChartViewModel(settings, Ranges(), null, currencies, null, null);
+
+            Assert.Equal("France (EUR)", vm.SelectCurrencyName);
+        }
+
+        [Fact]
         public void BubbleChartTickingCurrencyRaisesTheCurrencyListEnabled()
         {
             var settings = new VelreniaBubbleChartSettings { pbYPrice = true };
