@@ -204,6 +204,19 @@ namespace EVVOTIA.V5.Core.UI.Tests
         }
 
         [Fact]
+        public void APrintingFooterWithABlankLineKeepsTheLinesAfterIt()
+        {
+            IJATOSettingsProvider settings = new EVVOTIASettingsProvider();
+            var tab = new PrintingPageViewModel("KeyPrinting", new PrintingSettings(settings, false));
+            tab.CentreFooter = "EVVOTIA\n\nPrices\nPage";
+
+            tab.Save();
+
+            var loaded = new PrintingPageViewModel("KeyPrinting", new PrintingSettings(settings, false));
+            Assert.Equal("EVVOTIA\nPrices\nPage", loaded.CentreFooter);
+        }
+
+        [Fact]
         public void TheControlPanelOpensOnAFreshProfileAndAgainAfterOKWhichKeepsTheSettingsAndTheHeaderItSaved()
         {
             using (ISession session = _core.Open("Cars_Current_UK"))

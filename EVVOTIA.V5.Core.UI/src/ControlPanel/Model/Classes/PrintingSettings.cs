@@ -359,13 +359,13 @@ namespace EVVOTIA.V5.Core.UI.ControlPanel.Model.Classes
         /// <summary>
         /// First blanks the existing numbered entries until one reads back empty, then writes one
         /// entry per line. Without the clearing, leftover lines from a longer previous text would
-        /// be read back. An empty line inside the text ends the sequence early when it is read
-        /// back.
+        /// be read back. Empty lines are left out, as an empty entry ends the sequence when it is
+        /// read back.
         /// </summary>
         private void SavePrintSettings(string sPrint, string sEntry)
         {
             int i = 0;
-            string[] strArray = sPrint.Split('\n');
+            string[] strArray = sPrint.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             // Loads before blanking so the loop knows whether a further numbered entry exists.
             do
