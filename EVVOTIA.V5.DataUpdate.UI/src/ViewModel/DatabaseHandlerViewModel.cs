@@ -581,11 +581,16 @@ namespace EVVOTIA.V5.DataUpdate.UI.ViewModel
 
             // A status that arrives before the grid has finished loading may find no row to apply
             // to yet. It is kept per database code and replayed by PopulateConfiguredDBStatus.
-            // TryAdd keeps only the first pending message for a code and ignores later ones.
+            // A later message for a code replaces the pending one, and one that is not kept drops
+            // it, so that no older status is replayed over a newer one.
             if (_GridCompletelyLoadedEvent.WaitOne(0) == false && dbStatus.State != DatabaseUpdateState.Complete)
             {
-                _dbStatusUnprocessedMessages.TryAdd(dbStatus.Database.DatabaseInfo.Code, message);
+                _dbStatusUnprocessedMessages[dbStatus.Database.DatabaseInfo.Code] = message;
 
+            }
+            else
+            {
+                _dbStatusUnprocessedMessages.TryRemove(dbStatus.Database.DatabaseInfo.Code, out _);
             }
         }
 
