@@ -884,8 +884,8 @@ namespace EVVOTIA.V5.Custom.UI
             }
             else
             {
-                // Countries that share the currency are listed each, and the first is chosen. It
-                // returns null when the stored currency is not in the list.
+                // Only the currency code is stored, so where several countries share it the first
+                // of them is chosen. The result is null when no country has that currency.
                 SelectCurrencyName = CurrencyNames.Where(x => GetMatch(x) == Settings.psPriceCurrency).FirstOrDefault();
             }
 
